@@ -1,0 +1,9 @@
+namespace AyaNova.Models
+{
+    /// <summary>
+    /// Immutable record whose equality compares Id, Name and Default together.
+    /// </summary>
+    public record NameIdDefaultItem(long Id, string Name, bool Default)
+    {
+    }
+}

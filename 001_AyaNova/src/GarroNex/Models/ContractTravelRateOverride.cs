@@ -1,0 +1,73 @@
+using GarroNex.DataList;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+#nullable disable
+namespace GarroNex.Models
+{
+    /// <summary>
+    /// TravelRate override override
+    /// </summary>
+    public class ContractTravelRateOverride
+    {
+        /// <summary>
+        /// Id
+        /// </summary>
+        public long Id { get; set; }
+
+        /// <summary>
+        /// Concurrency token
+        /// </summary>
+        public uint Concurrency { get; set; }
+
+        /// <summary>
+        /// Id of related Contract
+        /// </summary>
+        [Required]
+        public long ContractId { get; set; }
+
+
+        /// <summary>
+        /// Percentage value to compute discount or markup
+        /// </summary>
+        [Required]
+        public decimal OverridePct { get; set; }
+
+        /// <summary>
+        /// Override apply type
+        /// </summary>
+        [Required]
+        public Biz.ContractOverrideType OverrideType { get; set; }
+
+        /// <summary>
+        /// READ ONLY VISUAL describing the override-apply type
+        /// </summary>
+        [NotMapped]
+        public string OverrideTypeViz { get; set; }
+
+
+        /// <summary>
+        /// Tags (used here just so it's possible to add a tag)
+        /// </summary>
+        [Required]
+        public List<string> Tags { get; set; }
+
+
+        /// <summary>
+        /// Contract lists this item in ContractTravelRateOverrideItems. Ignoring the back reference
+        /// keeps JSON output from looping between contract and override.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnoreAttribute]
+        public Contract Contract { get; set; }
+
+        /// <summary>
+        /// Tags is [Required], so it starts as an empty list instead of null.
+        /// </summary>
+        public ContractTravelRateOverride()
+        {
+            // An empty list means no tags. It is not the same as null.
+            Tags = new List<string>();
+        }
+    }
+}
