@@ -17,15 +17,15 @@ using System.Linq;
 using System.Reflection;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Util;
-using GarroNex.Core;
-using GarroNex.Biz;
-using GarroNex.Models;
-using GarroNex.Generator;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Util;
+using AyaNova.Core;
+using AyaNova.Biz;
+using AyaNova.Models;
+using AyaNova.Generator;
 using Asp.Versioning.ApiExplorer;
 using Asp.Versioning;
-namespace GarroNex;
+namespace AyaNova;
 public class Startup
 {
     private readonly Microsoft.Extensions.Logging.ILogger _newLog;
@@ -38,7 +38,7 @@ public class Startup
         ApplicationLogging.LoggerProvider = loggerfactory;
         // The content root is stored before ConfigureServices runs, so later startup code can
         // resolve paths relative to it.
-        ServerBootConfig.GARRONEX_CONTENT_ROOT_PATH = hostingEnvironment.ContentRootPath;
+        ServerBootConfig.AYANOVA_CONTENT_ROOT_PATH = hostingEnvironment.ContentRootPath;
         ServerBootConfig.SEEDING = false;
     }//eoc
     // This method gets called by the runtime. Use this method to add services to the container.
@@ -101,7 +101,7 @@ public class Startup
         _newLog.LogDebug("HTTPClientFactory");
         services.AddHttpClient();
 
-        _connectionString = ServerBootConfig.GARRONEX_DB_CONNECTION;
+        _connectionString = ServerBootConfig.AYANOVA_DB_CONNECTION;
 
         //=======================================================
         _newLog.LogDebug("Testing database server connection...");
@@ -199,10 +199,10 @@ public class Startup
 
         //=========================
         //GarroNex authorization is custom, JWT bearer tokens
-        var SIGNING_KEY = ServerBootConfig.GARRONEX_JWT_SECRET;
+        var SIGNING_KEY = ServerBootConfig.AYANOVA_JWT_SECRET;
         if (string.IsNullOrWhiteSpace(SIGNING_KEY))
         {
-            _newLog.LogWarning("GARRONEX_JWT_SECRET configuration setting is missing; GarroNex will randomly generate one. Any Users who were logged in when the server restarted will need to login to get a fresh auth token. See manual 'GARRONEX_JWT_SECRET' page for details.");
+            _newLog.LogWarning("AYANOVA_JWT_SECRET configuration setting is missing; GarroNex will randomly generate one. Any Users who were logged in when the server restarted will need to login to get a fresh auth token. See manual 'AYANOVA_JWT_SECRET' page for details.");
 
             // A generated key differs on every start, so tokens signed before a restart no longer
             // validate.
@@ -213,9 +213,9 @@ public class Startup
             SIGNING_KEY = SIGNING_KEY.PadRight(32, '-');
 
         //write back out in case was auto-generated
-        ServerBootConfig.GARRONEX_JWT_SECRET = SIGNING_KEY;
+        ServerBootConfig.AYANOVA_JWT_SECRET = SIGNING_KEY;
 
-        var signingKey = new SymmetricSecurityKey(System.Text.Encoding.ASCII.GetBytes(ServerBootConfig.GARRONEX_JWT_SECRET));
+        var signingKey = new SymmetricSecurityKey(System.Text.Encoding.ASCII.GetBytes(ServerBootConfig.AYANOVA_JWT_SECRET));
 
         _newLog.LogDebug("Authorization");
         services.AddAuthentication(options =>
@@ -479,9 +479,9 @@ public class Startup
         });
 
         //Permanent erasure of database
-        if (ServerBootConfig.GARRONEX_PERMANENTLY_ERASE_DATABASE)
+        if (ServerBootConfig.AYANOVA_PERMANENTLY_ERASE_DATABASE)
         {
-            _newLog.LogWarning("GARRONEX_PERMANENTLY_ERASE_DATABASE has been set - deleting and recreating database");
+            _newLog.LogWarning("AYANOVA_PERMANENTLY_ERASE_DATABASE has been set - deleting and recreating database");
             // The database is dropped and recreated, then the schema is built right away, because
             // the version, licence and settings steps that follow read from its tables.
             DbUtil.DropAndRecreateDbAsync(_newLog).Wait();
@@ -504,16 +504,16 @@ public class Startup
 
 
 
-        if (ServerBootConfig.GARRONEX_REMOVE_LICENSE_FROM_DB)
+        if (ServerBootConfig.AYANOVA_REMOVE_LICENSE_FROM_DB)
         {
-            _newLog.LogWarning("GARRONEX_REMOVE_LICENSE_FROM_DB has been set - removing license from database");
+            _newLog.LogWarning("AYANOVA_REMOVE_LICENSE_FROM_DB has been set - removing license from database");
             DbUtil.RemoveLicenseFromDB(_newLog);
         }
 
         //Prevent database & lic mismatch causing catastrophic data loss
         try
         {
-            GarroNex.Core.License.BootSafetyCheck(dbContext, _newLog);
+            AyaNova.Core.License.BootSafetyCheck(dbContext, _newLog);
         }
         catch (Exception ex)
         {
@@ -544,7 +544,7 @@ public class Startup
 
         //---------
         //License
-        GarroNex.Core.License.InitializeAsync(apiServerState, dbContext, _newLog).Wait();
+        AyaNova.Core.License.InitializeAsync(apiServerState, dbContext, _newLog).Wait();
 
 
         //---------
@@ -552,7 +552,7 @@ public class Startup
         _newLog.LogDebug("Global settings");
         //Note: The DBContext is a Scoped service and injected into the Controller base so it's a per request thing.
         //This would not have access to the db context because it's outside of the request scope (see above where passed in)
-        GarroNex.Util.ServerGlobalBizSettings.Initialize(null, dbContext);
+        AyaNova.Util.ServerGlobalBizSettings.Initialize(null, dbContext);
 
         //---------
         //Ops settings cache
@@ -562,7 +562,7 @@ public class Startup
         //---------
         //Ensure translations are initialized if not then fix that issue
         //Not returning result, merely logging the translations job (internal with it's own biz obj so data can't leak)
-        var translationBiz = new GarroNex.Biz.TranslationBiz(dbContext, 1, ServerBootConfig.GARRONEX_DEFAULT_TRANSLATION_ID, GarroNex.Biz.AuthorizationRoles.OpsAdmin);
+        var translationBiz = new AyaNova.Biz.TranslationBiz(dbContext, 1, ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID, AyaNova.Biz.AuthorizationRoles.OpsAdmin);
         translationBiz.ValidateTranslationsAsync().Wait();
 
 
@@ -597,19 +597,19 @@ public class Startup
         ServerBootConfig.BOOT_DIAGNOSTIC_INFO.Add("DB Schema version", AySchema.currentSchema.ToString());
 
         //Current active user count
-        _newLog.LogInformation($"Active Customer contact Users - {GarroNex.Biz.UserBiz.ActiveCustomerContactUserCountAsync().Result}");
-        _newLog.LogInformation($"Active internal staff Users - {GarroNex.Biz.UserBiz.ActiveInternalUserCountAsync().Result}");
+        _newLog.LogInformation($"Active Customer contact Users - {AyaNova.Biz.UserBiz.ActiveCustomerContactUserCountAsync().Result}");
+        _newLog.LogInformation($"Active internal staff Users - {AyaNova.Biz.UserBiz.ActiveInternalUserCountAsync().Result}");
 
 
         //license status
-        _newLog.LogInformation("License - [" + GarroNex.Core.License.LicenseInfoLogFormat + "]");
+        _newLog.LogInformation("License - [" + AyaNova.Core.License.LicenseInfoLogFormat + "]");
 
         //If there's a super user defined pwd to create/reset then do it now
-        if (!String.IsNullOrWhiteSpace(ServerBootConfig.GARRONEX_SET_SUPERUSER_PW))
+        if (!String.IsNullOrWhiteSpace(ServerBootConfig.AYANOVA_SET_SUPERUSER_PW))
         {
-            _newLog.LogWarning("### GARRONEX_SET_SUPERUSER_PW IS PRESENT - RESETTING SUPERUSER PASSWORD NOW... ###");
+            _newLog.LogWarning("### AYANOVA_SET_SUPERUSER_PW IS PRESENT - RESETTING SUPERUSER PASSWORD NOW... ###");
             UserBiz.ResetSuperUserPassword();
-            _newLog.LogWarning("### GARRONEX_SET_SUPERUSER_PW HAS BEEN USED TO RESET SUPER USER PASSWORD YOU CAN REMOVE THIS SETTING NOW ###");
+            _newLog.LogWarning("### AYANOVA_SET_SUPERUSER_PW HAS BEEN USED TO RESET SUPER USER PASSWORD YOU CAN REMOVE THIS SETTING NOW ###");
         }
 
 
@@ -626,7 +626,7 @@ public class Startup
         //Output startup info in a fashion to make it easy to see in logs where one server start begins and others end
         Console.WriteLine("-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-");
         Console.WriteLine("BOOT: COMPLETED - SERVER OPEN");
-        Console.WriteLine($"GARRONEX_USE_URLS setting: \"{ServerBootConfig.GARRONEX_USE_URLS}\"");
+        Console.WriteLine($"AYANOVA_USE_URLS setting: \"{ServerBootConfig.AYANOVA_USE_URLS}\"");
         Console.WriteLine("Controlled shutdown: GarroNex APP -> \"Operations\" -> \"ServerState\" -> \"Shut down server\" from menu");
         Console.WriteLine("Forced shutdown: Ctrl+C keyboard shortcut");
         Console.WriteLine("-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-=-");

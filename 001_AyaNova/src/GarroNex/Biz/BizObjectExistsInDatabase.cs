@@ -1,6 +1,6 @@
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Util;
-using GarroNex.Models;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Util;
+using AyaNova.Models;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System.IO.Compression;
@@ -10,7 +10,7 @@ using System.Net.Mail;
 using System.Diagnostics.Metrics;
 using System.Reflection.Metadata.Ecma335;
 
-namespace GarroNex.Biz
+namespace AyaNova.Biz
 {
     /// <summary>
     /// For checking if a given object exists in the database
@@ -253,7 +253,7 @@ namespace GarroNex.Biz
                 // unsupported type; callers get a NotSupportedException naming the type and must
                 // be ready to handle it, or must only pass types listed above.
                 default:
-                    throw new NotSupportedException("GarroNex.Biz.BizObjectExistsInDatabase::ExistsAsync type " + aType + " is not supported");
+                    throw new NotSupportedException("AyaNova.Biz.BizObjectExistsInDatabase::ExistsAsync type " + aType + " is not supported");
 
             }//switch
         }//eoexists async

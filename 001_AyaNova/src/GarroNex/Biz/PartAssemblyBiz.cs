@@ -9,11 +9,11 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
-using GarroNex.Api;
-using GarroNex.Util;
-using GarroNex.Models;
+using AyaNova.Api;
+using AyaNova.Util;
+using AyaNova.Models;
 
-namespace GarroNex.Biz
+namespace AyaNova.Biz
 {
 	internal class PartAssemblyBiz : BizObject, IJobObject, ISearchAbleObject, IReportAbleObject, IExportAbleObject, IImportAbleObject, INotifiableObject
 	{
@@ -38,7 +38,7 @@ namespace GarroNex.Biz
 			if (httpContext is not null)
 				return new PartAssemblyBiz(ct, ControllerHelpers.UserIdFromContext.Id(httpContext.Items), ControllerHelpers.UserTranslationIdFromContext.Id(httpContext.Items), ControllerHelpers.UserRolesFromContext.Roles(httpContext.Items));
 			else
-				return new PartAssemblyBiz(ct, 1, ServerBootConfig.GARRONEX_DEFAULT_TRANSLATION_ID, AuthorizationRoles.BizAdmin);
+				return new PartAssemblyBiz(ct, 1, ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID, AuthorizationRoles.BizAdmin);
 		}
 
 
@@ -595,7 +595,7 @@ namespace GarroNex.Biz
 		{
 
 			//If seeding suppress (also note that migrating is suppressed inside NotifyEvent call)
-			var logger = GarroNex.Util.ApplicationLogging.CreateLogger<PartAssemblyBiz>();
+			var logger = AyaNova.Util.ApplicationLogging.CreateLogger<PartAssemblyBiz>();
 			// Seeding and migration bulk-create records, so notifications are skipped to avoid
 			// flooding subscribers.
 			if (ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING)

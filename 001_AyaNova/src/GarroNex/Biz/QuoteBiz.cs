@@ -3,10 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
-using GarroNex.Util;
-using GarroNex.Models;
+using AyaNova.Util;
+using AyaNova.Models;
 using System.Linq.Expressions;
-namespace GarroNex.Biz
+namespace AyaNova.Biz
 {
 
 
@@ -178,7 +178,7 @@ namespace GarroNex.Biz
 				AddError(ApiErrorCode.NOT_AUTHORIZED, "generalerror");
 				return;
 			}
-			if (!GarroNex.Api.ControllerHelpers.Authorized.HasDeleteRole(CurrentUserRoles, AyaType.QuoteItem))
+			if (!AyaNova.Api.ControllerHelpers.Authorized.HasDeleteRole(CurrentUserRoles, AyaType.QuoteItem))
 			{
 				AddError(ApiErrorCode.NOT_AUTHORIZED, "generalerror");
 				return;
@@ -616,7 +616,7 @@ namespace GarroNex.Biz
 
 			//User must have delete permission for the type of object filespec is for (permission means rights to delete all objects of that type)
 			//(not just objects they have rights to edit, they can have other delete rule than full )
-			if (!GarroNex.Api.ControllerHelpers.Authorized.HasDeleteRole(CurrentUserRoles, AyaType.QuoteItemExpense))
+			if (!AyaNova.Api.ControllerHelpers.Authorized.HasDeleteRole(CurrentUserRoles, AyaType.QuoteItemExpense))
 			{
 				AddError(ApiErrorCode.NOT_AUTHORIZED, "generalerror");
 				return;

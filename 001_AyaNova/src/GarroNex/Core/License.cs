@@ -5,14 +5,14 @@ using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using GarroNex.Models;
-using GarroNex.Biz;
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Util;
+using AyaNova.Models;
+using AyaNova.Biz;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Util;
 using System.Net;
 
 
-namespace GarroNex.Core
+namespace AyaNova.Core
 {
     ///<summary>
     ///License key handling: fetching, validating, installing and reporting the active license
@@ -496,12 +496,12 @@ namespace GarroNex.Core
 
                 ServerDbId = sv.Id;
 
-                var ldb = await ct.License.AsNoTracking().SingleOrDefaultAsync<GarroNex.Models.License>();
+                var ldb = await ct.License.AsNoTracking().SingleOrDefaultAsync<AyaNova.Models.License>();
 
                 //Check for new OOBE condition (no record in the DB yet for license at all)
                 if (ldb == null)
                 {
-                    ldb = new GarroNex.Models.License
+                    ldb = new AyaNova.Models.License
                     {
                         DbId = ServerDbId,
                         Key = "none",

@@ -1,11 +1,11 @@
-using GarroNex.Util;
+using AyaNova.Util;
 using System.Linq;
-using GarroNex.Models;
-using GarroNex.Biz;
+using AyaNova.Models;
+using AyaNova.Biz;
 using System.Collections.Generic;
 
 
-namespace GarroNex.DataList
+namespace AyaNova.DataList
 {
     /// <summary>
     /// A work-order list whose rows are scheduled-user records, one per technician booking on a
@@ -444,17 +444,17 @@ namespace GarroNex.DataList
         //     using an AND for each clause, useful for returning only a subset to a user e.g.
         //     for having lists that return for a specific context like a single user's schedule
         //
-        public List<GarroNex.Models.DataListFilterOption> DataListInternalCriteria(long currentUserId, GarroNex.Biz.AuthorizationRoles userRoles, string clientCriteria)
+        public List<AyaNova.Models.DataListFilterOption> DataListInternalCriteria(long currentUserId, AyaNova.Biz.AuthorizationRoles userRoles, string clientCriteria)
         {
             // Every criterion returned here is joined to the client's own criteria with AND, so
             // each one can only narrow the result. The list is never empty: the scheduled-user
             // check is added first, before any early return.
-            var extraCriterias = new List<GarroNex.Models.DataListFilterOption>();
+            var extraCriterias = new List<AyaNova.Models.DataListFilterOption>();
 
             //only rows that have a scheduled user record
-            var filter = new GarroNex.Models.DataListFilterOption { Column = "metawoitemscheduserid" };
+            var filter = new AyaNova.Models.DataListFilterOption { Column = "metawoitemscheduserid" };
             //NOTE: NUll has to be string so that the parsing of void null is successful by data query build method
-            filter.Items.Add(new GarroNex.Models.DataListColumnFilter() { value = "*NULL*", op = "!=" });
+            filter.Items.Add(new AyaNova.Models.DataListColumnFilter() { value = "*NULL*", op = "!=" });
             extraCriterias.Add(filter);
 
             //Expect clientCriteria to be long "id,AType" 
@@ -498,10 +498,10 @@ namespace GarroNex.DataList
                     // This filters on the userid of the scheduled-user record, not on
                     // currentUserId. Whichever user the client names in clientCriteria is the one
                     // whose rows come back; the caller's own id is not applied here.
-                    filter = new GarroNex.Models.DataListFilterOption { Column = "metauser" };
+                    filter = new AyaNova.Models.DataListFilterOption { Column = "metauser" };
                     // The value is an exact match, so one well-formed input gives rows for only
                     // that user. For example, " 42 , <user type>" becomes "42" after trimming.
-                    filter.Items.Add(new GarroNex.Models.DataListColumnFilter() { value = value[0], op = "=" });
+                    filter.Items.Add(new AyaNova.Models.DataListColumnFilter() { value = value[0], op = "=" });
                     extraCriterias.Add(filter);
                 }
             }

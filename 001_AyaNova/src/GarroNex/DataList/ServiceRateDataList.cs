@@ -1,11 +1,11 @@
-using GarroNex.Util;
+using AyaNova.Util;
 using System.Collections.Generic;
 using System.Linq;
-using GarroNex.Models;
-using GarroNex.Biz;
+using AyaNova.Models;
+using AyaNova.Biz;
 
 
-namespace GarroNex.DataList
+namespace AyaNova.DataList
 {
     /// <summary>
     /// A flat list of service rates read from a single table. It has no internal criteria, so all

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarroNex.Biz;
-using GarroNex.Models;
-namespace GarroNex.DataList
+using AyaNova.Biz;
+using AyaNova.Models;
+namespace AyaNova.DataList
 {
 
     /// <summary>

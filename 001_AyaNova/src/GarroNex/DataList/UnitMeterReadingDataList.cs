@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using GarroNex.Biz;
-using GarroNex.Models;
-namespace GarroNex.DataList
+using AyaNova.Biz;
+using AyaNova.Models;
+namespace AyaNova.DataList
 {
 
     /// <summary>

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using GarroNex.Biz;
-using GarroNex.Models;
+using AyaNova.Biz;
+using AyaNova.Models;
 
-namespace GarroNex.DataList
+namespace AyaNova.DataList
 {
 
     /// <summary>

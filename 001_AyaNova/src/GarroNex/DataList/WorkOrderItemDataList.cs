@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using GarroNex.Biz;
-namespace GarroNex.DataList
+using AyaNova.Biz;
+namespace AyaNova.DataList
 {
     ///<summary>
     ///Workorder workorder item list

@@ -6,11 +6,11 @@ using System.Collections.Generic;
 using System.Data;
 using Microsoft.EntityFrameworkCore;
 
-using GarroNex.Models;
-using GarroNex.Biz;
-using GarroNex.Api.ControllerHelpers;
+using AyaNova.Models;
+using AyaNova.Biz;
+using AyaNova.Api.ControllerHelpers;
 
-namespace GarroNex.DataList
+namespace AyaNova.DataList
 {
     //NOTE: this datalist specifies it ISN'T paging in the case where there are no filters specified by the user
     //it retrieves all records in that case, this is so UI's like scheduler and Mobile can use it to fetch all work order items

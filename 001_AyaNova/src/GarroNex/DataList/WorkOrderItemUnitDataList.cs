@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using GarroNex.Models;
-using GarroNex.Api.Controllers;
-using GarroNex.Biz;
-namespace GarroNex.DataList
+using AyaNova.Models;
+using AyaNova.Api.Controllers;
+using AyaNova.Biz;
+namespace AyaNova.DataList
 {
     /// <summary>
     /// This is a server-side list with one row per unit attached to a work order item, carrying

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using GarroNex.Biz;
-using GarroNex.DataList;
+using AyaNova.Biz;
+using AyaNova.DataList;
 
-namespace GarroNex.KPI
+namespace AyaNova.KPI
 {
     //--------------------------------------------------------------------------------------
     internal class WorkOrderItemLaborQuantityEveryoneSummary : IAyaKPI

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using GarroNex.Biz;
-using GarroNex.DataList;
+using AyaNova.Biz;
+using AyaNova.DataList;
 
 
-namespace GarroNex.KPI
+namespace AyaNova.KPI
 {
     //--------------------------------------------------------------------------------------
     internal class WorkOrderItemLaborQuantitySummary : IAyaKPI

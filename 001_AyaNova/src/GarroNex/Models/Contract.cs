@@ -1,11 +1,11 @@
-using GarroNex.DataList;
+using AyaNova.DataList;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 #nullable disable
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Recordkeeping agreements

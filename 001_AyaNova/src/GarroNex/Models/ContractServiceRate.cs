@@ -1,9 +1,9 @@
-using GarroNex.DataList;
+using AyaNova.DataList;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 #nullable disable
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Service Rate 

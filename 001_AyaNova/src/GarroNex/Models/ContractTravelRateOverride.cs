@@ -1,10 +1,10 @@
-using GarroNex.DataList;
+using AyaNova.DataList;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 #nullable disable
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// TravelRate override override

@@ -1,4 +1,4 @@
-using GarroNex.DataList;
+using AyaNova.DataList;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -6,7 +6,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Notes can be attached to a CUSTOMER for later review of this customer

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Delivery log of customer notifications

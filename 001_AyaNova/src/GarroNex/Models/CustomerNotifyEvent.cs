@@ -1,12 +1,12 @@
-using GarroNex.Biz;
-using GarroNex.Util;
+using AyaNova.Biz;
+using AyaNova.Util;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel.DataAnnotations;
 
 
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Seen data as it is created

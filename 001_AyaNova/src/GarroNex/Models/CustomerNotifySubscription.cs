@@ -1,11 +1,11 @@
-using GarroNex.Biz;
-using GarroNex.DataList;
-using GarroNex.Util;
+using AyaNova.Biz;
+using AyaNova.DataList;
+using AyaNova.Util;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// General notification  

@@ -1,4 +1,4 @@
-using GarroNex.DataList;
+using AyaNova.DataList;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -6,7 +6,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Customer service request items like a work ticket before creating a work order

@@ -1,10 +1,10 @@
-using GarroNex.DataList;
+using AyaNova.DataList;
 using System;
 using System.Linq;
 
 
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Represents a filtered subset of properties from a workorder for customer web portal access

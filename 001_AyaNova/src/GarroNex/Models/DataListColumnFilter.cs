@@ -1,4 +1,4 @@
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Single operator and value of a datalist column filter

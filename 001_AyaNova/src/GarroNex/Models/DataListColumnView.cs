@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Saved datalist view

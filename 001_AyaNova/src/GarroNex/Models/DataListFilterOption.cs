@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Individual datalist filter option 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Options used when fetching datalist results

@@ -1,8 +1,8 @@
-using GarroNex.Biz;
-using GarroNex.DataList;
+using AyaNova.Biz;
+using AyaNova.DataList;
 using Newtonsoft.Json.Linq;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Processing options for a datalist report

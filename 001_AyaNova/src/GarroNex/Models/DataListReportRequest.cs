@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Report to generate, DataList is determined from the report

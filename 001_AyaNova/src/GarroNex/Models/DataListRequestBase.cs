@@ -1,6 +1,6 @@
 using System;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Filter for filtered datalist results

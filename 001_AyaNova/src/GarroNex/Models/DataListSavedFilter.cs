@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Saved filter for datalist associated with a specific datalist

@@ -1,5 +1,5 @@
-using GarroNex.Biz;
-using GarroNex.DataList;
+using AyaNova.Biz;
+using AyaNova.DataList;
 using EnumsNET;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// Processing options for the selected rows of a datalist

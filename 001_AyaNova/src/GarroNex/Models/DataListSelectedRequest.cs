@@ -1,6 +1,6 @@
-using GarroNex.Biz;
+using AyaNova.Biz;
 
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// A request naming a datalist, its object type and the selected rows. DataListReportRequest

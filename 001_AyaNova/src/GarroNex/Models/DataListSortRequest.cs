@@ -1,4 +1,4 @@
-namespace GarroNex.Models
+namespace AyaNova.Models
 {
     /// <summary>
     /// As a record it compares by value. The sortBy and sortDesc arrays, though, compare by

@@ -4,10 +4,10 @@ using System.Data.Common;
 using System.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using GarroNex.Models;
-using GarroNex.Biz;
+using AyaNova.Models;
+using AyaNova.Biz;
 using Npgsql;
-namespace GarroNex.Util;
+namespace AyaNova.Util;
 //GarroNex SERVER database updating class
 //REMEMBER: every schema in here supports upward migration from the previous schema, not downward
 public static class AySchema

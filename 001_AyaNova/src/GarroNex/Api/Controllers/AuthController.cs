@@ -1,6 +1,6 @@
-using GarroNex.Biz;
-using GarroNex.Core;
-using GarroNex.Models;
+using AyaNova.Biz;
+using AyaNova.Core;
+using AyaNova.Models;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
@@ -13,13 +13,13 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.Logging;
 using Jose;
-using GarroNex.Util;
+using AyaNova.Util;
 using Asp.Versioning;
 using TwoFactorAuthNet;
 using QRCoder;
-using GarroNex.Api.ControllerHelpers;
+using AyaNova.Api.ControllerHelpers;
 
-namespace GarroNex.Api.Controllers
+namespace AyaNova.Api.Controllers
 {
     //auth (previously named signin/signout) is a special case in that it does NOT have a security header so as to obviously work
     //the other methods are protected in the AuthenticationMiddleware
@@ -37,10 +37,10 @@ namespace GarroNex.Api.Controllers
         private readonly AyContext ct;
         private readonly ILogger<AuthController> log;
         private readonly IConfiguration _configuration;
-        private readonly GarroNex.Api.ControllerHelpers.ApiServerState serverState;
+        private readonly AyaNova.Api.ControllerHelpers.ApiServerState serverState;
         private const int JWT_LIFETIME_DAYS = 5;
 
-        public AuthController(AyContext context, ILogger<AuthController> logger, IConfiguration configuration, GarroNex.Api.ControllerHelpers.ApiServerState apiServerState)
+        public AuthController(AyContext context, ILogger<AuthController> logger, IConfiguration configuration, AyaNova.Api.ControllerHelpers.ApiServerState apiServerState)
         {
             //User auth will need this
             ct = context;
@@ -259,7 +259,7 @@ namespace GarroNex.Api.Controllers
                 return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
             }
 
-            var key = System.Text.Encoding.ASCII.GetBytes(ServerBootConfig.GARRONEX_JWT_SECRET);
+            var key = System.Text.Encoding.ASCII.GetBytes(ServerBootConfig.AYANOVA_JWT_SECRET);
             var dtNow = new DateTimeOffset(DateTime.Now.ToUniversalTime());
             // The expiry is JWT_LIFETIME_DAYS after now, in UTC. For example, a login at 12:00 UTC
             // on the 1st expires at 12:00 UTC on the 6th.
@@ -732,12 +732,12 @@ namespace GarroNex.Api.Controllers
         /// <returns></returns>
         internal static string GenRpt(long overrideLanguageId)
         {
-            var key = System.Text.Encoding.ASCII.GetBytes(ServerBootConfig.GARRONEX_JWT_SECRET);
+            var key = System.Text.Encoding.ASCII.GetBytes(ServerBootConfig.AYANOVA_JWT_SECRET);
             var dtNow = new DateTimeOffset(DateTime.Now.ToUniversalTime());
 
             // The timeout is in minutes. For example, a value of 10 gives an exp 10 minutes after
             // the call.
-            var dtExpireUTC = new DateTimeOffset(DateTime.Now.AddMinutes(ServerBootConfig.GARRONEX_REPORT_RENDERING_TIMEOUT).ToUniversalTime());
+            var dtExpireUTC = new DateTimeOffset(DateTime.Now.AddMinutes(ServerBootConfig.AYANOVA_REPORT_RENDERING_TIMEOUT).ToUniversalTime());
 
             // The id is fixed to "1" whatever the caller, and rpl carries the language override as
             // a string.

@@ -7,13 +7,13 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 using Asp.Versioning;
-using GarroNex.Models;
-using GarroNex.Biz;
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Util;
+using AyaNova.Models;
+using AyaNova.Biz;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Util;
 
 
-namespace GarroNex.Api.Controllers
+namespace AyaNova.Api.Controllers
 {
     // ------------------- NOTE re ENUM TRANSLATION: --------------------
     // Enum names are translated with the translation ID of the current user

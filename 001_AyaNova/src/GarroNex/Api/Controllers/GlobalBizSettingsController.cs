@@ -3,13 +3,13 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using Asp.Versioning;
 using Microsoft.EntityFrameworkCore;
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Biz;
-using GarroNex.Models;
-using GarroNex.Util;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Biz;
+using AyaNova.Models;
+using AyaNova.Util;
 using System.Data.Common;
 
-namespace GarroNex.Api.Controllers
+namespace AyaNova.Api.Controllers
 {
     /// <summary>
     /// Company-wide business settings, the browser subset of them, and the next document numbers.

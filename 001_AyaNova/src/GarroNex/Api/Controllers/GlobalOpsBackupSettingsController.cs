@@ -3,11 +3,11 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using Asp.Versioning;
 using Microsoft.EntityFrameworkCore;
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Biz;
-using GarroNex.Models;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Biz;
+using AyaNova.Models;
 
-namespace GarroNex.Api.Controllers
+namespace AyaNova.Api.Controllers
 {
     /// <summary>
     /// Company-wide backup settings, kept as a single settings object.

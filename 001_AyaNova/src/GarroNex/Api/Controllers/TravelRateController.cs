@@ -1,15 +1,15 @@
 using Microsoft.AspNetCore.Mvc;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Biz;
-using GarroNex.Models;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Biz;
+using AyaNova.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using Asp.Versioning;
 
-namespace GarroNex.Api.Controllers
+namespace AyaNova.Api.Controllers
 {
     /// <summary>
     /// Every action requires an authenticated user, and each one also checks the role that matches

@@ -1,13 +1,13 @@
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Biz;
-using GarroNex.Models;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Biz;
+using AyaNova.Models;
 using Asp.Versioning;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
-namespace GarroNex.Api.Controllers
+namespace AyaNova.Api.Controllers
 {
 
     [ApiController]
@@ -62,7 +62,7 @@ namespace GarroNex.Api.Controllers
                 return BadRequest(new ApiErrorResponse(ModelState));
 
             //Must be a trial 
-            if (!GarroNex.Core.License.ActiveKey.TrialLicense)
+            if (!AyaNova.Core.License.ActiveKey.TrialLicense)
             {
                 // Seeding is refused unless the active key is a trial, so a licensed database can
                 // never be overwritten with sample data.
@@ -70,7 +70,7 @@ namespace GarroNex.Api.Controllers
             }
 
             //Is DB empty?
-            bool dbIsConsideredEmpty = await GarroNex.Util.DbUtil.DBIsEmptyAsync(ct, log);
+            bool dbIsConsideredEmpty = await AyaNova.Util.DbUtil.DBIsEmptyAsync(ct, log);
             // Seeding only runs when DbUtil reports the database as empty, which keeps it from
             // mixing with existing records.
             if (!dbIsConsideredEmpty)
@@ -79,9 +79,9 @@ namespace GarroNex.Api.Controllers
             }
 
             //create seed level 
-            var level = GarroNex.Util.Seeder.Level.StringToSeedLevel(seedOptions.SeedLevel);
+            var level = AyaNova.Util.Seeder.Level.StringToSeedLevel(seedOptions.SeedLevel);
             // An unknown size name is rejected before any job is queued.
-            if (level == GarroNex.Util.Seeder.Level.SeedLevel.Invalid)
+            if (level == AyaNova.Util.Seeder.Level.SeedLevel.Invalid)
                 return BadRequest(new ApiErrorResponse(ApiErrorCode.NOT_FOUND, "size", @"Valid values are ""small"", ""medium"", ""large"", ""huge"""));
 
             //Queue up seeding job

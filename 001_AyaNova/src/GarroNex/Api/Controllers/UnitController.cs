@@ -9,13 +9,13 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
-using GarroNex.Util;
-using GarroNex.Biz;
-using GarroNex.Api.ControllerHelpers;
-using GarroNex.Models;
+using AyaNova.Util;
+using AyaNova.Biz;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Models;
 using Asp.Versioning;
 
-namespace GarroNex.Api.Controllers
+namespace AyaNova.Api.Controllers
 {
     /// <summary>
     /// Client side API Unit endpoints
