@@ -230,11 +230,11 @@ namespace EmbeddedResources
 						_scheduleFolder = subFolders.Add("AyaNova Schedule", Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderCalendar);
 						_scheduleFolder.Description = "AyaNova Schedule Holder";
 					
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(subFolders);
+						ReleaseComObject(subFolders);
 						subFolders=null;
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(sysFolder);
+						ReleaseComObject(sysFolder);
 						sysFolder=null;
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(ns);
+						ReleaseComObject(ns);
 						ns=null;
 					}
 
@@ -270,13 +270,13 @@ namespace EmbeddedResources
 								RV=aptt;
 								foundit=true;
 							}
-							System.Runtime.InteropServices.Marshal.ReleaseComObject(p);
+							ReleaseComObject(p);
 							p=null;
 
 
 						}
 
-						System.Runtime.InteropServices.Marshal.ReleaseComObject(props);
+						ReleaseComObject(props);
 						props=null;
 					}
 
@@ -286,12 +286,12 @@ namespace EmbeddedResources
 				if(foundit)
 					break;
 
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(aptt);				
+				ReleaseComObject(aptt);				
 				aptt=null;
 			}
 
 			//Clean up memory
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(ayaitems);
+			ReleaseComObject(ayaitems);
 			ayaitems=null;
 
 			// Throws when no item carries the given ID. Inside the sync this ends up in the catch,
@@ -305,7 +305,7 @@ namespace EmbeddedResources
 			//Clean up memory
 			if(RV!=null)
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(RV);
+				ReleaseComObject(RV);
 				RV=null;
 			}
 		}
@@ -341,16 +341,16 @@ namespace EmbeddedResources
 
 			newapt.Save();
 
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(GID);
+			ReleaseComObject(GID);
 			GID=null;
 
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(props);
+			ReleaseComObject(props);
 			props=null;
 
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(newapt);
+			ReleaseComObject(newapt);
 			newapt=null;
 
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(_outlookItems);
+			ReleaseComObject(_outlookItems);
 			_outlookItems=null;
 		}
 
@@ -477,7 +477,7 @@ namespace EmbeddedResources
 			Microsoft.Office.Interop.Outlook.MAPIFolder fldr = FindFolder(sysFolders.GetDefaultFolder(folder),searchString);
 			if(sysFolders!=null)
 			{
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(sysFolders);
+				ReleaseComObject(sysFolders);
 				sysFolders=null;
 			}
 			return fldr;		
@@ -497,16 +497,16 @@ namespace EmbeddedResources
 				Microsoft.Office.Interop.Outlook.MAPIFolder subFolder = subFolders[i + 1];
 				if(FindFolder(subFolder, searchString) != null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(subFolders);
+					ReleaseComObject(subFolders);
 					subFolders=null;
 					return subFolder;
 				}
 
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(subFolder);
+				ReleaseComObject(subFolder);
 				subFolder=null;
 				
 			}
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(subFolders);
+			ReleaseComObject(subFolders);
 			subFolders=null;
 			
 			return null;
@@ -530,9 +530,9 @@ namespace EmbeddedResources
 			Microsoft.Office.Interop.Outlook.UserProperty retInfo=props["AyaNovaGlobalID"];
 			
             retV.AyaNovaTypeAndID = TypeAndID.Parse(retInfo.Value.ToString());
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(retInfo);
+			ReleaseComObject(retInfo);
 			retInfo=null;
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(props);
+			ReleaseComObject(props);
 
 
 			props=null;
@@ -553,6 +553,12 @@ namespace EmbeddedResources
 			return retV;
 
 
+		}
+
+		//release an Outlook COM object; objects that aren't COM objects (no Outlook here) need no release
+		private static int ReleaseComObject(object o)
+		{
+			return System.Runtime.InteropServices.Marshal.IsComObject(o) ? System.Runtime.InteropServices.Marshal.ReleaseComObject(o) : 0;
 		}
 
 		//string hashing algorithm in use for checksums
@@ -619,19 +625,19 @@ namespace EmbeddedResources
 								if(p!=null)
 								{
 									SyncedAppointments.Add(this.translateOlAptToAyaNovaApt(item));
-									System.Runtime.InteropServices.Marshal.ReleaseComObject(p);
+									ReleaseComObject(p);
 									p=null;
 								}
-								System.Runtime.InteropServices.Marshal.ReleaseComObject(props);
+								ReleaseComObject(props);
 								props=null;
 							}
 					}
 
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+					ReleaseComObject(item);
 					item=null;
 				}
 
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookItems);
+				ReleaseComObject(outlookItems);
 				outlookItems=null;
 
 				if(_debugdialogs)
@@ -884,7 +890,7 @@ namespace EmbeddedResources
 					this.debugacon("Releasing AyaNova folder");
 				if(this._scheduleFolder!=null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(this._scheduleFolder);
+					ReleaseComObject(this._scheduleFolder);
 					this._scheduleFolder=null;
 				}
 
@@ -893,7 +899,7 @@ namespace EmbeddedResources
 
 				if(this._OutlookNamespace!=null)
 				{
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(this._OutlookNamespace);
+					ReleaseComObject(this._OutlookNamespace);
 					this._OutlookNamespace=null;
 				}
 				if(_ClientLocation!=null)

@@ -5,6 +5,7 @@ using AyaNova.Biz;
 using AyaNova.Util;
 using AyaNova.Models;
 using AyaNova.Core;
+using License = AyaNova.Core.License;//the static licence class, not the License entity in AyaNova.Models
 using static AyaNova.Core.License;
 using AyaNova.Api.ControllerHelpers;
 
@@ -37,12 +38,12 @@ namespace AyaNova.Biz
             //No license, trial or expired purchased license checks every 30 minutes, otherwise it checks once per day
             switch (ActiveKey.Status)
             {
-                case (AyaNovaLicenseKey.LicenseStatus.NONE):
-                case (AyaNovaLicenseKey.LicenseStatus.ActiveTrial):
-                case (AyaNovaLicenseKey.LicenseStatus.ExpiredTrial):
+                case (GarroNexLicenseKey.LicenseStatus.NONE):
+                case (GarroNexLicenseKey.LicenseStatus.ActiveTrial):
+                case (GarroNexLicenseKey.LicenseStatus.ExpiredTrial):
                 // Expired purchased keys stay on the 30 minute track so a renewal is picked up
                 // quickly.
-                case (AyaNovaLicenseKey.LicenseStatus.ExpiredPurchased):
+                case (GarroNexLicenseKey.LicenseStatus.ExpiredPurchased):
                     checkFrequency = FAST_TRACK;
                     break;
                 default:

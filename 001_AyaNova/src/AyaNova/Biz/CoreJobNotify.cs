@@ -313,7 +313,7 @@ namespace AyaNova.Biz
                 if (FIELD_Name == "~SERVER~") FIELD_Name = translations["Server"];//user facing server (sub)name
 
                 string FIELD_AyaTypeName = "-";
-                if (ne.AyaType != AyaType.None)
+                if (ne.AyaType != AyaType.NoType)
                 {
                     FIELD_AyaTypeName = translations[ne.AyaType.ToString()] ?? "";
                 }
@@ -457,7 +457,7 @@ namespace AyaNova.Biz
         /// </summary>
         private static string OpenObjectUrlBuilder(AyaType aType, long id, NotifyEventType net)
         {
-            string url = ServerGlobalOpsSettingsCache.Notify.AyaNovaServerURL;
+            string url = ServerGlobalOpsSettingsCache.Notify.GarroNexServerURL;
             if (String.IsNullOrWhiteSpace(url))
             {
                 // .Wait() blocks on the async call because this builder is synchronous. An ops
@@ -475,7 +475,7 @@ namespace AyaNova.Biz
             }
 
             // With no type or id there is nothing to open, so the link points at the server root.
-            if (aType == AyaType.None || id == 0)
+            if (aType == AyaType.NoType || id == 0)
                 return url;
 
             //Can't open deleted things so position at the history record instead
@@ -498,7 +498,7 @@ namespace AyaNova.Biz
         private static string OpenSubscriptionUrlBuilder(long id)
         {
             //notification subscription URL path /open/51/:id  (51 = notification subscription type number)
-            string url = ServerGlobalOpsSettingsCache.Notify.AyaNovaServerURL;
+            string url = ServerGlobalOpsSettingsCache.Notify.GarroNexServerURL;
             if (String.IsNullOrWhiteSpace(url))
             {
                 NotifyEventHelper.AddOpsProblemEvent("Notification system: The OPS Notification setting is empty for AyaNova Server URL.  This prevents Notification system from linking events to openable objects.", null).Wait();

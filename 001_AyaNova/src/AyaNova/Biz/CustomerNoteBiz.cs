@@ -405,9 +405,12 @@ namespace AyaNova.Biz
                     //NOTE: no attachments to purge since it's not one on it's own and is added to the parent Customer where the attachments purge happens
                     switch (job.SubType)
                     {
-                        case JobSubType.Tag:
-                        case JobSubType.RemoveTag:
-                        case JobSubType.RenameTag:
+                        case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
+                        case JobSubType.TagRemove:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
                             oCustomerNote = await GetAsync(id, false);
                             // SaveIt is true only when the tag operation changed the list, so
                             // notes that already match are not written back. If the id no longer

@@ -10,7 +10,7 @@ using AyaNova.Util;
 
 namespace AyaNova.Biz;
 
-public static class FormFieldOptionalCustomizableReference
+public static partial class FormFieldOptionalCustomizableReference
 {
     /// <summary>
     /// Keeps only the digits of the name and prefixes "c", so "Custom12" becomes "c12" and "c03"

@@ -550,9 +550,12 @@ namespace AyaNova.Biz
 
                     switch (job.SubType)
                     {
-                        case JobSubType.TagAssign:
-                        case JobSubType.TagUnassign:
-                        case JobSubType.TagRename:
+                        case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
+                        case JobSubType.TagRemove:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
                             // SaveIt is true only when the tag operation reports a change, so
                             // records that are unchanged skip the PutAsync round trip.
                             SaveIt = TagBiz.ProcessBatchTagOperation(obj.Tags, (string)jobData["tag"], jobData.ContainsKey("toTag") ? (string)jobData["toTag"] : null, job.SubType);

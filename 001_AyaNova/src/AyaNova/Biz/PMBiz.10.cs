@@ -16,7 +16,7 @@ namespace AyaNova.Biz
         /// <param name="proposedObj"></param>
         /// <param name="currentObj"></param>
         /// <returns></returns>
-        private async Task TravelHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj)
+        private async Task TravelHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var Logger = ApplicationLogging.CreateLogger<PMBiz>();
             // Nothing is raised while seeding or migrating, so bulk data loads fire no
@@ -51,7 +51,7 @@ namespace AyaNova.Biz
         /// <param name="proposedObj"></param>
         /// <param name="currentObj"></param>
         /// <returns></returns>
-        private async Task UnitHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj)
+        private async Task UnitHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var Logger = ApplicationLogging.CreateLogger<PMBiz>();
             if (ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING) return;

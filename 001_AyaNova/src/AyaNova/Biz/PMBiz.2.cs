@@ -299,10 +299,12 @@ namespace AyaNova.Biz
                     }
                     switch (job.SubType)
                     {
-                        case JobSubType.TagsAdd:
-                        case JobSubType.TagsRemove:
-                        case JobSubType.TagsRename:
-                        case JobSubType.TagsMerge:
+                        case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
+                        case JobSubType.TagRemove:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
                             // "toTag" is optional and becomes null when absent. Only a true result
                             // here leads to a save below.
                             SaveIt = TagBiz.ProcessBatchTagOperation(o.Tags, (string)jobData["tag"], (jobData.ContainsKey("toTag")) ? (string)jobData["toTag"] : null, job.SubType);

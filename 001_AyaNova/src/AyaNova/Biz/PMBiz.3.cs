@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore.Storage;
-using AyaNova.Core.License;
+using static AyaNova.Core.License;
 using AyaNova.Api.ControllerHelpers;
 using System.Text.Json;
 namespace AyaNova.Biz
@@ -290,6 +290,7 @@ namespace AyaNova.Biz
 
         }
 
+#if AY_OUT // repeat: PMBiz.9 LaborHandlePotentialNotificationEvent serves; this copy uses a foreign notification API
         public async Task LaborHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var o = new NotificationEvent();
@@ -305,6 +306,7 @@ namespace AyaNova.Biz
                     await NotificationEvent.HandleEvent(((PMItemLabor)proposedObj).PMItemId, o, ct, new NotificationEnvironment { TargetAyaType = AyaType.PM, UserId = UserId, UserTranslationId = this.UserTranslationId, JobSubType = JobSubType.Event, UserCurrentCulture = UserCurrentCulture });
             }
         }
+#endif
 
         internal async Task<bool> LoanExistsAsync(long id)
         {
@@ -663,6 +665,7 @@ namespace AyaNova.Biz
 
         }
 
+#if AY_OUT // repeat: PMBiz.9 LoanHandlePotentialNotificationEvent serves; this copy uses a foreign notification API
         public async Task LoanHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var o = new NotificationEvent();
@@ -674,6 +677,7 @@ namespace AyaNova.Biz
                     await NotificationEvent.HandleEvent(((PMItemLoan)proposedObj).PMItemId, o, ct, new NotificationEnvironment { TargetAyaType = AyaType.PM, UserId = UserId, UserTranslationId = this.UserTranslationId, JobSubType = JobSubType.Event, UserCurrentCulture = UserCurrentCulture });
             }
         }
+#endif
 
         internal async Task<bool> OutsideServiceExistsAsync(long id)
         {

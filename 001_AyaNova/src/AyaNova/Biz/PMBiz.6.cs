@@ -327,9 +327,11 @@ namespace AyaNova.Biz
         #endregion //TravelValidateCanDelete
         #region TravelHandlePotentialNotificationEvent
 
+#if AY_OUT // repeat: PMBiz.10 TravelHandlePotentialNotificationEvent (real body) serves; this copy is empty
         public async Task TravelHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
         }
+#endif
         #endregion//TravelHandlePotentialNotificationEvent
         #endregion //.TRAVEL
 
@@ -618,9 +620,11 @@ namespace AyaNova.Biz
 
         #region UnitHandlePotentialNotificationEvent
 
+#if AY_OUT // repeat: PMBiz.10 UnitHandlePotentialNotificationEvent (real body) serves; this copy is empty
         public async Task UnitHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
         }
+#endif
         #endregion//UnitHandlePotentialNotificationEvent
 
         #endregion //.unit

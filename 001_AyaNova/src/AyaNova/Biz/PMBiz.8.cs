@@ -46,7 +46,7 @@ namespace AyaNova.Biz
             }
         }
 
-        private async Task HandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj)
+        private async Task ExpenseHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
 		{
 			var log = ApplicationLogging.CreateLogger<PMBiz>();
 			// Returns before tags are copied, so expense items saved while seeding or migrating

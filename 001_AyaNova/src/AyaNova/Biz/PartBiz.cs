@@ -793,11 +793,12 @@ namespace AyaNova.Biz
                     switch (job.SubType)
                     {
                         //ADD TAG
-                        case JobSubType.MassTagAdd:
-                        case JobSubType.MassTagRemove:
-                        case JobSubType.MassTagDuplicate:
-                        case JobSubType.MassTagClear:
-                        case JobSubType.MassTagRename:
+                        case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
+                        case JobSubType.TagRemove:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
                             // The tag helper changes o.Tags in place and returns whether anything
                             // changed. Only a change leads to a save through PutAsync.
                             SaveIt = TagBiz.ProcessBatchTagOperation(o.Tags, (string)jobData["tag"], jobData.ContainsKey("toTag") ? (string)jobData["toTag"] : null, job.SubType);

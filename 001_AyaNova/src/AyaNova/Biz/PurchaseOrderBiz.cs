@@ -1182,11 +1182,12 @@ namespace AyaNova.Biz
                     // Perform task
                     switch (job.SubType)
                     {
-                        case JobSubType.TagSet:
                         case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
                         case JobSubType.TagRemove:
-                        case JobSubType.TagRename:
-                        case JobSubType.TagDelete:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
                             // ProcessBatchTagOperation changes the tag list in place and reports
                             // whether anything changed; only changed orders are saved.
                             SaveIt = TagBiz.ProcessBatchTagOperation(obj.Tags, (string)jobData["tag"], jobData.ContainsKey("toTag") ? (string)jobData["toTag"] : null, job.SubType);

@@ -1,7 +1,8 @@
+using AyaNova.Models;
+using Microsoft.EntityFrameworkCore;
 using AyaNova.Api.ControllerHelpers;
 using AyaNova.Util;
 using Microsoft.EntityFrameworkCore.Storage;
-using static AyaNova.Biz.ImportExportUtil;
 namespace AyaNova.Biz
 {
     internal partial class QuoteBiz : BizObject, IJobObject, ISearchAbleObject, IReportAbleObject, IExportAbleObject

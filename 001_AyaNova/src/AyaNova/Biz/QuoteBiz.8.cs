@@ -20,7 +20,7 @@ namespace AyaNova.Biz
         /// repeated quotes for the same customer, project, user or contract reuse one lookup.
         /// headerOnly skips the per-state and per-item passes.
         /// </summary>
-        internal async Task PopulateVizFields(Quote o, bool headerOnly, bool populateForReporting = false)
+        internal async Task QuotePopulateVizFields(Quote o, bool headerOnly, bool populateForReporting = false)
         {
             o.UserIsRestrictedType = UserIsRestrictedType;
             o.UserIsTechRestricted = UserIsTechRestricted;

@@ -13,7 +13,7 @@ namespace AyaNova.Biz
         /// Treats proposedObj as a QuoteItemScheduledUser. Any other type passed in throws an
         /// InvalidCastException.
         /// </summary>
-        internal override async Task HandlePotentialNotificationEvent(ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj, AyaEvent ayaEvent)
+        internal async Task ScheduledUserHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var logger = AyaNova.Util.ApplicationLogging.CreateLogger<QuoteBiz>();
             // Notifications are skipped entirely while seeding or migrating. The scheduled user's

@@ -1,7 +1,8 @@
+using AyaNova.Models;
+using Microsoft.EntityFrameworkCore;
 using AyaNova.Util;
 using System.Linq.Expressions;
 using AyaNova.Api.ControllerHelpers;
-using static AyaNova.Biz.ImportExportUtil;
 
 namespace AyaNova.Biz
 {

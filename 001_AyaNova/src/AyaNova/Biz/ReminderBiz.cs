@@ -468,12 +468,12 @@ namespace AyaNova.Biz
                     //handle job by subtype
                     switch (job.SubType)
                     {
-                        case JobSubType.AddTag:
-                        case JobSubType.AddTagForce:
-                        case JobSubType.AddTagSkipIfEmpty:
-                        case JobSubType.DeleteTag:
-                        case JobSubType.RenameTagForce:
-                        case JobSubType.RenameTag:
+                        case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
+                        case JobSubType.TagRemove:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
                             SaveIt = TagBiz.ProcessBatchTagOperation(dbObject.Tags, (string)jobData["tag"], jobData.ContainsKey("toTag") ? (string)jobData["toTag"] : null, job.SubType);
                             break;
                         case JobSubType.Delete:

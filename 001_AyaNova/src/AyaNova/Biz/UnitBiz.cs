@@ -747,9 +747,12 @@ namespace AyaNova.Biz
                     {
                         //logic for specific batch type
                         //I chose to make functions in the consolidated biz object but for bulk ops they should be customized per object type methinks
-                        case JobSubType.TagAssign:
+                        case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
                         case JobSubType.TagRemove:
-                        case JobSubType.TagRename:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
                             // The tag operation edits o.Tags in place and returns true only when
                             // something changed, so unchanged units are not saved.
                             SaveIt = TagBiz.ProcessBatchTagOperation(o.Tags, (string)jobData["tag"], jobData.ContainsKey("toTag") ? (string)jobData["toTag"] : null, job.SubType);

@@ -532,10 +532,11 @@ namespace AyaNova.Biz
                     switch (job.SubType)
                     {
                         case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
                         case JobSubType.TagRemove:
-                        case JobSubType.TagRemoveAll:
-                        case JobSubType.TagRename:
-                        case JobSubType.TagMerge:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
                             // The tag helper edits the list in place and returns whether anything
                             // changed, so unchanged objects are not saved.
                             SaveIt = TagBiz.ProcessBatchTagOperation(obj.Tags, jobData["tag"].ToString(), jobData.ContainsKey("toTag") ? jobData["toTag"].ToString() : null, job.SubType);

@@ -12,7 +12,7 @@ internal partial class WorkOrderBiz : BizObject, IJobObject, ISearchAbleObject, 
     /// notification processing. Only WorkOrderItemPart is handled; other types pass through with no
     /// effect.
     /// </summary>
-    private async Task HandlePotentialNotificationEvent(ICoreBizObjectModel proposedObj, AyaEvent ayaEvent, ICoreBizObjectModel currentObj)
+    private async Task PartHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
     {
 
         var logger = ApplicationLogging.CreateLogger<WorkOrderBiz>();

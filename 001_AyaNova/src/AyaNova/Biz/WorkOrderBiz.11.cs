@@ -21,7 +21,7 @@ namespace AyaNova.Biz
         /// <param name="currentObj">Current if any</param>
         /// <param name="proposedObj">Proposed if any</param>
         /// <returns></returns>
-        public override async Task HandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel currentObj, ICoreBizObjectModel proposedObj)
+        public override async Task HandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             //NOTE: This will use the PROPOSED "proposedObj" object if it's available and the current object if it is not
             //Depending on the event type

@@ -22,7 +22,7 @@ namespace AyaNova.Biz
         /// Labels a changed item task with its work order's serial and tags, then runs standard
         /// notification processing.
         /// </summary>
-        public async Task TaskHandlePotentialNotificationEvent(ICoreBizObjectModel proposedObj, AyaEvent ayaEvent, ICoreBizObjectModel currentObj)
+        public async Task TaskHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var logger = ApplicationLogging.CreateLogger<WorkOrderBiz>();
             // Seeding and migrating write data in bulk, so no notification events are raised then.
@@ -53,7 +53,7 @@ namespace AyaNova.Biz
         /// <summary>
         /// Same labeling and processing as for tasks, for travel entries.
         /// </summary>
-        public async Task TravelHandlePotentialNotificationEvent(ICoreBizObjectModel proposedObj, AyaEvent ayaEvent, ICoreBizObjectModel currentObj)
+        public async Task TravelHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var logger = ApplicationLogging.CreateLogger<WorkOrderBiz>();
             if ((ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING))
@@ -76,7 +76,7 @@ namespace AyaNova.Biz
         /// <summary>
         /// Same serial labeling and processing, for units.
         /// </summary>
-        public async Task UnitHandlePotentialNotificationEvent(ICoreBizObjectModel proposedObj, AyaEvent ayaEvent, ICoreBizObjectModel currentObj)
+        public async Task UnitHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var logger = ApplicationLogging.CreateLogger<WorkOrderBiz>();
             if ((ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING))
@@ -95,6 +95,7 @@ namespace AyaNova.Biz
             await NotifyEventHelper.ProcessStandardObjectEvents(ayaEvent, proposedObj, ct);
         }
 
+#if AY_OUT // foreign fragment (Core.CustomField, RSC/RC/RNM, ParseMapToFirstHandAsync); no caller
         //ENSURE ALL REPORTABLE PROPS ARE INITIALIZED
         async Task InitializeReportableProps(WorkOrderItemUnit o, bool populateForReporting)
         {
@@ -115,5 +116,6 @@ namespace AyaNova.Biz
             if (o.Notes?.Count > 0)
                 o.RNM = await ParseMapToFirstHandAsync(NoteBiz.GetFirstNoteIdByAttachment(ct, AyaType.WorkOrderItemUnit, o.Id));
         }
+#endif
     }//eoc
 }//eons

@@ -15,7 +15,7 @@ internal partial class WorkOrderBiz : BizObject, IJobObject, ISearchAbleObject, 
     /// Fills display-only fields from lookups. Repeated ids are read from the vc cache instead of
     /// the database.
     /// </summary>
-    internal async Task PopulateVizFields(WorkOrder o, bool headerOnly = false, bool populateForReporting = false)
+    internal async Task WorkOrderPopulateVizFields(WorkOrder o, bool headerOnly = false, bool populateForReporting = false)
     {
         // The permission flags are copied onto the work order so the client and reports can read
         // them from the object itself.

@@ -3,8 +3,7 @@ using Microsoft.EntityFrameworkCore.Storage;
 using AyaNova.Util;
 using AyaNova.Models;
 using AyaNova.Api.ControllerHelpers;
-using AyaNova.Core.Export;
-using AyaNova.Core.License;
+using static AyaNova.Core.License;
 using Microsoft.AspNetCore.Http;
 
 namespace AyaNova.Biz

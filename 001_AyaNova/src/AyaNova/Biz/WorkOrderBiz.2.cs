@@ -229,6 +229,7 @@ namespace AyaNova.Biz
             return ReportData;
         }
 
+#if AY_OUT // foreign fragment (WorkOrderViz, TenantId, Team, ...); WorkOrderBiz.13 WorkOrderPopulateVizFields serves
         /// <summary>
         /// Fills in display names and other derived fields from cached lookups. The work order view
         /// is read once per work order id, and names once per referenced id, for as long as the
@@ -728,6 +729,7 @@ namespace AyaNova.Biz
                 }
             }
         }
+#endif
 
 
         #endregion// IReportable
@@ -904,6 +906,7 @@ namespace AyaNova.Biz
         /// </summary>
         public async Task WorkOrderHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
+#if AY_OUT // foreign fragment (HandlePotentialEvent, SysLogger, IUpdateConcurrencyCheck); mended below against NotifyEventHelper
             try
             {
                 switch (ayaEvent)
@@ -953,6 +956,13 @@ namespace AyaNova.Biz
                 // The full exception text goes to the system log, and the method returns normally.
                 SysLogger.Log($"WorkOrderBiz.WorkOrderHandlePotentialNotificationEvent({ayaEvent.ToString()}, error: {ex.ToString()}");
             }
+#else
+            if (ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING)
+                return;
+            var log = AyaNova.Util.ApplicationLogging.CreateLogger<WorkOrderBiz>();
+            log.LogDebug($"HandlePotentialNotificationEvent processing:  [AyaType:{proposedObj.AyaType}, AyaEvent:{ayaEvent}]");
+            await NotifyEventHelper.ProcessStandardObjectEvents(ayaEvent, proposedObj, ct);
+#endif
         }
 
 

@@ -3,13 +3,11 @@ using Microsoft.EntityFrameworkCore.Storage;
 using System.Data.SqlTypes;
 using System.Data.Common;
 using AyaNova.Api.ControllerHelpers;
-using AyaNova.Data;
 using AyaNova.Models;
 using AyaNova.Util;
 using EnumsNET;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Primitives;
-using static AyaNova.Util.ReportDefinitions;
 using System.Linq.Expressions;
 
 namespace AyaNova.Biz

@@ -7,7 +7,6 @@ using AyaNova.Api.ControllerHelpers;
 using AyaNova.Models;
 using AyaNova.Util;
 using System.Data.Common;
-using AyaNova.Jobs;
 using System.Text.Json.Serialization;
 using Microsoft.Extensions.Logging;
 using NLog;
@@ -227,6 +226,7 @@ namespace AyaNova.Biz
         //Potential notification event, message gets sent to LOG always plus any other applicable end points
         public async Task ExpenseHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
+#if AY_OUT // foreign API (NotifyEventProcessor); mended below against NotifyEventHelper
 
             //Always send to operational log but rest of the endpoints are optional to newly created object so the recipient is interested in this object
             var InterestedTechnicians = new List<long>
@@ -241,6 +241,16 @@ namespace AyaNova.Biz
             InterestedTechnicians.AddRange(InterestedTechnicians2);
             InterestedTechnicians.AddRange(InterestedTechnicians3);
             await NotifyEventProcessor.ProcessEventAsync(ayaEvent, AyaType.WorkOrderItemExpense, ct, proposedObj.Id, null, InterestedTechnicians);
+#else
+            if (ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING)
+                return;
+            var o = (WorkOrderItemExpense)proposedObj;
+            var wid = await GetWorkOrderIdFromRelativeAsync(AyaType.WorkOrderItem, o.WorkOrderItemId, ct);
+            var WorkorderInfo = await ct.WorkOrder.AsNoTracking().Where(x => x.Id == wid.ParentId).Select(x => new { x.Serial, x.Tags }).FirstOrDefaultAsync();
+            o.Name = WorkorderInfo.Serial.ToString();
+            o.Tags = WorkorderInfo.Tags;
+            await NotifyEventHelper.ProcessStandardObjectEvents(ayaEvent, proposedObj, ct);
+#endif
 
         }//eoc
 
@@ -719,6 +729,7 @@ namespace AyaNova.Biz
             }
         }//eoc
 
+#if AY_OUT // repeat: WorkOrderBiz.8 LaborHandlePotentialNotificationEvent serves; this copy uses a foreign API (NotifyEventProcessor)
         //Potential notification event, message gets sent to LOG always plus any other applicable end points
         public async Task LaborHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
@@ -738,6 +749,7 @@ namespace AyaNova.Biz
             await NotifyEventProcessor.ProcessEventAsync(ayaEvent, AyaType.WorkOrderItemLabor, ct, proposedObj.Id, null, InterestedTechnicians);
 
         }//eoc
+#endif
 
         #endregion //Labor Custom area
 

@@ -188,6 +188,7 @@ namespace AyaNova.Biz
 
 
 
+#if AY_OUT // foreign fragment (Models.Notification, NotificationEngine); WorkOrderBiz.9 OutsideServiceHandlePotentialNotificationEvent serves
         //HANDLE POTENTIAL NOTIFICATION EVENT
         //
         public async Task OutsideServiceHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
@@ -229,6 +230,7 @@ namespace AyaNova.Biz
                 NLog.LogManager.GetCurrentClassLogger().Error(ex, $"BIZ NOTIFICATION FAILURE: {ayaEvent}, {proposedObj.ToString()}");
             }
         }//eof
+#endif
 
 
         //

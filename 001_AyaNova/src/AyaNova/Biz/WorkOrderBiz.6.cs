@@ -138,7 +138,7 @@ namespace AyaNova.Biz
             string serializedObjectData = AyaNova.Util.JsonUtil.SerializeObject(proposedObj);
             // The type name comes from the object itself, while ayaType below is fixed to the part
             // request type.
-            string aType = ((AyaModel)proposedObj).AyaType.ToString();
+            string aType = proposedObj.AyaType.ToString();
 
             // Events are queued on a channel and dispatched elsewhere, so this call returns once
             // the item is written, not when notifications are sent.
@@ -656,7 +656,7 @@ namespace AyaNova.Biz
         {
             //MUST USE COPY OF OBJECT SUBMITTED AS IT MAY HAVE OTHER PROCESSING DONE TO IT
             string serializedObjectData = AyaNova.Util.JsonUtil.SerializeObject(proposedObj);
-            string aType = ((AyaModel)proposedObj).AyaType.ToString();
+            string aType = proposedObj.AyaType.ToString();
 
             // Events are queued on a channel and dispatched elsewhere, so this call returns once
             // the item is written, not when notifications are sent.

@@ -128,6 +128,7 @@ namespace AyaNova.Biz
 
 
 
+#if AY_OUT // repeat: WorkOrderBiz.12 UnitHandlePotentialNotificationEvent serves
         public async Task UnitHandlePotentialNotificationEvent(AyaEvent ayaEvent, Models.ICoreBizObjectModel proposedObj, Models.ICoreBizObjectModel currentObj = null)
         {
             // A null proposed object raises no notification.
@@ -139,6 +140,7 @@ namespace AyaNova.Biz
                 await WorkOrderHandlePotentialNotificationEvent(ayaEvent, proposed, currentObj);
             }
         }//eof unit subscription handler
+#endif
 
 
 

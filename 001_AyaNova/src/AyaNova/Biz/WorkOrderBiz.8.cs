@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Threading.Tasks;
-using AyaNova.Data;
 using AyaNova.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -17,7 +16,7 @@ namespace AyaNova.Biz
         /// </summary>
         /// <param name="proposedObj"></param>
         /// <returns></returns>
-        internal async Task LaborHandlePotentialNotificationEvent(ICoreBizObjectModel proposedObj, AyaEvent ayaEvent, ICoreBizObjectModel? currentObj)
+        internal async Task LaborHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
 
             var _logger = AyaNova.Util.ApplicationLogging.CreateLogger<WorkOrderBiz>();
@@ -51,7 +50,7 @@ namespace AyaNova.Biz
         /// </summary>
         /// <param name="proposedObj"></param>
         /// <returns></returns>
-        internal async Task LoanHandlePotentialNotificationEvent(ICoreBizObjectModel proposedObj, AyaEvent ayaEvent, ICoreBizObjectModel? currentObj)
+        internal async Task LoanHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
 
             var _logger = AyaNova.Util.ApplicationLogging.CreateLogger<WorkOrderBiz>();

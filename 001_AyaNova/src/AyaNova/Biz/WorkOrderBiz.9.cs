@@ -10,7 +10,7 @@ namespace AyaNova.Biz
         #region JOBS
         //HANDLE POTENTIAL NOTIFICATION EVENT OUTSIDESERVICE NOTIFIES
         //
-        internal async Task HandlePotentialNotificationEventOutsideService(AyaEvent ayaEvent, AyaTypedObject proposedObj, AyaTypedObject currentObj)
+        internal async Task OutsideServiceHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var log = ApplicationLogging.CreateLogger<WorkOrderBiz>();
 

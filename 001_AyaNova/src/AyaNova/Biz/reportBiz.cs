@@ -388,7 +388,7 @@ internal class ReportBiz : BizObject, IJobObject, ISearchAbleObject
         }
 
         //Ensure AType is always correct since the caller expects to get whatever type is the current
-        if (reportRequest.AType == AyaType.NotSet)
+        if (reportRequest.AType == AyaType.NoType)
             reportRequest.AType = report.AType;
 
         //Authorized get user roles

@@ -31,7 +31,7 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerNotifySubscription",
                 FieldKey = "CustomerNotifySubscription",
-                AType = (int)AyaType.CustomerNotificationSubscription,
+                AType = (int)AyaType.CustomerNotifySubscription,
                 UiFieldDataType = (int)UiFieldDataType.Text,
                 SqlIdColumnName = "acustomernotifysubscription.id",
                 SqlValueColumnName = "acustomernotifysubscription.id",

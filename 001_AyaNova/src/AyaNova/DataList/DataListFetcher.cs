@@ -31,7 +31,8 @@ namespace AyaNova.DataList
             string qCriteria = string.Empty;
             string qOrderBy = string.Empty;
 
-            qCriteria = DataListSqlFilterCriteriaBuilder.DataFilterToSQLCriteria(DataList.FieldDefinitions, dataListTableProcessingOptions);
+            var qParams = new List<KeyValuePair<string, object>>();
+            qCriteria = DataListSqlFilterCriteriaBuilder.DataFilterToSQLCriteria(DataList.FieldDefinitions, dataListTableProcessingOptions, qParams);
 
             qOrderBy = DataListSqlFilterOrderByBuilder.DataFilterToSQLOrderBy(DataList.FieldDefinitions, dataListTableProcessingOptions);
 
@@ -70,6 +71,7 @@ namespace AyaNova.DataList
                 // same command is reused for the count query below.
                 await ct.Database.OpenConnectionAsync();
                 command.CommandText = qDataQuery;
+                DataListSqlFilterCriteriaBuilder.AddParameters(command, qParams);
                 try
                 {
                     using (DbDataReader dr = await command.ExecuteReaderAsync())
@@ -256,7 +258,8 @@ namespace AyaNova.DataList
             string qCriteria = string.Empty;
             string qOrderBy = string.Empty;
 
-            qCriteria = DataListSqlFilterCriteriaBuilder.DataFilterToSQLCriteria(DataList.FieldDefinitions, dataListSelectionOptions);
+            var qParams = new List<KeyValuePair<string, object>>();
+            qCriteria = DataListSqlFilterCriteriaBuilder.DataFilterToSQLCriteria(DataList.FieldDefinitions, dataListSelectionOptions, qParams);
 
             qOrderBy = DataListSqlFilterOrderByBuilder.DataFilterToSQLOrderBy(DataList.FieldDefinitions, dataListSelectionOptions);
 
@@ -283,6 +286,7 @@ namespace AyaNova.DataList
 
                 await ct.Database.OpenConnectionAsync();
                 command.CommandText = qDataQuery;
+                DataListSqlFilterCriteriaBuilder.AddParameters(command, qParams);
                 try
                 {
                     using (DbDataReader dr = await command.ExecuteReaderAsync())

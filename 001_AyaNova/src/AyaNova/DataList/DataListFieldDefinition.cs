@@ -16,13 +16,13 @@ namespace AyaNova.DataList
         public bool IsFilterable { get; set; }
         public bool IsSortable { get; set; }
         public bool IsMeta { get; set; }//when true used as a meta query criteria only and does not get returned nor is it supplied by default - for example customers list has a meta lookup for "noactivitysince"
-        public int UiFieldDataType { get; set; }//see DataListUiDataType
+        public DataListTypeCode UiFieldDataType { get; set; }//see UiFieldDataType
         public string EnumType { get; set; }//Using full path of type i.e. AyaNova.Biz.AyaType, if you want the "value translated" as refernce
         public bool IsRowId { get; set; } //True if row contains the ID value for the linked object (i.e. may be server.ObjectID for related objects, server.ID for own oects)
         /// <summary>
         /// 0 means no type and is dropped from the column description; -1 marks a parent type.
         /// </summary>
-        public int AType { get; set; } // != 0 if the value returned contains the  Aytype for the object or -1 if this value is an AT for the parent object like customer name field are parent name field (-1)
+        public DataListTypeCode AType { get; set; } // != 0 if the value returned contains the  Aytype for the object or -1 if this value is an AT for the parent object like customer name field are parent name field (-1)
 
         //Used when the related object in the DB is succeptible to name change like a skill name, region name, workorderstate name
 

@@ -105,7 +105,7 @@ left join acontract on (apm.contractid = acontract.id)";
                 TKey = "HeadOffice",
                 FieldKey = "workorderheadoffice",
                 UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.CustomerHeadOffice,
+                AType = (int)AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name"
             }

@@ -156,7 +156,7 @@ namespace AyaNova.DataList
                 TKey = "Tax",
                 FieldKey = "WorkOrderItemOutsideServiceTaxCode",
                 UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Tax,
+                AType = (int)AyaType.TaxCode,
                 SqlIdColumnName = "apmitemoutsideservice.taxcodeid",
                 SqlValueColumnName = "ataxcode.name"            
             });

@@ -88,7 +88,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderItemTravelUserID",
                 FieldKey = "WorkOrderItemTravelUserID",
                 UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.WorkOrderTravel,
+                AType = (int)AyaType.PMItemTravel,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "auser.name",
                 IsRowId = true
@@ -99,7 +99,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelRateQuantity",
                 FieldKey = "WorkOrderItemTravelRateQuantity",
-                AType = (int)AyaType.WorkOrderTravel,
+                AType = (int)AyaType.PMItemTravel,
                 UiFieldDataType = (int)UiFieldDataType.Decimal,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.travelratequantity",
@@ -110,7 +110,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelDistance",
                 FieldKey = "WorkOrderItemTravelDistance",
-                AType = (int)AyaType.WorkOrderTravel,
+                AType = (int)AyaType.PMItemTravel,
                 UiFieldDataType = (int)UiFieldDataType.Decimal,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.distance",
@@ -137,7 +137,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelStartDate",
                 FieldKey = "WorkOrderItemTravelStartDate",
-                AType = (int)AyaType.WorkOrderTravel,
+                AType = (int)AyaType.PMItemTravel,
                 UiFieldDataType = (int)UiFieldDataType.DateTime,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.travelstartdate",
@@ -147,7 +147,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelStopDate",
                 FieldKey = "WorkOrderItemTravelStopDate",
-                AType = (int)AyaType.WorkOrderTravel,
+                AType = (int)AyaType.PMItemTravel,
                 UiFieldDataType = (int)UiFieldDataType.DateTime,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.travelstopdate",
@@ -172,7 +172,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelNoChargeQuantity",
                 FieldKey = "WorkOrderItemTravelNoChargeQuantity",
-                AType = (int)AyaType.WorkOrderTravel,
+                AType = (int)AyaType.PMItemTravel,
                 UiFieldDataType = (int)UiFieldDataType.Decimal,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.nochargequantity",
@@ -185,7 +185,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderItemTravelTaxRateSaleID",
                 FieldKey = "WorkOrderItemTravelTaxRateSaleID",
                 UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Tax,
+                AType = (int)AyaType.TaxCode,
                 SqlIdColumnName = "apmitemtravel.taxcodesaleid",
                 SqlValueColumnName = "ataxcode.name"
             });

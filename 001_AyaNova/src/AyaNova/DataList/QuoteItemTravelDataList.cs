@@ -1,5 +1,4 @@
 using AyaNova.Biz;
-using static AyaNova.Api.ControllerHelpers.DataListSupport;
 using AyaNova.Models;
 using System.Collections.Generic;
 namespace AyaNova.DataList
@@ -48,7 +47,7 @@ namespace AyaNova.DataList
             // The link type is ServiceRates, while the id comes from aquoteitemtravel.travelrateid
             // and the name from the atravelrate join. A null rate id leaves this cell empty
             // instead of dropping the row.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelServiceRateID", FieldKey = "WorkOrderItemTravelServiceRateID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.ServiceRates, SqlIdColumnName = "aquoteitemtravel.travelrateid", SqlValueColumnName = "atravelrate.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelServiceRateID", FieldKey = "WorkOrderItemTravelServiceRateID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.ServiceRate, SqlIdColumnName = "aquoteitemtravel.travelrateid", SqlValueColumnName = "atravelrate.name" });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStartDate", FieldKey = "WorkOrderItemTravelStartDate", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelstartdate" });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStopDate", FieldKey = "WorkOrderItemTravelStopDate", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelstopdate" });
             // With no AType or SqlIdColumnName, this shows as plain text and has no record link.

@@ -62,7 +62,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemLoanUnit",
                     FieldKey = "WorkOrderItemLoanUnit",
-                    UiFieldDataType = AyaNova.Biz.AyaFieldDataType.TextSearch,
+                    UiFieldDataType = AyaNova.Biz.UiFieldDataType.Text,
                     AType = AyaNova.Biz.AyaType.LoanUnit,
                     SqlIdColumnName = "aworkorderitemloan.id",
                     SqlValueColumnName = "aloanunit.name",
@@ -75,7 +75,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemLoanRate",
                 FieldKey = "WorkOrderItemLoanRate",
-                UiFieldDataType = AyaNova.Biz.AyaFieldDataType.Enum,
+                UiFieldDataType = AyaNova.Biz.UiFieldDataType.Enum,
                 EnumType = StringUtil.TrimTypeName(typeof(AyaNova.Biz.LoanUnitRateUnit).ToString()),
                 SqlValueColumnName = "aworkorderitemloan.rate"
             });
@@ -84,7 +84,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemLoanNotes",
                     FieldKey = "WorkOrderItemLoanNotes",
-                    UiFieldDataType = AyaNova.Biz.AyaFieldDataType.TextSearch,
+                    UiFieldDataType = AyaNova.Biz.UiFieldDataType.Text,
                     SqlValueColumnName = "aworkorderitemloan.notes"
                 });
             FieldDefinitions.Add(
@@ -92,7 +92,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemLoanOutDate",
                     FieldKey = "WorkOrderItemLoanOutDate",
-                    UiFieldDataType = AyaNova.Biz.AyaFieldDataType.Date,
+                    UiFieldDataType = AyaNova.Biz.UiFieldDataType.Date,
                     SqlValueColumnName = "aworkorderitemloan.outdate"
                 });
             FieldDefinitions.Add(
@@ -100,7 +100,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemLoanDueDate",
                     FieldKey = "WorkOrderItemLoanDueDate",
-                    UiFieldDataType = AyaNova.Biz.AyaFieldDataType.Date,
+                    UiFieldDataType = AyaNova.Biz.UiFieldDataType.Date,
                     SqlValueColumnName = "aworkorderitemloan.duedate"
                 });
             FieldDefinitions.Add(
@@ -108,7 +108,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemLoanReturnDate",
                     FieldKey = "WorkOrderItemLoanReturnDate",
-                    UiFieldDataType = AyaNova.Biz.AyaFieldDataType.Date,
+                    UiFieldDataType = AyaNova.Biz.UiFieldDataType.Date,
                     SqlValueColumnName = "aworkorderitemloan.returndate"
                 });
             // Quantity is a decimal, so fractional loan quantities display and filter as numbers,
@@ -118,7 +118,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemLoanQuantity",
                 FieldKey = "WorkOrderItemLoanQuantity",
-                UiFieldDataType = AyaNova.Biz.AyaFieldDataType.Decimal,
+                UiFieldDataType = AyaNova.Biz.UiFieldDataType.Decimal,
                 SqlValueColumnName = "aworkorderitemloan.quantity"
             });
             // The tax code is left joined, so a loan without a tax code shows a null name here
@@ -128,7 +128,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemLoanTaxCodeID",
                     FieldKey = "WorkOrderItemLoanTaxCodeID",
-                    UiFieldDataType = AyaFieldDataType.TextSearch,
+                    UiFieldDataType = UiFieldDataType.Text,
                     AType = AyaType.TaxCode,
                     SqlIdColumnName = "aworkorderitemloan.taxcodeid",
                     SqlValueColumnName = "ataxcode.name"
@@ -138,7 +138,7 @@ namespace AyaNova.DataList
                 new DataListFieldDefinition
                 {
                     FieldKey = "metawoitemloanid",
-                    UiFieldDataType = AyaFieldDataType.ID,
+                    UiFieldDataType = UiFieldDataType.InternalId,
                     SqlIdColumnName = "aworkorderitemloan.id",
                     SqlValueColumnName = "aworkorderitemloan.id",
                     IsMeta = true
@@ -148,7 +148,7 @@ namespace AyaNova.DataList
                 new DataListFieldDefinition
                 {
                     FieldKey = "metaloanunit",
-                    UiFieldDataType = AyaFieldDataType.ID,
+                    UiFieldDataType = UiFieldDataType.InternalId,
                     SqlIdColumnName = "aworkorderitemloan.loanunitid",
                     SqlValueColumnName = "aworkorderitemloan.loanunitid",
                     IsMeta = true
@@ -161,7 +161,7 @@ namespace AyaNova.DataList
                     TKey = "WorkOrderItemSummary",
                     FieldKey = "WorkOrderItemSummary",
                     AType = AyaType.WorkOrderItem,
-                    UiFieldDataType = AyaFieldDataType.TextSearch,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlIdColumnName = "aworkorderitem.id",
                     SqlValueColumnName = "aworkorderitem.notes"
                 });
@@ -174,7 +174,7 @@ namespace AyaNova.DataList
                     TKey = "Sequence",
                     FieldKey = "WorkOrderItemSequence",
                     AType = AyaType.WorkOrderItem,
-                    UiFieldDataType = AyaFieldDataType.LongInt,
+                    UiFieldDataType = UiFieldDataType.Integer,
                     SqlIdColumnName = "aworkorderitem.id",
                     SqlValueColumnName = "aworkorderitem.sequence"
                 });
@@ -183,7 +183,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemTechNotes",
                     FieldKey = "WorkOrderItemTechNotes",
-                    UiFieldDataType = AyaFieldDataType.TextSearch,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aworkorderitem.technotes"
                 });
             // Item tags are a separate field from the work order tags further down, so both can be
@@ -193,7 +193,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTags",
                 FieldKey = "WorkOrderItemTags",
-                UiFieldDataType = AyaFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "aworkorderitem.tags"
             });
             // The colour column comes from the same left-joined status table as the name. An item
@@ -203,7 +203,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemWorkOrderStatusID",
                     FieldKey = "WorkOrderItemWorkOrderStatusID",
-                    UiFieldDataType = AyaFieldDataType.TextSearch,
+                    UiFieldDataType = UiFieldDataType.Text,
                     AType = AyaType.WorkOrderItemStatus,
                     SqlIdColumnName = "aworkorderitem.workorderitemstatusid",
                     SqlColorColumnName = "aworkorderitemstatus.color",
@@ -216,7 +216,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemPriorityID",
                     FieldKey = "WorkOrderItemPriorityID",
-                    UiFieldDataType = AyaFieldDataType.TextSearch,
+                    UiFieldDataType = UiFieldDataType.Text,
                     AType = AyaType.WorkOrderItemPriority,
                     SqlIdColumnName = "aworkorderitem.workorderitempriorityid",
                     SqlColorColumnName = "aworkorderitempriority.color",
@@ -227,7 +227,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemRequestDate",
                     FieldKey = "WorkOrderItemRequestDate",
-                    UiFieldDataType = AyaFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "aworkorderitem.requestdate"
                 });
             FieldDefinitions.Add(
@@ -235,7 +235,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderItemWarrantyService",
                     FieldKey = "WorkOrderItemWarrantyService",
-                    UiFieldDataType = AyaFieldDataType.Boolean,
+                    UiFieldDataType = UiFieldDataType.Boolean,
                     SqlValueColumnName = "aworkorderitem.warrantyservice"
                 });
 
@@ -428,7 +428,7 @@ namespace AyaNova.DataList
                      TKey = "WorkOrderSerialNumber",
                      FieldKey = "WorkOrderSerialNumber",
                      AType = AyaType.WorkOrder,
-                     UiFieldDataType = AyaFieldDataType.LongInt,
+                     UiFieldDataType = UiFieldDataType.Integer,
                      SqlIdColumnName = "viewworkorder.id",
                      //NOTE: using serial number but formatted serial number is the front facing identifier for the  workorder
                      SqlValueColumnName = "viewworkorder.serial"
@@ -440,7 +440,7 @@ namespace AyaNova.DataList
              {
                  FieldKey = "Customer",
                  TKey = "Customer",
-                 UiFieldDataType = AyaFieldDataType.TextSearch,
+                 UiFieldDataType = UiFieldDataType.Text,
                  AType = AyaType.Customer,
                  SqlIdColumnName = "acustomer.id",
                  SqlValueColumnName = "acustomer.name"
@@ -450,8 +450,8 @@ namespace AyaNova.DataList
              {
                  TKey = "HeadOffice",
                  FieldKey = "workorderheadoffice",
-                 UiFieldDataType = AyaFieldDataType.TextSearch,
-                 AType = AyaType.CustomerHeadOffice,
+                 UiFieldDataType = UiFieldDataType.Text,
+                 AType = AyaType.HeadOffice,
                  SqlIdColumnName = "aheadoffice.id",
                  SqlValueColumnName = "aheadoffice.name"
              });
@@ -462,7 +462,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderStatus",
                      FieldKey = "WorkOrderStatus",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      AType = AyaType.WorkOrderStatus,
                      SqlIdColumnName = "viewworkorder.laststatusid",
                      SqlColorColumnName = "aworkorderstatus.color",
@@ -473,7 +473,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderSummary",
                      FieldKey = "workordernotes",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.notes"
                  }
             );
@@ -484,7 +484,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "Tags",
                     FieldKey = "workordertags",
-                    UiFieldDataType = AyaFieldDataType.Tags,
+                    UiFieldDataType = UiFieldDataType.Tags,
                     SqlValueColumnName = "viewworkorder.tags"
                 }
             );
@@ -493,7 +493,7 @@ namespace AyaNova.DataList
              {
                  FieldKey = "Project",
                  TKey = "Project",
-                 UiFieldDataType = AyaFieldDataType.TextSearch,
+                 UiFieldDataType = UiFieldDataType.Text,
                  AType = AyaType.Project,
                  SqlIdColumnName = "aproject.id",
                  SqlValueColumnName = "aproject.name"
@@ -503,7 +503,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "Contract",
                      FieldKey = "Contract",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      AType = AyaType.Contract,
                      SqlIdColumnName = "acontract.id",
                      SqlValueColumnName = "acontract.name"
@@ -513,7 +513,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderInternalReferenceNumber",
                      FieldKey = "WorkOrderInternalReferenceNumber",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.internalreferencenumber"
                  });
             FieldDefinitions.Add(
@@ -521,7 +521,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderCustomerReferenceNumber",
                      FieldKey = "WorkOrderCustomerReferenceNumber",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.customerreferencenumber"
                  });
             FieldDefinitions.Add(
@@ -529,7 +529,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderCustomerContactName",
                      FieldKey = "WorkOrderCustomerContactName",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.customercontactname"
                  });
             FieldDefinitions.Add(
@@ -537,7 +537,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderServiceDate",
                      FieldKey = "WorkOrderServiceDate",
-                     UiFieldDataType = AyaFieldDataType.Date,
+                     UiFieldDataType = UiFieldDataType.Date,
                      SqlValueColumnName = "viewworkorder.servicedate"
                  });
             FieldDefinitions.Add(
@@ -545,7 +545,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderCloseByDate",
                      FieldKey = "WorkOrderCloseByDate",
-                     UiFieldDataType = AyaFieldDataType.Date,
+                     UiFieldDataType = UiFieldDataType.Date,
                      SqlValueColumnName = "viewworkorder.completebydate"
                  });
             FieldDefinitions.Add(
@@ -553,7 +553,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderInvoiceNumber",
                      FieldKey = "WorkOrderInvoiceNumber",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.invoicenumber"
                  });
             FieldDefinitions.Add(
@@ -561,7 +561,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderOnsite",
                      FieldKey = "WorkOrderOnsite",
-                     UiFieldDataType = AyaFieldDataType.Boolean,
+                     UiFieldDataType = UiFieldDataType.Boolean,
                      SqlValueColumnName = "viewworkorder.onsite"
                  });
 
@@ -571,7 +571,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "AddressPostalDeliveryAddress",
                      FieldKey = "workorderpostaddress",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.postaddress"
                  }
             );
@@ -580,7 +580,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "AddressPostalCity",
                      FieldKey = "workorderpostcity",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.postcity"
                  }
             );
@@ -589,7 +589,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "AddressPostalStateProv",
                      FieldKey = "workorderpostregion",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.postregion"
                  }
             );
@@ -598,7 +598,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "AddressPostalCountry",
                      FieldKey = "workorderpostcountry",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.postcountry"
                  }
             );
@@ -607,7 +607,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "AddressPostalPostal",
                      FieldKey = "workorderpostcode",
-                     UiFieldDataType = AyaFieldDataType.TextSearch,
+                     UiFieldDataType = UiFieldDataType.Text,
                      SqlValueColumnName = "viewworkorder.postcode"
                  }
             );
@@ -616,7 +616,7 @@ namespace AyaNova.DataList
                   {
                       TKey = "AddressDeliveryAddress",
                       FieldKey = "workorderaddress",
-                      UiFieldDataType = AyaFieldDataType.TextSearch,
+                      UiFieldDataType = UiFieldDataType.Text,
                       SqlValueColumnName = "viewworkorder.address"
                   }
              );
@@ -625,7 +625,7 @@ namespace AyaNova.DataList
                   {
                       TKey = "AddressCity",
                       FieldKey = "workordercity",
-                      UiFieldDataType = AyaFieldDataType.TextSearch,
+                      UiFieldDataType = UiFieldDataType.Text,
                       SqlValueColumnName = "viewworkorder.city"
                   }
              );
@@ -634,7 +634,7 @@ namespace AyaNova.DataList
                   {
                       TKey = "AddressStateProv",
                       FieldKey = "workorderregion",
-                      UiFieldDataType = AyaFieldDataType.TextSearch,
+                      UiFieldDataType = UiFieldDataType.Text,
                       SqlValueColumnName = "viewworkorder.region"
                   }
              );
@@ -643,7 +643,7 @@ namespace AyaNova.DataList
                   {
                       TKey = "AddressCountry",
                       FieldKey = "workordercountry",
-                      UiFieldDataType = AyaFieldDataType.TextSearch,
+                      UiFieldDataType = UiFieldDataType.Text,
                       SqlValueColumnName = "viewworkorder.country"
                   }
              );
@@ -652,7 +652,7 @@ namespace AyaNova.DataList
                   {
                       TKey = "AddressPostal",
                       FieldKey = "workorderaddresspostal",
-                      UiFieldDataType = AyaFieldDataType.TextSearch,
+                      UiFieldDataType = UiFieldDataType.Text,
                       SqlValueColumnName = "viewworkorder.addresspostal"
                   }
              );
@@ -662,7 +662,7 @@ namespace AyaNova.DataList
                   {
                       TKey = "AddressLatitude",
                       FieldKey = "workorderlatitude",
-                      UiFieldDataType = AyaFieldDataType.Decimal,
+                      UiFieldDataType = UiFieldDataType.Decimal,
                       SqlValueColumnName = "viewworkorder.latitude"
                   }
              );
@@ -671,7 +671,7 @@ namespace AyaNova.DataList
                   {
                       TKey = "AddressLongitude",
                       FieldKey = "workorderlongitude",
-                      UiFieldDataType = AyaFieldDataType.Decimal,
+                      UiFieldDataType = UiFieldDataType.Decimal,
                       SqlValueColumnName = "viewworkorder.longitude"
                   }
              );
@@ -683,7 +683,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderCloseByDate",
                      FieldKey = "WorkOrderCloseByDate",
-                     UiFieldDataType = AyaFieldDataType.Date,
+                     UiFieldDataType = UiFieldDataType.Date,
                      SqlValueColumnName = "viewworkorder.closebydate"
                  });
             // This name is unqualified, unlike the table-prefixed columns. It has to resolve to
@@ -694,7 +694,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "WorkOrderAge",
                      FieldKey = "WorkOrderAge",
-                     UiFieldDataType = AyaFieldDataType.Duration,
+                     UiFieldDataType = UiFieldDataType.Duration,
                      SqlValueColumnName = "expwoage"
                  });
             // Unqualified like the age column, so the same rule about a unique name across the
@@ -704,7 +704,7 @@ namespace AyaNova.DataList
                  {
                      TKey = "TimeToCompletion",
                      FieldKey = "TimeToCompletion",
-                     UiFieldDataType = AyaFieldDataType.Duration,
+                     UiFieldDataType = UiFieldDataType.Duration,
                      SqlValueColumnName = "durationtocompleted"
                  });
 

@@ -60,7 +60,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemTaskTaskID",
             FieldKey = "WorkOrderItemTaskTaskID",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.WorkOrderItemTask,
             SqlIdColumnName = "aworkorderitemtask.id",
             SqlValueColumnName = "aworkorderitemtask.task",
@@ -74,7 +74,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "Sequence",
             FieldKey = "WorkOrderItemTaskSequence",
             AType = (int)AyaType.WorkOrderItemTask,
-            UiFieldDataType = (short)DataListUiDataType.Int,
+            UiFieldDataType = (short)UiFieldDataType.Int,
             SqlIdColumnName = "aworkorderitemtask.id",
             SqlValueColumnName = "aworkorderitemtask.sequence"
         });
@@ -86,7 +86,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType",
             FieldKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType",
-            UiFieldDataType = (short)DataListUiDataType.Enum,
+            UiFieldDataType = (short)UiFieldDataType.Enum,
             EnumType = Util.StringUtil.TrimTypeName(typeof(WorkOrderItemTaskCompletionType).ToString()),
             SqlValueColumnName = "aworkorderitemtask.status"
         });
@@ -97,7 +97,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemTaskUser",
             FieldKey = "WorkOrderItemTaskUser",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.User,
             SqlIdColumnName = "aworkorderitemtask.completedbyuserid",
             SqlValueColumnName = "auser.name"
@@ -109,7 +109,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "WorkOrderItemTaskCompletedDate",
             FieldKey = "WorkOrderItemTaskCompletedDate",
             AType = (int)AyaType.WorkOrderItemTask,
-            UiFieldDataType = (short)DataListUiDataType.Date,
+            UiFieldDataType = (short)UiFieldDataType.Date,
             SqlIdColumnName = "aworkorderitemtask.id",
             SqlValueColumnName = "aworkorderitemtask.completeddate"
         });
@@ -122,7 +122,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             FieldKey = "metawoitemtaskid",
-            UiFieldDataType = (short)DataListUiDataType.Guid,
+            UiFieldDataType = (short)UiFieldDataType.Guid,
             SqlIdColumnName = "aworkorderitemtask.id",
             SqlValueColumnName = "aworkorderitemtask.id",
             IsMeta = true
@@ -135,7 +135,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "WorkOrderItemSummary",
             FieldKey = "WorkOrderItemSummary",
             AType = (int)AyaType.WorkOrderItem,
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlIdColumnName = "aworkorderitem.id",
             SqlValueColumnName = "aworkorderitem.notes"
         });
@@ -146,7 +146,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "Sequence",
             FieldKey = "WorkOrderItemSequence",
             AType = (int)AyaType.WorkOrderItem,
-            UiFieldDataType = (short)DataListUiDataType.Int,
+            UiFieldDataType = (short)UiFieldDataType.Int,
             SqlIdColumnName = "aworkorderitem.id",
             SqlValueColumnName = "aworkorderitem.sequence"
         });
@@ -156,14 +156,14 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemTechNotes",
             FieldKey = "WorkOrderItemTechNotes",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "aworkorderitem.technotes"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "WorkOrderItemTags",
             FieldKey = "WorkOrderItemTags",
-            UiFieldDataType = (short)DataListUiDataType.Tag,
+            UiFieldDataType = (short)UiFieldDataType.Tag,
             SqlValueColumnName = "aworkorderitem.tags"
         });
 
@@ -174,7 +174,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemWorkOrderStatusID",
             FieldKey = "WorkOrderItemWorkOrderStatusID",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.WorkOrderItemStatus,
             SqlIdColumnName = "aworkorderitem.workorderitemstatusid",
             SqlColorColumnName = "aworkorderitemstatus.color",
@@ -187,7 +187,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemPriorityID",
             FieldKey = "WorkOrderItemPriorityID",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.WorkOrderItemPriority,
             SqlIdColumnName = "aworkorderitem.workorderitempriorityid",
             SqlColorColumnName = "aworkorderitempriority.color",
@@ -199,7 +199,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemRequestDate",
             FieldKey = "WorkOrderItemRequestDate",
-            UiFieldDataType = (short)DataListUiDataType.Date,
+            UiFieldDataType = (short)UiFieldDataType.Date,
             SqlValueColumnName = "aworkorderitem.requestdate"
         });
 
@@ -208,7 +208,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemWarrantyService",
             FieldKey = "WorkOrderItemWarrantyService",
-            UiFieldDataType = (short)DataListUiDataType.Bool,
+            UiFieldDataType = (short)UiFieldDataType.Bool,
             SqlValueColumnName = "aworkorderitem.warrantyservice"
         });
 
@@ -385,7 +385,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "WorkOrderSerialNumber",
             FieldKey = "WorkOrderSerialNumber",
             AType = (int)AyaType.WorkOrder,
-            UiFieldDataType = (short)DataListUiDataType.Int,
+            UiFieldDataType = (short)UiFieldDataType.Int,
             SqlIdColumnName = "viewworkorder.id",
             SqlValueColumnName = "viewworkorder.serial"
 
@@ -396,7 +396,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             FieldKey = "Customer",
             TKey = "Customer",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.Customer,
             SqlIdColumnName = "acustomer.id",
             SqlValueColumnName = "acustomer.name"
@@ -407,7 +407,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "HeadOffice",
             FieldKey = "workorderheadoffice",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.HeadOffice,
             SqlIdColumnName = "aheadoffice.id",
             SqlValueColumnName = "aheadoffice.name"
@@ -418,7 +418,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderStatus",
             FieldKey = "WorkOrderStatus",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.WorkOrderStatus,
             SqlIdColumnName = "viewworkorder.laststatusid",
             SqlColorColumnName = "aworkorderstatus.color",
@@ -431,21 +431,21 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderSummary",
             FieldKey = "workordernotes",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.notes"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "Tags",
             FieldKey = "workordertags",
-            UiFieldDataType = (short)DataListUiDataType.Tag,
+            UiFieldDataType = (short)UiFieldDataType.Tag,
             SqlValueColumnName = "viewworkorder.tags"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             FieldKey = "Project",
             TKey = "Project",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.Project,
             SqlIdColumnName = "aproject.id",
             SqlValueColumnName = "aproject.name"
@@ -455,7 +455,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "Contract",
             FieldKey = "Contract",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             AType = (int)AyaType.Contract,
             SqlIdColumnName = "acontract.id",
             SqlValueColumnName = "acontract.name"
@@ -464,14 +464,14 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderInternalReferenceNumber",
             FieldKey = "WorkOrderInternalReferenceNumber",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.internalreferencenumber"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "WorkOrderCustomerReferenceNumber",
             FieldKey = "WorkOrderCustomerReferenceNumber",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.customerreferencenumber"
         });
 
@@ -479,7 +479,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderCustomerContactName",
             FieldKey = "WorkOrderCustomerContactName",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.customercontactname"
         });
 
@@ -487,7 +487,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderServiceDate",
             FieldKey = "WorkOrderServiceDate",
-            UiFieldDataType = (short)DataListUiDataType.Date,
+            UiFieldDataType = (short)UiFieldDataType.Date,
             SqlValueColumnName = "viewworkorder.servicedate"
         });
 
@@ -497,7 +497,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderCloseByDate",
             FieldKey = "WorkOrderCloseByDate",
-            UiFieldDataType = (short)DataListUiDataType.Date,
+            UiFieldDataType = (short)UiFieldDataType.Date,
             SqlValueColumnName = "viewworkorder.completebydate"
         });
 
@@ -505,7 +505,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderInvoiceNumber",
             FieldKey = "WorkOrderInvoiceNumber",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.invoicenumber"
         });
 
@@ -513,7 +513,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderOnsite",
             FieldKey = "WorkOrderOnsite",
-            UiFieldDataType = (short)DataListUiDataType.Bool,
+            UiFieldDataType = (short)UiFieldDataType.Bool,
             SqlValueColumnName = "viewworkorder.onsite"
         });
 
@@ -524,35 +524,35 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "AddressPostalDeliveryAddress",
             FieldKey = "workorderpostaddress",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.postaddress"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressPostalCity",
             FieldKey = "workorderpostcity",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.postcity"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressPostalStateProv",
             FieldKey = "workorderpostregion",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.postregion"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressPostalCountry",
             FieldKey = "workorderpostcountry",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.postcountry"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressPostalPostal",
             FieldKey = "workorderpostcode",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.postcode"
         });
 
@@ -562,35 +562,35 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "AddressDeliveryAddress",
             FieldKey = "workorderaddress",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.address"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressCity",
             FieldKey = "workordercity",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.city"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressStateProv",
             FieldKey = "workorderregion",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.region"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressCountry",
             FieldKey = "workordercountry",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.country"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressPostal",
             FieldKey = "workorderaddresspostal",
-            UiFieldDataType = (short)DataListUiDataType.String,
+            UiFieldDataType = (short)UiFieldDataType.Text,
             SqlValueColumnName = "viewworkorder.addresspostal"
         });
         // Latitude and longitude are treated as decimals, so the UI can format and compare them
@@ -599,21 +599,21 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "AddressLatitude",
             FieldKey = "workorderlatitude",
-            UiFieldDataType = (short)DataListUiDataType.Decimal,
+            UiFieldDataType = (short)UiFieldDataType.Decimal,
             SqlValueColumnName = "viewworkorder.latitude"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "AddressLongitude",
             FieldKey = "workorderlongitude",
-            UiFieldDataType = (short)DataListUiDataType.Decimal,
+            UiFieldDataType = (short)UiFieldDataType.Decimal,
             SqlValueColumnName = "viewworkorder.longitude"
         });
         FieldDefinitions.Add(new DataListFieldDefinition
         {
             TKey = "WorkOrderCloseByDate",
             FieldKey = "WorkOrderCloseByDate",
-            UiFieldDataType = (short)DataListUiDataType.Date,
+            UiFieldDataType = (short)UiFieldDataType.Date,
             SqlValueColumnName = "viewworkorder.closebydate"
         });
 
@@ -623,7 +623,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderAge",
             FieldKey = "WorkOrderAge",
-            UiFieldDataType = (short)DataListUiDataType.TimeSpan,
+            UiFieldDataType = (short)UiFieldDataType.TimeSpan,
             SqlValueColumnName = "expwoage"
         });
 
@@ -633,7 +633,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "TimeToCompletion",
             FieldKey = "TimeToCompletion",
-            UiFieldDataType = (short)DataListUiDataType.TimeSpan,
+            UiFieldDataType = (short)UiFieldDataType.TimeSpan,
             SqlValueColumnName = "durationtocompleted"
         });
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using AyaNova.Biz;
 using AyaNova.DataList;
 using Newtonsoft.Json;

@@ -1,3 +1,4 @@
+using System;
 using AyaNova.Biz;
 
 namespace AyaNova.Models

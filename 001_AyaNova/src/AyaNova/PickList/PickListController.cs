@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using AyaNova.Biz;
-using AyaNova.Core.License;
+using static AyaNova.Core.License;
 using AyaNova.Util;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

@@ -24,7 +24,7 @@ namespace AyaNova.PickList
         /// as id, active and name items; a null log is replaced by a named logger only when a query
         /// fails.
         /// </summary>
-        internal static async Task<List<NameIdActiveItem>> GetResponseAsync(IAyaPickList PickList, string? autoCompleteQuery, string? tagSpecificQuery, bool includeInactive, long[] preIds, string? variant, AyContext ct, ILogger log, string? overrideTemplate)
+        internal static async Task<List<NameIdActiveItem>> GetResponseAsync(IAyaPickList PickList, string? autoCompleteQuery, string? tagSpecificQuery, bool includeInactive, long[] preIds, string? variant, AyContext ct, ILogger log = null, string? overrideTemplate = null)
         {
             // An override template wins over both the stored custom template and the built-in
             // default, so the admin tool can try a draft without saving it.

@@ -50,12 +50,12 @@ namespace AyaNova.PickList
             {
                 // Inside is the exact complement of outside: every user type except Customer and
                 // HeadOffice.
-                case $"inside": return $"auser.usertype!={(int)Core.UserType.Customer} and auser.usertype!={(int)Core.UserType.HeadOffice}";
+                case $"inside": return $"auser.usertype!={(int)Biz.UserType.Customer} and auser.usertype!={(int)Biz.UserType.HeadOffice}";
                 // The or-clause is unparenthesized, so if this is appended to other conditions
                 // with "and" the precedence changes the result unless the caller wraps it.
-                case $"outside": return $"auser.usertype={(int)Core.UserType.Customer} or auser.usertype={(int)Core.UserType.HeadOffice}";
+                case $"outside": return $"auser.usertype={(int)Biz.UserType.Customer} or auser.usertype={(int)Biz.UserType.HeadOffice}";
                 // Technicians are Service and ServiceContractor users only.
-                case $"tech": return $"auser.usertype={(int)Core.UserType.Service} or auser.usertype={(int)Core.UserType.ServiceContractor}";
+                case $"tech": return $"auser.usertype={(int)Biz.UserType.Service} or auser.usertype={(int)Biz.UserType.ServiceContractor}";
                 default: return string.Empty;
             }
         }

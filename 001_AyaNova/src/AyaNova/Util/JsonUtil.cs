@@ -103,7 +103,7 @@ internal static class JsonUtil
     /// </summary>
     /// <param name="token"></param>
     /// <returns></returns>
-    public static bool JTokenIsNullOrEmpty(JToken token)
+    public static bool JTokenIsNullOrEmpty(this JToken token)
     {
         // Whitespace-only strings, zero and false count as non-empty.
         return (token == null) ||
@@ -115,6 +115,14 @@ internal static class JsonUtil
                ||
                (token.Type == JTokenType.Null) ||
                (token.Type == JTokenType.Undefined);
+    }
+
+    /// <summary>
+    /// Object to a JSON string (Newtonsoft, default settings).
+    /// </summary>
+    public static string SerializeObject(object o)
+    {
+        return JsonConvert.SerializeObject(o);
     }
 
 }//eoc

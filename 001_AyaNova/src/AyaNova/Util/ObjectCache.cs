@@ -38,6 +38,20 @@ namespace AyaNova.Util
             // checks "X0".
             return _cache.ContainsKey($"{key}{id}");
         }
+
+        //whole objects under a plain string key
+        internal void AddCacheItem(string key, object value)
+        {
+            _cache[key] = value;
+        }
+
+        /// <summary>
+        /// The object stored under the key, or default when missing or of another type.
+        /// </summary>
+        internal T GetCacheItem<T>(string key)
+        {
+            return _cache.TryGetValue(key, out object o) && o is T t ? t : default;
+        }
     }
 
 }//eons

@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using AyaNova.Api.ControllerHelpers;
 using AyaNova.Models;
-using AyaNova.Data;
 using AyaNova.Biz;
 namespace AyaNova.Util
 {
@@ -69,7 +68,7 @@ namespace AyaNova.Util
                 // This context is disposed before any seeding starts. The emptiness check does not
                 // hold a connection or tracked entities while the seeding helpers open their own
                 // contexts.
-                using (var ct = AyaNova.Api.ControllerHelpers.ServiceProviderProvider.DBContext)
+                using (var ct = ServiceProviderProvider.DBContext)
                 {
                     //Must be an empty database
                     e = await AyaNova.Util.DbUtil.DBIsEmptyAsync(ct, log);
@@ -100,7 +99,7 @@ namespace AyaNova.Util
                 ServerBootConfig.SEEDING = true;
 
                 //LOG START TIME
-                using (var ct = AyaNova.Api.ControllerHelpers.ServiceProviderProvider.DBContext)
+                using (var ct = ServiceProviderProvider.DBContext)
                 {
                     // The start event is written in its own short-lived context before the bulk
                     // seeding, so it is recorded even if a later step fails.
@@ -321,7 +320,7 @@ namespace AyaNova.Util
                 {
                     // The logo is written after all level data, in a fresh context, so it does not
                     // depend on any context used by the seeders.
-                    using (var ct = AyaNova.Api.ControllerHelpers.ServiceProviderProvider.DBContext)
+                    using (var ct = ServiceProviderProvider.DBContext)
                     {
                         // The first existing logo row is reused rather than a second one being
                         // added. When there is none, a row is saved first and then filled in by a

@@ -6,7 +6,6 @@ using AyaNova.Models;
 using AyaNova.Biz;
 using Microsoft.Extensions.Logging;
 using AyaNova.Api.ControllerHelpers;
-using AyaNova.Data;
 using Microsoft.EntityFrameworkCore;
 using System.Transactions;
 using Microsoft.AspNetCore.Mvc;

@@ -224,8 +224,10 @@ namespace AyaNova.Util
                     // Seed levels not listed here create no units for the customer.
                     switch (slevel)
                     {
-                        case Seeder.Level.SeedLevel.Quick:
+                        case Seeder.Level.SeedLevel.Small:
+#if AY_OUT // no Standard level: the declared levels are Small..Mega (one spelling, issue 16)
                         case Seeder.Level.SeedLevel.Standard:
+#endif
                             await SeedUnitAsync(log, 5, NewObject.Id);
                             break;
                         case Seeder.Level.SeedLevel.Medium:

@@ -21,7 +21,7 @@ namespace AyaNova.Util
         {
             public enum SeedLevel
             {
-                NotValid,
+                Invalid,
                 Small,
                 Medium,
                 Large,
@@ -30,7 +30,7 @@ namespace AyaNova.Util
             };
 
             /// <summary>
-            /// Matching ignores case. Any unrecognised text maps to NotValid, and a null size
+            /// Matching ignores case. Any unrecognised text maps to Invalid, and a null size
             /// throws a NullReferenceException.
             /// </summary>
             public static SeedLevel StringToSeedLevel(string size)
@@ -48,7 +48,7 @@ namespace AyaNova.Util
                     case "mega":
                         return SeedLevel.Mega;
                     default:
-                        return SeedLevel.NotValid;
+                        return SeedLevel.Invalid;
                 }
             }
         }

@@ -522,12 +522,12 @@ namespace AyaNova.Biz
 						dbObject = await GetAsync(id, false);
 					switch (job.SubType)
 					{
-						case JobSubType.Tag:
+						case JobSubType.TagAdd:
+						case JobSubType.TagAddAny:
+						case JobSubType.TagRemove:
+						case JobSubType.TagRemoveAny:
 						case JobSubType.TagReplace:
-						case JobSubType.TagAppend:
-						case JobSubType.TagReplaceSingle:
-						case JobSubType.TagDelete:
-						case JobSubType.TagRename:
+						case JobSubType.TagReplaceAny:
 							//This call returns true if the tags should be saved or false if not
 							//toTag will be null unless this is a change op
 							SaveIt = TagBiz.ProcessBatchTagOperation(dbObject.Tags, (string)jobData["tag"], jobData.ContainsKey("toTag") ? (string)jobData["toTag"] : null, job.SubType);

@@ -187,7 +187,11 @@ namespace AyaNova.Biz
 
 		public async Task ItemHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
 		{
+#if AY_OUT // foreign notification API; QuoteBiz.6 HandlePotentialNotificationEvent serves
 			await Notify.ProcessEventForNotifications(ayaEvent, AyaType.QuoteItem, proposedObj, currentObj);
+#else
+			await HandlePotentialNotificationEvent(ayaEvent, proposedObj, currentObj);
+#endif
 		}
 
 
@@ -634,7 +638,11 @@ namespace AyaNova.Biz
 		/// <returns></returns>
 		public async Task ExpenseHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
 		{
+#if AY_OUT // foreign notification API; QuoteBiz.6 HandlePotentialNotificationEvent serves
 			await Notify.ProcessEventForNotifications(ayaEvent, AyaType.QuoteItemExpense, proposedObj, currentObj);
+#else
+			await HandlePotentialNotificationEvent(ayaEvent, proposedObj, currentObj);
+#endif
 		}
 
 

@@ -1,3 +1,4 @@
+using Asp.Versioning;
 using AyaNova.Api.ControllerHelpers;
 using AyaNova.KPI;
 using AyaNova.Models;

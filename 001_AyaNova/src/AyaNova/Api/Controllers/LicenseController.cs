@@ -1,3 +1,4 @@
+using Asp.Versioning;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using AyaNova.Models;
@@ -6,6 +7,7 @@ using AyaNova.Util;
 using AyaNova.Biz;
 using System.Threading.Tasks;
 using AyaNova.Core;
+using License = AyaNova.Core.License;//the static licence class, not the License entity in AyaNova.Models
 using AyaNova.Api.ControllerHelpers;
 using Microsoft.Extensions.Logging;
 

@@ -40,7 +40,7 @@ namespace AyaNova.Api.Controllers
         public async Task<IActionResult> GetPreLoginPing()
         {
             bool showSampleLogins = false;
-            if (AyaNova.Core.License.ActiveKey.Status == AyaNova.Core.License.AyaNovaLicenseKey.LicenseStatus.ActiveTrial)
+            if (AyaNova.Core.License.ActiveKey.Status == AyaNova.Core.License.GarroNexLicenseKey.LicenseStatus.ActiveTrial)
             {
                 showSampleLogins = await DbUtil.DBHasTrialUsersAsync(ct, log);
             }

@@ -1,5 +1,6 @@
 using AyaNova.Biz;
 using AyaNova.Core;
+using License = AyaNova.Core.License;//the static licence class, not the License entity in AyaNova.Models
 using AyaNova.Models;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;

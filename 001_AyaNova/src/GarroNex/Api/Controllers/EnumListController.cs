@@ -492,11 +492,11 @@ namespace AyaNova.Api.Controllers
                         // translationId, the indexer throws KeyNotFoundException and the whole
                         // request fails. Every key added to CoreEnumTypes above must therefore
                         // exist in the translation data.
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeService"], Id = (int)UserType.ServiceUser });
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeNotService"], Id = (int)UserType.NotServiceUser });
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeCustomer"], Id = (int)UserType.CustomerUser });
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeHeadOffice"], Id = (int)UserType.HeadOfficeUser });
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeServiceContractor"], Id = (int)UserType.ServiceContractorUser });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeService"], Id = (int)UserType.Service });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeNotService"], Id = (int)UserType.NotService });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeCustomer"], Id = (int)UserType.Customer });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeHeadOffice"], Id = (int)UserType.HeadOffice });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeServiceContractor"], Id = (int)UserType.ServiceContractor });
                         break;
                     }
                 case "insideusertype":
@@ -508,9 +508,9 @@ namespace AyaNova.Api.Controllers
                         CoreEnumTypes.Add("UserTypeNotService");
                         CoreEnumTypes.Add("UserTypeServiceContractor");
                         Dictionary<string, string> ls = await TranslationBiz.GetSubsetStaticAsync(CoreEnumTypes, translationId);
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeService"], Id = (int)UserType.ServiceUser });
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeNotService"], Id = (int)UserType.NotServiceUser });
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeServiceContractor"], Id = (int)UserType.ServiceContractorUser });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeService"], Id = (int)UserType.Service });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeNotService"], Id = (int)UserType.NotService });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeServiceContractor"], Id = (int)UserType.ServiceContractor });
                         break;
                     }
                 case "outsideusertype":
@@ -520,8 +520,8 @@ namespace AyaNova.Api.Controllers
                         CoreEnumTypes.Add("UserTypeCustomer");
                         CoreEnumTypes.Add("UserTypeHeadOffice");
                         Dictionary<string, string> ls = await TranslationBiz.GetSubsetStaticAsync(CoreEnumTypes, translationId);
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeCustomer"], Id = (int)UserType.CustomerUser });
-                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeHeadOffice"], Id = (int)UserType.HeadOfficeUser });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeCustomer"], Id = (int)UserType.Customer });
+                        ReturnList.Add(new NameIdItem { Name = ls["UserTypeHeadOffice"], Id = (int)UserType.HeadOffice });
                         break;
                     }
                 case "ayaevent":
@@ -727,12 +727,12 @@ namespace AyaNova.Api.Controllers
                         // The output order (None, Hour, HalfDay, and so on up to Year) is set
                         // here, not by the alphabetical order of the key requests above.
                         ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateNone"], Id = (long)LoanUnitRateUnit.None });
-                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateHour"], Id = (long)LoanUnitRateUnit.Hour });
-                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateHalfDay"], Id = (long)LoanUnitRateUnit.HalfDay });
-                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateDay"], Id = (long)LoanUnitRateUnit.Day });
-                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateWeek"], Id = (long)LoanUnitRateUnit.Week });
-                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateMonth"], Id = (long)LoanUnitRateUnit.Month });
-                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateYear"], Id = (long)LoanUnitRateUnit.Year });
+                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateHour"], Id = (long)LoanUnitRateUnit.Hours });
+                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateHalfDay"], Id = (long)LoanUnitRateUnit.HalfDays });
+                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateDay"], Id = (long)LoanUnitRateUnit.Days });
+                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateWeek"], Id = (long)LoanUnitRateUnit.Weeks });
+                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateMonth"], Id = (long)LoanUnitRateUnit.Months });
+                        ReturnList.Add(new NameIdItem { Name = ls["LoanUnitRateYear"], Id = (long)LoanUnitRateUnit.Years });
                         break;
                     }
 
@@ -785,7 +785,7 @@ namespace AyaNova.Api.Controllers
                         CoreEnumTypes.Add("ContractOverrideTypeMarkup");
                         Dictionary<string, string> ls = await TranslationBiz.GetSubsetStaticAsync(CoreEnumTypes, translationId);
                         ReturnList.Add(new NameIdItem { Name = ls["ContractOverrideTypePriceDiscount"], Id = (long)ContractOverrideType.PriceDiscount });
-                        ReturnList.Add(new NameIdItem { Name = ls["ContractOverrideTypeMarkup"], Id = (long)ContractOverrideType.Markup });
+                        ReturnList.Add(new NameIdItem { Name = ls["ContractOverrideTypeMarkup"], Id = (long)ContractOverrideType.CostMarkup });
                         break;
                     }
 

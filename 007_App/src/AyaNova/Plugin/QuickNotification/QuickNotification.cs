@@ -13,6 +13,8 @@ namespace AyaNova.Plugin.QuickNotification
 {
     public class QuickNotification : IAyaNovaPlugin
     {
+        // Names of the recipient grid's columns: the NotifyItem properties bound to them.
+        public const string COL_CHECK = "Send", COL_USERNAME = "UserName", COL_NAME = "Category", COL_LASTNAME = "Source";
         private static List<RootObjectTypes> lstValidObjectTypesForExtract = null;
         private static bool bRegistered;
         private ResourceManager rm;
@@ -233,7 +235,7 @@ namespace AyaNova.Plugin.QuickNotification
                                                 {
                                                     //Message based items needing AppliesTo Recipient lists for users
                                                     case RootObjectTypes.Region:
-                                                        foreach (UserListScheduleable.UserListScheduleableInfo ui in this.UserList)
+                                                        foreach (UserListScheduleable.UserListScheduleableInfo ui in UserListScheduleable.GetList())
                                                         {
                                                             // A message for the default region reaches every
                                                             // active user; so does any active user whose own
@@ -241,11 +243,11 @@ namespace AyaNova.Plugin.QuickNotification
                                                             // must match the message's region.
                                                             if (ui.Active)
                                                                 if (apti.AppliesToObjectID == Region.DefaultRegionID)
-                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), apti.AppliesToObjectID, true);
+                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), ui.ID, true);
                                                                 else if (ui.RegionID == Region.DefaultRegionID)
-                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), apti.AppliesToObjectID, true);
+                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), ui.ID, true);
                                                                 else if (ui.RegionID == apti.AppliesToObjectID)
-                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), apti.AppliesToObjectID, true);
+                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), ui.ID, true);
                                                         }
                                                         break;
 
@@ -254,20 +256,20 @@ namespace AyaNova.Plugin.QuickNotification
                                                         break;
 
                                                     case RootObjectTypes.Global:
-                                                        foreach (UserListScheduleable.UserListScheduleableInfo ui in this.UserList)
+                                                        foreach (UserListScheduleable.UserListScheduleableInfo ui in UserListScheduleable.GetList())
                                                         {
                                                             if (ui.Active)
-                                                                InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), apti.AppliesToObjectID, true);
+                                                                InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), ui.ID, true);
                                                         }
                                                         break;
 
                                                     case RootObjectTypes.DispatchZone:
-                                                        foreach (UserListScheduleable.UserListScheduleableInfo ui in this.UserList)
+                                                        foreach (UserListScheduleable.UserListScheduleableInfo ui in UserListScheduleable.GetList())
                                                         {
 
                                                             if (ui.Active)
                                                                 if (ui.DispatchZoneID == apti.AppliesToObjectID)
-                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), apti.AppliesToObjectID, true);
+                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), ui.ID, true);
                                                         }
                                                         break;
 
@@ -278,11 +280,11 @@ namespace AyaNova.Plugin.QuickNotification
                                                         // membership.
                                                         ScheduleableUserGroupUsersList suglist = ScheduleableUserGroupUsersList.GetList(apti.AppliesToObjectID);
 
-                                                        foreach (UserListScheduleable.UserListScheduleableInfo ui in this.UserList)
+                                                        foreach (UserListScheduleable.UserListScheduleableInfo ui in UserListScheduleable.GetList())
                                                         {
                                                             if (ui.Active)
                                                                 if (suglist.Contains(ui.ID)) //user is in the notify group
-                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), apti.AppliesToObjectID, true);
+                                                                    InsertItem(apti.Subject, localizedText.GetLocalizedText(StringTable.ReadString(2492)), ui.ID, true);
                                                         }
                                                         break;
                                                 }//Message Base Types inner

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace GarroNex.Plugin.QuickNotification
+namespace AyaNova.Plugin.QuickNotification
 {
     /// <summary>
     /// One notification entry: which category and source it belongs to, who receives it, and

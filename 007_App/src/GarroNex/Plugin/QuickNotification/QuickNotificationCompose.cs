@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using App.Resources;
 
-namespace GarroNex.Plugin.QuickNotification 
+namespace AyaNova.Plugin.QuickNotification 
 {
     public class QuickNotificationCompose : Form
     {
@@ -23,8 +23,8 @@ namespace GarroNex.Plugin.QuickNotification
             InitializeComponent();
             
             //Set button images:
-            _btnSend.Image = (Image)_QN.GarroNexResourceManager.GetObject("icon_notification_send_16");
-            _btnCancel.Image = (Image)_QN.GarroNexResourceManager.GetObject("icon_notification_cancel_16");
+            _btnSend.Image = (Image)_QN.AyaNovaResourceManager.GetObject("icon_notification_send_16");
+            _btnCancel.Image = (Image)_QN.AyaNovaResourceManager.GetObject("icon_notification_cancel_16");
 
             
             

@@ -1,6 +1,6 @@
 using System;
 
-namespace GarroNex.PlugIn.QuickNotification
+namespace AyaNova.PlugIn.QuickNotification
 {
     public static class Timestamp
     {

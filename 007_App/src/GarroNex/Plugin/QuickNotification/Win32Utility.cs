@@ -3,7 +3,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-namespace GarroNex.Plugin.QuickNotification
+namespace AyaNova.Plugin.QuickNotification
 {
     public static class Win32Utility
     {

@@ -1,0 +1,27 @@
+namespace AyaNova.Biz
+{
+    /// <summary>
+    /// An object reference: its type and id.
+    /// </summary>
+    public class AyaTypeId
+    {
+        public AyaType AType { get; set; }
+        public long ObjectId { get; set; }
+
+        public AyaTypeId() { }
+
+        public AyaTypeId(AyaType aType, long objectId)
+        {
+            AType = aType;
+            ObjectId = objectId;
+        }
+
+        public int ATypeAsInt => (int)AType;
+
+        //true when no object is named
+        public bool IsEmpty => AType == AyaType.NoType || ObjectId == 0;
+
+        //true for business object types (those that take attachments)
+        public bool IsCoreBizObject => AType.HasAttribute(typeof(CoreBizObjectAttribute));
+    }
+}

@@ -1,0 +1,344 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Models;
+using AyaNova.Util;
+
+namespace AyaNova.Biz
+{
+    internal class ReviewBiz : BizObject, IJobObject, ISearchAbleObject, IReportAbleObject, IExportAbleObject, INotifiableObject
+    {
+        VizCache vc = new VizCache();
+
+        internal ReviewBiz(AyContext dbcontext, long currentUserId, long userTranslationId, AuthorizationRoles UserRoles)
+        {
+            ct = dbcontext;
+            UserId = currentUserId;
+            UserTranslationId = userTranslationId;
+            CurrentUserRoles = UserRoles;
+            BizType = AyaType.Review;
+        }
+
+        internal static ReviewBiz GetBiz(AyContext ct, HttpContext httpContext = null)
+        {
+            if (httpContext != null)
+                return new ReviewBiz(ct, UserIdFromContext.Id(httpContext.Items), UserTranslationIdFromContext.Id(httpContext.Items), UserRolesFromContext.Roles(httpContext.Items));
+            //no http context (seeder, jobs): user 1, BizAdmin, server default translation
+            return new ReviewBiz(ct, 1, ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID, AuthorizationRoles.BizAdmin);
+        }
+
+        internal async Task<bool> ExistsAsync(long id)
+        {
+            return await ct.Review.AnyAsync(z => z.Id == id);
+        }
+
+        internal async Task<Review> CreateAsync(Review newObject)
+        {
+            if (newObject.AssignedByUserId == 0)
+                newObject.AssignedByUserId = UserId;
+            await ValidateAsync(newObject, null);
+            if (HasErrors)
+                return null;
+            newObject.Tags = TagBiz.NormalizeTags(newObject.Tags);
+            newObject.CustomFields = JsonUtil.CompactJson(newObject.CustomFields);
+            await ct.Review.AddAsync(newObject);
+            await ct.SaveChangesAsync();
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, newObject.Id, BizType, AyaEvent.Created), ct);
+            await SearchIndexAsync(newObject, true);
+            await TagBiz.ProcessUpdateTagsInRepositoryAsync(ct, newObject.Tags, null);
+            await HandlePotentialNotificationEvent(AyaEvent.Created, newObject);
+            return newObject;
+        }
+
+        internal async Task<Review> GetAsync(long id, bool logTheGetEvent = true)
+        {
+            var ret = await ct.Review.AsNoTracking().SingleOrDefaultAsync(z => z.Id == id);
+            if (logTheGetEvent && ret != null)
+                await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, id, BizType, AyaEvent.Retrieved), ct);
+            return ret;
+        }
+
+        internal async Task<Review> PutAsync(Review putObject)
+        {
+            var dbObject = await GetAsync(putObject.Id, false);
+            if (dbObject == null)
+            {
+                AddError(ApiErrorCode.NOT_FOUND, "id");
+                return null;
+            }
+            if (dbObject.Concurrency != putObject.Concurrency)
+            {
+                AddError(ApiErrorCode.CONCURRENCY_CONFLICT);
+                return null;
+            }
+            putObject.Tags = TagBiz.NormalizeTags(putObject.Tags);
+            putObject.CustomFields = JsonUtil.CompactJson(putObject.CustomFields);
+            await ValidateAsync(putObject, dbObject);
+            if (HasErrors)
+                return null;
+            ct.Replace(dbObject, putObject);
+            try
+            {
+                await ct.SaveChangesAsync();
+            }
+            catch (DbUpdateConcurrencyException)
+            {
+                if (!await ExistsAsync(putObject.Id))
+                    AddError(ApiErrorCode.NOT_FOUND);
+                else
+                    AddError(ApiErrorCode.CONCURRENCY_CONFLICT);
+                return null;
+            }
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, dbObject.Id, BizType, AyaEvent.Modified), ct);
+            await SearchIndexAsync(putObject, false);
+            await TagBiz.ProcessUpdateTagsInRepositoryAsync(ct, putObject.Tags, dbObject.Tags);
+            await HandlePotentialNotificationEvent(AyaEvent.Modified, putObject, dbObject);
+            return putObject;
+        }
+
+        /// <summary>
+        /// Deletes within the caller's transaction when one is given (the owner object's delete),
+        /// otherwise in its own.
+        /// </summary>
+        internal async Task<bool> DeleteAsync(long id, IDbContextTransaction parentTransaction = null)
+        {
+            IDbContextTransaction transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            try
+            {
+                var dbObject = await GetAsync(id, false);
+                if (dbObject == null)
+                {
+                    AddError(ApiErrorCode.NOT_FOUND);
+                    return false;
+                }
+                ct.Review.Remove(dbObject);
+                await ct.SaveChangesAsync();
+                await EventLogProcessor.DeleteObjectLogAsync(UserId, BizType, dbObject.Id, dbObject.Name, ct);
+                await Search.ProcessDeletedObjectKeywordsAsync(dbObject.Id, BizType, ct);
+                await TagBiz.ProcessDeleteTagsInRepositoryAsync(ct, dbObject.Tags);
+                await FileUtil.DeleteAttachmentsForObjectAsync(BizType, dbObject.Id, ct);
+                if (parentTransaction == null)
+                    await transaction.CommitAsync();
+                await HandlePotentialNotificationEvent(AyaEvent.Deleted, dbObject);
+                return true;
+            }
+            finally
+            {
+                if (parentTransaction == null)
+                    await transaction.DisposeAsync();
+            }
+        }
+
+        private async Task SearchIndexAsync(Review obj, bool isNew)
+        {
+            var p = new Search.SearchIndexProcessObjectParameters(UserTranslationId, obj.Id, BizType);
+            DigestSearchText(obj, p);
+            if (isNew)
+                await Search.ProcessNewObjectKeywordsAsync(p);
+            else
+                await Search.ProcessUpdatedObjectKeywordsAsync(p);
+        }
+
+        public async Task<Search.SearchIndexProcessObjectParameters> GetSearchResultSummary(long id, AyaType specificType)
+        {
+            var obj = await GetAsync(id, false);
+            var p = new Search.SearchIndexProcessObjectParameters();
+            DigestSearchText(obj, p);
+            return p;
+        }
+
+        public void DigestSearchText(Review obj, Search.SearchIndexProcessObjectParameters searchParams)
+        {
+            if (obj == null)
+                return;
+            searchParams.AddText(obj.Notes)
+            .AddText(obj.Name)
+            .AddText(obj.Wiki)
+            .AddText(obj.Tags)
+            .AddText(obj.CompletionNotes)
+            .AddCustomFields(obj.CustomFields);
+        }
+
+        private async Task ValidateAsync(Review proposedObj, Review currentObj)
+        {
+            if (string.IsNullOrWhiteSpace(proposedObj.Name))
+                AddError(ApiErrorCode.VALIDATION_REQUIRED, "Name");
+
+            if (proposedObj.UserId == 0 || !await ct.User.AnyAsync(z => z.Id == proposedObj.UserId))
+                AddError(ApiErrorCode.VALIDATION_REQUIRED, "UserId");
+            if (proposedObj.AType == AyaType.NoType || !await BizObjectExistsInDatabase.ExistsAsync(proposedObj.AType, proposedObj.ObjectId, ct))
+                AddError(ApiErrorCode.VALIDATION_INVALID_VALUE, "ObjectId");
+            var customForm = await ct.FormCustom.AsNoTracking().SingleOrDefaultAsync(z => z.FormKey == AyaType.Review.ToString());
+            if (customForm != null)
+            {
+                RequiredFieldsValidator.Validate(this, customForm, proposedObj);
+                CustomFieldsValidator.Validate(this, customForm, proposedObj.CustomFields);
+            }
+        }
+
+        private async Task AddInUseErrorIfAsync(bool inUse, string translationKey)
+        {
+            if (inUse)
+                AddError(ApiErrorCode.VALIDATION_REFERENTIAL_INTEGRITY, "generalerror", await Translate(translationKey));
+        }
+
+        public async Task<JArray> GetReportData(DataListSelectedRequest dataListSelectedRequest, Guid jobId)
+        {
+            var idList = dataListSelectedRequest.SelectedRowIds;
+            var ReportData = new JArray();
+            while (idList.Any())
+            {
+                var batch = idList.Take(100);
+                idList = idList.Skip(100).ToArray();
+                var batchResult = await ct.Review.AsNoTracking().Where(z => batch.Contains(z.Id)).ToArrayAsync();
+                //keep the order of the selection
+                var orderedBatchResult = from id in batch join z in batchResult on id equals z.Id select z;
+                foreach (var o in orderedBatchResult)
+                {
+                    if (!ReportRenderManager.KeepGoing(jobId))
+                        return null;
+                    await PopulateVizFields(o);
+                    var reportRow = JObject.FromObject(o);
+                    //custom fields are stored as a json string, embed them as an object
+                    if (!JsonUtil.JTokenIsNullOrEmpty(reportRow["CustomFields"]))
+                        reportRow["CustomFields"] = JObject.Parse((string)reportRow["CustomFields"]);
+                    ReportData.Add(reportRow);
+                }
+            }
+            vc.Clear();
+            return ReportData;
+        }
+
+        private async Task PopulateVizFields(Review o)
+        {
+            await Task.CompletedTask;
+        }
+
+        public async Task<JArray> GetExportData(DataListSelectedRequest dataListSelectedRequest, Guid jobId)
+        {
+            return await GetReportData(dataListSelectedRequest, jobId);
+        }
+
+        public async Task HandleJobAsync(OpsJob job)
+        {
+            switch (job.JobType)
+            {
+                case JobType.BatchCoreObjectOperation:
+                    await ProcessBatchJobAsync(job);
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException("ReviewBiz.HandleJob-> Invalid job type" + job.JobType.ToString());
+            }
+        }
+
+        private async Task ProcessBatchJobAsync(OpsJob job)
+        {
+            await JobsBiz.UpdateJobStatusAsync(job.GId, JobStatus.Running);
+            await JobsBiz.LogJobAsync(job.GId, $"LT:StartJob {job.SubType}");
+            List<long> idList;
+            long FailedObjectCount = 0;
+            var jobData = JObject.Parse(job.JobInfo);
+            if (jobData.ContainsKey("idList"))
+                idList = ((JArray)jobData["idList"]).ToObject<List<long>>();
+            else
+                idList = await ct.Review.AsNoTracking().Select(z => z.Id).ToListAsync();
+
+            bool SaveIt = false;
+            var ProgressAndCancelCheckSpan = new TimeSpan(0, 0, 5);
+            var LastProgressCheck = DateTime.UtcNow.Subtract(new TimeSpan(1, 1, 1, 1, 1));
+            long TotalRecords = idList.LongCount();
+            long CurrentRecord = -1;
+            foreach (var id in idList)
+            {
+                try
+                {
+                    CurrentRecord++;
+                    if (DateUtil.IsAfterDuration(LastProgressCheck, ProgressAndCancelCheckSpan))
+                    {
+                        await JobsBiz.UpdateJobProgressAsync(job.GId, $"{CurrentRecord}/{TotalRecords}");
+                        if (await JobsBiz.GetJobStatusAsync(job.GId) == JobStatus.CancelRequested)
+                            break;
+                        LastProgressCheck = DateTime.UtcNow;
+                    }
+                    SaveIt = false;
+                    ClearErrors();
+                    Review obj = null;
+                    switch (job.SubType)
+                    {
+                        case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
+                        case JobSubType.TagRemove:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
+                            obj = await GetAsync(id, false);
+                            SaveIt = TagBiz.ProcessBatchTagOperation(obj.Tags, (string)jobData["tag"], jobData.ContainsKey("toTag") ? (string)jobData["toTag"] : null, job.SubType);
+                            break;
+                        case JobSubType.Delete:
+                            if (!await DeleteAsync(id))
+                            {
+                                await JobsBiz.LogJobAsync(job.GId, $"LT:Errors {GetErrorsAsString()} id {id}");
+                                FailedObjectCount++;
+                            }
+                            break;
+                        default:
+                            throw new ArgumentOutOfRangeException($"ProcessBatchJobAsync -> Invalid job Subtype{job.SubType}");
+                    }
+                    if (SaveIt)
+                    {
+                        obj = await PutAsync(obj);
+                        if (obj == null)
+                        {
+                            await JobsBiz.LogJobAsync(job.GId, $"LT:Errors {GetErrorsAsString()} id {id}");
+                            FailedObjectCount++;
+                        }
+                    }
+                    await Task.Delay(200);
+                }
+                catch (Exception ex)
+                {
+                    await JobsBiz.LogJobAsync(job.GId, $"LT:Errors id({id})");
+                    await JobsBiz.LogJobAsync(job.GId, ExceptionUtil.ExtractAllExceptionMessages(ex));
+                }
+            }
+            await JobsBiz.UpdateJobProgressAsync(job.GId, $"{++CurrentRecord}/{TotalRecords}");
+            await JobsBiz.LogJobAsync(job.GId, $"LT:BatchJob {job.SubType} {idList.Count}{(FailedObjectCount > 0 ? " - LT:Failed " + FailedObjectCount : "")}");
+            await JobsBiz.UpdateJobStatusAsync(job.GId, FailedObjectCount == 0 ? JobStatus.Completed : JobStatus.CompletedWithErrors);
+        }
+
+        public async Task HandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
+        {
+            var log = ApplicationLogging.CreateLogger<ReviewBiz>();
+            if (ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING)
+                return;
+            log.LogDebug($"HandlePotentialNotificationEvent processing:  [AyaType:{BizType}, AyaEvent:{ayaEvent}]");
+            await NotifyEventHelper.ProcessStandardObjectEvents(ayaEvent, proposedObj, ct);
+
+            //the assigned user is reminded before an open review falls due
+            var proposed = (Review)proposedObj;
+            await NotifyEventHelper.ClearPriorEventsForObject(ct, AyaType.Review, proposed.Id, NotifyEventType.ReviewImminent);
+            if ((ayaEvent == AyaEvent.Created || ayaEvent == AyaEvent.Modified) && proposed.CompletedDate == null)
+            {
+                var subs = await ct.NotifySubscription.Where(z => z.EventType == NotifyEventType.ReviewImminent && z.UserId == proposed.UserId).ToListAsync();
+                foreach (var sub in subs)
+                {
+                    if (await UserBiz.UserIsActive(sub.UserId) && NotifyEventHelper.ObjectHasAllSubscriptionTags(proposed.Tags, sub.Tags))
+                    {
+                        var n = new NotifyEvent() { EventType = NotifyEventType.ReviewImminent, UserId = sub.UserId, AyaType = proposed.AyaType, ObjectId = proposed.Id, NotifySubscriptionId = sub.Id, Name = proposed.Name, EventDate = proposed.ReviewDate };
+                        await ct.NotifyEvent.AddAsync(n);
+                        log.LogDebug($"Adding NotifyEvent:  [{n}]");
+                        await ct.SaveChangesAsync();
+                    }
+                }
+            }
+        }
+    }//eoc
+}//eons

@@ -1,0 +1,366 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Models;
+using AyaNova.Util;
+
+namespace AyaNova.Biz
+{
+    internal class ServiceRateBiz : BizObject, IJobObject, ISearchAbleObject, IReportAbleObject, IExportAbleObject, IImportAbleObject, INotifiableObject
+    {
+        VizCache vc = new VizCache();
+
+        internal ServiceRateBiz(AyContext dbcontext, long currentUserId, long userTranslationId, AuthorizationRoles UserRoles)
+        {
+            ct = dbcontext;
+            UserId = currentUserId;
+            UserTranslationId = userTranslationId;
+            CurrentUserRoles = UserRoles;
+            BizType = AyaType.ServiceRate;
+        }
+
+        internal static ServiceRateBiz GetBiz(AyContext ct, HttpContext httpContext = null)
+        {
+            if (httpContext != null)
+                return new ServiceRateBiz(ct, UserIdFromContext.Id(httpContext.Items), UserTranslationIdFromContext.Id(httpContext.Items), UserRolesFromContext.Roles(httpContext.Items));
+            //no http context (seeder, jobs): user 1, BizAdmin, server default translation
+            return new ServiceRateBiz(ct, 1, ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID, AuthorizationRoles.BizAdmin);
+        }
+
+        internal async Task<bool> ExistsAsync(long id)
+        {
+            return await ct.ServiceRate.AnyAsync(z => z.Id == id);
+        }
+
+        internal async Task<ServiceRate> CreateAsync(ServiceRate newObject)
+        {
+            await ValidateAsync(newObject, null);
+            if (HasErrors)
+                return null;
+            newObject.Tags = TagBiz.NormalizeTags(newObject.Tags);
+            newObject.CustomFields = JsonUtil.CompactJson(newObject.CustomFields);
+            await ct.ServiceRate.AddAsync(newObject);
+            await ct.SaveChangesAsync();
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, newObject.Id, BizType, AyaEvent.Created), ct);
+            await SearchIndexAsync(newObject, true);
+            await TagBiz.ProcessUpdateTagsInRepositoryAsync(ct, newObject.Tags, null);
+            await HandlePotentialNotificationEvent(AyaEvent.Created, newObject);
+            return newObject;
+        }
+
+        internal async Task<ServiceRate> GetAsync(long id, bool logTheGetEvent = true)
+        {
+            var ret = await ct.ServiceRate.AsNoTracking().SingleOrDefaultAsync(z => z.Id == id);
+            if (logTheGetEvent && ret != null)
+                await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, id, BizType, AyaEvent.Retrieved), ct);
+            return ret;
+        }
+
+        internal async Task<ServiceRate> PutAsync(ServiceRate putObject)
+        {
+            var dbObject = await GetAsync(putObject.Id, false);
+            if (dbObject == null)
+            {
+                AddError(ApiErrorCode.NOT_FOUND, "id");
+                return null;
+            }
+            if (dbObject.Concurrency != putObject.Concurrency)
+            {
+                AddError(ApiErrorCode.CONCURRENCY_CONFLICT);
+                return null;
+            }
+            putObject.Tags = TagBiz.NormalizeTags(putObject.Tags);
+            putObject.CustomFields = JsonUtil.CompactJson(putObject.CustomFields);
+            await ValidateAsync(putObject, dbObject);
+            if (HasErrors)
+                return null;
+            ct.Replace(dbObject, putObject);
+            try
+            {
+                await ct.SaveChangesAsync();
+            }
+            catch (DbUpdateConcurrencyException)
+            {
+                if (!await ExistsAsync(putObject.Id))
+                    AddError(ApiErrorCode.NOT_FOUND);
+                else
+                    AddError(ApiErrorCode.CONCURRENCY_CONFLICT);
+                return null;
+            }
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, dbObject.Id, BizType, AyaEvent.Modified), ct);
+            await SearchIndexAsync(putObject, false);
+            await TagBiz.ProcessUpdateTagsInRepositoryAsync(ct, putObject.Tags, dbObject.Tags);
+            await HandlePotentialNotificationEvent(AyaEvent.Modified, putObject, dbObject);
+            return putObject;
+        }
+
+        internal async Task<bool> DeleteAsync(long id)
+        {
+            using (var transaction = await ct.Database.BeginTransactionAsync())
+            {
+                var dbObject = await GetAsync(id, false);
+                if (dbObject == null)
+                {
+                    AddError(ApiErrorCode.NOT_FOUND);
+                    return false;
+                }
+                await ValidateCanDeleteAsync(dbObject);
+                if (HasErrors)
+                    return false;
+                //reviews of this object go with it
+                var reviewIdList = await ct.Review.AsNoTracking().Where(x => x.AType == AyaType.ServiceRate && x.ObjectId == id).Select(x => x.Id).ToListAsync();
+                if (reviewIdList.Count > 0)
+                {
+                    var reviewBiz = new ReviewBiz(ct, UserId, UserTranslationId, CurrentUserRoles);
+                    foreach (var reviewId in reviewIdList)
+                    {
+                        if (!await reviewBiz.DeleteAsync(reviewId, transaction))
+                        {
+                            AddError(ApiErrorCode.CHILD_OBJECT_ERROR, null, $"Review [{reviewId}]: {reviewBiz.GetErrorsAsString()}");
+                            return false;
+                        }
+                    }
+                }
+
+                ct.ServiceRate.Remove(dbObject);
+                await ct.SaveChangesAsync();
+                await EventLogProcessor.DeleteObjectLogAsync(UserId, BizType, dbObject.Id, dbObject.Name, ct);
+                await Search.ProcessDeletedObjectKeywordsAsync(dbObject.Id, BizType, ct);
+                await TagBiz.ProcessDeleteTagsInRepositoryAsync(ct, dbObject.Tags);
+                await FileUtil.DeleteAttachmentsForObjectAsync(BizType, dbObject.Id, ct);
+                await transaction.CommitAsync();
+                await HandlePotentialNotificationEvent(AyaEvent.Deleted, dbObject);
+                return true;
+            }
+        }
+
+        private async Task SearchIndexAsync(ServiceRate obj, bool isNew)
+        {
+            var p = new Search.SearchIndexProcessObjectParameters(UserTranslationId, obj.Id, BizType);
+            DigestSearchText(obj, p);
+            if (isNew)
+                await Search.ProcessNewObjectKeywordsAsync(p);
+            else
+                await Search.ProcessUpdatedObjectKeywordsAsync(p);
+        }
+
+        public async Task<Search.SearchIndexProcessObjectParameters> GetSearchResultSummary(long id, AyaType specificType)
+        {
+            var obj = await GetAsync(id, false);
+            var p = new Search.SearchIndexProcessObjectParameters();
+            DigestSearchText(obj, p);
+            return p;
+        }
+
+        public void DigestSearchText(ServiceRate obj, Search.SearchIndexProcessObjectParameters searchParams)
+        {
+            if (obj == null)
+                return;
+            searchParams.AddText(obj.Notes)
+            .AddText(obj.Name)
+            .AddText(obj.Wiki)
+            .AddText(obj.Tags)
+            .AddText(obj.AccountNumber)
+            .AddText(obj.Unit)
+            .AddCustomFields(obj.CustomFields);
+        }
+
+        private async Task ValidateAsync(ServiceRate proposedObj, ServiceRate currentObj)
+        {
+            if (string.IsNullOrWhiteSpace(proposedObj.Name))
+                AddError(ApiErrorCode.VALIDATION_REQUIRED, "Name");
+
+            //UNIQUE name
+            if (!PropertyHasErrors("Name") && await ct.ServiceRate.AnyAsync(z => z.Name == proposedObj.Name && z.Id != proposedObj.Id))
+                AddError(ApiErrorCode.VALIDATION_NOT_UNIQUE, "Name");
+            var customForm = await ct.FormCustom.AsNoTracking().SingleOrDefaultAsync(z => z.FormKey == AyaType.ServiceRate.ToString());
+            if (customForm != null)
+            {
+                RequiredFieldsValidator.Validate(this, customForm, proposedObj);
+                CustomFieldsValidator.Validate(this, customForm, proposedObj.CustomFields);
+            }
+        }
+
+        private async Task ValidateCanDeleteAsync(ServiceRate inObj)
+        {
+            await AddInUseErrorIfAsync(await ct.WorkOrderItemLabor.AnyAsync(z => z.ServiceRateId == inObj.Id), "WorkOrderItemLabor");
+            await AddInUseErrorIfAsync(await ct.WorkOrderItemScheduledUser.AnyAsync(z => z.ServiceRateId == inObj.Id), "WorkOrderItemScheduledUser");
+            await AddInUseErrorIfAsync(await ct.QuoteItemLabor.AnyAsync(z => z.ServiceRateId == inObj.Id), "QuoteItemLabor");
+            await AddInUseErrorIfAsync(await ct.QuoteItemScheduledUser.AnyAsync(z => z.ServiceRateId == inObj.Id), "QuoteItemScheduledUser");
+            await AddInUseErrorIfAsync(await ct.PMItemLabor.AnyAsync(z => z.ServiceRateId == inObj.Id), "PMItemLabor");
+            await AddInUseErrorIfAsync(await ct.PMItemScheduledUser.AnyAsync(z => z.ServiceRateId == inObj.Id), "PMItemScheduledUser");
+            await AddInUseErrorIfAsync(await ct.ContractServiceRate.AnyAsync(z => z.ServiceRateId == inObj.Id), "Contract");
+        }
+
+        private async Task AddInUseErrorIfAsync(bool inUse, string translationKey)
+        {
+            if (inUse)
+                AddError(ApiErrorCode.VALIDATION_REFERENTIAL_INTEGRITY, "generalerror", await Translate(translationKey));
+        }
+
+        public async Task<JArray> GetReportData(DataListSelectedRequest dataListSelectedRequest, Guid jobId)
+        {
+            var idList = dataListSelectedRequest.SelectedRowIds;
+            var ReportData = new JArray();
+            while (idList.Any())
+            {
+                var batch = idList.Take(100);
+                idList = idList.Skip(100).ToArray();
+                var batchResult = await ct.ServiceRate.AsNoTracking().Where(z => batch.Contains(z.Id)).ToArrayAsync();
+                //keep the order of the selection
+                var orderedBatchResult = from id in batch join z in batchResult on id equals z.Id select z;
+                foreach (var o in orderedBatchResult)
+                {
+                    if (!ReportRenderManager.KeepGoing(jobId))
+                        return null;
+                    await PopulateVizFields(o);
+                    var reportRow = JObject.FromObject(o);
+                    //custom fields are stored as a json string, embed them as an object
+                    if (!JsonUtil.JTokenIsNullOrEmpty(reportRow["CustomFields"]))
+                        reportRow["CustomFields"] = JObject.Parse((string)reportRow["CustomFields"]);
+                    ReportData.Add(reportRow);
+                }
+            }
+            vc.Clear();
+            return ReportData;
+        }
+
+        private async Task PopulateVizFields(ServiceRate o)
+        {
+            await Task.CompletedTask;
+        }
+
+        public async Task<JArray> GetExportData(DataListSelectedRequest dataListSelectedRequest, Guid jobId)
+        {
+            return await GetReportData(dataListSelectedRequest, jobId);
+        }
+
+        public async Task<List<string>> ImportData(AyImportData importData)
+        {
+            var ImportResult = new List<string>();
+            var ImportTag = "imported-" + FileUtil.GetSafeDateFileName();
+            var jsetSettings = new JsonSerializerSettings();
+            jsetSettings.ContractResolver = new JsonUtil.ShouldSerializeContractResolver(new string[] { "Concurrency", "Id", "CustomFields" });
+            var jsset = JsonSerializer.CreateDefault(jsetSettings);
+            foreach (JObject rec in importData.Data)
+            {
+                var incomingData = rec.ToObject<ServiceRate>(jsset);
+                if (rec["CustomFields"] != null)
+                    incomingData.CustomFields = rec["CustomFields"].ToString();
+                incomingData.Tags.Add(ImportTag);
+                var dbObject = await CreateAsync(incomingData);
+                if (dbObject == null)
+                {
+                    ImportResult.Add("* " + incomingData.Name + " - " + GetErrorsAsString());
+                    ClearErrors();
+                }
+                else
+                    ImportResult.Add(incomingData.Name + " - ok");
+            }
+            return ImportResult;
+        }
+
+        public async Task HandleJobAsync(OpsJob job)
+        {
+            switch (job.JobType)
+            {
+                case JobType.BatchCoreObjectOperation:
+                    await ProcessBatchJobAsync(job);
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException("ServiceRateBiz.HandleJob-> Invalid job type" + job.JobType.ToString());
+            }
+        }
+
+        private async Task ProcessBatchJobAsync(OpsJob job)
+        {
+            await JobsBiz.UpdateJobStatusAsync(job.GId, JobStatus.Running);
+            await JobsBiz.LogJobAsync(job.GId, $"LT:StartJob {job.SubType}");
+            List<long> idList;
+            long FailedObjectCount = 0;
+            var jobData = JObject.Parse(job.JobInfo);
+            if (jobData.ContainsKey("idList"))
+                idList = ((JArray)jobData["idList"]).ToObject<List<long>>();
+            else
+                idList = await ct.ServiceRate.AsNoTracking().Select(z => z.Id).ToListAsync();
+
+            bool SaveIt = false;
+            var ProgressAndCancelCheckSpan = new TimeSpan(0, 0, 5);
+            var LastProgressCheck = DateTime.UtcNow.Subtract(new TimeSpan(1, 1, 1, 1, 1));
+            long TotalRecords = idList.LongCount();
+            long CurrentRecord = -1;
+            foreach (var id in idList)
+            {
+                try
+                {
+                    CurrentRecord++;
+                    if (DateUtil.IsAfterDuration(LastProgressCheck, ProgressAndCancelCheckSpan))
+                    {
+                        await JobsBiz.UpdateJobProgressAsync(job.GId, $"{CurrentRecord}/{TotalRecords}");
+                        if (await JobsBiz.GetJobStatusAsync(job.GId) == JobStatus.CancelRequested)
+                            break;
+                        LastProgressCheck = DateTime.UtcNow;
+                    }
+                    SaveIt = false;
+                    ClearErrors();
+                    ServiceRate obj = null;
+                    switch (job.SubType)
+                    {
+                        case JobSubType.TagAdd:
+                        case JobSubType.TagAddAny:
+                        case JobSubType.TagRemove:
+                        case JobSubType.TagRemoveAny:
+                        case JobSubType.TagReplace:
+                        case JobSubType.TagReplaceAny:
+                            obj = await GetAsync(id, false);
+                            SaveIt = TagBiz.ProcessBatchTagOperation(obj.Tags, (string)jobData["tag"], jobData.ContainsKey("toTag") ? (string)jobData["toTag"] : null, job.SubType);
+                            break;
+                        case JobSubType.Delete:
+                            if (!await DeleteAsync(id))
+                            {
+                                await JobsBiz.LogJobAsync(job.GId, $"LT:Errors {GetErrorsAsString()} id {id}");
+                                FailedObjectCount++;
+                            }
+                            break;
+                        default:
+                            throw new ArgumentOutOfRangeException($"ProcessBatchJobAsync -> Invalid job Subtype{job.SubType}");
+                    }
+                    if (SaveIt)
+                    {
+                        obj = await PutAsync(obj);
+                        if (obj == null)
+                        {
+                            await JobsBiz.LogJobAsync(job.GId, $"LT:Errors {GetErrorsAsString()} id {id}");
+                            FailedObjectCount++;
+                        }
+                    }
+                    await Task.Delay(200);
+                }
+                catch (Exception ex)
+                {
+                    await JobsBiz.LogJobAsync(job.GId, $"LT:Errors id({id})");
+                    await JobsBiz.LogJobAsync(job.GId, ExceptionUtil.ExtractAllExceptionMessages(ex));
+                }
+            }
+            await JobsBiz.UpdateJobProgressAsync(job.GId, $"{++CurrentRecord}/{TotalRecords}");
+            await JobsBiz.LogJobAsync(job.GId, $"LT:BatchJob {job.SubType} {idList.Count}{(FailedObjectCount > 0 ? " - LT:Failed " + FailedObjectCount : "")}");
+            await JobsBiz.UpdateJobStatusAsync(job.GId, FailedObjectCount == 0 ? JobStatus.Completed : JobStatus.CompletedWithErrors);
+        }
+
+        public async Task HandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
+        {
+            var log = ApplicationLogging.CreateLogger<ServiceRateBiz>();
+            if (ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING)
+                return;
+            log.LogDebug($"HandlePotentialNotificationEvent processing:  [AyaType:{BizType}, AyaEvent:{ayaEvent}]");
+            await NotifyEventHelper.ProcessStandardObjectEvents(ayaEvent, proposedObj, ct);
+        }
+    }//eoc
+}//eons

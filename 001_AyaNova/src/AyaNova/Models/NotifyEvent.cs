@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using Newtonsoft.Json;
+using AyaNova.Biz;
+
+namespace AyaNova.Models
+{
+    /// <summary>
+    /// A pending notification for a user, waiting for its delivery time.
+    /// </summary>
+    public class NotifyEvent
+    {
+        public long Id { get; set; }
+        public uint Concurrency { get; set; }
+
+        public DateTime Created { get; set; }
+
+        public AyaType AyaType { get; set; }
+
+        public long ObjectId { get; set; }
+
+        [Required]
+        public string Name { get; set; }
+
+        public NotifyEventType EventType { get; set; }
+
+        public long NotifySubscriptionId { get; set; }
+
+        public long UserId { get; set; }
+
+        public DateTime EventDate { get; set; }
+
+        public decimal DecValue { get; set; }
+
+        public string Message { get; set; }
+
+        public NotifyEvent()
+        {
+            Created = EventDate = DateTime.UtcNow;
+            AyaType = AyaType.NoType;
+            Name = string.Empty;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using Newtonsoft.Json;
+using AyaNova.Biz;
+
+namespace AyaNova.Models
+{
+    /// <summary>
+    /// A warehouse holding parts.
+    /// </summary>
+    public class PartWarehouse : ICoreBizObjectModel
+    {
+        [NotMapped]
+        [JsonIgnore]
+        public AyaType AyaType { get { return AyaType.PartWarehouse; } }
+
+        public long Id { get; set; }
+        public uint Concurrency { get; set; }
+
+        [Required]
+        public string Name { get; set; }
+
+        public bool Active { get; set; }
+
+        public string Notes { get; set; }
+
+        public string Wiki { get; set; }
+
+        public string CustomFields { get; set; }
+
+        public List<string> Tags { get; set; } = new List<string>();
+    }
+}

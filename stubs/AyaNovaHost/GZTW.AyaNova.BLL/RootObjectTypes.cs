@@ -1,0 +1,22 @@
+// Stand-in for the desktop client's business library (GZTW.AyaNova.BLL, can't be had): the object types the plug-ins name.
+namespace GZTW.AyaNova.BLL
+{
+    public enum RootObjectTypes
+    {
+        Nothing,
+        Blank,
+        Global,
+        Region,
+        User,
+        Client,
+        ScheduleMarker,
+        ScheduleableUserGroup,
+        DispatchZone,
+        AppointmentList,
+        Workorder,
+        WorkorderService,
+        WorkorderItemScheduledUser,
+        WorkorderItemTravel,
+        Memo
+    }
+}
