@@ -1,5 +1,5 @@
 using AyaNova.PlugIn;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using Newtonsoft.Json;
 using System;
 using System.Data.Common;

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 
 namespace AyaNova.PlugIn.V8
 {

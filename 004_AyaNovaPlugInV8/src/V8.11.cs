@@ -3,10 +3,9 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using System.Security.Cryptography;
 using System.Collections.Generic;
-using GARRATO.Profile;
 using ReverseMarkdown;
 
 #pragma warning disable CS1998, CS1591, RECS0165
@@ -41,7 +40,7 @@ namespace AyaNova.PlugIn.V8
 
             // The id is cached before the inventory posts, so if one of them fails, later calls
             // return this part rather than creating a new one.
-            mSubstitutePartId = IdFromResponse(await util.PostAsync("part", iPart.ToString()));
+            mSubstitutePartId = util.IdFromResponse(await util.PostAsync("part", iPart.ToString()));
 
             // Stock is seeded only when inventory tracking is on, so that migrated line items
             // drawing on this part are not refused for lack of stock in any warehouse.

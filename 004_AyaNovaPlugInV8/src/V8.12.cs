@@ -16,7 +16,7 @@ namespace AyaNova.PlugIn.V8
         /// <summary>
         /// Export Purchase Orders from v7
         /// </summary>
-        private async System.Threading.Tasks.Task ExportPurchaseOrders(ProgressForm progress, System.Windows.Forms.Label statusdisplaylabel, Profile cfgGlobal, Log log, bool selectedonly)
+        private async System.Threading.Tasks.Task ExportPurchaseOrders(ProgressForm progress)
         {
             //Orders are dependent on:
             // - users

@@ -11,7 +11,7 @@ namespace AyaNova.PlugIn.V8
 	/// </summary>
 	internal partial class V8 : IAyaNovaPlugin
 	{
-		private async Task ExportPartInventoryAdjustments(ProgressForm progress)
+		private async Task ExportInventoryAdjustments(ProgressForm progress)
 		{
 			if (!progress.KeepGoing) return;
 			// Skipped entirely when the old database does not use inventory.

@@ -16,7 +16,7 @@ namespace AyaNova.PlugIn.V8
         /// Copies serials from each stocked part into the matching v8 part, adding only those not
         /// already present; existing v8 serials are never removed.
         /// </summary>
-        public async Task HandleBegin(ProgressForm progress)
+        public async Task SynchronizeInventory(ProgressForm progress)
         {
             if (!progress.KeepGoing) return;
 
@@ -77,6 +77,7 @@ namespace AyaNova.PlugIn.V8
                     await util.PutAsync($"part/serials/{pv7PartID}", jData);
                 }
             }
+            await outSyncInventoryv7Tov8(progress);
         }
         #endregion
     }

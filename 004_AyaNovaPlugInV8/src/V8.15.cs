@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using Newtonsoft.Json.Linq;
 // for wiki and docs export  
 using System.Net.Http;

@@ -7,7 +7,6 @@ using AyaNova.PlugIn;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using GZTW.AyaNova.BLL;
-using GZTW.AyaNova.DAL;
 
 namespace AyaNova.PlugIn.V8
 {
@@ -18,7 +17,7 @@ namespace AyaNova.PlugIn.V8
         /// over attachments, wiki, docs and the original creation and change history. Stops between
         /// records once progress.KeepGoing turns false.
         /// </summary>
-        public async Task DoUnitModels(System.Threading.CancellationToken cancellationToken, util.Progress progress)
+        public async Task ExportUnitModels(ProgressForm progress)
         {
             //ClearUniqueNameNames
             ResetUniqueNames();

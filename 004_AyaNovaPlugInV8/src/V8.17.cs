@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using AyaNova.PlugIn;
 using System.Windows.Forms;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using static AyaNova.PlugIn.V8.util;
 
 namespace AyaNova.PlugIn.V8
@@ -21,7 +21,7 @@ namespace AyaNova.PlugIn.V8
         /// Maps an old rate Guid to the id of its new rate record of the wanted kind. Returns null
         /// when the rate is unknown and mustExist is false.
         /// </summary>
-        public async Task<long?> GetRelatedV7ID(Guid rateId, bool mustExist = false, bool wantTravel = false)
+        public async Task<long?> GetRate(bool wantTravel, Guid rateId, bool mustExist = false)
         {
             ///////////////////////////////////////////////////
             //NOTE:

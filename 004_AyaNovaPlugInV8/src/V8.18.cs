@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Threading.Tasks;
-using GARRATO.AyaNova.BLL;
-using GARRATO.Profile;
+using GZTW.AyaNova.BLL;
 using Newtonsoft.Json.Linq;
 
 namespace AyaNova.PlugIn.V8
@@ -25,10 +24,10 @@ namespace AyaNova.PlugIn.V8
             progress.Op("Start Tax codes export");
             progress.SubOp("");
             string dataname = "TaxCode";
-            GARRATO.AyaNova.BLL.TaxCodes TaxCodes;
-            TaxCodes = GARRATO.AyaNova.BLL.TaxCodes.GetItems();
+            GZTW.AyaNova.BLL.TaxCodes TaxCodes;
+            TaxCodes = GZTW.AyaNova.BLL.TaxCodes.GetItems();
             progress.Append("Exporting " + TaxCodes.Count + " " + dataname + "s");
-            foreach (GARRATO.AyaNova.BLL.TaxCode one in TaxCodes)
+            foreach (GZTW.AyaNova.BLL.TaxCode one in TaxCodes)
             {
                 if (!progress.KeepGoing)
                     return;

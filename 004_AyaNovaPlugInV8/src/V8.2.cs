@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using System.Windows.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using AyaNova.PlugIn;
 
 namespace AyaNova.PlugIn.V8
@@ -95,7 +95,7 @@ namespace AyaNova.PlugIn.V8
 
             return V7ToV8IdMap[id];
         }
-        private async System.Threading.Tasks.Task<Int64?> Getv7v8IdMapNullable(Guid id, RootObjectTypes desiredType, bool allowPatch = false, bool doNotFail = false, Int64? extraV8Id = null)
+        private async System.Threading.Tasks.Task<Int64?> Getv7v8IdMapNullOk(Guid id, RootObjectTypes desiredType, bool allowPatch = false, bool doNotFail = false, Int64? extraV8Id = null)
         {
             // An empty source id means "no reference", so it maps to null without a lookup. A
             // result of 0 from the doNotFail path also becomes null.
@@ -117,7 +117,7 @@ namespace AyaNova.PlugIn.V8
         /// use from a fresh Guid and cached in EventLogSubstituteUserId, so later calls reuse that
         /// same record.
         /// </summary>
-        public async System.Threading.Tasks.Task<Int64> GetEventLogSubstituteUserId(Guid id)
+        public async System.Threading.Tasks.Task<Int64> Getv7v8UserIdAlwaysNoFailSubstituteIfNecessary(Guid id)
         {
             if (id == Guid.Empty)
             {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Net.Http;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ReverseMarkdown;
@@ -21,7 +21,7 @@ namespace AyaNova.PlugIn.V8
         /// Copies v7 work order statuses, then item statuses, then adds two locked statuses; stops
         /// early whenever progress.KeepGoing turns false, leaving earlier posts in place.
         /// </summary>
-        private async System.Threading.Tasks.Task PostWOandItemStatuses()
+        private async System.Threading.Tasks.Task ExportWorkorderStatus(ProgressForm progress)
         {
             if (!progress.KeepGoing)
                 return;

@@ -1,4 +1,4 @@
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -17,7 +17,7 @@ namespace AyaNova.PlugIn.V8
         /// Brings each v8 part warehouse to the v7 on-hand figure through adjustment postings,
         /// carries over v7 minimum stock levels, then zeroes the substitute part everywhere.
         /// </summary>
-        async Task outSyncInventoryv7Tov8()
+        async Task outSyncInventoryv7Tov8(ProgressForm progress)
         {
             #region inventory 
 

@@ -12,7 +12,7 @@ namespace AyaNova.PlugIn.V8
         /// Migrates the global wiki and each regional wiki, creating one inactive placeholder user
         /// per page that has a wiki; pages without a wiki are skipped and get no user.
         /// </summary>
-        private async Task ExportGlobalWiki(ProgressForm progress)
+        private async Task ExportGlobalRegionalWiki(ProgressForm progress)
         {
             progress.Append("Export Global / Regional WIKI");
             // Stops before creating any record once the run has been cancelled; a cancel during

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using AyaNova.PlugIn;
 
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -15,6 +15,7 @@ namespace AyaNova.PlugIn.V8
 {
     internal partial class V8:IAyaNovaPlugin
     {
+#if V8_23_TRANSLATION_ITEMS // repeat of V8.2's TranslationItem/UpdateTranslationItem: V8.2's copy builds
         /// <summary>
         /// Shape of one item in the server's translation data; only Key is matched, Id and
         /// Concurrency are sent back unchanged.
@@ -32,8 +33,9 @@ namespace AyaNova.PlugIn.V8
             public uint Concurrency { get; set; }
             public string NewText { get; set; }
         }
+#endif
 
-        async Task MigrateLocalesAsync(ProgressForm progress)
+        async Task ExportLocales(ProgressForm progress)
         {
             
             // Checked before the work starts and again at each locale, so a cancel stops between

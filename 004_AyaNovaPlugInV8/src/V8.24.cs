@@ -16,7 +16,7 @@ namespace AyaNova.PlugIn.V8
         /// zero-based indexes of visible custom fields that hold a date, a date and time, or a
         /// time. A null collection returns an empty list without contacting the server.
         /// </summary>
-        async System.Threading.Tasks.Task<List<int>> SaveCustomFieldNames(string RavenCustomTranslationKeyObjectName, ObjectCustomFieldCollection ocf)
+        async System.Threading.Tasks.Task<List<int>> ExportCustomFieldSchema(ObjectCustomFields ocf, string v7ObjectName, string RavenCustomTranslationKeyObjectName)
         {
             List<int> customDateFieldIndexes = new List<int>();
             if (ocf == null) return customDateFieldIndexes;

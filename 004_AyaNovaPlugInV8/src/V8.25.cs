@@ -3,10 +3,11 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 using System.Security;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using System.Net.Http;
+using MimeTypes;
 
 namespace AyaNova.PlugIn.V8
 {
@@ -18,7 +19,7 @@ namespace AyaNova.PlugIn.V8
         /// returns accumulated notes (non-file links, missing or oversized files) or null when
         /// disabled, empty, or cancelled.
         /// </summary>
-        private async Task <string>ExportAssignedDocsAsync(TypeAndID tid, AssignedDocs docs, ProgressForm progress, util.AyaType specificRavenType)
+        private async Task <string>ExportDocs(TypeAndID tid, AssignedDocs docs, ProgressForm progress, util.AyaType specificRavenType)
         {
             if (!ExportAssignedDocs) return null;
             if (docs == null) return null;
@@ -149,7 +150,7 @@ namespace AyaNova.PlugIn.V8
         /// Converts an older wiki page's HTML to Markdown after pointing embedded image tags at
         /// migrated attachment ids; returns null for blank content.
         /// </summary>
-        private async Task<string> V7WikiPageContentToV8MarkDownStringAsync(TypeAndID tid)
+        private async Task<string> GetWikiContent(TypeAndID tid)
         {
 
             //get page content

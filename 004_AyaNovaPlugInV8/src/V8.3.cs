@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

@@ -4,9 +4,8 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using System.Net.Http.Headers;
-using GARRATO.Profile;
 
 namespace AyaNova.PlugIn.V8
 {
@@ -15,7 +14,7 @@ namespace AyaNova.PlugIn.V8
 /// </summary>
 internal partial class V8 : IAyaNovaPlugin
 {
-    private async Task PostMigrateLogMemo(ProgressForm progress)
+    private async Task PostExportLogToV8(ProgressForm progress)
     {
         //post memo with log to anounce
         try

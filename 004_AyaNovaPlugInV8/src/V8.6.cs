@@ -20,7 +20,7 @@ namespace AyaNova.PlugIn.V8
         /// </summary>
         /// <param name="progress">Delegate to handle progress display within the AyaNova main form</param>
         /// <returns></returns>
-        public async Task StartExport(ProgressForm progress)
+        public async Task ExportExternalUsers(ProgressForm progress)
         {
 
 

@@ -15,7 +15,7 @@ namespace AyaNova.PlugIn.V8
 {
     internal partial class V8
     {
-        private async Task ExportClient(ProgressForm progress)
+        private async Task ExportClients(ProgressForm progress)
         {
             // Checked here and at the top of each customer so a cancel stops between customers,
             // never partway through one.

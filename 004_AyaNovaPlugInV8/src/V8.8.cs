@@ -11,7 +11,7 @@ namespace AyaNova.PlugIn.V8
 {
     internal partial class V8 : IAyaNovaPlugin
     {
-        private async Task ExportContract(ProgressForm progress)
+        private async Task ExportContracts(ProgressForm progress)
         {
             // Unique names start fresh for this export, so names already used by other object
             // types do not force numbered variants here.

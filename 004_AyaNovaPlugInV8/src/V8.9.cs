@@ -13,7 +13,7 @@ namespace AyaNova.PlugIn.V8
     partial class V8
     {
 
-        private async Task ExportLoanItemsAsync(ProgressForm progress)
+        private async Task ExportLoanItems(ProgressForm progress)
         {
             // Unique names are cleared per export run, so names only need to be unique among loan
             // items.

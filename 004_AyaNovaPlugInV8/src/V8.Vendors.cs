@@ -1,11 +1,10 @@
 using System.Threading.Tasks;
 using System;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;
-using GARRATO.Profile;
 using System.Collections.Generic;
 using System.Windows.Forms;
 namespace AyaNova.PlugIn.V8

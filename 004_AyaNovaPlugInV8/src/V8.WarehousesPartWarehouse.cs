@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 
-using GARRATO.AyaNova.BLL; //part warehouses
+using GZTW.AyaNova.BLL; //part warehouses
 
 using Newtonsoft.Json.Linq;
 
@@ -13,7 +13,7 @@ namespace AyaNova.PlugIn.V8
 {
     partial class V8 : IAyaNovaPlugin
     {
-        private async Task MigratePartWarehouses(ProgressForm progress)
+        private async Task ExportWarehouses(ProgressForm progress)
         {
             // Clear earlier reservations so names are only checked for uniqueness among locations.
             ResetUniqueNames();
@@ -65,7 +65,7 @@ namespace AyaNova.PlugIn.V8
                     var response = await util.PostAsync("part-warehouse", newUser);
                     // The new id comes from the post response, and the old-to-new map and the
                     // event log both depend on it.
-                    long warehouseId = IdFromResponse(response);
+                    long warehouseId = util.IdFromResponse(response);
                     Addv7v8IdMap(item.ID, warehouseId);
                     Allv8WarehouseIds.Add(warehouseId);
                     // Creator and modifier go through user-id lookups that always return an id, so

@@ -12,7 +12,7 @@ using System.Drawing;
 using System.Diagnostics;
 
 using AyaNova.PlugIn;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -157,7 +157,7 @@ namespace AyaNova.PlugIn.V8
             if (MessageBox.Show("Last chance: the next step will start migration and the AyaNova 8 target server's data will be erased.\r\nAre you sure you want to proceed?", "Continue migration", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                 return;
 
-            DoExport();
+            Execute();
 
         }
 
@@ -201,6 +201,7 @@ namespace AyaNova.PlugIn.V8
             return false;
         }
         //---------------------------------------------
+#if V7_CONVERTER_DESIGN // repeats of V8.2's id-map helpers and the second design's CreateSubstitute: kept out of the build (V8.2, V8.3 build)
         private async Task<long> Getv7v8IdMap(Guid id, RootObjectTypes desiredType, bool allowPatch = true, bool doNotFail = true, long? extraV8Id = null)
         {
             // An empty V7 id returns 0 when doNotFail is true and throws otherwise. With doNotFail
@@ -459,6 +460,7 @@ namespace AyaNova.PlugIn.V8
                     }
             }
         }
+#endif
         //---------------------------------------------
         private void AddImportTag(List<string> tags)
         {
@@ -481,6 +483,7 @@ namespace AyaNova.PlugIn.V8
         ///   BEGIN EXPORT
         ////////////////////////////////////////
 
+#if V7_CONVERTER_DESIGN // second design of this class (V7* converter types that exist nowhere): kept out of the build
         private async void DoExport()
         {
             //V8 plugin can communicate directly with the web server via http to migrate the data to a remote v8 server
@@ -526,6 +529,7 @@ namespace AyaNova.PlugIn.V8
 
         }
 
+#endif
         ////////////////////////////////////////////////
         //Get next unique name according to object type
         ///////////////////////////////////////////////
@@ -582,6 +586,7 @@ namespace AyaNova.PlugIn.V8
         }
 
         //---------------------------------------------
+#if V7_CONVERTER_DESIGN // second design of this class (V7* converter types that exist nowhere): kept out of the build
         private async Task PostExportLogToV8(ProgressForm progress)
         {
             var logItem = new EventLog();
@@ -1861,8 +1866,10 @@ namespace AyaNova.PlugIn.V8
             progress.Append(string.Format("Exported {0} total PMs", v7All.Count));
 
         }
+#endif
         #endregion
     }
+#if V7_CONVERTER_DESIGN // second design of this class (V7* converter types that exist nowhere): kept out of the build
     #region V7ExportClasses
     //Classes used to support export so we don't need huge lists to hold stuff in memory at the same time
     class V7serial
@@ -1886,4 +1893,5 @@ namespace AyaNova.PlugIn.V8
         }
     }
     #endregion
+#endif
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Windows.Forms;
-using AyaNova.Biz;
-using AyaNova.Util;
 using System.Security.Cryptography;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -24,7 +22,7 @@ namespace AyaNova.PlugIn.V8
         /// Exports every user's memos, one POST per memo; cancellation is checked before each user
         /// and each memo, so a cancel leaves earlier memos already created.
         /// </summary>
-        private async Task ExportMemoV8(ProgressForm progress)
+        private async Task ExportMemos(ProgressForm progress)
         {
             if (!progress.KeepGoing) return;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GARRATO.AyaNova.BLL;
+using GZTW.AyaNova.BLL;
 
 namespace AyaNova.PlugIn.V8
 {
@@ -11,7 +11,7 @@ namespace AyaNova.PlugIn.V8
 		/// Exports every rate as a service or travel rate, in the order Rates.GetItems returns
 		/// them, and stops early once progress.KeepGoing turns false.
 		/// </summary>
-		public async Task RatesAsync(ProgressForm progress)
+		public async Task ExportRates(ProgressForm progress)
 		{
 			// The maps are cleared at the start, so a rerun starts from empty maps rather than
 			// skipping rates exported in an earlier pass.

@@ -24,6 +24,17 @@ namespace GZTW.AyaNova.BLL
             return DateTime.MinValue;
         }
 
+        /// <summary>The full edition (not Lite) is what the stand-in offers.</summary>
+        public static bool Lite
+        {
+            get { return false; }
+        }
+
+        public static GlobalSettings GlobalSettings
+        {
+            get { return new GlobalSettings(); }
+        }
+
         /// <summary>The value of a public static property (or field) of the object's type, null when it has none.</summary>
         public static object GetBizObjectStaticPropertyValue(object obj, string propertyName)
         {

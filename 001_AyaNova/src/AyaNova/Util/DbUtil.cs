@@ -338,6 +338,7 @@ namespace AyaNova.Util
                     await Exec("UPDATE aglobalbizsettings SET taxpartpurchaseid = NULL, taxpartsaleid = NULL, taxratesaleid = NULL");
 
                 //delete table by table; a table still referenced by rows of another waits for a later pass
+                bool referencesCleared = false;
                 while (tables.Count > 0)
                 {
                     var waiting = new List<string>();
@@ -362,7 +363,26 @@ namespace AyaNova.Util
                         }
                     }
                     if (waiting.Count == tables.Count)
-                        throw new ApplicationException("Erase of business data could not complete: " + lastError?.MessageText, lastError);
+                    {
+                        //tables that refer to each other (e.g. a work order item and the service
+                        //request it came from): clear the optional references between them once
+                        if (referencesCleared)
+                            throw new ApplicationException("Erase of business data could not complete: " + lastError?.MessageText, lastError);
+                        var refs = new List<(string table, string column)>();
+                        using (var cmd = new NpgsqlCommand(@"SELECT c.conrelid::regclass::text, a.attname FROM pg_constraint c
+                            JOIN pg_attribute a ON a.attrelid = c.conrelid AND a.attnum = ANY(c.conkey)
+                            WHERE c.contype = 'f' AND c.conrelid <> c.confrelid AND NOT a.attnotnull
+                            AND c.conrelid::regclass::text = ANY(@t) AND c.confrelid::regclass::text = ANY(@t)", conn))
+                        {
+                            cmd.Parameters.AddWithValue("t", waiting.ToArray());
+                            using (var r = await cmd.ExecuteReaderAsync())
+                                while (await r.ReadAsync())
+                                    refs.Add((r.GetString(0), r.GetString(1)));
+                        }
+                        foreach (var (table, column) in refs)
+                            await Exec($"UPDATE {QuoteIdentifier(table)} SET {QuoteIdentifier(column)} = NULL WHERE {QuoteIdentifier(column)} IS NOT NULL");
+                        referencesCleared = true;
+                    }
                     tables = waiting;
                 }
             }

@@ -17,7 +17,7 @@ internal static class JsonUtil
     /// </summary>
     /// <param name="jsonIn"></param>
     /// <returns>the input as is if blank or null</returns>
-    public static string CompactJson(string jsonIn)
+    public static string CompactJson(this string jsonIn)
     {
         if (string.IsNullOrWhiteSpace(jsonIn))
         {

@@ -1,4 +1,4 @@
-using GARRATO.GarroNex.BLL;
+using GZTW.AyaNova.BLL;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -6,10 +6,10 @@ using System.Linq;
 using System.Windows.Forms;
 
 using System.Threading.Tasks;
-namespace GarroNex.PlugIn.V8
+namespace AyaNova.PlugIn.V8
 {
 
-    internal partial class V8 : IGarroNexPlugin
+    internal partial class V8 : IAyaNovaPlugin
     {
 
 
@@ -53,7 +53,7 @@ namespace GarroNex.PlugIn.V8
                     string CabinetCriteria = @"<?xml version=""1.0"" encoding=""utf-16"" standalone=""yes""?><GRIDCRITERIA>  <COLUMNITEM CM=""aPartAssembly.aName"" UI=""LT_O_PartAssembly"" PIN=""0"" WIDTH=""120"" SORT=""ASC"" />  <COLUMNITEM CM=""aPart.aPartNumber"" UI=""LT_Part_Label_PartNumber"" PIN=""0"" WIDTH=""111"" />  <COLUMNITEM CM=""aPart.aName"" UI=""LT_O_Part"" PIN=""0"" WIDTH=""135"" />  <COLUMNITEM CM=""aManufacturers.aName"" UI=""LT_Part_Label_ManufacturerID"" PIN=""0"" WIDTH=""114"" />  <WHEREITEMGROUP GROUPLOGICALOPERATOR=""And"" UI=""LT_O_PartAssembly""><WHEREITEM COMPAREOPERATOR=""Equals"" CM=""aPartAssembly.aID"" UICOMPAREVALUE="""" TYPE=""System.Guid"" COMPAREVALUE=""{";
                     CabinetCriteria += o.ID.ToString().ToUpperInvariant()
                         + @"}"" />  </WHEREITEMGROUP></GRIDCRITERIA>";
-                    PartList items = GARRATO.GarroNex.BLL.PartList.GetList(CabinetCriteria);
+                    PartList items = GZTW.AyaNova.BLL.PartList.GetList(CabinetCriteria);
 
                     dynamic item = new JObject();
                     item.name = GetUniqueName(o.Name);

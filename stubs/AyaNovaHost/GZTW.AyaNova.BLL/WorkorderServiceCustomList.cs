@@ -1,0 +1,16 @@
+// Stand-in for the desktop client's list of work order custom fields (GZTW.AyaNova.BLL, can't be had): the rows a host passes
+// to a plug-in.
+using System;
+using System.Collections.Generic;
+
+namespace GZTW.AyaNova.BLL
+{
+    public class WorkorderServiceCustomList : List<WorkorderServiceCustomList.WorkorderServiceCustomListInfo>
+    {
+        public class WorkorderServiceCustomListInfo
+        {
+            public GridNameValueCellItem LT_O_Workorder { get; set; }
+            public Guid LT_WorkorderItem_Label_ID { get; set; }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the desktop client's list of work order loans (GZTW.AyaNova.BLL, can't be had): the rows a host passes
+// to a plug-in.
+using System;
+using System.Collections.Generic;
+
+namespace GZTW.AyaNova.BLL
+{
+    public class WorkorderServiceLoanList : List<WorkorderServiceLoanList.WorkorderServiceLoanListInfo>
+    {
+        public class WorkorderServiceLoanListInfo
+        {
+            public GridNameValueCellItem LT_O_Workorder { get; set; }
+            public Guid LT_WorkorderItem_Label_ID { get; set; }
+            public Guid LT_WorkorderItemLoan_Label_ID { get; set; }
+        }
+    }
+}
