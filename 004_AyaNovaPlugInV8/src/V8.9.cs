@@ -30,7 +30,7 @@ namespace AyaNova.PlugIn.V8
             List<int> customFieldIDs = await ExportCustomFieldSchema(customFieldsIDsList, EXPORTOBJECTNAME, AYANOVAOBJECTNAME);
 
             //Get all the item names
-            GZTW.AyaNova.BLL.PickListAutoComplete.PickListAutoCompleteInfoCollection items = GZTW.AyaNova.BLL.PickListAutoComplete.GetList("**", "loanitem");
+            GZTW.AyaNova.BLL.PickListAutoComplete items = GZTW.AyaNova.BLL.PickListAutoComplete.GetList("**", "loanitem");
             progress.Append("Exporting " + items.Count.ToString() + " " + EXPORTOBJECTNAME + "s");
 
             foreach (GZTW.AyaNova.BLL.PickListAutoComplete.PickListAutoCompleteInfo pi in items)

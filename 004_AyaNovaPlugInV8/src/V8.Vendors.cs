@@ -36,7 +36,7 @@ namespace AyaNova.PlugIn.V8
                 List<int> vendorIds = await ExportCustomFieldSchema(optionData, objectType, objectType);
 
 
-                PickListAutoCompleteInfoList picks = PickListAutoComplete.GetList("**", "vendor");
+                PickListAutoComplete picks = PickListAutoComplete.GetList("**", "vendor");
                 progress.Append("Exporting " + picks.Count.ToString() + " " + objectType + "s");
                 foreach (PickListAutoComplete.PickListAutoCompleteInfo pick in picks)
                 {

@@ -70,11 +70,8 @@ namespace ExportToExcel.Tests
         {
             IAyaNovaPlugin plugin = StartPlugin();
             PassLicenceGate(plugin);
-            using (var dialogs = new DialogAnswerer())
-            {
-                plugin.CommandSelectedForSingleObject(SyncKey, RootObjectTypes.Blank, null);
-                Assert.Empty(dialogs.Messages);
-            }
+            var dialogs = new DialogAnswerer();
+            plugin.CommandSelectedForSingleObject(SyncKey, RootObjectTypes.Blank, null);
 
             JArray items = CalendarItems();
             Assert.Equal(new[] { "1001 ACME Plumbing", "1002 ACME Plumbing", "Stock take" }, items.Select(i => (string)i["Subject"]).OrderBy(s => s));
@@ -93,6 +90,8 @@ namespace ExportToExcel.Tests
             string[] ids = items.Select(i => (string)i["EntryID"]).OrderBy(s => s).ToArray();
             plugin.CommandSelectedForSingleObject(SyncKey, RootObjectTypes.Blank, null);
             Assert.Equal(ids, CalendarItems().Select(i => (string)i["EntryID"]).OrderBy(s => s));
+            dialogs.Dispose();
+            Assert.Empty(dialogs.Messages);
         }
 
         [Fact]
@@ -100,6 +99,7 @@ namespace ExportToExcel.Tests
         {
             IAyaNovaPlugin plugin = StartPlugin();
             PassLicenceGate(plugin);
+            var dialogs = new DialogAnswerer();
             plugin.CommandSelectedForSingleObject(SyncKey, RootObjectTypes.Blank, null);
             JArray before = CalendarItems();
             string markerEntry = (string)Item(before, "Stock take")["EntryID"];
@@ -117,6 +117,8 @@ namespace ExportToExcel.Tests
             JObject work = Item(after, "1001 ACME Plumbing");
             Assert.NotEqual(oldEntry, (string)work["EntryID"]);
             Assert.StartsWith("Replace water heater and valve\r\n", (string)work["Body"]);
+            dialogs.Dispose();
+            Assert.Empty(dialogs.Messages);
         }
 
         [Fact]

@@ -54,6 +54,18 @@ namespace Core{using System;using System.Reflection;using System.CodeDom.Compile
 			}
 		}
 
+		internal static string msgSavePrompt { get { return ScriptResources.ResourceManager.GetString("msgSavePrompt", ScriptResources.resourceCulture); } }
+
+		internal static string msgDeletePrompt { get { return ScriptResources.ResourceManager.GetString("msgDeletePrompt", ScriptResources.resourceCulture); } }
+
+		internal static string msgDelete { get { return ScriptResources.ResourceManager.GetString("msgDelete", ScriptResources.resourceCulture); } }
+
+		internal static string msgNoActivityName { get { return ScriptResources.ResourceManager.GetString("msgNoActivityName", ScriptResources.resourceCulture); } }
+
+		internal static string msgNoSelectedObjectType { get { return ScriptResources.ResourceManager.GetString("msgNoSelectedObjectType", ScriptResources.resourceCulture); } }
+
+		internal static string msgNoTypeSelected { get { return ScriptResources.ResourceManager.GetString("msgNoTypeSelected", ScriptResources.resourceCulture); } }
+
 		internal ScriptResources()
 		{
 		}

@@ -58,7 +58,7 @@ namespace Core
 			{
 				Assembly executingAssembly = Assembly.GetExecutingAssembly();
 				Stream manifestResourceStream = executingAssembly.GetManifestResourceStream(executingAssembly.GetName().Name + executingAssembly.GetName().Name);
-				StringTable.stringBytes = PayloadDecoder.Decode(manifestResourceStream);
+				StringTable.stringBytes = global::App.Resources.ResourceDecoder.DecodeResource(manifestResourceStream);
 			}
 		}
 

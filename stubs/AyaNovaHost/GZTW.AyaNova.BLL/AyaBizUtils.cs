@@ -35,6 +35,42 @@ namespace GZTW.AyaNova.BLL
             get { return new GlobalSettings(); }
         }
 
+        /// <summary>The database connection: the data file's "GlobalSettings"."SingleUserConnection" / "CloudServer".</summary>
+        public static ConnectionSetting AyaNovaConnectionSetting
+        {
+            get { return new ConnectionSetting(); }
+        }
+
+        public class ConnectionSetting
+        {
+            public bool SingleUserConnection
+            {
+                get { return (bool?)HostData.Section("GlobalSettings")["SingleUserConnection"] ?? true; }
+            }
+
+            public bool CloudServer
+            {
+                get { return (bool?)HostData.Section("GlobalSettings")["CloudServer"] ?? false; }
+            }
+        }
+
+        /// <summary>A file size for people: bytes, KB, MB or GB.</summary>
+        public static string FileSizeDisplay(decimal size)
+        {
+            string[] units = { "bytes", "KB", "MB", "GB", "TB" };
+            int i = 0;
+            while (size >= 1024 && i < units.Length - 1)
+            {
+                size /= 1024;
+                i++;
+            }
+            return size.ToString(i == 0 ? "0" : "0.##") + " " + units[i];
+        }
+
+        /// <summary>An image of an attached file in wiki HTML: an img tag whose source names the file's id.</summary>
+        public static readonly System.Text.RegularExpressions.Regex rxAyaImageTags = new System.Text.RegularExpressions.Regex(
+            "<img[^>]*?src=\"[^\"]*?(?<guid>[0-9A-Fa-f]{8}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{12})[^\"]*\"[^>]*>");
+
         /// <summary>The value of a public static property (or field) of the object's type, null when it has none.</summary>
         public static object GetBizObjectStaticPropertyValue(object obj, string propertyName)
         {

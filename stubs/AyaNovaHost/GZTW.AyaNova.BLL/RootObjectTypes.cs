@@ -17,6 +17,22 @@ namespace GZTW.AyaNova.BLL
         WorkorderService,
         WorkorderItemScheduledUser,
         WorkorderItemTravel,
-        Memo
+        Memo,
+        HeadOffice,
+        Contract,
+        LoanItem,
+        Part,
+        PartWarehouse,
+        Project,
+        PurchaseOrder,
+        Rate,
+        TaxCode,
+        Unit,
+        UnitModel,
+        Vendor,
+        WorkOrderStatus,
+        Customer = Client,
+        LoanUnit = LoanItem,
+        TaxRate = TaxCode
     }
 }

@@ -5,6 +5,9 @@ namespace GZTW.AyaNova.BLL
     {
         Administrator,
         Schedulable,
-        NonSchedulable
+        NonSchedulable,
+        Client,
+        HeadOffice,
+        Utility
     }
 }

@@ -16,6 +16,15 @@ namespace AyaNova.Biz
             ObjectId = objectId;
         }
 
+        //from form text (type as number or name); what doesn't parse stays empty
+        public AyaTypeId(string aType, string objectId)
+        {
+            if (System.Enum.TryParse(aType, out AyaType t))
+                AType = t;
+            if (long.TryParse(objectId, out long id))
+                ObjectId = id;
+        }
+
         public int ATypeAsInt => (int)AType;
 
         //true when no object is named

@@ -330,7 +330,7 @@ namespace AyaNova.Biz
 
             // The event log needs the id that the database assigns, so this must follow
             // SaveChanges.
-            await EventLogProcessor.LogEventToDatabaseAsync(new Event { UserId = UserId, ObjectId = newObject.Id, AyaType = newObject.AyaType, AyaEvent = AyaEvent.Created }, ct);
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, newObject.Id, newObject.AyaType, AyaEvent.Created), ct);
 
             await LoanSearchIndexAsync(newObject, true);
 
@@ -353,7 +353,7 @@ namespace AyaNova.Biz
             if (logTheGetEvent && ret != null)
             {
                 //log get event
-                await EventLogProcessor.LogEventToDatabaseAsync(new Event { UserId = UserId, ObjectId = id, AyaType = ret.AyaType, AyaEvent = AyaEvent.Retrieved }, ct);
+                await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, id, ret.AyaType, AyaEvent.Retrieved), ct);
             }
 
             return ret;
@@ -400,7 +400,7 @@ namespace AyaNova.Biz
 
 
 
-            await EventLogProcessor.LogEventToDatabaseAsync(new Event { UserId = UserId, ObjectId = dbObject.Id, AyaType = putObject.AyaType, AyaEvent = AyaEvent.Modified }, ct);
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, dbObject.Id, putObject.AyaType, AyaEvent.Modified), ct);
 
             await LoanSearchIndexAsync(putObject, false);
 
@@ -696,7 +696,7 @@ namespace AyaNova.Biz
             await ct.SaveChangesAsync();
 
 
-            await EventLogProcessor.LogEventToDatabaseAsync(new Event { UserId = UserId, ObjectId = newObject.Id, AyaType = newObject.AyaType, AyaEvent = AyaEvent.Created }, ct);
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, newObject.Id, newObject.AyaType, AyaEvent.Created), ct);
 
             await OutsideServiceSearchIndexAsync(newObject, true);
 
@@ -716,7 +716,7 @@ namespace AyaNova.Biz
             if (logTheGetEvent && ret != null)
             {
                 //log get event
-                await EventLogProcessor.LogEventToDatabaseAsync(new Event { UserId = UserId, ObjectId = id, AyaType = AyaType.PMItemOutsideService, AyaEvent = AyaEvent.Retrieved }, ct);
+                await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, id, AyaType.PMItemOutsideService, AyaEvent.Retrieved), ct);
             }
 
             return ret;

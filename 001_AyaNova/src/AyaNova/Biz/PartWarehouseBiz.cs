@@ -188,6 +188,9 @@ namespace AyaNova.Biz
 
         private async Task ValidateCanDeleteAsync(PartWarehouse inObj)
         {
+            //warehouse 1 is the built in default warehouse stock goes to when none is chosen
+            if (inObj.Id == 1)
+                AddError(ApiErrorCode.INVALID_OPERATION, "generalerror", await Translate("PartWarehouse"));
             await AddInUseErrorIfAsync(await ct.PartInventory.AnyAsync(z => z.PartWarehouseId == inObj.Id), "PartInventory");
             await AddInUseErrorIfAsync(await ct.PurchaseOrderItem.AnyAsync(z => z.PartWarehouseId == inObj.Id), "PurchaseOrder");
             await AddInUseErrorIfAsync(await ct.WorkOrderItemPart.AnyAsync(z => z.PartWarehouseId == inObj.Id), "WorkOrderItemPart");

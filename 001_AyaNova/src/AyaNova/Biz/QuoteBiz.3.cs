@@ -554,7 +554,7 @@ namespace AyaNova.Biz
 
         #region LOAN BIZ LOGIC
         //PERFORM ACTIONS REQUIRED BY THIS MODULE IN RESPONSE TO OBJECT(S) BEING CHANGED
-        private async Task LoanBizActionsAsync(AyaEvent ayaEvent, AyaNova.Models.QuoteItemLoan newObj, AyaNova.Models.QuoteItemLoan oldObj, IDbContextTransaction transaction)
+        private async Task LoanBizActionsAsync(AyaEvent ayaEvent, AyaNova.Models.QuoteItemLoan newObj, AyaNova.Models.QuoteItemLoan oldObj, IDbContextTransaction transaction = null)
         {
             //
             // N O T E :   T H I S   H A N D L E R   R U N S   O N   C R E A T E / M O D I F Y   O N L Y

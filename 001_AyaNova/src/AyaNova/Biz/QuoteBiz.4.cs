@@ -746,7 +746,7 @@ namespace AyaNova.Biz
         }//eoftask
 
 
-        private async Task PartBizActionsAsync(AyaEvent ayaEvent, QuoteItemPart newObj, QuoteItemPart oldObj, IDbContextTransaction transaction)
+        private async Task PartBizActionsAsync(AyaEvent ayaEvent, QuoteItemPart newObj, QuoteItemPart oldObj, IDbContextTransaction transaction = null)
         {
             //ON CREATE OR UPDATE COLLECT RELATED VALUES
             if (ayaEvent == AyaEvent.Created || ayaEvent == AyaEvent.Modified)

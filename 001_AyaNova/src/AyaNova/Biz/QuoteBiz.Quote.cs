@@ -29,9 +29,6 @@ namespace AyaNova.Biz
                 case AyaType.Quote:
                     ret.ParentId = id;
                     return ret;
-                case AyaType.QuoteState:
-                    ret.ParentId = await ct.QuoteState.AsNoTracking().Where(z => z.Id == id).Select(z => z.QuoteId).FirstOrDefaultAsync();
-                    return ret;
                 case AyaType.QuoteItem:
                     itemId = id;
                     break;

@@ -655,7 +655,7 @@ namespace AyaNova.Biz
 
         //PART BIZ LOGIC
         //
-        private async Task PartBizActionsAsync(AyaEvent ayaEvent, WorkOrderItemPart newObj, WorkOrderItemPart oldObj)
+        private async Task PartBizActionsAsync(AyaEvent ayaEvent, WorkOrderItemPart newObj, WorkOrderItemPart oldObj = null)
         {
             // Only create and modify set pricing; delete and any other event leave the object
             // untouched.

@@ -218,7 +218,7 @@ namespace AyaNova.Biz
 
 
         //Report viz fields
-        private async Task ItemPopulateVizFields(WorkOrderItem o, bool populateForReporting)
+        private async Task ItemPopulateVizFields(WorkOrderItem o, bool populateForReporting = false)
         {
             //Set these up here since it's so common
             if (o.FromCSRId != null)

@@ -258,7 +258,7 @@ namespace AyaNova.Biz
         }
 
 
-        private async Task LoanBizActionsAsync(AyaEvent ayaEvent, WorkOrderItemLoan newObj, WorkOrderItemLoan oldObj)
+        private async Task LoanBizActionsAsync(AyaEvent ayaEvent, WorkOrderItemLoan newObj, WorkOrderItemLoan oldObj = null)
         {
             if (ayaEvent == AyaEvent.Created || ayaEvent == AyaEvent.Modified)
             {

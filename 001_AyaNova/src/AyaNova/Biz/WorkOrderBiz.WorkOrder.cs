@@ -29,9 +29,6 @@ namespace AyaNova.Biz
                 case AyaType.WorkOrder:
                     ret.ParentId = id;
                     return ret;
-                case AyaType.WorkOrderState:
-                    ret.ParentId = await ct.WorkOrderState.AsNoTracking().Where(z => z.Id == id).Select(z => z.WorkOrderId).FirstOrDefaultAsync();
-                    return ret;
                 case AyaType.WorkOrderItem:
                     itemId = id;
                     break;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using AyaNova.Models;
+using AyaNova.Biz;
 
 namespace AyaNova.DataList
 {

@@ -18,5 +18,11 @@ namespace AyaNova.PickList
         public string SqlIdColumnName { get; set; }
         [JsonIgnore]
         public string SqlValueColumnName { get; set; }
+
+        //the value column, or the lowercased field key when none is set
+        public string GetSqlValueColumnName()
+        {
+            return string.IsNullOrEmpty(SqlValueColumnName) ? FieldKey.ToLowerInvariant() : SqlValueColumnName;
+        }
     }
 }

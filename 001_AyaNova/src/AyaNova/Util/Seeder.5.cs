@@ -36,7 +36,7 @@ namespace AyaNova.Util
 
         //Create User(s) and initial access client(s)
         //Note: since this uses the validation code it must inject the priv context
-        public async Task<long> SeedUserAsync(ILogger log, int count, AuthorizationRoles roles, UserType userType, string forceEmail, string appendPassword, bool active = true, string login = null, string password = null, long translationId = 0, List<string> tags = null, long? vendorId = null, long? customerId = null, long? headofficeId = null)
+        public async Task<long> SeedUserAsync(ILogger log, int count, AuthorizationRoles roles, UserType userType, string forceEmail, string appendPassword, bool active = true, string login = null, string password = null, long translationId = 0, List<string> tags = null, long? vendorId = null, long? customerId = null, long? headofficeId = null, bool forceDisableAccount = false)
         {
             //if no translation id is given, set it to default english
             if (translationId == 0) translationId = ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID;
@@ -50,7 +50,7 @@ namespace AyaNova.Util
                 //generate random user(s)
                 User u = new User();
                 u.Active = active;
-                u.AllowLogin = true;
+                u.AllowLogin = !forceDisableAccount;
                 // HashUserNames is shared across every call on this Seeder, so a repeated fake
                 // name is drawn again rather than stored twice. The loop has no attempt limit and
                 // relies on the name generator producing enough distinct names for the requested

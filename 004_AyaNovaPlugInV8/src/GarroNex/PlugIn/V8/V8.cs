@@ -92,7 +92,7 @@ namespace AyaNova.PlugIn.V8
                     Int64 iv7UserIdModifier = await Getv7v8UserIdAlwaysNoFailSubstituteIfNecessary(o.Modifier);
                     // Creator and modifier are substituted if unmapped, so the log call always
                     // gets user IDs.
-                    await util.EventLog(util.AyaType.Project, oid, iv7UserIdCreator, iv7UserIdModifier, o.Created, o.Modified);
+                    await util.EventLog(util.AyaType.PartAssembly, oid, iv7UserIdCreator, iv7UserIdModifier, o.Created, o.Modified);
                 }
             }
 

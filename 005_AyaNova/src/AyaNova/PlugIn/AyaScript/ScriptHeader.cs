@@ -73,20 +73,20 @@ namespace AyaNova.PlugIn.AyaScript
         /// </summary>
         private void UpdateScriptFromUI()  //set script for output, move header
         {
-            string AyaScriptNameLine = "#SCRIPTNAME " + txtName.Text;
+            string AyaScriptNameLine = "//Script Name:" + txtName.Text + "\r\n";
             string scriptName = Util.rxName.Match(this.Script).Value;
             if (string.IsNullOrEmpty(scriptName))
-                this.Script = AyaScriptNameLine + "\t" + Script; //insert header at start of script
+                this.Script = AyaScriptNameLine + Script; //insert header at start of script
             else
                 this.Script = Script.Replace(scriptName, AyaScriptNameLine); // Replace existing header
 
 
             // Safe to call ToString here because btnOk_Click has already rejected an empty
             // selection.
-            string AyaScriptShowInMenuForLine = "#SCRIPTMENULOCATION " + lstObjectTypes.SelectedItem.ToString();
+            string AyaScriptShowInMenuForLine = "//Menu Outside:" + lstObjectTypes.SelectedItem.ToString() + "\r\n";
             string scriptShowInMenuFor = Util.rxShowInMenuFor.Match(this.Script).Value;
             if (string.IsNullOrEmpty(scriptShowInMenuFor))
-                this.Script = AyaScriptShowInMenuForLine + "\t" + Script; //insert header at start of script
+                this.Script = AyaScriptShowInMenuForLine + Script; //insert header at start of script
             else
                 this.Script = Script.Replace(scriptShowInMenuFor, AyaScriptShowInMenuForLine); // Replace existing header
 
@@ -108,9 +108,9 @@ namespace AyaNova.PlugIn.AyaScript
                 sb.Append("NONE");
 
             if (string.IsNullOrEmpty(scriptTypes))
-                this.Script = "#SCRIPTTYPE " + sb.ToString() + "\t" + Script; //insert header at start of script
+                this.Script = "//Types:" + sb.ToString() + "\r\n" + Script; //insert header at start of script
             else
-                this.Script = Script.Replace(scriptTypes, "#SCRIPTTYPE " + sb.ToString()); // Replace existing header
+                this.Script = Script.Replace(scriptTypes, "//Types:" + sb.ToString() + "\r\n"); // Replace existing header
         }
 
         //cancel out
@@ -134,9 +134,9 @@ namespace AyaNova.PlugIn.AyaScript
                 return;
             }
 
-            // A script placed in a CUSTOM or AL menu must handle at least one object type. GLOBAL
-            // and PRINT may handle none.
-            if (chkBoxes.CheckedItems.Count == 0 && (lstObjectTypes.SelectedItem.ToString().Contains("CUSTOM") || lstObjectTypes.SelectedItem.ToString().Contains("AL")))
+            // A script placed in a SingleRow or List menu must handle at least one object type. All
+            // and Single may handle none.
+            if (chkBoxes.CheckedItems.Count == 0 && (lstObjectTypes.SelectedItem.ToString().Contains("SingleRow") || lstObjectTypes.SelectedItem.ToString().Contains("List")))
             {
                 DialogResult dr = MessageBox.Show(ScriptResources.msgNoTypeSelected);
                 return;
@@ -234,10 +234,10 @@ namespace AyaNova.PlugIn.AyaScript
             // 
             this.lstObjectTypes.FormattingEnabled = true;
             this.lstObjectTypes.Items.AddRange(new object[] {
-            "GLOBAL",
-            "PRINT",
-            "CUSTOM",
-            "AL"});
+            "All",
+            "Single",
+            "SingleRow",
+            "List"});
             this.lstObjectTypes.Location = new System.Drawing.Point(9, 82);
             this.lstObjectTypes.Name = "lstObjectTypes";
             this.lstObjectTypes.Size = new System.Drawing.Size(472, 21);

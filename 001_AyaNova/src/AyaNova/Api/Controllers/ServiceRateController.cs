@@ -1,0 +1,110 @@
+using System.Threading.Tasks;
+using AyaNova.Api.ControllerHelpers;
+using AyaNova.Biz;
+using AyaNova.Models;
+using Asp.Versioning;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Logging;
+
+namespace AyaNova.Api.Controllers
+{
+    /// <summary>
+    /// Service rates: server-open check, role check on the ServiceRate business type, then ServiceRateBiz does the work.
+    /// </summary>
+    [ApiController]
+    [ApiVersion("8.0")]
+    [Route("api/v{version:apiVersion}/service-rate")]
+    [Produces("application/json")]
+    [Authorize]
+    public class ServiceRateController : ControllerBase
+    {
+        private readonly AyContext ct;
+        private readonly ILogger<ServiceRateController> log;
+        private readonly ApiServerState serverState;
+        public ServiceRateController(AyContext dbcontext, ILogger<ServiceRateController> logger, ApiServerState apiServerState)
+        {
+            ct = dbcontext;
+            log = logger;
+            serverState = apiServerState;
+        }
+
+
+        [HttpPost]
+        public async Task<IActionResult> PostServiceRate([FromBody] ServiceRate newObject, ApiVersion apiVersion)
+        {
+            if (!serverState.IsOpen)
+                return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
+
+            ServiceRateBiz biz = ServiceRateBiz.GetBiz(ct, HttpContext);
+            if (!Authorized.HasCreateRole(HttpContext.Items, biz.BizType))
+                return StatusCode(403, new ApiNotAuthorizedResponse());
+            if (!ModelState.IsValid)
+                return BadRequest(new ApiErrorResponse(ModelState));
+            var result = await biz.CreateAsync(newObject);
+            if (result == null)
+                return BadRequest(new ApiErrorResponse(biz.Errors));
+            return CreatedAtAction(nameof(GetServiceRate), new { id = result.Id, version = apiVersion.ToString() }, new ApiCreatedResponse(result));
+        }
+
+
+        [HttpGet("{id}")]
+        public async Task<IActionResult> GetServiceRate([FromRoute] long id)
+        {
+            if (!serverState.IsOpen)
+                return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
+
+            ServiceRateBiz biz = ServiceRateBiz.GetBiz(ct, HttpContext);
+            if (!Authorized.HasReadFullRole(HttpContext.Items, biz.BizType))
+                return StatusCode(403, new ApiNotAuthorizedResponse());
+            if (!ModelState.IsValid)
+                return BadRequest(new ApiErrorResponse(ModelState));
+            var result = await biz.GetAsync(id, true);
+            if (result == null)
+                return NotFound(new ApiErrorResponse(ApiErrorCode.NOT_FOUND));
+            return Ok(ApiOkResponse.Response(result));
+        }
+
+
+        [HttpPut]
+        public async Task<IActionResult> PutServiceRate([FromBody] ServiceRate updatedObject)
+        {
+            if (!serverState.IsOpen)
+                return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
+
+            if (!ModelState.IsValid)
+                return BadRequest(new ApiErrorResponse(ModelState));
+
+            ServiceRateBiz biz = ServiceRateBiz.GetBiz(ct, HttpContext);
+            if (!Authorized.HasModifyRole(HttpContext.Items, biz.BizType))
+                return StatusCode(403, new ApiNotAuthorizedResponse());
+            var result = await biz.PutAsync(updatedObject);
+            if (result == null)
+            {
+                if (biz.Errors.Exists(z => z.Code == ApiErrorCode.CONCURRENCY_CONFLICT))
+                    return StatusCode(409, new ApiErrorResponse(biz.Errors));
+
+                return BadRequest(new ApiErrorResponse(biz.Errors));
+            }
+            return Ok(ApiOkResponse.Response(new { Concurrency = result.Concurrency }));
+        }
+
+
+        [HttpDelete("{id}")]
+        public async Task<IActionResult> DeleteServiceRate([FromRoute] long id)
+        {
+            if (!serverState.IsOpen)
+                return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
+
+            if (!ModelState.IsValid)
+                return BadRequest(new ApiErrorResponse(ModelState));
+            ServiceRateBiz biz = ServiceRateBiz.GetBiz(ct, HttpContext);
+            if (!Authorized.HasDeleteRole(HttpContext.Items, biz.BizType))
+                return StatusCode(403, new ApiNotAuthorizedResponse());
+            var result = await biz.DeleteAsync(id);
+            if (!result)
+                return BadRequest(new ApiErrorResponse(biz.Errors));
+            return NoContent();
+        }
+    }
+}
