@@ -33,7 +33,7 @@ namespace AyaNova.PlugIn.V8
 			objName = "Part";
 			treeName = "Part";
 			bool exportCf = false;
-			JObject objCustomFieldSchema = ObjectHasCustomFieldDataToExport(objName);
+			ObjectCustomFields objCustomFieldSchema = ObjectHasCustomFieldDataToExport(objName);
 			exportCf = (objCustomFieldSchema != null);
 			// Runs even when there is no custom field data to export, since it is called without
 			// checking exportCf.

@@ -23,7 +23,7 @@ namespace AyaNova.PlugIn.V8
             progress.SubOp("");
             string EXPORTOBJECTNAME = "LoanItem";          //PickListAutoComplete type name
             string AYANOVAOBJECTNAME = "LoanUnit";//AyaNova object name to export to JSON
-            List<int> customFieldsIDsList = ObjectHasCustomFieldDataToExport(EXPORTOBJECTNAME);
+            ObjectCustomFields customFieldsIDsList = ObjectHasCustomFieldDataToExport(EXPORTOBJECTNAME);
             // Custom field data goes on each record only when the schema lookup returned a list;
             // null means none to export.
             bool bExportingCustomFields = (customFieldsIDsList != null);

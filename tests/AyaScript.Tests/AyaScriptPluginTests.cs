@@ -76,8 +76,8 @@ namespace AyaScript.Tests
 
                 Assert.Equal(new[]
                 {
-                    "type=Client list=True object=ClientList ids=" + Acme + "," + Bayside,
-                    "type=Client list=False object=Client ids="
+                    "type=" + RootObjectTypes.Client + " list=True object=ClientList ids=" + Acme + "," + Bayside,
+                    "type=" + RootObjectTypes.Client + " list=False object=Client ids="
                 }, user.Messages);
             }
         }
@@ -132,7 +132,7 @@ namespace AyaScript.Tests
                         FormDriver.Control<ComboBox>(f, "lstObjectTypes").SelectedItem = "List";
                         CheckedListBox types = FormDriver.Control<CheckedListBox>(f, "chkBoxes");
                         for (int i = 0; i < types.Items.Count; i++)
-                            types.SetItemChecked(i, types.Items[i].ToString() == "Client");
+                            types.SetItemChecked(i, (RootObjectTypes)types.Items[i] == RootObjectTypes.Client);
                         FormDriver.Control<Button>(f, "btnOk").PerformClick();
                     }
                     else if (f is ScriptDesigner && step == 2)

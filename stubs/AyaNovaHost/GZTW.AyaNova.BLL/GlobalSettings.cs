@@ -1,5 +1,8 @@
 // Stand-in for the desktop client's global settings (GZTW.AyaNova.BLL, can't be had): the data file's
 // "GlobalSettings" object.
+using System;
+using Newtonsoft.Json.Linq;
+
 namespace GZTW.AyaNova.BLL
 {
     public class GlobalSettings

@@ -6,5 +6,11 @@ namespace GZTW.AyaNova.BLL
     public class PartWarehouse : BizObject
     {
         public string Description { get; set; }
+
+        /// <summary>The data file's "GlobalSettings"."DefaultWarehouseID".</summary>
+        public static Guid DefaultWarehouseID
+        {
+            get { return (Guid?)HostData.Section("GlobalSettings")["DefaultWarehouseID"] ?? Guid.Empty; }
+        }
     }
 }

@@ -13,5 +13,11 @@ namespace GZTW.AyaNova.BLL
             list.AddRange(HostRecords.All<RateUnitChargeDescription>("RateUnitChargeDescriptions"));
             return list;
         }
+
+        /// <summary>The entry with that id, or null.</summary>
+        public RateUnitChargeDescription this[Guid id]
+        {
+            get { return this.FirstOrDefault(x => x.ID == id); }
+        }
     }
 }

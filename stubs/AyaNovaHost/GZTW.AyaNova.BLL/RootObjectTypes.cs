@@ -31,6 +31,10 @@ namespace GZTW.AyaNova.BLL
         UnitModel,
         Vendor,
         WorkOrderStatus,
+        WorkorderItem,
+        ClientServiceRequest,
+        WorkorderQuote,
+        WorkorderPreventiveMaintenance,
         Customer = Client,
         LoanUnit = LoanItem,
         TaxRate = TaxCode

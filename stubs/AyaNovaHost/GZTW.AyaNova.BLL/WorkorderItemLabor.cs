@@ -8,5 +8,11 @@ namespace GZTW.AyaNova.BLL
         public Guid ID { get; set; }
         public Guid UserID { get; set; }
         public DateTime ServiceStartDate { get; set; }
+        public DateTime ServiceStopDate { get; set; }
+        public Guid ServiceRateID { get; set; }
+        public Guid TaxRateSaleID { get; set; }
+        public string ServiceDetails { get; set; }
+        public decimal ServiceRateQuantity { get; set; }
+        public decimal NoChargeQuantity { get; set; }
     }
 }

@@ -8,5 +8,8 @@ namespace GZTW.AyaNova.BLL
         public Guid ID { get; set; }
         public Guid UserID { get; set; }
         public DateTime StartDate { get; set; }
+        public DateTime StopDate { get; set; }
+        public Guid ServiceRateID { get; set; }
+        public decimal EstimatedQuantity { get; set; }
     }
 }

@@ -291,11 +291,11 @@ namespace AyaNova.Biz
                         JobOperationsBiz opbiz = new JobOperationsBiz(ct, 1, AuthorizationRoles.BizAdmin);
                         // This local hides the class logger for the rest of this block.
                         var log = await opbiz.GetJobLogListAsync((Guid)reportJobId);
-                        // The final job log entry holds a JSON status whose "reportfilename" names
+                        // The final job log entry holds a JSON status whose "outputFileName" names
                         // the rendered file in the temporary folder.
                         var lastLog = log[log.Count - 1];
                         var jsonResult = JObject.Parse(lastLog.StatusText);
-                        string reportfilename = (string)jsonResult["reportfilename"];
+                        string reportfilename = (string)jsonResult["outputFileName"];
                         string path = FileUtil.GetFullPathForTemporaryFile(reportfilename);
 
                         //Successful result, send file to customer!

@@ -53,5 +53,33 @@ namespace AyaNova.Biz
             return FormFieldKeys.Contains(key);
         }
 
+
+        /// <summary>
+        /// The fields of a form that can be customized: the writable properties of the model the key names (the
+        /// model property is the field key) and its 16 custom fields ("{key}Custom1".."{key}Custom16"; work order,
+        /// quote and PM forms also carry their items' "WorkOrderItemCustomN"). Null for a key that is not a form.
+        /// </summary>
+        public static List<FormField> FormFieldReferenceList(string formKey)
+        {
+            if (_formFields == null)
+            {
+                var all = new Dictionary<string, List<FormField>>();
+                foreach (string key in FormFieldKeys)
+                {
+                    var l = new List<FormField>();
+                    var model = Type.GetType("AyaNova.Models." + key);
+                    if (model != null)
+                        foreach (var p in model.GetProperties())
+                            if (p.CanWrite && p.Name != "Id" && p.Name != "Concurrency" && p.Name != "CustomFields" && !p.Name.EndsWith("Viz"))
+                                l.Add(new FormField { TKey = p.Name, ModelProperty = p.Name });
+                    foreach (var section in key == "WorkOrder" || key == "Quote" || key == "PM" ? new[] { key, "WorkOrderItem" } : new[] { key })
+                        for (int i = 1; i < 17; i++)
+                            l.Add(new FormField { TKey = $"{section}Custom{i}", IsCustomField = true, TKeySection = section == key ? null : section });
+                    all[key] = l;
+                }
+                _formFields = all;
+            }
+            return _formFields.TryGetValue(formKey ?? "", out var list) ? list : null;
+        }
     }
 }

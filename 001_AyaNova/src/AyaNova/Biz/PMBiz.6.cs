@@ -532,6 +532,7 @@ namespace AyaNova.Biz
             }
 
 
+#if AY_OUT // foreign fragment: PMItemUnit has no service, status or parent-tag fields and no cache serves them
             // Service, status and parent tags are filled only for reports.
             if (!populateForReporting)
                 return;
@@ -549,6 +550,7 @@ namespace AyaNova.Biz
                 o.StatusViz = svzinfo.StatusTranslations.Get(UserTranslationId);
                 o.TagsOnParentViz = svzinfo.Tags;
             }
+#endif
         }
         #endregion//UnitVizFields
 

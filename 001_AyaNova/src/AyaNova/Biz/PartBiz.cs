@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using AyaNova.Api.Controllers;
 using AyaNova.Util;
@@ -692,6 +693,35 @@ namespace AyaNova.Biz
         /// </summary>
         /// <param name="job"></param>
         /// <returns></returns>
+        #region Import data
+
+        public async Task<List<string>> ImportData(AyImportData importData)
+        {
+            List<string> ImportResult = new List<string>();
+            string ImportTag = "imported-" + FileUtil.GetSafeDateFileName();
+            //don't want the readonly or secret stuff
+            var jsset = JsonSerializer.CreateDefault(new JsonSerializerSettings()
+            {
+                ContractResolver = new JsonUtil.ShouldSerializeContractResolver(new string[] { "Concurrency", "Id", "CustomFields" })
+            });
+            foreach (JObject jObj in importData.Data)
+            {
+                var i = jObj.ToObject<Part>(jsset);
+                if (jObj["CustomFields"] != null)
+                    i.CustomFields = jObj["CustomFields"].ToString();
+                i.Tags.Add(ImportTag);
+                if (await CreateAsync(i) == null)
+                {
+                    ImportResult.Add("* " + i.Name + " - " + GetErrorsAsString());
+                    ClearErrors();
+                }
+                else
+                    ImportResult.Add(i.Name + " - ok");
+            }
+            return ImportResult;
+        }
+        #endregion import data
+
         public async Task HandleJobAsync(OpsJob job)
         {
             switch (job.JobType)

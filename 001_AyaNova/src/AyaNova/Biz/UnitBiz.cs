@@ -9,6 +9,7 @@ using AyaNova.Util;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 
@@ -663,6 +664,35 @@ namespace AyaNova.Biz
         //
         // JOB PROCESSING
         //
+
+        #region Import data
+
+        public async Task<List<string>> ImportData(AyImportData importData)
+        {
+            List<string> ImportResult = new List<string>();
+            string ImportTag = "imported-" + FileUtil.GetSafeDateFileName();
+            //don't want the readonly or secret stuff
+            var jsset = JsonSerializer.CreateDefault(new JsonSerializerSettings()
+            {
+                ContractResolver = new JsonUtil.ShouldSerializeContractResolver(new string[] { "Concurrency", "Id", "CustomFields" })
+            });
+            foreach (JObject jObj in importData.Data)
+            {
+                var i = jObj.ToObject<Unit>(jsset);
+                if (jObj["CustomFields"] != null)
+                    i.CustomFields = jObj["CustomFields"].ToString();
+                i.Tags.Add(ImportTag);
+                if (await CreateAsync(i) == null)
+                {
+                    ImportResult.Add("* " + i.Serial + " - " + GetErrorsAsString());
+                    ClearErrors();
+                }
+                else
+                    ImportResult.Add(i.Serial + " - ok");
+            }
+            return ImportResult;
+        }
+        #endregion import data
 
         public async Task HandleJobAsync(OpsJob job)
         {

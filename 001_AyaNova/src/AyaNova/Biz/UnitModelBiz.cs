@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using AyaNova.Models;
 using AyaNova.Util;
@@ -438,6 +439,35 @@ namespace AyaNova.Biz
         //This is core business logic that operates against one or more objects at once 
         //using various parameters in the jobs table that an instance of this object will work through
         //this is used for batch processing objects within very limited scopes, tread carefully
+        #region Import data
+
+        public async Task<List<string>> ImportData(AyImportData importData)
+        {
+            List<string> ImportResult = new List<string>();
+            string ImportTag = "imported-" + FileUtil.GetSafeDateFileName();
+            //don't want the readonly or secret stuff
+            var jsset = JsonSerializer.CreateDefault(new JsonSerializerSettings()
+            {
+                ContractResolver = new JsonUtil.ShouldSerializeContractResolver(new string[] { "Concurrency", "Id", "CustomFields" })
+            });
+            foreach (JObject jObj in importData.Data)
+            {
+                var i = jObj.ToObject<UnitModel>(jsset);
+                if (jObj["CustomFields"] != null)
+                    i.CustomFields = jObj["CustomFields"].ToString();
+                i.Tags.Add(ImportTag);
+                if (await CreateAsync(i) == null)
+                {
+                    ImportResult.Add("* " + i.Name + " - " + GetErrorsAsString());
+                    ClearErrors();
+                }
+                else
+                    ImportResult.Add(i.Name + " - ok");
+            }
+            return ImportResult;
+        }
+        #endregion import data
+
         public async Task HandleJobAsync(OpsJob job)
         {
             switch (job.JobType)

@@ -17,6 +17,20 @@ namespace AyaNova.Biz
             return await ct.WorkOrderItemTravel.AnyAsync(z => z.Id == id);
         }
 
+        internal async Task<WorkOrderItemTravel> TravelCreateAsync(WorkOrderItemTravel newObject)
+        {
+            await TravelValidateAsync(newObject, null);
+            if (HasErrors)
+                return null;
+            await ct.WorkOrderItemTravel.AddAsync(newObject);
+            await ct.SaveChangesAsync();
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, newObject.Id, newObject.AyaType, AyaEvent.Created), ct);
+            await TravelSearchIndexAsync(newObject, true);
+            await TravelPopulateVizFields(newObject, false);
+            await TravelHandlePotentialNotificationEvent(AyaEvent.Created, newObject);
+            return newObject;
+        }
+
         internal async Task<WorkOrderItemTravel> TravelGetAsync(long id, bool logTheGetEvent = true)
         {
             var ret = await ct.WorkOrderItemTravel.AsNoTracking().SingleOrDefaultAsync(z => z.Id == id);

@@ -18,6 +18,32 @@ namespace AyaNova.Biz
         }
 
 
+        internal async Task<WorkOrderItemUnit> UnitCreateAsync(WorkOrderItemUnit newObject)
+        {
+
+            await UnitValidateAsync(newObject, null);
+            if (HasErrors)
+                return null;
+
+            newObject.Tags = TagBiz.NormalizeTags(newObject.Tags);
+
+            newObject.CustomFields = JsonUtil.CompactJson(newObject.CustomFields);
+
+            await ct.WorkOrderItemUnit.AddAsync(newObject);
+            await ct.SaveChangesAsync();
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, newObject.Id, newObject.AyaType, AyaEvent.Created), ct);
+
+            await UnitSearchIndexAsync(newObject, true);
+
+            await TagBiz.ProcessUpdateTagsInRepositoryAsync(ct, newObject.Tags, null);
+
+            await UnitPopulateVizFields(newObject, false);
+
+            await UnitHandlePotentialNotificationEvent(AyaEvent.Created, newObject);
+
+            return newObject;
+        }
+
         internal async Task<WorkOrderItemUnit> UnitGetAsync(long id, bool logTheGetEvent = true)
         {
             if (UserIsSubContractorRestricted)

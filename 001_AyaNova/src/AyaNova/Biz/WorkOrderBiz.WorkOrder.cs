@@ -350,6 +350,19 @@ namespace AyaNova.Biz
             return await ct.WorkOrderItemPartRequest.AnyAsync(z => z.Id == id);
         }
 
+        internal async Task<WorkOrderItemPartRequest> PartRequestCreateAsync(WorkOrderItemPartRequest newObject)
+        {
+            await PartRequestValidateAsync(newObject, null);
+            if (HasErrors)
+                return null;
+            await ct.WorkOrderItemPartRequest.AddAsync(newObject);
+            await ct.SaveChangesAsync();
+            await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, newObject.Id, newObject.AyaType, AyaEvent.Created), ct);
+            await PartRequestPopulateVizFields(newObject);
+            await PartRequestHandlePotentialNotificationEvent(AyaEvent.Created, newObject);
+            return newObject;
+        }
+
         internal async Task<WorkOrderItemPartRequest> PartRequestGetAsync(long id, bool logTheGetEvent = true)
         {
             if (UserIsSubContractorRestricted || UserIsSubContractorFull) return null;

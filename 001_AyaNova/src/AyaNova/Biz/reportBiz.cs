@@ -535,12 +535,12 @@ internal class ReportBiz : BizObject, IJobObject, ISearchAbleObject
         if (!string.IsNullOrWhiteSpace(ServerBootConfig.AYANOVA_REPORT_RENDER_BROWSER_PARAMS))
         {
             log.LogDebug($"AYANOVA_REPORT_RENDER_BROWSER_PARAMS will be used: {ServerBootConfig.AYANOVA_REPORT_RENDER_BROWSER_PARAMS}");
-            lo.Args = new[] { ServerBootConfig.AYANOVA_REPORT_RENDER_BROWSER_PARAMS ?? "" };
+            lo.Args = ServerBootConfig.AYANOVA_REPORT_RENDER_BROWSER_PARAMS.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         }
         else
         {
             log.LogDebug($"AYANOVA_REPORT_RENDER_BROWSER_PARAMS not set, using defaults '{browserParams}'");
-            lo.Args = new[] { browserParams };
+            lo.Args = browserParams.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         }
 
         //will be the catpure from the render page console logs

@@ -16,6 +16,13 @@ namespace AyaNova.Models
         public bool DoImport { get; set; } = false;
         //whether to update == overwrite the obj if found or throw an override error
         public bool DoUpdate { get; set; } = false;
+        //when true the rows' references are local ids of the sender, mapped to server ids
+        //through the tables in Streamer, e.g. {"part":{"12":345},"partwarehouse":{"1":1}}
+        public bool ApplyLocalIdRefLookup { get; set; } = false;
+        public JObject Streamer { get; set; }
+        //the rows to import
+        [Newtonsoft.Json.JsonIgnore]
+        public JArray List => Data;
 
     }
 }

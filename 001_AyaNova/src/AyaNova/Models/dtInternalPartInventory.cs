@@ -10,5 +10,18 @@ namespace AyaNova.Models
     {
         public AyaType? SourceType { get; set; }
         public long? SourceId { get; set; }
+
+        public dtInternalPartInventory() { }
+
+        //an entry's input fields (an imported inventory row)
+        public dtInternalPartInventory(PartInventory p)
+        {
+            Description = p.Description;
+            PartId = p.PartId;
+            PartWarehouseId = p.PartWarehouseId;
+            Quantity = p.Quantity;
+            SourceType = p.SourceType;
+            SourceId = p.SourceId;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
@@ -35,6 +36,11 @@ namespace AyaNova.Util
 
         //--------------------------------------------------------
         internal static ConcurrentBag<ReportRenderInstanceInfo> _baginstances;
+        private static readonly object _lock = new object();
+        private static void Remove(ReportRenderInstanceInfo instance)
+        {
+            lock (_lock) _baginstances = new ConcurrentBag<ReportRenderInstanceInfo>(_baginstances.Where(z => z != instance));
+        }
         static ReportRenderManager()
         {
             _baginstances = new ConcurrentBag<ReportRenderInstanceInfo>();
@@ -118,17 +124,16 @@ namespace AyaNova.Util
                         }
                     }
                 }
-                // ConcurrentBag.TryTake removes an arbitrary item, not this instance; the out
-                // argument only receives whatever was taken, so another job may be dropped
-                // instead.
-                _baginstances.TryTake(out instance);//attempting to remove it
+                // ConcurrentBag.TryTake would remove an arbitrary item (another job's, which would
+                // then stop as cancelled), so this instance itself is removed
+                Remove(instance);//attempting to remove it
                 return true;
             }
             catch (ArgumentException)
             {
                 //the instance is no longer running so it's ok, just remove it and move on!
                 //attempting to remove it
-                _baginstances.TryTake(out instance);
+                Remove(instance);
                 return true;
             }
         }
@@ -142,7 +147,7 @@ namespace AyaNova.Util
         {
             log.LogDebug($"AddJob - {jobId} to the collection");
             var newInstanceInfo = new ReportRenderInstanceInfo(jobId, DateTime.UtcNow.AddMinutes(ServerBootConfig.AYANOVA_REPORT_RENDERING_TIMEOUT));
-            _baginstances.Add(newInstanceInfo);
+            lock (_lock) _baginstances.Add(newInstanceInfo);
             log.LogDebug($"AddJob - there are currently {_baginstances.Count.ToString()} instances in the collection");
         }
 

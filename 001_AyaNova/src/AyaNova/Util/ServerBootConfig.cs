@@ -55,6 +55,9 @@ namespace AyaNova.Util
         /// </summary>
         internal static void SetConfiguration(IConfigurationRoot config)
         {
+            //a new configuration starts a new boot
+            BOOT_DIAGNOSTIC_INFO.Clear();
+            DBSERVER_DIAGNOSTIC_INFO.Clear();
             AYANOVA_USE_URLS = Str(config, "AYANOVA_USE_URLS") ?? "http://localhost:7575";
             AYANOVA_DB_CONNECTION = Str(config, "AYANOVA_DB_CONNECTION") ?? "Server=localhost;Port=5432;Username=postgres;Password=postgres;Database=ayanova";
             AYANOVA_JWT_SECRET = Str(config, "AYANOVA_JWT_SECRET");

@@ -17,6 +17,7 @@ namespace AyaNova.Util
         internal static IServiceProvider Provider { get; set; }
 
         private static DbContextOptions<AyContext> _dbOptions = null;
+        private static string _dbOptionsConnection = null;
         private static readonly object _lock = new object();
 
         /// <summary>
@@ -28,11 +29,15 @@ namespace AyaNova.Util
             {
                 lock (_lock)
                 {
-                    //built once, same settings as the request-scoped context in Startup
-                    _dbOptions ??= new DbContextOptionsBuilder<AyContext>()
-                        .UseNpgsql(ServerBootConfig.AYANOVA_DB_CONNECTION)
-                        .ConfigureWarnings(warnings => warnings.Throw())
-                        .Options;
+                    //built once per connection string, same settings as the request-scoped context in Startup
+                    if (_dbOptions == null || _dbOptionsConnection != ServerBootConfig.AYANOVA_DB_CONNECTION)
+                    {
+                        _dbOptionsConnection = ServerBootConfig.AYANOVA_DB_CONNECTION;
+                        _dbOptions = new DbContextOptionsBuilder<AyContext>()
+                            .UseNpgsql(_dbOptionsConnection)
+                            .ConfigureWarnings(warnings => warnings.Throw())
+                            .Options;
+                    }
                 }
                 return new AyContext(_dbOptions);
             }

@@ -36,7 +36,7 @@ namespace AyaNova.Biz
 		internal static PartAssemblyBiz GetBiz(AyContext ct, HttpContext? httpContext = null)
 		{
 			if (httpContext is not null)
-				return new PartAssemblyBiz(ct, ControllerHelpers.UserIdFromContext.Id(httpContext.Items), ControllerHelpers.UserTranslationIdFromContext.Id(httpContext.Items), ControllerHelpers.UserRolesFromContext.Roles(httpContext.Items));
+				return new PartAssemblyBiz(ct, Api.ControllerHelpers.UserIdFromContext.Id(httpContext.Items), Api.ControllerHelpers.UserTranslationIdFromContext.Id(httpContext.Items), Api.ControllerHelpers.UserRolesFromContext.Roles(httpContext.Items));
 			else
 				return new PartAssemblyBiz(ct, 1, ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID, AuthorizationRoles.BizAdmin);
 		}
@@ -440,6 +440,35 @@ namespace AyaNova.Biz
 		#region IJobObject implementation
 
 		///Batch Job Processing 
+		#region Import data
+
+		public async Task<List<string>> ImportData(AyImportData importData)
+		{
+		    List<string> ImportResult = new List<string>();
+		    string ImportTag = "imported-" + FileUtil.GetSafeDateFileName();
+		    //don't want the readonly or secret stuff
+		    var jsset = JsonSerializer.CreateDefault(new JsonSerializerSettings()
+		    {
+				ContractResolver = new JsonUtil.ShouldSerializeContractResolver(new string[] { "Concurrency", "Id", "CustomFields" })
+		    });
+		    foreach (JObject jObj in importData.Data)
+		    {
+				var i = jObj.ToObject<PartAssembly>(jsset);
+				if (jObj["CustomFields"] != null)
+				    i.CustomFields = jObj["CustomFields"].ToString();
+				i.Tags.Add(ImportTag);
+				if (await CreateAsync(i) == null)
+				{
+				    ImportResult.Add("* " + i.Name + " - " + GetErrorsAsString());
+				    ClearErrors();
+				}
+				else
+				    ImportResult.Add(i.Name + " - ok");
+		    }
+		    return ImportResult;
+		}
+		#endregion import data
+
 		public async Task HandleJobAsync(OpsJob job)
 		{
 			//figure out job type:

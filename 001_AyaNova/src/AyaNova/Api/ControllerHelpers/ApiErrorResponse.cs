@@ -16,21 +16,21 @@ namespace AyaNova.Api.ControllerHelpers
         /// </summary>
         /// <param name="apiCode"></param>
         /// <param name="target"></param>
-        /// <param name="message"></param>
-        public ApiErrorResponse(Biz.ApiErrorCode apiCode, string target = null, string message = null)
+        /// <param name="reason"></param>
+        public ApiErrorResponse(Biz.ApiErrorCode apiCode, string target = null, string reason = null)
         {
             //if message is null then use the translation key for this api err code
-            if (message == null)
+            if (reason == null)
             {
                 // With no message given, the stock key is "ErrorAPI" plus the numeric code, for
                 // the client to translate.
-                message = ApiErrorCodeStockMessage.GetTranslationCodeForApiErrorCode(apiCode);
+                reason = ApiErrorCodeStockMessage.GetTranslationCodeForApiErrorCode(apiCode);
             }
 
 
-            this.Error = new ApiError(apiCode, message, target);
+            this.Error = new ApiError(apiCode, reason, target);
             //Consider logging
-            log.LogDebug("apiCode={0}, target={1}, message={2}", apiCode, target, message);
+            log.LogDebug("apiCode={0}, target={1}, message={2}", apiCode, target, reason);
         }
 
 

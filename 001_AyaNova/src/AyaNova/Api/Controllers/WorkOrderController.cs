@@ -144,7 +144,8 @@ namespace AyaNova.Api.Controllers
         {
             if (!serverState.IsOpen) return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
             var biz = WorkOrderBiz.GetBiz(ct, HttpContext);
-            if (!Authorized.HasCreateRole(HttpContext.Items, biz.BizType)) { return StatusCode(403, new ApiNotAuthorizedResponse()); }
+            // Subcontractors never set a work order status
+            if (!Authorized.HasCreateRole(HttpContext.Items, biz.BizType) || biz.UserIsSubContractorFull || biz.UserIsSubContractorRestricted) { return StatusCode(403, new ApiNotAuthorizedResponse()); }
             if (!ModelState.IsValid) { return BadRequest(new ApiErrorResponse(ModelState)); }
 
             var result = await biz.StateCreateAsync(newObject);
