@@ -166,7 +166,7 @@ namespace AyaNova.PlugIn.V8
             {
                 // Each image tag carries a guid that is looked up in the id map; an unmapped guid
                 // yields no value rather than an error.
-                long? attachId = await Getv7v8IdMapNullOk(new System.Guid(m.Groups["guid"].Value), tid.RootObjectType);
+                long? attachId = await Getv7v8IdMapNullOk(new System.Guid(m.Groups["guid"].Value), tid.RootObjectType, false, true);
                 if (attachId.HasValue)
                 {
                     // Replace swaps every occurrence of the matched tag text, so repeated

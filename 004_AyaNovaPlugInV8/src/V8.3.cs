@@ -57,6 +57,8 @@ namespace AyaNova.PlugIn.V8
                 case RootObjectTypes.User:
                     urlType = "user";
                     recordToSubstitute.userType = 1;//needs userType
+                    recordToSubstitute.login = util.RandomString();//the server requires a login and password
+                    recordToSubstitute.password = util.RandomString();
                     break;
                 case RootObjectTypes.Project:
                     urlType = "project";//already has name field

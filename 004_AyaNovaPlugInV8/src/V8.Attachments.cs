@@ -23,7 +23,6 @@ namespace AyaNova.PlugIn.V8
             util.AyaType attachToType = specificRavenType != util.AyaType.NONE ? specificRavenType : util.RootObjectToAyaType(tid.RootObjectType);
             foreach (AttachedFile file in files)
             {
-                if (!progress.KeepGoing) return;
                 byte[] content = file.GetContent();
                 progress.SubOp("Attachment: \"" + file.Name + "\" " + AyaBizUtils.FileSizeDisplay(content.Length));
                 if (content.Length > SmallestFileUploadRejectedAsTooBig)

@@ -167,6 +167,8 @@ namespace AyaNova.PlugIn.V8
                             ["taxPartSaleId"] = await Getv7v8IdMapNullOk(part.TaxPartSaleID, RootObjectTypes.TaxCode, true)
                         });
                     }
+                    foreach (WorkorderItemPartRequest pr in wi.PartRequests)
+                        await ExportPartRequest(pr, itemId);
                 }
 
                 if (kind == WorkorderTypes.Service)
@@ -184,6 +186,38 @@ namespace AyaNova.PlugIn.V8
             if (highest > 0)
                 await util.PutAsync("global-biz-setting/seeds/" + (int)ayaType + "/" + (highest + 1));
             return highest;
+        }
+
+        /// <summary>
+        /// A part request of a service order item; a purchase order item that was ordered for it (PoItemPartRequestMap,
+        /// its request id held in vendorPartNumber meanwhile) is pointed at the new request.
+        /// </summary>
+        private async Task ExportPartRequest(WorkorderItemPartRequest pr, long itemId)
+        {
+            Guid warehouse = pr.PartWarehouseID == Guid.Empty ? PartWarehouse.DefaultWarehouseID : pr.PartWarehouseID;
+            long id = util.IdFromResponse(await util.PostAsync("work-order/items/part-requests", new JObject
+            {
+                ["workOrderItemId"] = itemId,
+                ["partId"] = V7ToV8IdMap.ContainsKey(pr.PartID) ? V7ToV8IdMap[pr.PartID] : await migrateMissingDataPart(),
+                ["partWarehouseId"] = await Getv7v8IdMap(warehouse, RootObjectTypes.PartWarehouse, true),
+                ["quantity"] = pr.Quantity,
+                ["received"] = pr.Received,
+                ["requestDate"] = util.DateToV8(pr.Created),
+                ["requestedByUserId"] = await Getv7v8IdMapNullOk(pr.Creator, RootObjectTypes.User, true)
+            }));
+            foreach (poitemtowoitempartrequest link in PoItemPartRequestMap)
+            {
+                if (link.v7woitempartrequestid != pr.ID || !V7ToV8IdMap.ContainsKey(link.v7poid)) continue;
+                long poId = V7ToV8IdMap[link.v7poid];
+                dynamic po = (await util.GetAsync("purchase-order/" + poId)).ObjectResponse["data"];
+                foreach (dynamic item in po.items)
+                {
+                    if ((string)item.vendorPartNumber != pr.ID.ToString()) continue;
+                    item.workOrderItemPartRequestId = id;
+                    item.vendorPartNumber = null;
+                }
+                await util.PutAsync("purchase-order", po);
+            }
         }
 
         static string WoDate(DateTime d)

@@ -364,7 +364,7 @@ namespace AyaNova.PlugIn.V8
             {
                 //TAG MAP
                 //tag map to generated ID for relating this data to where it's used
-                this.TagMap.Add(item.ID, util.NormalizeTag(GetUniqueName(item.Name) + ".partcategory"));
+                this.TagMap.Add(item.ID, util.NormalizeTag(GetUniqueName(item.Name) + ".scheduleableusergroup"));
             }
         }
 

@@ -43,7 +43,6 @@ namespace AyaNova.PlugIn.V8
 
         public class ApiResponse
         {
-            public System.Net.HttpStatusCode HttpStatusCode { get; set; }
             public dynamic ObjectResponse { get; set; }
         }
 
@@ -130,7 +129,6 @@ namespace AyaNova.PlugIn.V8
                     throw new Exception(method + " " + route + " failed: " + (int)response.StatusCode + " " + response.ReasonPhrase + "\n" + text);
                 return new ApiResponse
                 {
-                    HttpStatusCode = response.StatusCode,
                     ObjectResponse = string.IsNullOrWhiteSpace(text) ? null : JToken.Parse(text)
                 };
             }

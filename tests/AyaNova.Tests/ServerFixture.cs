@@ -25,6 +25,7 @@ public sealed class ServerFixture : IDisposable
         Environment.SetEnvironmentVariable("AYANOVA_DB_CONNECTION", $"Server=127.0.0.1;Port={pgPort};Username=postgres;Database={db}");
         Environment.SetEnvironmentVariable("AYANOVA_USE_URLS", url);
         Environment.SetEnvironmentVariable("AYANOVA_DATA_PATH", Directory.CreateTempSubdirectory("aydata").FullName);
+        Environment.SetEnvironmentVariable("AYANOVA_REPORT_RENDER_BROWSER_PATH", "/usr/bin/chromium");
         Environment.SetEnvironmentVariable("AYANOVA_JWT_SECRET", "test-secret-test-secret-test-secret-1234");
         new Thread(() => Program.Main(Array.Empty<string>())) { IsBackground = true }.Start();
         Client = new HttpClient { BaseAddress = new Uri(url + "/api/v8/") };

@@ -42,7 +42,12 @@ namespace AyaScript.Tests
         private static IAyaNovaPlugin StartPlugin()
         {
             IAyaNovaPlugin plugin = new AyaNova.PlugIn.AyaScript.AyaScript { AyaNovaResourceManager = new NoImages() };
-            Assert.True(plugin.Initialize(new Version(7, 6), LocalizedTextTable.Load()));
+            using (var user = new FormDriver())
+            {
+                // Under Mono the store's backslash path needs MONO_IOMAP=all, else reading it back fails here.
+                Assert.True(plugin.Initialize(new Version(7, 6), LocalizedTextTable.Load()), string.Join("\n", user.Messages));
+                Assert.Empty(user.Messages);
+            }
             return plugin;
         }
 

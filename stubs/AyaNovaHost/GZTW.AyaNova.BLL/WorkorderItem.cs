@@ -17,6 +17,7 @@ namespace GZTW.AyaNova.BLL
         public string RequestDate { get; set; }
         public bool WarrantyService { get; set; }
         public List<WorkorderItemPart> Parts { get; set; } = new List<WorkorderItemPart>();
+        public List<WorkorderItemPartRequest> PartRequests { get; set; } = new List<WorkorderItemPartRequest>();
         public List<WorkorderItemScheduledUser> ScheduledUsers { get; set; } = new List<WorkorderItemScheduledUser>();
         public List<WorkorderItemLabor> Labors { get; set; } = new List<WorkorderItemLabor>();
         public WorkorderItemTravels Travels { get; set; } = new WorkorderItemTravels();

@@ -75,7 +75,9 @@ namespace AyaNova.Util
                 Name = "SuperUser",
                 Login = "superuser",
                 Salt = Hasher.GenerateSalt(),
-                Roles = AuthorizationRoles.All,
+                //every full role: a restricted role would limit what the superuser sees and changes
+                Roles = AuthorizationRoles.BizAdmin | AuthorizationRoles.Service | AuthorizationRoles.Inventory | AuthorizationRoles.Accounting |
+                        AuthorizationRoles.Tech | AuthorizationRoles.OpsAdmin | AuthorizationRoles.Sales,
                 UserType = UserType.NotService,
                 Tags = new System.Collections.Generic.List<string>(),
                 UserOptions = new UserOptions

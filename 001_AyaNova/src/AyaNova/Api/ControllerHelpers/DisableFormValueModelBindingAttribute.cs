@@ -40,6 +40,8 @@ namespace AyaNova.Api.ControllerHelpers
 						{
 								context.ValueProviderFactories.Remove(jqueryFormValueProviderFactory);
 						}
+						// .NET 7+ also reads the form for IFormFile binding
+						context.ValueProviderFactories.RemoveType<FormFileValueProviderFactory>();
 				}
 
 				public void OnResourceExecuted(ResourceExecutedContext context)

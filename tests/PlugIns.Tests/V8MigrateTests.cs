@@ -52,8 +52,11 @@ namespace ExportToExcel.Tests
             Assert.Equal("{\"c1\":\"blue\"}", ((string)posts.Single(p => p.Path == "customer").Json["customFields"]).Replace(" ", "").Replace("\n", "").Replace("\r", ""));
             Assert.Equal(1042, (int)posts.Single(p => p.Path == "work-order").Json["serial"]);
             Assert.Equal(2, posts.Count(p => p.Path == "work-order/items/labors" || p.Path == "work-order/items/parts"));
+            long partRequest = (long)posts.Single(p => p.Path == "work-order/items/part-requests").Reply["id"];
+            Assert.Equal(partRequest, (long)_server.Requests.Last(r => r.Path == "purchase-order").Json["items"][0]["workOrderItemPartRequestId"]);
             foreach (string route in new[] { "vendor", "part", "unit-model", "unit", "service-rate", "travel-rate", "contract", "head-office",
-                "project", "purchase-order", "quote", "pm", "reminder", "csr", "unit-meter-reading", "attachment" })
+                "project", "purchase-order", "quote", "pm", "reminder", "csr", "unit-meter-reading", "attachment", "task-group",
+                "work-order-item-priority", "work-order/items/scheduled-users", "work-order/states" })
                 Assert.True(posts.Any(p => p.Path == route), "nothing posted to " + route);
             Assert.Contains("[ATTACH:", (string)_server.Requests.Last(r => r.Method == "PUT" && r.Path == "customer").Json["wiki"]);
             Assert.Contains("\"serverState\":\"Open\"", posts.Last().Body);
@@ -71,6 +74,17 @@ namespace ExportToExcel.Tests
             Assert.Contains(_messages, m => m.Contains("Login failed") && m.Contains("401"));
         }
 
+        [Fact]
+        public void CancelStopsBetweenRecordsAndStillReopensTheServer()
+        {
+            _server.SlowRoute = "customer";//its reply waits, so the Cancel click lands while the first client is posted
+            string log = RunCommand(StartPlugin(), cancelAfter: "customer");
+
+            Assert.True(log.Contains("Export cancelled before completing"), log);
+            Assert.DoesNotContain(_server.Requests, r => r.Path == "vendor" || r.Path == "part");
+            Assert.Contains("\"serverState\":\"Open\"", _server.Requests.Last().Body);
+        }
+
         private readonly List<string> _messages = new List<string>();
 
         /// <summary>
@@ -78,7 +92,7 @@ namespace ExportToExcel.Tests
         /// options are taken as they are, every question is answered Yes (a second login form is cancelled). Returns
         /// the progress window's log once the run has ended ("" when it never started).
         /// </summary>
-        private string RunCommand(IAyaNovaPlugin plugin)
+        private string RunCommand(IAyaNovaPlugin plugin, string cancelAfter = null)
         {
             int logins = 0;
             using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
@@ -94,8 +108,11 @@ namespace ExportToExcel.Tests
                         {
                             all.OfType<TextBox>().First().Text = _server.Url;
                             all.OfType<TextBox>().Last().Text = "l3tm3in";
-                            all.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                            Button ok = all.OfType<Button>().First(b => b.Text == "OK");
+                            f.BeginInvoke(new Action(ok.PerformClick));//after this tick: the click may open a message box
                         }
+                        else if (f.GetType().Name == "ProgressForm" && cancelAfter != null && _server.Posted(cancelAfter))
+                            all.OfType<Button>().FirstOrDefault(b => b.Text == "Cancel")?.PerformClick();
                         else if (f.GetType().Name == "Opt")
                             all.OfType<Button>().First(b => b.Text == "OK").PerformClick();
                         else if (f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic) != null)
@@ -142,6 +159,7 @@ namespace ExportToExcel.Tests
             public class Request
             {
                 public string Method, Path, Body;
+                public JToken Reply;
                 public JToken Json { get { return JToken.Parse(Body); } }
             }
 
@@ -151,6 +169,7 @@ namespace ExportToExcel.Tests
             public readonly List<Request> Requests = new List<Request>();
             public readonly string Url;
             public bool RefuseLogin;
+            public string SlowRoute;
 
             public RecordingServer()
             {
@@ -176,9 +195,11 @@ namespace ExportToExcel.Tests
                     JToken data;
                     lock (Requests)
                     {
-                        Requests.Add(new Request { Method = method, Path = path, Body = body });
                         data = Answer(method, path, body);
+                        Requests.Add(new Request { Method = method, Path = path, Body = body, Reply = data });
                     }
+                    if (path == SlowRoute)
+                        Thread.Sleep(1000);
                     if (path == "auth" && RefuseLogin)
                         c.Response.StatusCode = 401;
                     byte[] reply = Encoding.UTF8.GetBytes(new JObject { ["data"] = data }.ToString());
@@ -207,6 +228,12 @@ namespace ExportToExcel.Tests
                 }
                 _records[path + "/" + rec["id"]] = rec;
                 return rec;
+            }
+
+            public bool Posted(string path)
+            {
+                lock (Requests)
+                    return Requests.Any(r => r.Path == path);
             }
 
             public void Dispose()
