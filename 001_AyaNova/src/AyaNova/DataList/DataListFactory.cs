@@ -13,7 +13,7 @@ namespace AyaNova.DataList
             // The list key becomes part of a type name in this namespace, so it must match a
             // concrete class name exactly; the class must have a constructor taking the
             // translation id.
-            Assembly asm = Assembly.GetEntryAssembly();
+            Assembly asm = typeof(DataListFactory).Assembly;
             var trueList = asm.CreateInstance(
                             "AyaNova.DataList." + ListKey,
                             false,
@@ -31,7 +31,7 @@ namespace AyaNova.DataList
         {
 
             var retval = new List<string>();
-            Assembly asm = Assembly.GetEntryAssembly();
+            Assembly asm = typeof(DataListFactory).Assembly;
             foreach (TypeInfo ti in asm.DefinedTypes)
             {
                 // Abstract types such as the shared base are skipped because they cannot be
@@ -49,7 +49,7 @@ namespace AyaNova.DataList
         //returns true when listKey exists
         internal static bool ListKeyIsValid(string listKey)
         {
-            Assembly asm = Assembly.GetEntryAssembly();
+            Assembly asm = typeof(DataListFactory).Assembly;
             foreach (TypeInfo ti in asm.DefinedTypes)
             {
                 if (!ti.IsAbstract && ti.ImplementedInterfaces.Contains(typeof(IDataListProcessing)))

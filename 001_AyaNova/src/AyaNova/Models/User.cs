@@ -26,13 +26,10 @@ namespace AyaNova.Models
 
         public DateTime? LastLogin { get; set; }
 
-        [Required]
         public string Login { get; set; }
 
-        [Required]
         public string Password { get; set; }
 
-        [Required]
         public string Salt { get; set; }
 
         public AuthorizationRoles Roles { get; set; }

@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using AyaNova.Api.ControllerHelpers;
 using AyaNova.Biz;
 using AyaNova.Models;
@@ -31,7 +33,7 @@ namespace AyaNova.Api.Controllers
 
 
         [HttpPost]
-        public async Task<IActionResult> PostMemo([FromBody] Memo newObject, ApiVersion apiVersion)
+        public async Task<IActionResult> PostMemo([FromBody] MemoSend newObject, ApiVersion apiVersion)
         {
             if (!serverState.IsOpen)
                 return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
@@ -41,9 +43,20 @@ namespace AyaNova.Api.Controllers
                 return StatusCode(403, new ApiNotAuthorizedResponse());
             if (!ModelState.IsValid)
                 return BadRequest(new ApiErrorResponse(ModelState));
-            var result = await biz.CreateAsync(newObject);
-            if (result == null)
-                return BadRequest(new ApiErrorResponse(biz.Errors));
+            //one memo to each user listed, else to the memo's own ToId
+            var toIds = newObject.Users.Where(z => z > 0).Distinct().ToList();
+            if (toIds.Count == 0)
+                toIds.Add(newObject.Memo.ToId);
+            Memo result = null;
+            foreach (var toId in toIds)
+            {
+                var m = JsonConvert.DeserializeObject<Memo>(JsonConvert.SerializeObject(newObject.Memo));
+                m.ToId = toId;
+                var created = await biz.CreateAsync(m);
+                if (created == null)
+                    return BadRequest(new ApiErrorResponse(biz.Errors));
+                result ??= created;
+            }
             return CreatedAtAction(nameof(GetMemo), new { id = result.Id, version = apiVersion.ToString() }, new ApiCreatedResponse(result));
         }
 
