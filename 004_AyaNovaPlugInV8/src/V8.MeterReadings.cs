@@ -31,7 +31,7 @@ namespace AyaNova.PlugIn.V8
                     var tags = new List<string>();
                     AddImportTag(tags);
                     SetTags(o, tags);
-                    long id = util.IdFromResponse(await util.PostAsync("unit-meter-reading", o));
+                    long id = util.IdFromResponse(await util.PostAsync("unit/meter-reading", o));
                     await util.EventLog(util.AyaType.UnitMeterReading, id, await Getv7v8UserIdAlwaysNoFailSubstituteIfNecessary(m.Creator), await Getv7v8UserIdAlwaysNoFailSubstituteIfNecessary(m.Modifier), m.Created, m.Modified);
                     count++;
                 }

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Net;
 using AyaNova.Biz;
 using AyaNova.Util;
+using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json.Linq;
 using SmtpServer;
 using SmtpServer.Authentication;
@@ -50,10 +51,10 @@ public class OpsAndNotifyTests
         }
     }
 
-    async Task<JToken> Data(HttpResponseMessage r, HttpStatusCode expect = HttpStatusCode.OK)
+    async Task<JToken> Data(HttpResponseMessage r, HttpStatusCode? expect = null)
     {
         var text = await r.Content.ReadAsStringAsync();
-        Assert.True(expect == r.StatusCode, $"{r.RequestMessage.Method} {r.RequestMessage.RequestUri}: {(int)r.StatusCode} {text}");
+        Assert.True(expect == null ? r.IsSuccessStatusCode : expect == r.StatusCode, $"{r.RequestMessage.Method} {r.RequestMessage.RequestUri}: {(int)r.StatusCode} {text}");
         return text.Length == 0 ? null : JObject.Parse(text)["data"] ?? JObject.Parse(text);
     }
 
@@ -133,14 +134,20 @@ public class OpsAndNotifyTests
 
         var tag = "t" + Guid.NewGuid().ToString("N")[..8];
         var sub = new { userId = 1, ayaType = (int)AyaType.Customer, eventType = (int)NotifyEventType.ObjectCreated, deliveryMethod = (int)NotifyDeliveryMethod.App, tags = new[] { tag } };
-        var subId = (long)(await Data(await s.Send(HttpMethod.Post, "notify-subscription", sub, token)))["id"];
-        await Data(await s.Send(HttpMethod.Post, "notify-subscription", new { sub.userId, sub.ayaType, sub.eventType, deliveryMethod = (int)NotifyDeliveryMethod.SMTP, deliveryAddress = "me@test.invalid", sub.tags }, token));
+        var subId = (long)(await Data(await s.Send(HttpMethod.Post, "notify-subscription", sub, token), HttpStatusCode.Created))["id"];
+        await Data(await s.Send(HttpMethod.Post, "notify-subscription", new { sub.userId, sub.ayaType, sub.eventType, deliveryMethod = (int)NotifyDeliveryMethod.SMTP, deliveryAddress = "me@test.invalid", sub.tags }, token), HttpStatusCode.Created);
         // an e-mail subscription needs an address
         await Data(await s.Send(HttpMethod.Post, "notify-subscription", new { sub.userId, sub.ayaType, sub.eventType, deliveryMethod = (int)NotifyDeliveryMethod.SMTP }, token), HttpStatusCode.BadRequest);
         Assert.Contains(await Data(await s.Send(HttpMethod.Get, "notify-subscription/list", token: token)), x => (long)x["id"] == subId);
 
+        // a user scheduled on a work order hears of it (the event goes through the dispatch channel)
+        await Data(await s.Send(HttpMethod.Post, "notify-subscription", new { userId = 1, ayaType = (int)AyaType.WorkOrderItemScheduledUser, eventType = (int)NotifyEventType.ScheduledOnWorkorder, deliveryMethod = (int)NotifyDeliveryMethod.App }, token));
+        var wo = await Data(await s.Send(HttpMethod.Post, "work-order", new { customerId = await NewCustomer(token, "WO " + tag), notes = tag }, token));
+        var item = (long)(await Data(await s.Send(HttpMethod.Post, "work-order/items", new { workOrderId = (long)wo["id"], notes = "item", sequence = 1 }, token)))["id"];
+        var su = (long)(await Data(await s.Send(HttpMethod.Post, "work-order/items/scheduled-users", new { workOrderItemId = item, userId = 1, estimatedQuantity = 1m, startDate = DateTime.UtcNow.AddDays(1), stopDate = DateTime.UtcNow.AddDays(1).AddHours(1) }, token)))["id"];
+
         var name = "Notify " + tag;
-        await Data(await s.Send(HttpMethod.Post, "customer", new { name, tags = new[] { tag } }, token));
+        await Data(await s.Send(HttpMethod.Post, "customer", new { name, active = true, tags = new[] { tag } }, token), HttpStatusCode.Created);
         await NewCustomer(token, "Untagged " + tag); // no subscription tag: not delivered
         await Data(await s.Send(HttpMethod.Post, "notify/direct-message", new { message = "Direct " + tag, users = new[] { 1L } }, token), HttpStatusCode.NoContent);
         await Data(await s.Send(HttpMethod.Post, "notify/direct-smtp", new { toAddress = "x@test.invalid", subject = "Direct smtp", textBody = "hello " + tag }, token), HttpStatusCode.Accepted);
@@ -152,15 +159,42 @@ public class OpsAndNotifyTests
         {
             if ((int)await Data(await s.Send(HttpMethod.Get, "notify/new-count", token: token)) == 0) continue;
             got = (JArray)await Data(await s.Send(HttpMethod.Get, "notify/app-notifications", token: token));
-            if (got.Any(n => ((string)n["message"] ?? "").Contains(tag)) && got.Any(n => (string)n["name"] == name)) break;
+            if (got.Any(n => ((string)n["message"] ?? "").Contains(tag)) && got.Any(n => (string)n["name"] == name) && got.Any(n => (long)n["objectId"] == su)) break;
         }
         Assert.Single(got, n => ((string)n["name"] ?? "").Contains(tag));
         Assert.Contains(got, n => (string)n["message"] == "Direct " + tag);
+        Assert.Contains(got, n => (long)n["objectId"] == su && (NotifyEventType)(int)n["eventType"] == NotifyEventType.ScheduledOnWorkorder && (string)n["name"] == (string)wo["serial"]);
         Assert.Equal(0, (int)await Data(await s.Send(HttpMethod.Get, "notify/new-count", token: token)));
         await inbox.WaitFor(name);
         var nid = (long)got.First(n => (string)n["name"] == name)["id"];
         await Data(await s.Send(HttpMethod.Delete, $"notify/{nid}", token: token), HttpStatusCode.NoContent);
         await Data(await s.Send(HttpMethod.Delete, $"notify-subscription/{subId}", token: token), HttpStatusCode.NoContent);
+    }
+
+    [Fact]
+    public async Task CustomerIsEmailedWhenHisWorkOrderReachesTheSubscribedStatus()
+    {
+        s.Unlock();
+        var token = await s.Login();
+        var inbox = await SmtpOn(token);
+        var tag = "c" + Guid.NewGuid().ToString("N")[..8];
+        long status = (long)(await Data(await s.Send(HttpMethod.Post, "work-order-status", new { name = "Ready " + tag, color = "#ffffff", active = true, selectRoles = 2, removeRoles = 2 }, token)))["id"];
+        var sub = new { eventType = (int)NotifyEventType.WorkorderStatusChange, ayaType = (int)AyaType.WorkOrder, idValue = status, customerTags = new[] { tag }, tags = Array.Empty<string>(),
+            translationId = 1, languageOverride = "en-US", timeZoneOverride = "UTC", currencyName = "USD", subject = "Work order {{WorkOrderStatus}}", template = "Dear {{Customer}}: " + tag };
+        Console.WriteLine("DBG sub " + await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription", sub, token)));
+        await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription", new { sub.eventType, sub.idValue, sub.subject, sub.template }, token), HttpStatusCode.BadRequest);
+        var cust = (long)(await Data(await s.Send(HttpMethod.Post, "customer", new { name = "Cust " + tag, emailAddress = tag + "@test.invalid", active = true, tags = new[] { tag } }, token)))["id"];
+        Assert.Single(await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription/who", new[] { tag }, token)), w => w.ToString().Contains(tag + "@test.invalid"));
+
+        var wo = (long)(await Data(await s.Send(HttpMethod.Post, "work-order", new { customerId = cust, notes = tag }, token)))["id"];
+        await Data(await s.Send(HttpMethod.Post, "work-order/states", new { workOrderId = wo, workOrderStatusId = status, userId = 1 }, token));
+        // CoreJobCustomerNotify runs every 61 s
+        using (var ct = ServiceProviderProvider.DBContext) { Console.WriteLine("DBG events " + string.Join(";", ct.CustomerNotifyEvent.Select(e => e.ToString()))); }
+        await Task.Delay(5000);
+        using (var ct = ServiceProviderProvider.DBContext) { Console.WriteLine("DBG events " + string.Join(";", ct.CustomerNotifyEvent.Select(e => e.ToString())) + " LOG " + string.Join(";", ct.CustomerNotifyDeliveryLog.Select(e => e.Error))); }
+        var mail = await inbox.WaitFor(tag + "@test.invalid", 90);
+        Assert.Contains("Work order Ready " + tag, mail);
+        Assert.Contains("Dear Cust " + tag, mail);
     }
 
     [Fact]
@@ -197,12 +231,12 @@ public class OpsAndNotifyTests
 
         var logs = await Data(await s.Send(HttpMethod.Get, "log-file", token: token));
         var text = await (await s.Send(HttpMethod.Get, "log-file/" + (string)logs[0]["name"], token: token)).Content.ReadAsStringAsync();
-        Assert.Contains("Server", text);
+        Assert.Contains("Version check: release server could not be reached", text);
         Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, "log-file/..%2Fappsettings.json", token: token)).StatusCode);
 
         var c = await NewCustomer(token, "Logged " + Guid.NewGuid());
-        var ev = await Data(await s.Send(HttpMethod.Get, $"event-log/objectlog?AyType={(int)AyaType.Customer}&AyId={c}", token: token));
-        Assert.Contains("Created", ev.ToString());
+        var ev = await Data(await s.Send(HttpMethod.Get, $"event-log/objectlog?AyaType={(int)AyaType.Customer}&AyId={c}", token: token));
+        Assert.Contains(ev["events"], e => (AyaEvent)(int)e["event"] == AyaEvent.Created && (long)e["userId"] == 1);
     }
 
     [Fact]
@@ -228,6 +262,30 @@ public class OpsAndNotifyTests
         Assert.Equal(pts[0], d[0]); Assert.Equal(pts[99], d[9]);
         Assert.Contains(pts[37], d);
         Assert.Same(pts, pts.LargestTriangleThreeBuckets(200));
+
+        // the sweeper removes finished jobs past their age with their logs, never sleeping ones
+        using (var ct = ServiceProviderProvider.DBContext)
+        {
+            var old = DateTime.UtcNow.AddDays(-15);
+            var done = new AyaNova.Models.OpsJob { Name = "old done", JobStatus = JobStatus.Completed };
+            var asleep = new AyaNova.Models.OpsJob { Name = "old sleeping", StartAfter = DateTime.UtcNow.AddYears(1) };
+            var fresh = new AyaNova.Models.OpsJob { Name = "new done", JobStatus = JobStatus.Failed };
+            ct.OpsJob.AddRange(done, asleep, fresh);
+            ct.OpsJobLog.Add(new AyaNova.Models.OpsJobLog { JobId = done.GId, StatusText = "x" });
+            ct.SaveChanges();
+            ct.Database.ExecuteSqlInterpolated($"update aopsjob set created = {old} where gid in ({done.GId}, {asleep.GId})");
+            ct.Database.ExecuteSqlInterpolated($"update aopsjoblog set created = {old} where jobid = {done.GId}");
+        }
+        CoreJobSweeper.SweepAsync(DateTime.UtcNow - CoreJobSweeper.DELETE_AFTER_AGE).Wait();
+        using (var ct = ServiceProviderProvider.DBContext)
+        {
+            var names = ct.OpsJob.Select(j => j.Name).ToList();
+            Assert.DoesNotContain("old done", names);
+            Assert.Contains("old sleeping", names);
+            Assert.Contains("new done", names);
+            Assert.False(ct.OpsJobLog.Any(l => l.StatusText == "x" && l.Created < DateTime.UtcNow.AddDays(-14)));
+            JobsBiz.RemoveJobAndLogsAsync(ct.OpsJob.Single(j => j.Name == "old sleeping").GId).Wait();
+        }
 
         // subscription tags: all must be on the object
         Assert.True(NotifyEventHelper.ObjectHasAllSubscriptionTags(new() { "a", "b" }, new() { "b" }));

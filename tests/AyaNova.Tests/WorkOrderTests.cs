@@ -13,11 +13,13 @@ public class WorkOrderTests
 
     async Task<JToken> Ok(HttpMethod m, string route, object body, string token, HttpStatusCode want = HttpStatusCode.Created)
     {
-        var r = await s.Send(m, route, body, token);
+        var r = await s.Send(m, route, J(body), token);
         var text = await r.Content.ReadAsStringAsync();
         Assert.True(r.StatusCode == want, $"{m} {route}: {(int)r.StatusCode} {text}");
-        return text.Length == 0 ? null : JObject.Parse(text)["data"];
+        return text.Length == 0 ? null : JObject.Parse(text)["data"] ?? JObject.Parse(text)["error"];
     }
+
+    static object J(object o) => o is JToken j ? System.Text.Json.JsonDocument.Parse(j.ToString()).RootElement : o;
 
     [Fact]
     public async Task WorkOrderWithItemDescendantsStatusRescheduleTotalsAndDelete()
@@ -48,14 +50,56 @@ public class WorkOrderTests
         await Ok(P, "schedule/adjust", new { type = 41, id = su, start = start.AddDays(1), end = start.AddDays(1).AddHours(3) }, t, HttpStatusCode.NoContent);
 
         var full = await Ok(HttpMethod.Get, "work-order/" + id, null, t, HttpStatusCode.OK);
-        Console.WriteLine(full.ToString());
+        File.WriteAllText("/tmp/s7wo.json", full.ToString());
         var it = full["items"][0];
         Assert.Equal(status, (long)full["lastStatusId"]);
         Assert.Equal(start.AddDays(1), (DateTime)it["scheduledUsers"][0]["startDate"]);
         var stock = await Ok(HttpMethod.Get, "part/latest-inventory/" + part, null, t, HttpStatusCode.OK);
-        Console.WriteLine(stock.ToString());
+        File.WriteAllText("/tmp/s7stock.json", stock.ToString());
 
         await Ok(HttpMethod.Delete, "work-order/" + id, null, t, HttpStatusCode.NoContent);
         Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, "work-order/" + id, null, t)).StatusCode);
+    }
+
+    // the bodies the migration plug-in (004) posts, then its "Closed (v7)" status: locked and completed
+    [Fact]
+    public async Task MigratedShapesThenLockedCompletedStatusAndStatusRoles()
+    {
+        s.Unlock();
+        var t = await s.Login();
+        var P = HttpMethod.Post;
+        var u = Guid.NewGuid().ToString();
+        long customer = (long)(await Ok(P, "customer", new { name = "Mig " + u }, t))["id"];
+        long unit = (long)(await Ok(P, "unit", new { serial = "S" + u, customerId = customer, active = true }, t))["id"];
+        long part = (long)(await Ok(P, "part", new { name = "Mig part " + u }, t))["id"];
+        long itemStatus = (long)(await Ok(P, "work-order-item-status", new { name = "Mig " + u, active = true, color = "#00ff00", tags = new[] { "v7-import" } }, t))["id"];
+        long priority = (long)(await Ok(P, "work-order-item-priority", new { name = "Mig " + u, active = true, color = "#ff0000" }, t))["id"];
+        long closed = (long)(await Ok(P, "work-order-status", new { name = "Closed " + u, active = true, locked = true, completed = true, selectRoles = 1290, removeRoles = 10, color = "#000000" }, t))["id"];
+        long custOnly = (long)(await Ok(P, "work-order-status", new { name = "Cust " + u, active = true, selectRoles = 4096, removeRoles = 4096, color = "#000000" }, t))["id"];
+        long serial = 900000 + Random.Shared.Next(99999);
+        long id = (long)(await Ok(P, "work-order", new { serial, notes = "v7", customerId = customer, onsite = true, createdDate = "2020-01-02T03:04:05Z", serviceDate = "2020-01-03T00:00:00Z", invoiceNumber = "I1", tags = new[] { "v7-import" } }, t))["id"];
+        long item = (long)(await Ok(P, "work-order/items", new { workOrderId = id, sequence = 1, notes = "i", techNotes = "tn", requestDate = "2020-01-02T00:00:00Z", warrantyService = true, workOrderItemStatusId = itemStatus, workOrderItemPriorityId = priority, tags = new[] { "type" } }, t))["id"];
+        await Ok(P, "work-order/items/units", new { workOrderItemId = item, unitId = unit }, t);
+        await Ok(P, "work-order/items/scheduled-users", new { workOrderItemId = item, userId = 1, estimatedQuantity = 1m, startDate = (string)null, stopDate = (string)null, serviceRateId = (long?)null }, t);
+        await Ok(P, "work-order/items/labors", new { workOrderItemId = item, userId = 1, serviceStartDate = (string)null, serviceStopDate = (string)null, serviceRateId = (long?)null, serviceDetails = "d", serviceRateQuantity = 1m, noChargeQuantity = 0m, taxCodeSaleId = (long?)null }, t);
+        await Ok(P, "work-order/items/part-requests", new { workOrderItemId = item, partId = part, partWarehouseId = 1, quantity = 2m, received = 0m, requestDate = "2020-01-02T00:00:00Z", requestedByUserId = 1 }, t);
+        Assert.Equal(id, (long)await Ok(HttpMethod.Get, "work-order/id-from-number/" + serial, null, t, HttpStatusCode.OK));
+
+        // a status whose select roles the user lacks is refused
+        Assert.Contains("2004", (await Ok(P, "work-order/states", new { workOrderId = id, workOrderStatusId = custOnly, userId = 1 }, t, HttpStatusCode.BadRequest)).ToString());
+        await Ok(P, "work-order/states", new { workOrderId = id, workOrderStatusId = closed, userId = 1 }, t);
+        var wo = await Ok(HttpMethod.Get, "work-order/" + id, null, t, HttpStatusCode.OK);
+        Assert.True((bool)wo["lastStateLockedViz"]);
+        Assert.NotEqual("00:00:00", (string)wo["durationToCompleted"]);
+        Assert.Equal("I1", (string)wo["invoiceNumber"]);
+        Assert.Single(wo["items"][0]["partRequests"]);
+        // locked: existing lines, the header and the order can't be changed or deleted
+        var labor = wo["items"][0]["labors"][0];
+        labor["serviceRateQuantity"] = 5m;
+        Assert.Contains("2209", (await Ok(HttpMethod.Put, "work-order/items/labors", labor, t, HttpStatusCode.BadRequest)).ToString());
+        wo["items"] = new JArray(); wo["states"] = new JArray(); wo["notes"] = "changed";
+        Assert.Contains("2209", (await Ok(HttpMethod.Put, "work-order", wo, t, HttpStatusCode.BadRequest)).ToString());
+        Assert.Contains("2209", (await Ok(HttpMethod.Delete, "work-order/" + id, null, t, HttpStatusCode.BadRequest)).ToString());
+        await Ok(HttpMethod.Put, $"global-biz-setting/seeds/{(int)AyaNova.Biz.AyaType.WorkOrder}/{serial + 1}", null, t, HttpStatusCode.OK);
     }
 }

@@ -22,7 +22,7 @@ namespace AyaNova.Biz;
 internal static class CoreJobPMGenerate
 {
 	static ILogger log = ApplicationLogging.CreateLogger("CoreJobPMGenerate");
-	static DateTime lastRun = DateTime.MinValue;
+	internal static DateTime lastRun = DateTime.MinValue;
 	static TimeSpan RUN_EVERY_INTERVAL = new TimeSpan(0, 5, 0);
 	public async static Task DoWorkAsync()
 	{
@@ -77,6 +77,9 @@ internal static class CoreJobPMGenerate
 			return null;
 		}
 
+		//the next dates first: a PM whose units can't be worked out gets no work order
+		var next = NextServiceDate(pm.NextServiceDate, pm.RepeatUnit, pm.RepeatInterval, pm.ExcludeDaysOfWeek);
+		var generate = AddUnits(next, pm.GenerateBeforeUnit, -pm.GenerateBeforeInterval);
 		var wo = new WorkOrder();
 		CopyGraph(pm, wo);
 		wo.FromPMId = pm.Id;
@@ -107,8 +110,6 @@ internal static class CoreJobPMGenerate
 			return null;
 		}
 
-		var next = NextServiceDate(pm.NextServiceDate, pm.RepeatUnit, pm.RepeatInterval, pm.ExcludeDaysOfWeek);
-		var generate = AddUnits(next, pm.GenerateBeforeUnit, -pm.GenerateBeforeInterval);
 		//no repeat interval means it can't repeat, and past the stop date it must not
 		bool active = pm.RepeatInterval > 0 && (pm.StopGeneratingDate == null || next <= pm.StopGeneratingDate);
 		await ct.Database.ExecuteSqlInterpolatedAsync($"update apm set nextservicedate = {next}, generatedate = {generate}, active = {active} where id = {pm.Id}");

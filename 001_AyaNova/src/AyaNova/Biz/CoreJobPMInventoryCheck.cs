@@ -14,7 +14,7 @@ namespace AyaNova.Biz;
 internal static class CoreJobPMInventoryCheck
 {
 	static ILogger log = ApplicationLogging.CreateLogger("CoreJobPMInventoryCheck");
-	static DateTime lastRun = DateTime.MinValue;
+	internal static DateTime lastRun = DateTime.MinValue;
 	static TimeSpan RUN_EVERY_INTERVAL = new TimeSpan(1, 0, 0);
 	public async static Task DoWorkAsync()
 	{

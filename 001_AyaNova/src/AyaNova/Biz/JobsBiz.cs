@@ -233,6 +233,8 @@ internal static async Task ProcessJobsAsync()
             await CoreJobBackup.DoWorkAsync(false);
             if (KeepOnWorking() == false)
                 return;
+            //notify events of the business events queued for dispatch
+            await CoreJobEventDispatch.DoWorkAsync();
             await CoreJobNotify.DoWorkAsync();
             if (KeepOnWorking() == false)
                 return;

@@ -93,7 +93,9 @@ namespace AyaNova.Biz
         {
             if (UserIsRestrictedType || !Authorized.HasDeleteRole(CurrentUserRoles, AyaType.PM))
                 AddError(ApiErrorCode.NOT_AUTHORIZED, "generalerror");
-            await Task.CompletedTask;
+            //a work order generated from this PM keeps it (aworkorder.frompmid)
+            else if (await ct.WorkOrder.AnyAsync(z => z.FromPMId == obj.Id))
+                AddError(ApiErrorCode.VALIDATION_REFERENTIAL_INTEGRITY, "generalerror", await Translate("WorkOrder"));
         }
 
         private async Task PMBizActionsAsync(AyaEvent ayaEvent, PM newObj, PM oldObj, IDbContextTransaction transaction)

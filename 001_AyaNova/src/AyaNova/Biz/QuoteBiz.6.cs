@@ -30,7 +30,7 @@ namespace AyaNova.Biz
                 case AyaType.QuoteItem:
                     {
                         var ent = (QuoteItem)proposedObj;
-                        var qid = await GetQuoteIdFromRelativeAsync(AyaType.QuoteItem, ent.QuoteId, ct);
+                        var qid = await GetQuoteIdFromRelativeAsync(AyaType.Quote, ent.QuoteId, ct);
                         // AsNoTracking with a projection reads only the serial and tags, so
                         // nothing is attached to the context and no quote is saved by this lookup.
                         var obj = await ct.Quote.AsNoTracking().Where(x => x.Id == qid.ParentId).Select(x => new { x.Serial, x.Tags }).FirstOrDefaultAsync();

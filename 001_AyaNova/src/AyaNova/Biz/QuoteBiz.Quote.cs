@@ -199,6 +199,9 @@ namespace AyaNova.Biz
             var currentStatus = await GetCurrentQuoteStatusFromRelatedAsync(AyaType.Quote, obj.Id);
             if (currentStatus.Locked)
                 AddError(ApiErrorCode.VALIDATION_NOT_CHANGEABLE, "generalerror", await Translate("QuoteErrorLocked"));
+            //a work order made from this quote keeps it (aworkorder.fromquoteid)
+            if (await ct.WorkOrder.AnyAsync(z => z.FromQuoteId == obj.Id))
+                AddError(ApiErrorCode.VALIDATION_REFERENTIAL_INTEGRITY, "generalerror", await Translate("WorkOrder"));
         }
 
         private async Task QuoteBizActionsAsync(AyaEvent ayaEvent, Quote newObj, Quote oldObj, IDbContextTransaction transaction)

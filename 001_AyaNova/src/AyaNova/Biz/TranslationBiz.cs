@@ -68,7 +68,7 @@ namespace AyaNova.Biz
             //Some props should only be replaced if they are not null, for example a object that updates only the password
             //but the client has no way of knowing what the current value is so it will be sent as null and should be ignored
             //In this case, properties not to be copied when null:  (NONE)
-            Util.CopyObject.Copy(putObject, dbObject, "Id");
+            Util.CopyObject.Copy(putObject, dbObject, "Id, TranslationItems");
 
 
             //NOTE that the mapping will not find or assign the actual Key& Display property 

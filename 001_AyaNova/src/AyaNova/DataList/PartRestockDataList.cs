@@ -67,7 +67,7 @@ namespace AyaNova.DataList
             );
 
 
-            // The id column is spelled manufactureid. It must match the view's column exactly, so
+            // The id column is spelled manufacturerid. It must match the view's column exactly, so
             // renaming it here alone breaks the query.
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
@@ -75,7 +75,7 @@ namespace AyaNova.DataList
                 TKey = "PartManufacturerID",
                 UiFieldDataType = (int)UiFieldDataType.Text,
                 AType = (int)AyaType.Vendor,
-                SqlIdColumnName = "manufactureid",
+                SqlIdColumnName = "manufacturerid",
                 SqlValueColumnName = "displaymanufacturer"
             }
             );

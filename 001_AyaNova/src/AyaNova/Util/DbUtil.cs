@@ -331,6 +331,7 @@ namespace AyaNova.Util
                     while (await r.ReadAsync())
                         tables.Add(r.GetString(0));
                 tables = tables.Where(t => !ERASE_KEEP_TABLES.Contains(t) && !(keepTaxCodes && t == "ataxcode")).ToList();
+                var erased = tables.ToArray();
 
                 //the rows that stay must not point at rows that go
                 await Exec("UPDATE auser SET customerid = NULL, headofficeid = NULL, vendorid = NULL WHERE id = 1");
@@ -385,6 +386,22 @@ namespace AyaNova.Util
                     }
                     tables = waiting;
                 }
+
+                //new rows are numbered on from the rows kept, as on a new database (the seeder refers to its rows by those ids)
+                var seqs = new List<(string table, string seq)>();
+                using (var cmd = new NpgsqlCommand("SELECT table_name, pg_get_serial_sequence(table_name, 'id') FROM information_schema.columns WHERE table_schema = 'public' AND column_name = 'id' AND table_name = ANY(@t)", conn))
+                {
+                    cmd.Parameters.AddWithValue("t", erased);
+                    using (var r = await cmd.ExecuteReaderAsync())
+                        while (await r.ReadAsync())
+                            if (!r.IsDBNull(1)) seqs.Add((r.GetString(0), r.GetString(1)));
+                }
+                foreach (var (table, seq) in seqs)
+                    using (var cmd = new NpgsqlCommand($"SELECT setval(@s, COALESCE((SELECT MAX(id) FROM {QuoteIdentifier(table)}), 0) + 1, false)", conn))
+                    {
+                        cmd.Parameters.AddWithValue("s", seq);
+                        await cmd.ExecuteScalarAsync();
+                    }
             }
 
             //attachment files went with their records
