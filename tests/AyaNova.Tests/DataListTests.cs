@@ -27,7 +27,8 @@ public class DataListTests
         var r = await s.Send(m, route, body, t);
         var txt = await r.Content.ReadAsStringAsync();
         Assert.True(r.IsSuccessStatusCode, $"{m} {route}: {(int)r.StatusCode} {txt}");
-        return txt.Length == 0 ? null : JToken.Parse(txt) is JObject o && o["data"] != null ? o["data"] : JToken.Parse(txt);
+        // {data: x} answers give x; data lists and KPIs answer with data beside other members
+        return txt.Length == 0 ? null : JToken.Parse(txt) is JObject o && o.Count == 1 && o["data"] != null ? o["data"] : JToken.Parse(txt);
     }
 
     async Task<HttpStatusCode> Code(HttpMethod m, string route, object body = null) => (await s.Send(m, route, body, t)).StatusCode;
@@ -172,7 +173,7 @@ public class DataListTests
 
     static async Task<string> Match(bool any, params string[] colOpValue)
     {
-        var o = new DataListProcessingBase { ClientTimeStamp = new DateTimeOffset(2026, 3, 10, 23, 30, 0, TimeSpan.FromHours(-5)) };
+        var o = new AyaNova.Models.DataListProcessingBase { ClientTimeStamp = new DateTimeOffset(2026, 3, 10, 23, 30, 0, TimeSpan.FromHours(-5)) };
         foreach (var g in colOpValue.Select(x => x.Split('|')).GroupBy(x => x[0]))
             o.Filter.Add(new DataListFilterOption { Column = g.Key, Any = any, Items = g.Select(x => new DataListColumnFilter { op = x[1], value = x[2] }).ToList() });
         var p = new List<KeyValuePair<string, object>>();

@@ -147,7 +147,7 @@ public class InventoryAndUnitTests
 
         // a work order's part request is listed for the vendor until a purchase order receives it
         var wo = await Create("work-order", new { customerId = await Create("customer", new { name = "POC-" + u, active = true, tags = new string[0] }) });
-        var item = await Create("work-order/items", new { workOrderId = wo, sequence = 1 });
+        var item = await Create("work-order/items", new { workOrderId = wo, sequence = 1, notes = "fix" });
         var req = await Create("work-order/items/part-requests", new { workOrderItemId = item, partId = part, partWarehouseId = 1, quantity = 2 });
         Assert.Contains((JArray)await Ok("GET", $"purchase-order/requests-by-vendor/{vendor}"), x => (long)x["requestId"] == req);
         await Create("purchase-order", new { vendorId = vendor, status = 1, tags = new string[0],

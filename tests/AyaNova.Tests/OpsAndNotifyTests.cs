@@ -181,7 +181,7 @@ public class OpsAndNotifyTests
         long status = (long)(await Data(await s.Send(HttpMethod.Post, "work-order-status", new { name = "Ready " + tag, color = "#ffffff", active = true, selectRoles = 2, removeRoles = 2 }, token)))["id"];
         var sub = new { eventType = (int)NotifyEventType.WorkorderStatusChange, ayaType = (int)AyaType.WorkOrder, idValue = status, customerTags = new[] { tag }, tags = Array.Empty<string>(),
             translationId = 1, languageOverride = "en-US", timeZoneOverride = "UTC", currencyName = "USD", subject = "Work order {{WorkOrderStatus}}", template = "Dear {{Customer}}: " + tag };
-        Console.WriteLine("DBG sub " + await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription", sub, token)));
+        await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription", sub, token));
         await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription", new { sub.eventType, sub.idValue, sub.subject, sub.template }, token), HttpStatusCode.BadRequest);
         var cust = (long)(await Data(await s.Send(HttpMethod.Post, "customer", new { name = "Cust " + tag, emailAddress = tag + "@test.invalid", active = true, tags = new[] { tag } }, token)))["id"];
         Assert.Single(await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription/who", new[] { tag }, token)), w => w.ToString().Contains(tag + "@test.invalid"));
@@ -189,9 +189,6 @@ public class OpsAndNotifyTests
         var wo = (long)(await Data(await s.Send(HttpMethod.Post, "work-order", new { customerId = cust, notes = tag }, token)))["id"];
         await Data(await s.Send(HttpMethod.Post, "work-order/states", new { workOrderId = wo, workOrderStatusId = status, userId = 1 }, token));
         // CoreJobCustomerNotify runs every 61 s
-        using (var ct = ServiceProviderProvider.DBContext) { Console.WriteLine("DBG events " + string.Join(";", ct.CustomerNotifyEvent.Select(e => e.ToString()))); }
-        await Task.Delay(5000);
-        using (var ct = ServiceProviderProvider.DBContext) { Console.WriteLine("DBG events " + string.Join(";", ct.CustomerNotifyEvent.Select(e => e.ToString())) + " LOG " + string.Join(";", ct.CustomerNotifyDeliveryLog.Select(e => e.Error))); }
         var mail = await inbox.WaitFor(tag + "@test.invalid", 90);
         Assert.Contains("Work order Ready " + tag, mail);
         Assert.Contains("Dear Cust " + tag, mail);

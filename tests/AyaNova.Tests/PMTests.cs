@@ -50,7 +50,7 @@ public class PMTests
         s.Unlock();
         var t = await s.Login();
         var next = DateTime.UtcNow.Date.AddDays(1).AddHours(10);
-        var (id, _) = await NewPM(t, next, 5m);
+        var (id, part) = await NewPM(t, next, 5m);
         var pm = await Ok(HttpMethod.Get, "pm/" + id, null, t, HttpStatusCode.OK);
         Assert.Equal(next.AddDays(-3), (DateTime)pm["generateDate"]);
 
@@ -62,10 +62,10 @@ public class PMTests
         });
         Assert.NotNull(woId);
         var wo = await Ok(HttpMethod.Get, "work-order/" + woId, null, t, HttpStatusCode.OK);
-        File.WriteAllText("/tmp/s7pmwo.json", wo.ToString());
         Assert.Equal(next, (DateTime)wo["serviceDate"]);
         Assert.Single(wo["items"][0]["labors"]);
         Assert.Equal(2m, (decimal)wo["items"][0]["parts"][0]["quantity"]);
+        Assert.Equal(3m, (decimal)(await Ok(HttpMethod.Get, "part/latest-inventory/" + part, null, t, HttpStatusCode.OK))[0]["balance"]);
         pm = await Ok(HttpMethod.Get, "pm/" + id, null, t, HttpStatusCode.OK);
         Assert.Equal(next.AddMonths(1), (DateTime)pm["nextServiceDate"]);
         Assert.Equal(next.AddMonths(1).AddDays(-3), (DateTime)pm["generateDate"]);

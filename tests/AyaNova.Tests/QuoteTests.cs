@@ -77,17 +77,6 @@ public class QuoteTests
         Assert.Equal(70m, (decimal)i["outsideServices"][0]["lineTotalViz"]);
         Assert.Single(i["expenses"]); Assert.Single(i["tasks"]); Assert.Single(i["units"]); Assert.Single(i["scheduledUsers"]);
 
-        foreach (var k in new[] { "QuoteDataList", "QuoteItemDataList", "QuoteItemExpenseDataList", "QuoteItemOutsideServiceDataList", "QuoteItemPartDataList", "QuoteItemScheduledUserDataList", "QuoteItemTaskDataList", "QuoteItemTravelDataList", "QuoteItemUnitDataList" })
-        {
-            var r = await s.Send(Post, "data-list", new { dataListKey = k, offset = 0, limit = 10 }, t);
-            var txt = await r.Content.ReadAsStringAsync();
-            Console.WriteLine("DL " + k + " " + (int)r.StatusCode + " " + txt.Substring(0, Math.Min(400, txt.Length)));
-        }
-        foreach (var k in new[] { "quote", "quote-status" })
-        {
-            var r = await s.Send(Post, "search", new { phrase = "hello" }, t);
-            Console.WriteLine("SEARCH " + (int)r.StatusCode + " " + await r.Content.ReadAsStringAsync());
-        }
         await Call(Delete, $"quote/{qid}", null, t, HttpStatusCode.NoContent);
         await Call(Get, $"quote/{qid}", null, t, HttpStatusCode.NotFound);
     }

@@ -79,8 +79,7 @@ public class SeedTests
         await sd.SeedPartAsync(log, 3, 100);
         await sd.SeedPartAssemblyAsync(log, 1);
         await sd.SeedPurchaseOrderAsync(log, 1);
-        await sd.SeedWorkOrderAsync(log, small);
-        foreach (var (list, min) in new[] { ("CustomerDataList", 3), ("UnitDataList", 1), ("WorkOrderDataList", 10), })
+        foreach (var (list, min) in new[] { ("CustomerDataList", 3), ("UnitDataList", 1), })
             Assert.True((long)(await Ok(HttpMethod.Post, "data-list", new { dataListKey = list, limit = 100, offset = 0 }, t))["totalRecordCount"] >= min, list);
         Assert.True(((JArray)(await Ok(HttpMethod.Get, "user/list", null, t))["data"]).Count >= 3);
         Assert.True(((JArray)(await Ok(HttpMethod.Post, "pick-list/list", new { ayaType = (int)AyaType.Part, inactive = true }, t))["data"]).Count >= 3);

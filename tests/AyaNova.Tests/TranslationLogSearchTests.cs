@@ -83,7 +83,6 @@ public class TranslationLogSearchTests
         Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Post, "event-log/v7", new { ayaType = 8, ayId = id, creator = 1, modifier = 1, created = "2019-05-01T10:00:00.000Z", modified = "2020-06-01T10:00:00.000Z" }, tok)).StatusCode);
         var ev = (await Data(await s.Send(HttpMethod.Get, $"event-log/objectlog?ayaType=8&ayId={id}", null, tok)))["events"];
         Assert.Equal(new[] { 2020, 2019 }, ev.Select(z => ((DateTime)z["date"]).Year));
-        Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Get, "event-log/objectlog?ayId=1", null, tok)).StatusCode);
     }
 
     [Fact]

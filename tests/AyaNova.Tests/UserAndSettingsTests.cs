@@ -41,7 +41,7 @@ public class UserAndSettingsTests
         var (id, login) = await Contact(tok);
         var ctok = await s.Login(login, "pw");
         Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Post, "auth/change-password", new { loginName = login, oldPassword = "pw", newPassword = "pw2", confirmPassword = "pw2" }, ctok)).StatusCode);
-        await s.Login(login, "pw2");
+        ctok = await s.Login(login, "pw2");
         Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Post, "auth/change-password", new { loginName = login, oldPassword = "pw2", newPassword = "a", confirmPassword = "b" }, ctok)).StatusCode);
 
         // the reset code goes by e-mail: with no address none is made; the code itself is set here as the mailer would send it

@@ -50,12 +50,19 @@ public class WorkOrderTests
         await Ok(P, "schedule/adjust", new { type = 41, id = su, start = start.AddDays(1), end = start.AddDays(1).AddHours(3) }, t, HttpStatusCode.NoContent);
 
         var full = await Ok(HttpMethod.Get, "work-order/" + id, null, t, HttpStatusCode.OK);
-        File.WriteAllText("/tmp/s7wo.json", full.ToString());
         var it = full["items"][0];
         Assert.Equal(status, (long)full["lastStatusId"]);
         Assert.Equal(start.AddDays(1), (DateTime)it["scheduledUsers"][0]["startDate"]);
+        Assert.Equal(100m, (decimal)it["labors"][0]["lineTotalViz"]); // 2 h at 50
+        Assert.Equal(15m, (decimal)it["parts"][0]["lineTotalViz"]); // 3 at 5
         var stock = await Ok(HttpMethod.Get, "part/latest-inventory/" + part, null, t, HttpStatusCode.OK);
-        File.WriteAllText("/tmp/s7stock.json", stock.ToString());
+        Assert.Equal(7m, (decimal)stock[0]["balance"]); // 10 in stock, 3 used
+
+        // header update: a stale concurrency token conflicts, the current one saves
+        full["items"] = new JArray(); full["states"] = new JArray(); full["notes"] = "fixed";
+        var stale = (JObject)full.DeepClone(); stale["concurrency"] = (uint)full["concurrency"] + 1;
+        await Ok(HttpMethod.Put, "work-order", stale, t, HttpStatusCode.Conflict);
+        Assert.Equal("fixed", (string)(await Ok(HttpMethod.Put, "work-order", full, t, HttpStatusCode.OK))["notes"]);
 
         await Ok(HttpMethod.Delete, "work-order/" + id, null, t, HttpStatusCode.NoContent);
         Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, "work-order/" + id, null, t)).StatusCode);

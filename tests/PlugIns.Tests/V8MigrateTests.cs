@@ -63,6 +63,19 @@ namespace ExportToExcel.Tests
             Assert.Contains("V8 Migrate log", (string)posts[posts.Count - 2].Json["memo"]["notes"]);
         }
 
+        /// <summary>Run by AyaNova.Tests' MigrationTests against the real server it boots at AYTEST_V8_SERVER.</summary>
+        [RealServerFact]
+        public void MigrateCommandIntoARealServer()
+        {
+            string log = RunCommand(StartPlugin(), url: Environment.GetEnvironmentVariable("AYTEST_V8_SERVER"));
+            Assert.True(log.Contains("Export completed") && !log.Contains("ERROR"), log);
+        }
+
+        public sealed class RealServerFactAttribute : FactAttribute
+        {
+            public RealServerFactAttribute() { if (Environment.GetEnvironmentVariable("AYTEST_V8_SERVER") == null) Skip = "run by MigrationTests"; }
+        }
+
         [Fact]
         public void RefusedLoginStopsBeforeAnythingIsErased()
         {
@@ -92,7 +105,7 @@ namespace ExportToExcel.Tests
         /// options are taken as they are, every question is answered Yes (a second login form is cancelled). Returns
         /// the progress window's log once the run has ended ("" when it never started).
         /// </summary>
-        private string RunCommand(IAyaNovaPlugin plugin, string cancelAfter = null)
+        private string RunCommand(IAyaNovaPlugin plugin, string cancelAfter = null, string url = null)
         {
             int logins = 0;
             using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
@@ -106,7 +119,7 @@ namespace ExportToExcel.Tests
                             all.OfType<Button>().First(b => b.Text == "Cancel").PerformClick();
                         else if (f.GetType().Name == "Auth")
                         {
-                            all.OfType<TextBox>().First().Text = _server.Url;
+                            all.OfType<TextBox>().First().Text = url ?? _server.Url;
                             all.OfType<TextBox>().Last().Text = "l3tm3in";
                             Button ok = all.OfType<Button>().First(b => b.Text == "OK");
                             f.BeginInvoke(new Action(ok.PerformClick));//after this tick: the click may open a message box

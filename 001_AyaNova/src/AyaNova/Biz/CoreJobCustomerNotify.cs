@@ -229,7 +229,7 @@ namespace AyaNova.Biz
                             break;
                     }
                     //item is workorder or event and there is an object report selected, deliver with link time entry as an additional attachment
-                    if (workorderquoteortimereceipt && subscription.LinkReportId != null)
+                    if (workorderquoteortimereceipt && subscription.LinkReportId != null && subscription.LinkReportId != 0)
                     {
                         //get the translation id from subscription if there is one
                         var translationSubscriptionId = subscription.TranslationId;
