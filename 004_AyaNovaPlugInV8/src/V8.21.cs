@@ -103,15 +103,16 @@ namespace AyaNova.PlugIn.V8
                     if (!wasv7whfound) postv7OnHandDifference = v8Balance * -1;
 
 
-                    // A single adjustment record per part and warehouse; when the difference is
-                    // zero the quantity posted is zero.
+                    // A single adjustment record per part and warehouse; none when the difference is
+                    // zero (the server refuses a zero adjustment).
                     dynamic inv = new JObject();
 
                     inv.description = "v8 migrate synchronize inventory";
                     inv.partId = partV8Id;
                     inv.partWarehouseId = (long)v8wh["partWarehouseId"];
                     inv.quantity = postv7OnHandDifference;
-                    await util.PostAsync("part-inventory", inv.ToString());
+                    if (postv7OnHandDifference != 0)
+                        await util.PostAsync("part-inventory", inv.ToString());
 
                     // A zero minimum from v7, or no matching v7 warehouse, leaves the v8 stock
                     // levels untouched rather than writing zeros.
@@ -176,7 +177,8 @@ namespace AyaNova.PlugIn.V8
                     inv.partId = mSubstitutePartId;
                     inv.partWarehouseId = (long)v8sp["partWarehouseId"];
                     inv.quantity = substituteInventoryQuantity;
-                    await util.PostAsync("part-inventory", inv.ToString());
+                    if (substituteInventoryQuantity != 0)
+                        await util.PostAsync("part-inventory", inv.ToString());
                 }
 
             }

@@ -202,9 +202,20 @@ public class OpsAndNotifyTests
         var r = await s.Send(HttpMethod.Post, "auth", new { login = "superuser", password = "l3tm3in" });
         var login = await Data(r);
         string token = (string)login["token"], dl = (string)login["dlt"] ?? (string)login["downloadToken"];
+        // the scheduled backup runs at the time of day of the settings
+        var set = (JObject)await Data(await s.Send(HttpMethod.Get, "global-ops-backup-setting", token: token));
+        set["active"] = true; set["backupSetsToKeep"] = 3; set["backupTime"] = DateTime.UtcNow.AddMinutes(1);
+        await Data(await s.Send(HttpMethod.Put, "global-ops-backup-setting", System.Text.Json.JsonDocument.Parse(set.ToString()).RootElement, token));
+        JToken files = null;
+        for (var until = DateTime.UtcNow.AddSeconds(150); DateTime.UtcNow < until && files?.Any() != true; await Task.Delay(1000))
+            if ((await s.Send(HttpMethod.Get, "backup/status", token: token)) is { IsSuccessStatusCode: true } sr) files = (await Data(sr))["backupFiles"];
+        Assert.Single(files);
+        Assert.InRange(ServerGlobalOpsSettingsCache.NextBackup, DateTime.UtcNow.AddHours(23), DateTime.UtcNow.AddHours(24));
+
         var id = (string)(await Data(await s.Send(HttpMethod.Post, "backup/backup-now", token: token), HttpStatusCode.Accepted))["id"];
         Assert.Equal(JobStatus.Completed, await WaitForJob(token, id));
         var status = await Data(await s.Send(HttpMethod.Get, "backup/status", token: token));
+        Assert.Equal(2, status["backupFiles"].Count());
         var file = (string)status["backupFiles"].First(f => ((string)f["name"]).EndsWith(".backup"))["name"];
         var bytes = await (await s.Send(HttpMethod.Get, $"backup/download/{file}?t={dl}")).Content.ReadAsByteArrayAsync();
         Assert.Equal("PGDMP", System.Text.Encoding.ASCII.GetString(bytes, 0, 5));
@@ -237,7 +248,7 @@ public class OpsAndNotifyTests
     }
 
     [Fact]
-    public void NextBackupDownSamplerAndSweeperRules()
+    public async Task NextBackupDownSamplerAndSweeperRules()
     {
         // the next backup is the next coming time of day of the setting, never the one already set
         var keep = ServerGlobalOpsSettingsCache.Backup.BackupTime;
@@ -273,7 +284,7 @@ public class OpsAndNotifyTests
             ct.Database.ExecuteSqlInterpolated($"update aopsjob set created = {old} where gid in ({done.GId}, {asleep.GId})");
             ct.Database.ExecuteSqlInterpolated($"update aopsjoblog set created = {old} where jobid = {done.GId}");
         }
-        CoreJobSweeper.SweepAsync(DateTime.UtcNow - CoreJobSweeper.DELETE_AFTER_AGE).Wait();
+        await CoreJobSweeper.SweepAsync(DateTime.UtcNow - CoreJobSweeper.DELETE_AFTER_AGE);
         using (var ct = ServiceProviderProvider.DBContext)
         {
             var names = ct.OpsJob.Select(j => j.Name).ToList();
@@ -281,7 +292,7 @@ public class OpsAndNotifyTests
             Assert.Contains("old sleeping", names);
             Assert.Contains("new done", names);
             Assert.False(ct.OpsJobLog.Any(l => l.StatusText == "x" && l.Created < DateTime.UtcNow.AddDays(-14)));
-            JobsBiz.RemoveJobAndLogsAsync(ct.OpsJob.Single(j => j.Name == "old sleeping").GId).Wait();
+            await JobsBiz.RemoveJobAndLogsAsync(ct.OpsJob.Single(j => j.Name == "old sleeping").GId);
         }
 
         // subscription tags: all must be on the object

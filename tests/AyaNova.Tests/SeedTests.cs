@@ -60,9 +60,11 @@ public class SeedTests
         var log = NullLogger.Instance;
         using (var ct = ServiceProviderProvider.DBContext) Assert.True(await DbUtil.DBIsEmptyAsync(ct, log));
         // SeedKnownObjectsAsync can't run here (its active staff users exceed the no-key user limit): the superuser
-        // stands for its known users and the three contracts units may name (ids 1-3 once erased) are made over HTTP
-        for (var i = 1; i <= 3; i++)
-            Assert.Equal(HttpStatusCode.Created, (await s.Send(HttpMethod.Post, "contract", new { name = "seed contract " + i, partsOverrideType = 1, serviceRatesOverrideType = 1, travelRatesOverrideType = 1 }, t)).StatusCode);
+        // stands for its known users, and the contracts and statuses the seeded rows name by id (from id 1 once
+        // erased) are made over HTTP
+        foreach (var (route, n) in new[] { ("contract", 3), ("work-order-status", 9), ("quote-status", 3), ("work-order-item-status", 3), ("work-order-item-priority", 5) })
+            for (var i = 1; i <= n; i++)
+                Assert.Equal(HttpStatusCode.Created, (await s.Send(HttpMethod.Post, route, new { name = "seed " + i, active = true, color = "#ffffff", selectRoles = 2, removeRoles = 2, partsOverrideType = 1, serviceRatesOverrideType = 1, travelRatesOverrideType = 1 }, t)).StatusCode);
         var sd = new Seeder { KnownUserTechId = 1, KnownUserTechRestrictedId = 1, KnownUserSalesId = 1, KnownUserSubContractorId = 1, KnownUserSubContractorRestrictedId = 1 };
         var small = Seeder.Level.SeedLevel.Small;
         // technicians (ids 2-13, as the known users would be), inactive: the no-key licence allows no more active staff
@@ -79,7 +81,10 @@ public class SeedTests
         await sd.SeedPartAsync(log, 3, 100);
         await sd.SeedPartAssemblyAsync(log, 1);
         await sd.SeedPurchaseOrderAsync(log, 1);
-        foreach (var (list, min) in new[] { ("CustomerDataList", 3), ("UnitDataList", 1), })
+        await sd.SeedQuoteAsync(log, 1);
+        await sd.SeedPMAsync(log, 1);
+        await sd.SeedWorkOrderAsync(log, small);
+        foreach (var (list, min) in new[] { ("CustomerDataList", 3), ("UnitDataList", 1), ("WorkOrderDataList", 10), ("QuoteDataList", 1), ("PMDataList", 1), })
             Assert.True((long)(await Ok(HttpMethod.Post, "data-list", new { dataListKey = list, limit = 100, offset = 0 }, t))["totalRecordCount"] >= min, list);
         Assert.True(((JArray)(await Ok(HttpMethod.Get, "user/list", null, t))["data"]).Count >= 3);
         Assert.True(((JArray)(await Ok(HttpMethod.Post, "pick-list/list", new { ayaType = (int)AyaType.Part, inactive = true }, t))["data"]).Count >= 3);

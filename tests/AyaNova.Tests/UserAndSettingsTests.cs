@@ -4,6 +4,8 @@ using AyaNova.Util;
 using Newtonsoft.Json.Linq;
 using OtpNet;
 using Xunit;
+using static System.Net.Http.HttpMethod;
+using static System.Net.HttpStatusCode;
 
 namespace AyaNova.Tests;
 
@@ -16,21 +18,21 @@ public class UserAndSettingsTests
     readonly ServerFixture s;
     public UserAndSettingsTests(ServerFixture s) => this.s = s;
 
-    static object J(JToken o) => JsonDocument.Parse(o.ToString()).RootElement;
-    async Task<JObject> Data(HttpResponseMessage r, HttpStatusCode want)
-    {
-        var body = await r.Content.ReadAsStringAsync();
-        Assert.True(want == r.StatusCode, $"{(int)r.StatusCode} {body}");
-        return body.Length == 0 ? null : JObject.Parse(body);
-    }
-
     // a customer contact who may sign in: returns its id and login (password "pw")
     async Task<(long id, string login)> Contact(string tok)
     {
         var login = "cc" + Guid.NewGuid().ToString("N")[..8];
-        var c = await Data(await s.Send(HttpMethod.Post, "customer", new { name = "Cust " + login, active = true }, tok), HttpStatusCode.Created);
-        var u = await Data(await s.Send(HttpMethod.Post, "user", new { name = "Contact " + login, userType = 3, customerId = (long)c["data"]["id"], active = true, allowLogin = true, login, password = "pw" }, tok), HttpStatusCode.Created);
+        var c = await s.Do(Post, "customer", new { name = "Cust " + login, active = true }, tok, want: Created);
+        var u = await s.Do(Post, "user", new { name = "Contact " + login, userType = 3, customerId = (long)c["data"]["id"], active = true, allowLogin = true, login, password = "pw" }, tok, want: Created);
         return ((long)u["data"]["id"], login);
+    }
+
+    static void SetResetCode(long id, string code, int hours)
+    {
+        using var ct = ServiceProviderProvider.DBContext;
+        var u = ct.User.Single(z => z.Id == id);
+        (u.PasswordResetCode, u.PasswordResetCodeExpire) = (code, DateTime.UtcNow.AddHours(hours));
+        ct.SaveChanges();
     }
 
     [Fact]
@@ -40,32 +42,20 @@ public class UserAndSettingsTests
         var tok = await s.Login();
         var (id, login) = await Contact(tok);
         var ctok = await s.Login(login, "pw");
-        Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Post, "auth/change-password", new { loginName = login, oldPassword = "pw", newPassword = "pw2", confirmPassword = "pw2" }, ctok)).StatusCode);
+        await s.Do(Post, "auth/change-password", new { loginName = login, oldPassword = "pw", newPassword = "pw2", confirmPassword = "pw2" }, ctok, want: NoContent);
         ctok = await s.Login(login, "pw2");
-        Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Post, "auth/change-password", new { loginName = login, oldPassword = "pw2", newPassword = "a", confirmPassword = "b" }, ctok)).StatusCode);
+        await s.Do(Post, "auth/change-password", new { loginName = login, oldPassword = "pw2", newPassword = "a", confirmPassword = "b" }, ctok, want: BadRequest);
 
         // the reset code goes by e-mail: with no address none is made; the code itself is set here as the mailer would send it
-        var err = await Data(await s.Send(HttpMethod.Post, $"auth/request-reset-password/{id}", null, tok), HttpStatusCode.BadRequest);
+        var err = await s.Do(Post, $"auth/request-reset-password/{id}", null, tok, want: BadRequest);
         Assert.Equal("EmailAddress", (string)err["error"]["details"][0]["target"]);
-        using (var ct = ServiceProviderProvider.DBContext)
-        {
-            var u = ct.User.Single(z => z.Id == id);
-            u.PasswordResetCode = "CODE-" + login;
-            u.PasswordResetCodeExpire = DateTime.UtcNow.AddHours(1);
-            ct.SaveChanges();
-        }
-        Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Post, "auth/reset-password", new { passwordResetCode = "CODE-" + login, password = "pw3" }, null)).StatusCode);
+        SetResetCode(id, "CODE-" + login, 1);
+        await s.Do(Post, "auth/reset-password", new { passwordResetCode = "CODE-" + login, password = "pw3" }, want: NoContent);
         await s.Login(login, "pw3");
         // a used code is gone, an expired one refused
-        Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Post, "auth/reset-password", new { passwordResetCode = "CODE-" + login, password = "x" }, null)).StatusCode);
-        using (var ct = ServiceProviderProvider.DBContext)
-        {
-            var u = ct.User.Single(z => z.Id == id);
-            u.PasswordResetCode = "OLD-" + login;
-            u.PasswordResetCodeExpire = DateTime.UtcNow.AddHours(-1);
-            ct.SaveChanges();
-        }
-        Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Post, "auth/reset-password", new { passwordResetCode = "OLD-" + login, password = "x" }, null)).StatusCode);
+        await s.Do(Post, "auth/reset-password", new { passwordResetCode = "CODE-" + login, password = "x" }, want: BadRequest);
+        SetResetCode(id, "OLD-" + login, -1);
+        await s.Do(Post, "auth/reset-password", new { passwordResetCode = "OLD-" + login, password = "x" }, want: BadRequest);
     }
 
     [Fact]
@@ -75,23 +65,23 @@ public class UserAndSettingsTests
         var tok = await s.Login();
         var (id, login) = await Contact(tok);
         var ctok = await s.Login(login, "pw");
-        var t = await Data(await s.Send(HttpMethod.Get, "auth/totp", null, ctok), HttpStatusCode.OK);
+        var t = await s.Do(Get, "auth/totp", null, ctok);
         Assert.NotEmpty(Convert.FromBase64String((string)t["data"]["qrCode"]));
         var totp = new Totp(Base32Encoding.ToBytes((string)t["data"]["secret"]));
-        var v = await Data(await s.Send(HttpMethod.Post, "auth/totp-validate", new { pin = totp.ComputeTotp() }, ctok), HttpStatusCode.OK);
+        var v = await s.Do(Post, "auth/totp-validate", new { pin = totp.ComputeTotp() }, ctok);
         Assert.True((bool)v["data"]["valid"]);
 
         // the password now gives only a temporary token; the PIN step gives the real one
-        var a = await Data(await s.Send(HttpMethod.Post, "auth", new { login, password = "pw" }), HttpStatusCode.OK);
+        var a = await s.Do(Post, "auth", new { login, password = "pw" });
         Assert.Null(a["data"]["token"]);
         var temp = (string)a["data"]["tempToken"];
-        Assert.Equal(HttpStatusCode.Unauthorized, (await s.Send(HttpMethod.Post, "auth/tfa-authenticate", new { pin = "000000", tempToken = temp })).StatusCode);
-        var f = await Data(await s.Send(HttpMethod.Post, "auth/tfa-authenticate", new { pin = totp.ComputeTotp(), tempToken = temp }), HttpStatusCode.OK);
+        await s.Do(Post, "auth/tfa-authenticate", new { pin = "000000", tempToken = temp }, want: Unauthorized);
+        var f = await s.Do(Post, "auth/tfa-authenticate", new { pin = totp.ComputeTotp(), tempToken = temp });
         ctok = (string)f["data"]["token"];
 
         // a contact may not turn off another user's two-factor; the superuser may turn off theirs
-        Assert.Equal(HttpStatusCode.Forbidden, (await s.Send(HttpMethod.Post, "auth/totp-disable/1", null, ctok)).StatusCode);
-        Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Post, $"auth/totp-disable/{id}", null, tok)).StatusCode);
+        await s.Do(Post, "auth/totp-disable/1", null, ctok, want: Forbidden);
+        await s.Do(Post, $"auth/totp-disable/{id}", null, tok, want: NoContent);
         await s.Login(login, "pw");
     }
 
@@ -102,28 +92,28 @@ public class UserAndSettingsTests
         var tok = await s.Login();
         var name = "Staff " + Guid.NewGuid().ToString("N")[..8];
         // no salt, login or password from the client: the server makes them
-        var u = (JObject)(await Data(await s.Send(HttpMethod.Post, "user", new { name, userType = 2, active = false, employeeNumber = "E1" }, tok), HttpStatusCode.Created))["data"];
+        var u = (JObject)(await s.D(Post, "user", new { name, userType = 2, active = false, employeeNumber = "E1" }, tok, want: Created));
         var id = (long)u["id"];
-        Assert.Equal("E1", (string)(await Data(await s.Send(HttpMethod.Get, $"user/{id}", null, tok), HttpStatusCode.OK))["data"]["employeeNumber"]);
-        Assert.Contains((await Data(await s.Send(HttpMethod.Get, "user/list", null, tok), HttpStatusCode.OK))["data"], z => (long)z["id"] == id);
-        Assert.True((bool)(await Data(await s.Send(HttpMethod.Get, $"user/inside-type/{id}", null, tok), HttpStatusCode.OK))["data"]);
-        Assert.True((bool)(await Data(await s.Send(HttpMethod.Get, "user/amsu", null, tok), HttpStatusCode.OK))["data"]);
+        Assert.Equal("E1", (string)(await s.D(Get, $"user/{id}", null, tok))["employeeNumber"]);
+        Assert.Contains((await s.D(Get, "user/list", null, tok)), z => (long)z["id"] == id);
+        Assert.True((bool)(await s.D(Get, $"user/inside-type/{id}", null, tok)));
+        Assert.True((bool)(await s.D(Get, "user/amsu", null, tok)));
 
         // the migration plug-in's way: PUT the saved user back with login and password left null
         u["notes"] = "moved";
         u["login"] = null;
         u["password"] = null;
-        Assert.Equal(HttpStatusCode.OK, (await s.Send(HttpMethod.Put, "user", J(u), tok)).StatusCode);
-        Assert.Equal(HttpStatusCode.Conflict, (await s.Send(HttpMethod.Put, "user", J(u), tok)).StatusCode);
+        await s.Do(Put, "user", u, tok);
+        await s.Do(Put, "user", u, tok, want: Conflict);
 
-        var o = (JObject)(await Data(await s.Send(HttpMethod.Get, $"user-option/{id}", null, tok), HttpStatusCode.OK))["data"];
+        var o = (JObject)(await s.D(Get, $"user-option/{id}", null, tok));
         o["emailAddress"] = "staff@example.com";
         o["phone1"] = "555-0100";
-        Assert.Equal(HttpStatusCode.OK, (await s.Send(HttpMethod.Put, $"user-option/{id}", J(o), tok)).StatusCode);
-        Assert.Equal("555-0100", (string)(await Data(await s.Send(HttpMethod.Get, $"user-option/{id}", null, tok), HttpStatusCode.OK))["data"]["phone1"]);
+        await s.Do(Put, $"user-option/{id}", o, tok);
+        Assert.Equal("555-0100", (string)(await s.D(Get, $"user-option/{id}", null, tok))["phone1"]);
 
-        Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Delete, $"user/{id}", null, tok)).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, $"user/{id}", null, tok)).StatusCode);
+        await s.Do(Delete, $"user/{id}", null, tok, want: NoContent);
+        await s.Do(Get, $"user/{id}", null, tok, want: NotFound);
     }
 
     [Fact]
@@ -132,24 +122,24 @@ public class UserAndSettingsTests
         s.Unlock();
         var tok = await s.Login();
         // the licence with no key has no room for another active staff user
-        var e = await Data(await s.Send(HttpMethod.Post, "user", new { name = "Over capacity", userType = 2, active = true }, tok), HttpStatusCode.BadRequest);
+        var e = await s.Do(Post, "user", new { name = "Over capacity", userType = 2, active = true }, tok, want: BadRequest);
         Assert.Equal(2020, (int)e["error"]["details"][0]["error"]);
-        e = await Data(await s.Send(HttpMethod.Post, "user", new { name = "No customer", userType = 3, active = true }, tok), HttpStatusCode.BadRequest);
+        e = await s.Do(Post, "user", new { name = "No customer", userType = 3, active = true }, tok, want: BadRequest);
         Assert.Equal("CustomerId", (string)e["error"]["details"][0]["target"]);
-        var su = (JObject)(await Data(await s.Send(HttpMethod.Get, "user/1", null, tok), HttpStatusCode.OK))["data"];
+        var su = (JObject)(await s.D(Get, "user/1", null, tok));
         su["name"] = "Renamed";
-        Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Put, "user", J(su), tok)).StatusCode);
+        await s.Do(Put, "user", su, tok, want: BadRequest);
 
         var (id, login) = await Contact(tok);
-        var cust = (long)(await Data(await s.Send(HttpMethod.Get, $"user/{id}", null, tok), HttpStatusCode.OK))["data"]["customerId"];
-        Assert.Contains((await Data(await s.Send(HttpMethod.Get, $"user/customer-contacts/{cust}", null, tok), HttpStatusCode.OK))["data"], z => (long)z["id"] == id);
+        var cust = (long)(await s.D(Get, $"user/{id}", null, tok))["customerId"];
+        Assert.Contains((await s.D(Get, $"user/customer-contacts/{cust}", null, tok)), z => (long)z["id"] == id);
         var ctok = await s.Login(login, "pw");
-        Assert.False((bool)(await Data(await s.Send(HttpMethod.Get, "user/amsu", null, ctok), HttpStatusCode.OK))["data"]);
-        Assert.Equal(HttpStatusCode.Forbidden, (await s.Send(HttpMethod.Get, "user/list", null, ctok)).StatusCode);
-        Assert.Equal(HttpStatusCode.Forbidden, (await s.Send(HttpMethod.Post, "user", new { name = "x", userType = 2 }, ctok)).StatusCode);
-        Assert.Equal(HttpStatusCode.Forbidden, (await s.Send(HttpMethod.Get, "user-option/1", null, ctok)).StatusCode);
-        Assert.Equal(HttpStatusCode.Forbidden, (await s.Send(HttpMethod.Get, "global-biz-setting", null, ctok)).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await s.Send(HttpMethod.Get, "global-biz-setting/client", null, ctok)).StatusCode);
+        Assert.False((bool)(await s.D(Get, "user/amsu", null, ctok)));
+        await s.Do(Get, "user/list", null, ctok, want: Forbidden);
+        await s.Do(Post, "user", new { name = "x", userType = 2 }, ctok, want: Forbidden);
+        await s.Do(Get, "user-option/1", null, ctok, want: Forbidden);
+        await s.Do(Get, "global-biz-setting", null, ctok, want: Forbidden);
+        await s.Do(Get, "global-biz-setting/client", null, ctok);
     }
 
     [Fact]
@@ -157,21 +147,21 @@ public class UserAndSettingsTests
     {
         s.Unlock();
         var tok = await s.Login();
-        var g = (JObject)(await Data(await s.Send(HttpMethod.Get, "global-biz-setting", null, tok), HttpStatusCode.OK))["data"];
+        var g = (JObject)(await s.D(Get, "global-biz-setting", null, tok));
         g["phone1"] = "555-0199";
-        Assert.Equal(HttpStatusCode.OK, (await s.Send(HttpMethod.Put, "global-biz-setting", J(g), tok)).StatusCode);
-        Assert.Equal("555-0199", (string)(await Data(await s.Send(HttpMethod.Get, "global-biz-setting", null, tok), HttpStatusCode.OK))["data"]["phone1"]);
+        await s.Do(Put, "global-biz-setting", g, tok);
+        Assert.Equal("555-0199", (string)(await s.D(Get, "global-biz-setting", null, tok))["phone1"]);
 
-        Assert.Equal(HttpStatusCode.OK, (await s.Send(HttpMethod.Put, "global-biz-setting/seeds/26/700", null, tok)).StatusCode);
-        Assert.True((long)(await Data(await s.Send(HttpMethod.Get, "global-biz-setting/seeds", null, tok), HttpStatusCode.OK))["data"]["purchaseOrder"] >= 700);
-        Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Put, "global-biz-setting/seeds/3/700", null, tok)).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Put, "global-biz-setting/seeds/26/0", null, tok)).StatusCode);
+        await s.Do(Put, "global-biz-setting/seeds/26/700", null, tok);
+        Assert.True((long)(await s.D(Get, "global-biz-setting/seeds", null, tok))["purchaseOrder"] >= 700);
+        await s.Do(Put, "global-biz-setting/seeds/3/700", null, tok, want: BadRequest);
+        await s.Do(Put, "global-biz-setting/seeds/26/0", null, tok, want: BadRequest);
 
-        var roles = (JArray)(await Data(await s.Send(HttpMethod.Get, "enum-list/list/authorizationroles", null, tok), HttpStatusCode.OK))["data"];
+        var roles = (JArray)(await s.D(Get, "enum-list/list/authorizationroles", null, tok));
         Assert.Contains(roles, z => (int)z["id"] == 2);
-        Assert.Contains((await Data(await s.Send(HttpMethod.Get, "enum-list/listkeys", null, tok), HttpStatusCode.OK))["data"], z => (string)z["key"] == "UserType");
-        Assert.Contains("\"User\"", (string)(await Data(await s.Send(HttpMethod.Get, "authorization-roles/list?AsJson=true", null, tok), HttpStatusCode.OK))["data"]);
-        Assert.NotNull((await Data(await s.Send(HttpMethod.Get, "notify/hello"), HttpStatusCode.OK))["data"]["suIsDefault"]);
+        Assert.Contains((await s.D(Get, "enum-list/listkeys", null, tok)), z => (string)z["key"] == "UserType");
+        Assert.Contains("\"User\"", (string)(await s.D(Get, "authorization-roles/list?AsJson=true", null, tok)));
+        Assert.NotNull((await s.D(Get, "notify/hello"))["suIsDefault"]);
     }
 
     [Fact]
@@ -179,20 +169,35 @@ public class UserAndSettingsTests
     {
         s.Unlock();
         var tok = await s.Login();
-        var fc = (JObject)(await Data(await s.Send(HttpMethod.Get, "form-custom/User", null, tok), HttpStatusCode.OK))["data"];
+        var fc = (JObject)(await s.D(Get, "form-custom/User", null, tok));
         fc["template"] = "[{\"fld\":\"Notes\",\"required\":false,\"hide\":true}]";
-        Assert.Equal(HttpStatusCode.OK, (await s.Send(HttpMethod.Put, "form-custom/User", J(fc), tok)).StatusCode);
-        Assert.Contains("Notes", (string)(await Data(await s.Send(HttpMethod.Get, "form-custom/User", null, tok), HttpStatusCode.OK))["data"]["template"]);
+        await s.Do(Put, "form-custom/User", fc, tok);
+        Assert.Contains("Notes", (string)(await s.D(Get, "form-custom/User", null, tok))["template"]);
         // stale token, unknown field, unknown form
-        Assert.Equal(HttpStatusCode.Conflict, (await s.Send(HttpMethod.Put, "form-custom/User", J(fc), tok)).StatusCode);
-        fc = (JObject)(await Data(await s.Send(HttpMethod.Get, "form-custom/User", null, tok), HttpStatusCode.OK))["data"];
+        await s.Do(Put, "form-custom/User", fc, tok, want: Conflict);
+        fc = (JObject)(await s.D(Get, "form-custom/User", null, tok));
         fc["template"] = "[{\"fld\":\"NoSuchField\",\"required\":true}]";
-        Assert.Equal(HttpStatusCode.BadRequest, (await s.Send(HttpMethod.Put, "form-custom/User", J(fc), tok)).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, "form-custom/NoSuchForm", null, tok)).StatusCode);
+        await s.Do(Put, "form-custom/User", fc, tok, want: BadRequest);
+        await s.Do(Get, "form-custom/NoSuchForm", null, tok, want: NotFound);
 
-        Assert.Equal(HttpStatusCode.Created, (await s.Send(HttpMethod.Post, "form-user-options", new { formKey = "Customer", options = "{\"cols\":2}" }, tok)).StatusCode);
-        Assert.Equal("{\"cols\":2}", (string)(await Data(await s.Send(HttpMethod.Get, "form-user-options/Customer", null, tok), HttpStatusCode.OK))["data"]["options"]);
-        Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Delete, "form-user-options/Customer", null, tok)).StatusCode);
-        Assert.Equal(JTokenType.Null, (await Data(await s.Send(HttpMethod.Get, "form-user-options/Customer", null, tok), HttpStatusCode.OK))["data"].Type);
+        await s.Do(Post, "form-user-options", new { formKey = "Customer", options = "{\"cols\":2}" }, tok, want: Created);
+        Assert.Equal("{\"cols\":2}", (string)(await s.D(Get, "form-user-options/Customer", null, tok))["options"]);
+        await s.Do(Delete, "form-user-options/Customer", null, tok, want: NoContent);
+        Assert.Equal(JTokenType.Null, (await s.D(Get, "form-user-options/Customer", null, tok)).Type);
     }
+}
+
+// Sends a request (a JToken body as JSON) and checks the status; Do returns the whole answer, D its "data".
+static class S4Http
+{
+    public static async Task<JObject> Do(this ServerFixture s, HttpMethod m, string route, object body = null, string tok = null, HttpStatusCode want = HttpStatusCode.OK)
+    {
+        var r = await s.Send(m, route, body is JToken j ? JsonDocument.Parse(j.ToString()).RootElement : body, tok);
+        var text = await r.Content.ReadAsStringAsync();
+        Assert.True(want == r.StatusCode, $"{m} {route}: {(int)r.StatusCode} {text}");
+        return text.StartsWith("{") ? JObject.Parse(text) : null;
+    }
+
+    public static async Task<JToken> D(this ServerFixture s, HttpMethod m, string route, object body = null, string tok = null, HttpStatusCode want = HttpStatusCode.OK)
+        => (await s.Do(m, route, body, tok, want))["data"];
 }

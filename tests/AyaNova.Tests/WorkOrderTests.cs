@@ -47,12 +47,13 @@ public class WorkOrderTests
         await Ok(P, "work-order/states", new { workOrderId = id, workOrderStatusId = status, userId = 1 }, t);
 
         // reschedule the scheduled user
-        await Ok(P, "schedule/adjust", new { type = 41, id = su, start = start.AddDays(1), end = start.AddDays(1).AddHours(3) }, t, HttpStatusCode.NoContent);
+        await Ok(P, "schedule/adjust", new { type = 41, id = su, userId = 1, start = start.AddDays(1), end = start.AddDays(1).AddHours(3) }, t, HttpStatusCode.NoContent);
 
         var full = await Ok(HttpMethod.Get, "work-order/" + id, null, t, HttpStatusCode.OK);
         var it = full["items"][0];
         Assert.Equal(status, (long)full["lastStatusId"]);
         Assert.Equal(start.AddDays(1), (DateTime)it["scheduledUsers"][0]["startDate"]);
+        Assert.Equal(1, (long)it["scheduledUsers"][0]["userId"]);
         Assert.Equal(100m, (decimal)it["labors"][0]["lineTotalViz"]); // 2 h at 50
         Assert.Equal(15m, (decimal)it["parts"][0]["lineTotalViz"]); // 3 at 5
         var stock = await Ok(HttpMethod.Get, "part/latest-inventory/" + part, null, t, HttpStatusCode.OK);
