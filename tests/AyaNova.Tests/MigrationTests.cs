@@ -34,7 +34,8 @@ public class MigrationTests
         }
 
         var token = await s.Login();
-        async Task<JToken> Get(string route) => (await s.Json(await s.Send(HttpMethod.Get, route, null, token)))["data"];
+        async Task<JToken> Get(string route) { var r = await s.Send(HttpMethod.Get, route, null, token); var t = await r.Content.ReadAsStringAsync(); File.AppendAllText("/tmp/v2_get.txt", route + " " + r.StatusCode + " " + t + "\n"); return JObject.Parse(t)["data"]; }
+        foreach (var r in new[] { "user/2", "head-office/1", "global-biz-setting", "project/1", "task-group/1", "work-order-item-priority/1", "quote/1", "pm/1", "work-order/1", "unit/meter-reading/1", "reminder/1", "csr/1", "attachment/list?AyaType=3&AyaId=1", "customer/1" }) try { await Get(r); } catch { }
         Assert.Equal("Terry", (string)(await Get("user/2"))["name"]);
         Assert.Equal("Acme Group", (string)(await Get("head-office/1"))["name"]);
         Assert.True((bool)(await Get("global-biz-setting"))["useInventory"]);

@@ -65,7 +65,6 @@ public class ReportAttachmentImportTests
             var file = ((JArray)JObject.Parse(logs)["data"]).Select(l => (string)l["statusText"]).Where(x => x.Contains("outputFileName"))
                 .Select(x => (string)JObject.Parse(x)["outputFileName"]).Single();
             var pdf = await s.Client.GetByteArrayAsync($"report/download/{file}?t={dl}");
-            File.WriteAllBytes($"/tmp/s12_{aType}.pdf", pdf);
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         }
     }
