@@ -35,7 +35,7 @@ public class MigrationTests
 
         var token = await s.Login();
         async Task<JToken> Get(string route) { var r = await s.Send(HttpMethod.Get, route, null, token); var t = await r.Content.ReadAsStringAsync(); File.AppendAllText("/tmp/v2_get.txt", route + " " + r.StatusCode + " " + t + "\n"); return JObject.Parse(t)["data"]; }
-        foreach (var r in new[] { "user/2", "head-office/1", "global-biz-setting", "project/1", "task-group/1", "work-order-item-priority/1", "quote/1", "pm/1", "work-order/1", "unit/meter-reading/1", "reminder/1", "csr/1", "attachment/list?AyaType=3&AyaId=1", "customer/1" }) try { await Get(r); } catch { }
+        foreach (var r in new[] { "user/2", "head-office/1", "global-biz-setting", "project/1", "task-group/1", "work-order-item-priority/1", "quote/1", "pm/1", "work-order/1", "unit/meter-reading/1", "search/info/52/1?phrase=vacation", "event-log/objectlog?AyaType=52&AyaId=1", "attachment/list?AyaType=8&AyaId=1" }) try { await Get(r); } catch { }
         Assert.Equal("Terry", (string)(await Get("user/2"))["name"]);
         Assert.Equal("Acme Group", (string)(await Get("head-office/1"))["name"]);
         Assert.True((bool)(await Get("global-biz-setting"))["useInventory"]);

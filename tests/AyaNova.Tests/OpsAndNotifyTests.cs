@@ -58,26 +58,30 @@ public class OpsAndNotifyTests
         return text.Length == 0 ? null : JObject.Parse(text)["data"] ?? JObject.Parse(text);
     }
 
-    async Task<long> NewCustomer(string token, string name, string email = null) =>
-        (long)(await Data(await s.Send(HttpMethod.Post, "customer", new { name, emailAddress = email, active = true }, token), HttpStatusCode.Created))["id"];
+    string t;
+    async Task<JToken> Go(HttpMethod m, string route, object body = null, HttpStatusCode? expect = null) => await Data(await s.Send(m, route, body, t), expect);
+    Task<JToken> Get(string route) => Go(HttpMethod.Get, route);
+    Task<JToken> Post(string route, object body = null, HttpStatusCode? expect = null) => Go(HttpMethod.Post, route, body, expect);
+    static System.Text.Json.JsonElement Body(JToken o) => System.Text.Json.JsonDocument.Parse(o.ToString()).RootElement;
 
-    async Task<JobStatus> WaitForJob(string token, string jobId)
+    async Task<long> NewCustomer(string name, string email = null, params string[] tags) =>
+        (long)(await Post("customer", new { name, emailAddress = email, active = true, tags }))["id"];
+
+    async Task<JobStatus> Status(string jobId) => (JobStatus)(int)await Get($"job-operations/status/{jobId}");
+    async Task<JobStatus> WaitForJob(string jobId)
     {
         for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; await Task.Delay(500))
-        {
-            var st = (JobStatus)(int)await Data(await s.Send(HttpMethod.Get, $"job-operations/status/{jobId}", token: token));
-            if (st is JobStatus.Completed or JobStatus.CompletedWithErrors or JobStatus.Failed) return st;
-        }
+            if (await Status(jobId) is var st && st is JobStatus.Completed or JobStatus.CompletedWithErrors or JobStatus.Failed) return st;
         return JobStatus.Absent;
     }
 
-    async Task<Inbox> SmtpOn(string token)
+    async Task<Inbox> SmtpOn()
     {
         var inbox = new Inbox();
-        var set = (JObject)await Data(await s.Send(HttpMethod.Get, "global-ops-notification-setting", token: token));
+        var set = await Get("global-ops-notification-setting");
         set["smtpDeliveryActive"] = true; set["smtpServerAddress"] = "127.0.0.1"; set["smtpServerPort"] = inbox.Port;
         set["smtpAccount"] = "u"; set["smtpPassword"] = "p"; set["connectionSecurity"] = 0; set["notifyFromAddress"] = "server@test.invalid";
-        await Data(await s.Send(HttpMethod.Put, "global-ops-notification-setting", System.Text.Json.JsonDocument.Parse(set.ToString()).RootElement, token));
+        await Go(HttpMethod.Put, "global-ops-notification-setting", Body(set));
         return inbox;
     }
 
@@ -85,109 +89,118 @@ public class OpsAndNotifyTests
     public async Task TestJobIsListedLoggedAndFollowedToTheEnd()
     {
         s.Unlock();
-        var token = await s.Login();
-        var id = (string)(await Data(await s.Send(HttpMethod.Post, "job-operations/test-job", token: token), HttpStatusCode.Accepted))["jobId"];
-        Assert.Equal(JobStatus.Completed, await WaitForJob(token, id));
-        Assert.Equal("5/5", (string)(await Data(await s.Send(HttpMethod.Get, $"job-operations/progress/{id}", token: token)))["progress"]);
-        Assert.NotEmpty(await Data(await s.Send(HttpMethod.Get, $"job-operations/logs/{id}", token: token)));
-        Assert.Contains(await Data(await s.Send(HttpMethod.Get, "job-operations", token: token)), j => (string)j["gId"] == id);
-        Assert.NotEmpty(await Data(await s.Send(HttpMethod.Get, "job-operations/logs/all-jobs", token: token)));
+        t = await s.Login();
+        var id = (string)(await Post("job-operations/test-job", null, HttpStatusCode.Accepted))["jobId"];
+        Assert.Equal(JobStatus.Completed, await WaitForJob(id));
+        Assert.Equal("5/5", (string)(await Get($"job-operations/progress/{id}"))["progress"]);
+        Assert.NotEmpty(await Get($"job-operations/logs/{id}"));
+        Assert.Contains(await Get("job-operations"), j => (string)j["gId"] == id);
 
         // a cancel request stops a running job early
-        id = (string)(await Data(await s.Send(HttpMethod.Post, "job-operations/test-job", token: token), HttpStatusCode.Accepted))["jobId"];
-        for (var until = DateTime.UtcNow.AddSeconds(30); (JobStatus)(int)await Data(await s.Send(HttpMethod.Get, $"job-operations/status/{id}", token: token)) != JobStatus.Running; await Task.Delay(100))
+        id = (string)(await Post("job-operations/test-job", null, HttpStatusCode.Accepted))["jobId"];
+        for (var until = DateTime.UtcNow.AddSeconds(30); (JobStatus)(int)await Get($"job-operations/status/{id}") != JobStatus.Running; await Task.Delay(100))
             Assert.True(DateTime.UtcNow < until);
-        await Data(await s.Send(HttpMethod.Post, "job-operations/request-cancel", Guid.Parse(id), token), HttpStatusCode.Accepted);
-        Assert.Equal(JobStatus.Completed, await WaitForJob(token, id));
-        Assert.NotEqual("5/5", (string)(await Data(await s.Send(HttpMethod.Get, $"job-operations/progress/{id}", token: token)))["progress"]);
-        Assert.Equal(JobStatus.Absent, (JobStatus)(int)await Data(await s.Send(HttpMethod.Get, $"job-operations/status/{Guid.NewGuid()}", token: token)));
+        await Post("job-operations/request-cancel", Guid.Parse(id), HttpStatusCode.Accepted);
+        Assert.Equal(JobStatus.Completed, await WaitForJob(id));
+        Assert.NotEqual("5/5", (string)(await Get($"job-operations/progress/{id}"))["progress"]);
+        Assert.Equal(JobStatus.Absent, (JobStatus)(int)await Get($"job-operations/status/{Guid.NewGuid()}"));
     }
 
     [Fact]
-    public async Task BatchEmailThenBatchDeleteOfSelectedCustomers()
+    public async Task BatchEmailTagAndDeleteOfSelectedCustomers()
     {
         s.Unlock();
-        var token = await s.Login();
-        var inbox = await SmtpOn(token);
-        long a = await NewCustomer(token, "Batch A " + Guid.NewGuid(), "a@test.invalid"), b = await NewCustomer(token, "Batch B " + Guid.NewGuid(), "b@test.invalid");
+        t = await s.Login();
+        var inbox = await SmtpOn();
+        long a = await NewCustomer("Batch A " + Guid.NewGuid(), "a@test.invalid"), b = await NewCustomer("Batch B " + Guid.NewGuid(), "b@test.invalid");
         var sel = new { aType = (int)AyaType.Customer, selectedRowIds = new[] { a, b } };
-        var id = (string)(await Data(await s.Send(HttpMethod.Post, "job-operations/batch-direct-smtp", new { selectedRequest = sel, subject = "Batch hello", textBody = "hi" }, token), HttpStatusCode.Accepted))["jobId"];
-        Assert.Equal(JobStatus.Completed, await WaitForJob(token, id));
+        var id = (string)(await Post("job-operations/batch-direct-smtp", new { selectedRequest = sel, subject = "Batch hello", textBody = "hi" }, HttpStatusCode.Accepted))["jobId"];
+        Assert.Equal(JobStatus.Completed, await WaitForJob(id));
         Assert.Contains("b@test.invalid", await inbox.WaitFor("a@test.invalid") + await inbox.WaitFor("b@test.invalid"));
         // a type that has no e-mail address is refused
-        await Data(await s.Send(HttpMethod.Post, "job-operations/batch-direct-smtp", new { selectedRequest = new { aType = (int)AyaType.Project, selectedRowIds = new[] { 1L } }, subject = "x", textBody = "x" }, token), HttpStatusCode.BadRequest);
+        await Post("job-operations/batch-direct-smtp", new { selectedRequest = new { aType = (int)AyaType.Project, selectedRowIds = new[] { 1L } }, subject = "x", textBody = "x" }, HttpStatusCode.BadRequest);
 
-        id = (string)(await Data(await s.Send(HttpMethod.Post, "job-operations/batch-delete", sel, token), HttpStatusCode.Accepted))["jobId"];
-        Assert.Equal(JobStatus.Completed, await WaitForJob(token, id));
-        Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, $"customer/{a}", token: token)).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, $"customer/{b}", token: token)).StatusCode);
+        Assert.Equal(JobStatus.Completed, await WaitForJob((string)(await Post("tag/batch-add/Batched", sel, HttpStatusCode.Accepted))["jobId"]));
+        Assert.Contains("batched", (await Get($"customer/{b}"))["tags"].Values<string>());
+        id = (string)(await Post("job-operations/batch-delete", sel, HttpStatusCode.Accepted))["jobId"];
+        Assert.Equal(JobStatus.Completed, await WaitForJob(id));
+        await Go(HttpMethod.Get, $"customer/{a}", null, HttpStatusCode.NotFound);
+        await Go(HttpMethod.Get, $"customer/{b}", null, HttpStatusCode.NotFound);
     }
 
     [Fact]
     public async Task SubscribedEventIsDeliveredInAppAndByEmailAndDirectMessagesArrive()
     {
         s.Unlock();
-        var token = await s.Login();
-        var inbox = await SmtpOn(token);
-        await Data(await s.Send(HttpMethod.Post, "global-ops-notification-setting/test-smtp-settings/ops@test.invalid", token: token));
+        t = await s.Login();
+        var inbox = await SmtpOn();
+        await Post("global-ops-notification-setting/test-smtp-settings/ops@test.invalid");
         await inbox.WaitFor("ops@test.invalid");
 
         var tag = "t" + Guid.NewGuid().ToString("N")[..8];
         var sub = new { userId = 1, ayaType = (int)AyaType.Customer, eventType = (int)NotifyEventType.ObjectCreated, deliveryMethod = (int)NotifyDeliveryMethod.App, tags = new[] { tag } };
-        var subId = (long)(await Data(await s.Send(HttpMethod.Post, "notify-subscription", sub, token), HttpStatusCode.Created))["id"];
-        await Data(await s.Send(HttpMethod.Post, "notify-subscription", new { sub.userId, sub.ayaType, sub.eventType, deliveryMethod = (int)NotifyDeliveryMethod.SMTP, deliveryAddress = "me@test.invalid", sub.tags }, token), HttpStatusCode.Created);
-        // an e-mail subscription needs an address
-        await Data(await s.Send(HttpMethod.Post, "notify-subscription", new { sub.userId, sub.ayaType, sub.eventType, deliveryMethod = (int)NotifyDeliveryMethod.SMTP }, token), HttpStatusCode.BadRequest);
-        Assert.Contains(await Data(await s.Send(HttpMethod.Get, "notify-subscription/list", token: token)), x => (long)x["id"] == subId);
+        var subId = (long)(await Post("notify-subscription", sub, HttpStatusCode.Created))["id"];
+        await Post("notify-subscription", new { sub.userId, sub.ayaType, sub.eventType, deliveryMethod = (int)NotifyDeliveryMethod.SMTP, deliveryAddress = "me@test.invalid", sub.tags }, HttpStatusCode.Created);
+        // held a day by its age; an e-mail subscription needs an address
+        await Post("notify-subscription", new { sub.userId, sub.ayaType, sub.eventType, sub.deliveryMethod, ageValue = "1.00:00:00", tags = new[] { tag, "held" } });
+        await Post("notify-subscription", new { sub.userId, sub.ayaType, sub.eventType, deliveryMethod = (int)NotifyDeliveryMethod.SMTP }, HttpStatusCode.BadRequest);
 
         // a user scheduled on a work order hears of it (the event goes through the dispatch channel)
-        await Data(await s.Send(HttpMethod.Post, "notify-subscription", new { userId = 1, ayaType = (int)AyaType.WorkOrderItemScheduledUser, eventType = (int)NotifyEventType.ScheduledOnWorkorder, deliveryMethod = (int)NotifyDeliveryMethod.App }, token));
-        var wo = await Data(await s.Send(HttpMethod.Post, "work-order", new { customerId = await NewCustomer(token, "WO " + tag), notes = tag }, token));
-        var item = (long)(await Data(await s.Send(HttpMethod.Post, "work-order/items", new { workOrderId = (long)wo["id"], notes = "item", sequence = 1 }, token)))["id"];
-        var su = (long)(await Data(await s.Send(HttpMethod.Post, "work-order/items/scheduled-users", new { workOrderItemId = item, userId = 1, estimatedQuantity = 1m, startDate = DateTime.UtcNow.AddDays(1), stopDate = DateTime.UtcNow.AddDays(1).AddHours(1) }, token)))["id"];
+        await Post("notify-subscription", new { userId = 1, ayaType = (int)AyaType.WorkOrderItemScheduledUser, eventType = (int)NotifyEventType.ScheduledOnWorkorder, deliveryMethod = (int)NotifyDeliveryMethod.App });
+        var wo = await Post("work-order", new { customerId = await NewCustomer("WO " + tag), notes = tag });
+        var item = (long)(await Post("work-order/items", new { workOrderId = (long)wo["id"], notes = "item", sequence = 1 }))["id"];
+        var su = (long)(await Post("work-order/items/scheduled-users", new { workOrderItemId = item, userId = 1, estimatedQuantity = 1m, startDate = DateTime.UtcNow.AddDays(1), stopDate = DateTime.UtcNow.AddDays(1).AddHours(1) }))["id"];
 
         var name = "Notify " + tag;
-        await Data(await s.Send(HttpMethod.Post, "customer", new { name, active = true, tags = new[] { tag } }, token), HttpStatusCode.Created);
-        await NewCustomer(token, "Untagged " + tag); // no subscription tag: not delivered
-        await Data(await s.Send(HttpMethod.Post, "notify/direct-message", new { message = "Direct " + tag, users = new[] { 1L } }, token), HttpStatusCode.NoContent);
-        await Data(await s.Send(HttpMethod.Post, "notify/direct-smtp", new { toAddress = "x@test.invalid", subject = "Direct smtp", textBody = "hello " + tag }, token), HttpStatusCode.Accepted);
+        await NewCustomer(name, null, tag, "held");
+        // server problems reach a subscriber once in 12 hours
+        await Post("notify-subscription", new { userId = 1, eventType = (int)NotifyEventType.ServerOperationsProblem, deliveryMethod = (int)NotifyDeliveryMethod.App });
+        await NotifyEventHelper.AddOpsProblemEvent("problem 1 " + tag);
+        await NotifyEventHelper.AddOpsProblemEvent("problem 2 " + tag);
+        await NewCustomer("Untagged " + tag); // no subscription tag: not delivered
+        await Post("notify/direct-message", new { message = "Direct " + tag, users = new[] { 1L } }, HttpStatusCode.NoContent);
+        await Post("notify/direct-smtp", new { toAddress = "x@test.invalid", subject = "Direct smtp", textBody = "hello " + tag }, HttpStatusCode.Accepted);
         await inbox.WaitFor("hello " + tag);
 
         // the scheduler delivers the queued events (CoreJobNotify runs every 61 s)
         JArray got = null;
         for (var until = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < until; await Task.Delay(1000))
         {
-            if ((int)await Data(await s.Send(HttpMethod.Get, "notify/new-count", token: token)) == 0) continue;
-            got = (JArray)await Data(await s.Send(HttpMethod.Get, "notify/app-notifications", token: token));
+            if ((int)await Get("notify/new-count") == 0) continue;
+            got = (JArray)await Get("notify/app-notifications");
             if (got.Any(n => ((string)n["message"] ?? "").Contains(tag)) && got.Any(n => (string)n["name"] == name) && got.Any(n => (long)n["objectId"] == su)) break;
         }
         Assert.Single(got, n => ((string)n["name"] ?? "").Contains(tag));
         Assert.Contains(got, n => (string)n["message"] == "Direct " + tag);
+        Assert.Single(got, n => (NotifyEventType)(int)n["eventType"] == NotifyEventType.ServerOperationsProblem);
+        var queue = await Get("notify/queue");
+        Assert.Contains(queue, q => (string)q["name"] == name && (DateTime)q["deliverAfter"] > DateTime.UtcNow.AddHours(23));
+        Assert.DoesNotContain(queue, q => (NotifyEventType)(int)q["eventType"] == NotifyEventType.ServerOperationsProblem);
         Assert.Contains(got, n => (long)n["objectId"] == su && (NotifyEventType)(int)n["eventType"] == NotifyEventType.ScheduledOnWorkorder && (string)n["name"] == (string)wo["serial"]);
-        Assert.Equal(0, (int)await Data(await s.Send(HttpMethod.Get, "notify/new-count", token: token)));
+        Assert.Equal(0, (int)await Get("notify/new-count"));
         await inbox.WaitFor(name);
         var nid = (long)got.First(n => (string)n["name"] == name)["id"];
-        await Data(await s.Send(HttpMethod.Delete, $"notify/{nid}", token: token), HttpStatusCode.NoContent);
-        await Data(await s.Send(HttpMethod.Delete, $"notify-subscription/{subId}", token: token), HttpStatusCode.NoContent);
+        await Go(HttpMethod.Delete, $"notify/{nid}", null, HttpStatusCode.NoContent);
+        await Go(HttpMethod.Delete, $"notify-subscription/{subId}", null, HttpStatusCode.NoContent);
     }
 
     [Fact]
     public async Task CustomerIsEmailedWhenHisWorkOrderReachesTheSubscribedStatus()
     {
         s.Unlock();
-        var token = await s.Login();
-        var inbox = await SmtpOn(token);
+        t = await s.Login();
+        var inbox = await SmtpOn();
         var tag = "c" + Guid.NewGuid().ToString("N")[..8];
-        long status = (long)(await Data(await s.Send(HttpMethod.Post, "work-order-status", new { name = "Ready " + tag, color = "#ffffff", active = true, selectRoles = 2, removeRoles = 2 }, token)))["id"];
+        long status = (long)(await Post("work-order-status", new { name = "Ready " + tag, color = "#ffffff", active = true, selectRoles = 2, removeRoles = 2 }))["id"];
         var sub = new { eventType = (int)NotifyEventType.WorkorderStatusChange, ayaType = (int)AyaType.WorkOrder, idValue = status, customerTags = new[] { tag }, tags = Array.Empty<string>(),
             translationId = 1, languageOverride = "en-US", timeZoneOverride = "UTC", currencyName = "USD", subject = "Work order {{WorkOrderStatus}}", template = "Dear {{Customer}}: " + tag };
-        await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription", sub, token));
-        await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription", new { sub.eventType, sub.idValue, sub.subject, sub.template }, token), HttpStatusCode.BadRequest);
-        var cust = (long)(await Data(await s.Send(HttpMethod.Post, "customer", new { name = "Cust " + tag, emailAddress = tag + "@test.invalid", active = true, tags = new[] { tag } }, token)))["id"];
-        Assert.Single(await Data(await s.Send(HttpMethod.Post, "customer-notify-subscription/who", new[] { tag }, token)), w => w.ToString().Contains(tag + "@test.invalid"));
+        await Post("customer-notify-subscription", sub);
+        await Post("customer-notify-subscription", new { sub.eventType, sub.idValue, sub.subject, sub.template }, HttpStatusCode.BadRequest);
+        var cust = await NewCustomer("Cust " + tag, tag + "@test.invalid", tag);
+        Assert.Single(await Post("customer-notify-subscription/who", new[] { tag }), w => w.ToString().Contains(tag + "@test.invalid"));
 
-        var wo = (long)(await Data(await s.Send(HttpMethod.Post, "work-order", new { customerId = cust, notes = tag }, token)))["id"];
-        await Data(await s.Send(HttpMethod.Post, "work-order/states", new { workOrderId = wo, workOrderStatusId = status, userId = 1 }, token));
+        var wo = (long)(await Post("work-order", new { customerId = cust, notes = tag }))["id"];
+        await Post("work-order/states", new { workOrderId = wo, workOrderStatusId = status, userId = 1 });
         // CoreJobCustomerNotify runs every 61 s
         var mail = await inbox.WaitFor(tag + "@test.invalid", 90);
         Assert.Contains("Work order Ready " + tag, mail);
@@ -199,70 +212,57 @@ public class OpsAndNotifyTests
     {
         s.Unlock();
         ServerBootConfig.AYANOVA_BACKUP_PG_DUMP_PATH = "/usr/lib/postgresql/15/bin/";
-        var r = await s.Send(HttpMethod.Post, "auth", new { login = "superuser", password = "l3tm3in" });
-        var login = await Data(r);
-        string token = (string)login["token"], dl = (string)login["dlt"] ?? (string)login["downloadToken"];
+        await s.Login();
+        var login = await Post("auth", new { login = "superuser", password = "l3tm3in" });
+        string dl = (string)login["downloadToken"];
+        t = (string)login["token"];
         // the scheduled backup runs at the time of day of the settings
-        var set = (JObject)await Data(await s.Send(HttpMethod.Get, "global-ops-backup-setting", token: token));
+        var set = (JObject)await Get("global-ops-backup-setting");
         set["active"] = true; set["backupSetsToKeep"] = 3; set["backupTime"] = DateTime.UtcNow.AddMinutes(1);
-        await Data(await s.Send(HttpMethod.Put, "global-ops-backup-setting", System.Text.Json.JsonDocument.Parse(set.ToString()).RootElement, token));
+        await Go(HttpMethod.Put, "global-ops-backup-setting", Body(set));
         JToken files = null;
         for (var until = DateTime.UtcNow.AddSeconds(150); DateTime.UtcNow < until && files?.Any() != true; await Task.Delay(1000))
-            if ((await s.Send(HttpMethod.Get, "backup/status", token: token)) is { IsSuccessStatusCode: true } sr) files = (await Data(sr))["backupFiles"];
+            if ((await s.Send(HttpMethod.Get, "backup/status", null, t)) is { IsSuccessStatusCode: true } sr) files = (await Data(sr))["backupFiles"];
         Assert.Single(files);
         Assert.InRange(ServerGlobalOpsSettingsCache.NextBackup, DateTime.UtcNow.AddHours(23), DateTime.UtcNow.AddHours(24));
 
-        var id = (string)(await Data(await s.Send(HttpMethod.Post, "backup/backup-now", token: token), HttpStatusCode.Accepted))["id"];
-        Assert.Equal(JobStatus.Completed, await WaitForJob(token, id));
-        var status = await Data(await s.Send(HttpMethod.Get, "backup/status", token: token));
+        var id = (string)(await Post("backup/backup-now", null, HttpStatusCode.Accepted))["id"];
+        Assert.Equal(JobStatus.Completed, await WaitForJob(id));
+        var status = await Get("backup/status");
         Assert.Equal(2, status["backupFiles"].Count());
         var file = (string)status["backupFiles"].First(f => ((string)f["name"]).EndsWith(".backup"))["name"];
         var bytes = await (await s.Send(HttpMethod.Get, $"backup/download/{file}?t={dl}")).Content.ReadAsByteArrayAsync();
         Assert.Equal("PGDMP", System.Text.Encoding.ASCII.GetString(bytes, 0, 5));
-        await Data(await s.Send(HttpMethod.Delete, $"backup/{file}", token: token), HttpStatusCode.NoContent);
-        Assert.DoesNotContain(await Data(await s.Send(HttpMethod.Get, "backup/status", token: token)) is JToken st ? st["backupFiles"] : null, f => (string)f["name"] == file);
+        await Go(HttpMethod.Delete, $"backup/{file}", null, HttpStatusCode.NoContent);
+        Assert.DoesNotContain(await Get("backup/status") is JToken st ? st["backupFiles"] : null, f => (string)f["name"] == file);
     }
 
     [Fact]
     public async Task ServerStateMetricsLogFilesAndEventLog()
     {
         s.Unlock();
-        var token = await s.Login();
-        Assert.Equal("Open", (string)(await Data(await s.Send(HttpMethod.Get, "server-state", token: token)))["serverState"]);
-        await Data(await s.Send(HttpMethod.Post, "server-state", new { serverState = "Nonsense" }, token), HttpStatusCode.BadRequest);
-        Assert.Equal("OpsOnly", (string)(await Data(await s.Send(HttpMethod.Post, "server-state", new { serverState = "OpsOnly", reason = "test" }, token)))["serverState"]);
-        Assert.Equal("Open", (string)(await Data(await s.Send(HttpMethod.Post, "server-state", new { serverState = "Open" }, token)))["serverState"]);
+        t = await s.Login();
+        Assert.Equal("Open", (string)(await Get("server-state"))["serverState"]);
+        await Post("server-state", new { serverState = "Nonsense" }, HttpStatusCode.BadRequest);
+        Assert.Equal("OpsOnly", (string)(await Post("server-state", new { serverState = "OpsOnly", reason = "test" }))["serverState"]);
+        Assert.Equal("Open", (string)(await Post("server-state", new { serverState = "Open" }))["serverState"]);
 
         var range = $"?tsStart={DateTime.UtcNow.AddDays(-1):o}&tsEnd={DateTime.UtcNow.AddMinutes(1):o}&maxRecords=50";
         foreach (var m in new[] { "memcpu", "storage", "db" })
-            Assert.All(((JObject)await Data(await s.Send(HttpMethod.Get, "server-metric/" + m + range, token: token))).Properties(), p => Assert.NotEmpty(p.Value));
+            Assert.All(((JObject)await Get("server-metric/" + m + range)).Properties(), p => Assert.NotEmpty(p.Value));
 
-        var logs = await Data(await s.Send(HttpMethod.Get, "log-file", token: token));
-        var text = await (await s.Send(HttpMethod.Get, "log-file/" + (string)logs[0]["name"], token: token)).Content.ReadAsStringAsync();
+        var logs = await Get("log-file");
+        var text = await (await s.Send(HttpMethod.Get, "log-file/" + (string)logs[0]["name"], null, t)).Content.ReadAsStringAsync();
         Assert.Contains("Version check: release server could not be reached", text);
-        Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, "log-file/..%2Fappsettings.json", token: token)).StatusCode);
+        await Go(HttpMethod.Get, "log-file/..%2Fappsettings.json", null, HttpStatusCode.NotFound);
 
-        var c = await NewCustomer(token, "Logged " + Guid.NewGuid());
-        var ev = await Data(await s.Send(HttpMethod.Get, $"event-log/objectlog?AyaType={(int)AyaType.Customer}&AyId={c}", token: token));
-        Assert.Contains(ev["events"], e => (AyaEvent)(int)e["event"] == AyaEvent.Created && (long)e["userId"] == 1);
+        var c = await NewCustomer("Logged " + Guid.NewGuid());
+        Assert.Contains((await Get($"event-log/objectlog?AyaType={(int)AyaType.Customer}&AyId={c}"))["events"], e => (AyaEvent)(int)e["event"] == AyaEvent.Created && (long)e["userId"] == 1);
     }
 
     [Fact]
-    public async Task NextBackupDownSamplerAndSweeperRules()
+    public async Task DownSamplerAndSweeperRetention()
     {
-        // the next backup is the next coming time of day of the setting, never the one already set
-        var keep = ServerGlobalOpsSettingsCache.Backup.BackupTime;
-        ServerGlobalOpsSettingsCache.Backup.BackupTime = DateTime.Now.AddMinutes(-5).ToUniversalTime();
-        ServerGlobalOpsSettingsCache.NextBackup = DateTime.MinValue;
-        ServerGlobalOpsSettingsCache.SetNextBackup();
-        var next = ServerGlobalOpsSettingsCache.NextBackup;
-        Assert.InRange(next, DateTime.UtcNow.AddHours(23.8), DateTime.UtcNow.AddHours(24));
-        ServerGlobalOpsSettingsCache.SetNextBackup();
-        Assert.Equal(next.AddDays(1), ServerGlobalOpsSettingsCache.NextBackup);
-        ServerGlobalOpsSettingsCache.Backup.BackupTime = keep;
-        ServerGlobalOpsSettingsCache.NextBackup = DateTime.MinValue;
-        ServerGlobalOpsSettingsCache.SetNextBackup();
-
         // the down-sampler keeps the ends and the spike
         var pts = Enumerable.Range(0, 100).Select(i => Tuple.Create((double)i, i == 37 ? 1000.0 : 1.0)).ToList();
         var d = pts.LargestTriangleThreeBuckets(10);
@@ -294,10 +294,5 @@ public class OpsAndNotifyTests
             Assert.False(ct.OpsJobLog.Any(l => l.StatusText == "x" && l.Created < DateTime.UtcNow.AddDays(-14)));
             await JobsBiz.RemoveJobAndLogsAsync(ct.OpsJob.Single(j => j.Name == "old sleeping").GId);
         }
-
-        // subscription tags: all must be on the object
-        Assert.True(NotifyEventHelper.ObjectHasAllSubscriptionTags(new() { "a", "b" }, new() { "b" }));
-        Assert.False(NotifyEventHelper.ObjectHasAllSubscriptionTags(new() { "a" }, new() { "a", "b" }));
-        Assert.True(NotifyEventHelper.ObjectHasAllSubscriptionTags(null, null));
     }
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
+using AyaNova.Util;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -41,9 +42,22 @@ public class ReportAttachmentImportTests
         var file = new ByteArrayContent("hello attachment"u8.ToArray());
         file.Headers.ContentType = new MediaTypeHeaderValue("text/plain");
         form.Add(file, "file", fileName);
+        return SendForm(t, form);
+    }
+
+    Task<HttpResponseMessage> SendForm(string t, MultipartFormDataContent form)
+    {
         var req = new HttpRequestMessage(HttpMethod.Post, "attachment") { Content = form };
         req.Headers.Authorization = new("Bearer", t);
         return s.Client.SendAsync(req);
+    }
+
+    async Task<int> WaitJob(string job, string t)
+    {
+        int status = 0;
+        for (var until = DateTime.UtcNow.AddMinutes(2); DateTime.UtcNow < until && status != 3 && status != 4 && status != 5; await Task.Delay(500))
+            status = (int)(await Ok(HttpMethod.Get, "job-operations/status/" + job, null, t))["data"];
+        return status;
     }
 
     [Fact]
@@ -57,9 +71,7 @@ public class ReportAttachmentImportTests
             var reports = (JArray)(await Ok(HttpMethod.Get, $"report/list/{aType}", null, t))["data"];
             Assert.NotEmpty(reports);
             var job = (string)(await Ok(HttpMethod.Post, "report/render", new { reportId = (long)reports[0]["id"], aType, selectedRowIds = new[] { id }, clientMeta = new { PDFDate = "2026-01-02", PDFTime = "09:00", TimeZoneName = "UTC", LanguageName = "en-US", Hour12 = true, CurrencyName = "USD" } }, t, HttpStatusCode.Accepted))["jobId"];
-            int status = 0;
-            for (var until = DateTime.UtcNow.AddMinutes(2); DateTime.UtcNow < until && status != 3 && status != 5; await Task.Delay(500))
-                status = (int)(await Ok(HttpMethod.Get, "job-operations/status/" + job, null, t))["data"];
+            int status = await WaitJob(job, t);
             var logs = (await Ok(HttpMethod.Get, "job-operations/logs/" + job, null, t)).ToString();
             Assert.True(status == 3, logs);
             var file = ((JArray)JObject.Parse(logs)["data"]).Select(l => (string)l["statusText"]).Where(x => x.Contains("outputFileName"))
@@ -70,7 +82,7 @@ public class ReportAttachmentImportTests
     }
 
     [Fact]
-    public async Task AttachToCustomerListRenameDownloadMoveAndDelete()
+    public async Task AttachToCustomerListRenameDownloadMoveMaintainAndDelete()
     {
         var (t, dl) = await Login();
         long a = await NewCustomer(t), b = await NewCustomer(t);
@@ -86,12 +98,18 @@ public class ReportAttachmentImportTests
         await Ok(HttpMethod.Post, "attachment/batch-move", new { idList = new[] { id }, toType = 8, toId = b }, t, HttpStatusCode.NoContent);
         Assert.Empty((await Ok(HttpMethod.Get, $"attachment/list?ayaType=8&ayaId={a}", null, t))["data"]);
         Assert.Equal("renamed.txt", (string)(await Ok(HttpMethod.Get, $"attachment/list?ayaType=8&ayaId={b}", null, t))["data"].Single()["displayFileName"]);
+        // the maintenance job marks an attachment whose file left the store as missing
+        using (var ct = ServiceProviderProvider.DBContext)
+            File.Delete(FileUtil.GetPermanentAttachmentFilePath(ct.FileAttachment.Single(z => z.Id == id).StoredFileName));
+        Assert.Equal(3, await WaitJob((string)(await Ok(HttpMethod.Post, "attachment/maintenance", null, t, HttpStatusCode.Accepted))["jobId"], t));
+        using (var ct = ServiceProviderProvider.DBContext)
+            Assert.False(ct.FileAttachment.Single(z => z.Id == id).Exists);
         await Ok(HttpMethod.Delete, $"attachment/{id}", null, t, HttpStatusCode.NoContent);
         Assert.Empty((await Ok(HttpMethod.Get, $"attachment/list?ayaType=8&ayaId={b}", null, t))["data"]);
     }
 
     [Fact]
-    public async Task UploadsRefusedWhenNotMultipartIncompleteOrNotAttachable()
+    public async Task UploadsRefusedWhenNotMultipartIncompleteNotAttachableOrOverTheFormLimit()
     {
         var (t, _) = await Login();
         long cust = await NewCustomer(t);
@@ -99,7 +117,8 @@ public class ReportAttachmentImportTests
         foreach (var (r, why) in new[] {
             (await Upload(t, "Customer", cust.ToString(), withFileData: false), "Missing one or more"),
             (await Upload(t, "Customer", "999999999"), "Invalid attach object"),
-            (await Upload(t, "Global", "1"), "does not support attachments") })
+            (await Upload(t, "Global", "1"), "does not support attachments"),
+            (await SendForm(t, Enumerable.Range(0, 1025).Aggregate(new MultipartFormDataContent(), (f, i) => { f.Add(new StringContent("x"), "k" + i); return f; })), "count limit 1024") })
         {
             Assert.Equal(HttpStatusCode.BadRequest, r.StatusCode);
             Assert.Contains(why, await r.Content.ReadAsStringAsync());
@@ -119,7 +138,7 @@ public class ReportAttachmentImportTests
         var part = (await Ok(HttpMethod.Post, "import", new { aType = 20, data = new object[] { new { name = "P " + tag, cost = 1m, retail = 2m }, new { name = "P " + tag } } }, t))["data"];
         Assert.Equal("P " + tag + " - ok", (string)part[1]);
         Assert.Contains("* P " + tag, (string)part[2]); // a second part of the same name
-        using (var ct = AyaNova.Util.ServiceProviderProvider.DBContext)
+        using (var ct = ServiceProviderProvider.DBContext)
             Assert.Equal(2, ct.TaxCode.Count(z => z.Name.EndsWith(tag)));
         // a type whose Biz can't import is refused as a whole
         var r = await s.Send(HttpMethod.Post, "import", new { aType = 34, data = new object[] { new { notes = "x" } } }, t);

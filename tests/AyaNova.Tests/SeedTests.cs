@@ -84,7 +84,7 @@ public class SeedTests
         await sd.SeedQuoteAsync(log, 1);
         await sd.SeedPMAsync(log, 1);
         await sd.SeedWorkOrderAsync(log, small);
-        foreach (var (list, min) in new[] { ("CustomerDataList", 3), ("UnitDataList", 1), ("WorkOrderDataList", 10), ("QuoteDataList", 1), ("PMDataList", 1), })
+        foreach (var (list, min) in new[] { ("CustomerDataList", 3), ("UnitDataList", 1), ("WorkOrderDataList", 10), ("QuoteDataList", 1), ("PMDataList", 1) })
             Assert.True((long)(await Ok(HttpMethod.Post, "data-list", new { dataListKey = list, limit = 100, offset = 0 }, t))["totalRecordCount"] >= min, list);
         Assert.True(((JArray)(await Ok(HttpMethod.Get, "user/list", null, t))["data"]).Count >= 3);
         Assert.True(((JArray)(await Ok(HttpMethod.Post, "pick-list/list", new { ayaType = (int)AyaType.Part, inactive = true }, t))["data"]).Count >= 3);

@@ -34,7 +34,7 @@ public class TranslationLogSearchTests
         var got = await s.D(Get, $"translation/{id}", null, tok);
         Assert.Equal(name, (string)got["name"]);
         Assert.Equal(count, ((JArray)got["translationItems"]).Count);
-        Assert.Contains((await s.D(Get, "translation/list", null, tok)), z => (string)z["name"] == name);
+        Assert.Contains(await s.D(Get, "translation/list", null, tok), z => (string)z["name"] == name);
 
         // the login page's anonymous subset: only the keys that exist come back
         var sub = await s.D(Post, $"translation/subset/{id}", new[] { "Cancel", "NoSuchKey" });
