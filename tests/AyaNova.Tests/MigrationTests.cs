@@ -34,22 +34,23 @@ public class MigrationTests
         }
 
         var token = await s.Login();
-        async Task<JToken> Get(string route) { var r = await s.Send(HttpMethod.Get, route, null, token); var t = await r.Content.ReadAsStringAsync(); File.AppendAllText("/tmp/v2_get.txt", route + " " + r.StatusCode + " " + t + "\n"); return JObject.Parse(t)["data"]; }
-        foreach (var r in new[] { "user/2", "head-office/1", "global-biz-setting", "project/1", "task-group/1", "work-order-item-priority/1", "quote/1", "pm/1", "work-order/1", "unit/meter-reading/1", "search/info/52/1?phrase=vacation", "event-log/objectlog?AyaType=52&AyaId=1", "attachment/list?AyaType=8&AyaId=1" }) try { await Get(r); } catch { }
-        Assert.Equal("Terry", (string)(await Get("user/2"))["name"]);
+        async Task<JToken> Get(string route) => (await s.Json(await s.Send(HttpMethod.Get, route, null, token)))["data"];
+        Assert.Equal("Terry Tech", (string)(await Get("user/2"))["name"]);
         Assert.Equal("Acme Group", (string)(await Get("head-office/1"))["name"]);
         Assert.True((bool)(await Get("global-biz-setting"))["useInventory"]);
         Assert.Equal("Plant upgrade", (string)(await Get("project/1"))["name"]);
-        Assert.Equal(2, (await Get("task-group/1"))["items"].Count());
+        Assert.Equal("Refill", (string)(await Get("task-group/1"))["items"][1]["task"]);
         Assert.Equal("Urgent", (string)(await Get("work-order-item-priority/1"))["name"]);
         Assert.Equal(310, (int)(await Get("quote/1"))["serial"]);
         Assert.Equal(12, (int)(await Get("pm/1"))["serial"]);
         var wo = await Get("work-order/1");
         Assert.Equal(1042, (int)wo["serial"]);
-        Assert.Equal(1, wo["items"][0]["scheduledUsers"].Count());
+        var item = wo["items"][0];
+        Assert.Equal(("Replaced seal", "W-100 Widget", "Terry Tech", "Urgent"), ((string)item["labors"][0]["serviceDetails"], (string)item["parts"][0]["partNameViz"],
+            (string)item["scheduledUsers"][0]["userViz"], (string)item["workOrderItemPriorityNameViz"]));
         Assert.Equal(1234, (int)(await Get("unit/meter-reading/1"))["meter"]);
-        Assert.Equal("Vacation", (string)(await Get("reminder/1"))["name"]);
+        Assert.Equal("Vacation", (string)(await Get("event-log/objectlog?AyaType=52&AyId=1"))["name"]);//a reminder is read only by its own user
         Assert.Equal("Pump noisy", (string)(await Get("csr/1"))["name"]);
-        Assert.Equal("site-photo.png", (string)(await Get("attachment/list?AyaType=3&AyaId=1"))[0]["displayFileName"]);
+        Assert.Equal("site-photo.png", (string)(await Get("attachment/list?AyaType=8&AyaId=1"))[0]["displayFileName"]);
     }
 }

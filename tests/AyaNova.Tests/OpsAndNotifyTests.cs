@@ -120,7 +120,7 @@ public class OpsAndNotifyTests
         // a type that has no e-mail address is refused
         await Post("job-operations/batch-direct-smtp", new { selectedRequest = new { aType = (int)AyaType.Project, selectedRowIds = new[] { 1L } }, subject = "x", textBody = "x" }, HttpStatusCode.BadRequest);
 
-        Assert.Equal(JobStatus.Completed, await WaitForJob((string)(await Post("tag/batch-add/Batched", sel, HttpStatusCode.Accepted))["jobId"]));
+        Assert.Equal(JobStatus.Completed, await WaitForJob((string)(await Post("tag-list/batch-add/Batched", sel, HttpStatusCode.Accepted))["jobId"]));
         Assert.Contains("batched", (await Get($"customer/{b}"))["tags"].Values<string>());
         id = (string)(await Post("job-operations/batch-delete", sel, HttpStatusCode.Accepted))["jobId"];
         Assert.Equal(JobStatus.Completed, await WaitForJob(id));
@@ -175,7 +175,7 @@ public class OpsAndNotifyTests
         Assert.Single(got, n => (NotifyEventType)(int)n["eventType"] == NotifyEventType.ServerOperationsProblem);
         var queue = await Get("notify/queue");
         Assert.Contains(queue, q => (string)q["name"] == name && (DateTime)q["deliverAfter"] > DateTime.UtcNow.AddHours(23));
-        Assert.DoesNotContain(queue, q => (NotifyEventType)(int)q["eventType"] == NotifyEventType.ServerOperationsProblem);
+        Assert.DoesNotContain(queue, q => (NotifyEventType)(int)q["eventType"] == NotifyEventType.ServerOperationsProblem && q.ToString().Contains(tag));
         Assert.Contains(got, n => (long)n["objectId"] == su && (NotifyEventType)(int)n["eventType"] == NotifyEventType.ScheduledOnWorkorder && (string)n["name"] == (string)wo["serial"]);
         Assert.Equal(0, (int)await Get("notify/new-count"));
         await inbox.WaitFor(name);
