@@ -51,10 +51,10 @@ public class OpsAndNotifyTests
         }
     }
 
-    async Task<JToken> Data(HttpResponseMessage r, HttpStatusCode? expect = null)
+    static async Task<JToken> Data(HttpResponseMessage r, HttpStatusCode? expect = null)
     {
         var text = await r.Content.ReadAsStringAsync();
-        Assert.True(expect == null ? r.IsSuccessStatusCode : expect == r.StatusCode, $"{r.RequestMessage.Method} {r.RequestMessage.RequestUri}: {(int)r.StatusCode} {text}");
+        Assert.True(expect == null ? r.IsSuccessStatusCode : expect == r.StatusCode, $"{r.RequestMessage.RequestUri}: {(int)r.StatusCode} {text}");
         return text.Length == 0 ? null : JObject.Parse(text)["data"] ?? JObject.Parse(text);
     }
 
@@ -98,12 +98,12 @@ public class OpsAndNotifyTests
 
         // a cancel request stops a running job early
         id = (string)(await Post("job-operations/test-job", null, HttpStatusCode.Accepted))["jobId"];
-        for (var until = DateTime.UtcNow.AddSeconds(30); (JobStatus)(int)await Get($"job-operations/status/{id}") != JobStatus.Running; await Task.Delay(100))
+        for (var until = DateTime.UtcNow.AddSeconds(30); await Status(id) != JobStatus.Running; await Task.Delay(100))
             Assert.True(DateTime.UtcNow < until);
         await Post("job-operations/request-cancel", Guid.Parse(id), HttpStatusCode.Accepted);
         Assert.Equal(JobStatus.Completed, await WaitForJob(id));
         Assert.NotEqual("5/5", (string)(await Get($"job-operations/progress/{id}"))["progress"]);
-        Assert.Equal(JobStatus.Absent, (JobStatus)(int)await Get($"job-operations/status/{Guid.NewGuid()}"));
+        Assert.Equal(JobStatus.Absent, await Status(Guid.NewGuid().ToString()));
     }
 
     [Fact]
@@ -175,7 +175,7 @@ public class OpsAndNotifyTests
         Assert.Single(got, n => (NotifyEventType)(int)n["eventType"] == NotifyEventType.ServerOperationsProblem);
         var queue = await Get("notify/queue");
         Assert.Contains(queue, q => (string)q["name"] == name && (DateTime)q["deliverAfter"] > DateTime.UtcNow.AddHours(23));
-        Assert.DoesNotContain(queue, q => (NotifyEventType)(int)q["eventType"] == NotifyEventType.ServerOperationsProblem && q.ToString().Contains(tag));
+        using (var ct = ServiceProviderProvider.DBContext) Assert.False(ct.NotifyEvent.Any(e => e.Message.Contains(tag)));
         Assert.Contains(got, n => (long)n["objectId"] == su && (NotifyEventType)(int)n["eventType"] == NotifyEventType.ScheduledOnWorkorder && (string)n["name"] == (string)wo["serial"]);
         Assert.Equal(0, (int)await Get("notify/new-count"));
         await inbox.WaitFor(name);
@@ -231,10 +231,9 @@ public class OpsAndNotifyTests
         var status = await Get("backup/status");
         Assert.Equal(2, status["backupFiles"].Count());
         var file = (string)status["backupFiles"].First(f => ((string)f["name"]).EndsWith(".backup"))["name"];
-        var bytes = await (await s.Send(HttpMethod.Get, $"backup/download/{file}?t={dl}")).Content.ReadAsByteArrayAsync();
-        Assert.Equal("PGDMP", System.Text.Encoding.ASCII.GetString(bytes, 0, 5));
+        Assert.StartsWith("PGDMP", await s.Client.GetStringAsync($"backup/download/{file}?t={dl}"));
         await Go(HttpMethod.Delete, $"backup/{file}", null, HttpStatusCode.NoContent);
-        Assert.DoesNotContain(await Get("backup/status") is JToken st ? st["backupFiles"] : null, f => (string)f["name"] == file);
+        Assert.DoesNotContain((await Get("backup/status"))["backupFiles"], f => (string)f["name"] == file);
     }
 
     [Fact]
@@ -251,9 +250,9 @@ public class OpsAndNotifyTests
         foreach (var m in new[] { "memcpu", "storage", "db" })
             Assert.All(((JObject)await Get("server-metric/" + m + range)).Properties(), p => Assert.NotEmpty(p.Value));
 
-        var logs = await Get("log-file");
-        var text = await (await s.Send(HttpMethod.Get, "log-file/" + (string)logs[0]["name"], null, t)).Content.ReadAsStringAsync();
-        Assert.Contains("Version check: release server could not be reached", text);
+        // the version check finds no release server and records that
+        var log = await (await s.Send(HttpMethod.Get, "log-file/" + (await Get("log-file"))[0]["name"], null, t)).Content.ReadAsStringAsync();
+        Assert.Contains("Version check: release server could not be reached", log);
         await Go(HttpMethod.Get, "log-file/..%2Fappsettings.json", null, HttpStatusCode.NotFound);
 
         var c = await NewCustomer("Logged " + Guid.NewGuid());

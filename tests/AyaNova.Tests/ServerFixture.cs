@@ -62,6 +62,11 @@ public sealed class ServerFixture : IDisposable
     public void Dispose()
     {
         Client.Dispose();
+        var cs = new Npgsql.NpgsqlConnectionStringBuilder(ServerBootConfig.AYANOVA_DB_CONNECTION) { Database = "postgres" };
+        using var c = new Npgsql.NpgsqlConnection(cs.ConnectionString);
+        c.Open();
+        using var drop = new Npgsql.NpgsqlCommand($"DROP DATABASE IF EXISTS \"{db}\" WITH (FORCE)", c);
+        drop.ExecuteNonQuery();
     }
 }
 
