@@ -35,7 +35,6 @@ public class MigrationTests
 
         var token = await s.Login();
         async Task<JToken> Get(string route) => (await s.Json(await s.Send(HttpMethod.Get, route, null, token)))["data"];
-        File.WriteAllText("/tmp/v2_po.txt", (await Get("purchase-order/1")).ToString() + (await Get("unit/1")).ToString());
         Assert.Equal("Terry Tech", (string)(await Get("user/2"))["name"]);
         Assert.Equal("Acme Group", (string)(await Get("head-office/1"))["name"]);
         Assert.True((bool)(await Get("global-biz-setting"))["useInventory"]);
