@@ -70,6 +70,17 @@ public class DataListTests
     }
 
     [Fact]
+    public async Task ExportWithNoRowsSelectedGivesTheRowsUnderTheSavedFilter()
+    {
+        await Start();
+        foreach (var n in new[] { "a", "b" }) await Customer($"EX{u}-{n}");
+        await Customer($"OT{u}");
+        var fid = (long)(await Ok(HttpMethod.Post, "data-list-filter", new { userId = 1, name = "ex" + u, listKey = "CustomerDataList", @public = false, defaultFilter = false, filter = ListFilter(("customername", "-%-", $"ex{u}")) }))["id"];
+        var rows = await Ok(HttpMethod.Post, "export", new { aType = (int)AyaType.Customer, dataListKey = "CustomerDataList", filterId = fid });
+        Assert.Equal(new[] { $"EX{u}-a", $"EX{u}-b" }, rows.Select(r => (string)r["Name"]).Order());
+    }
+
+    [Fact]
     public async Task EveryListRunsItsDefaultViewAndBadRequestsAreRefused()
     {
         await Start();

@@ -185,6 +185,24 @@ public class OpsAndNotifyTests
     }
 
     [Fact]
+    public async Task PasswordResetMailLinksToTheServerAddressOfTheNotificationSettings()
+    {
+        s.Unlock();
+        t = await s.Login();
+        var inbox = await SmtpOn();
+        var set = (JObject)await Get("global-ops-notification-setting");
+        set.Remove("ayaNovaServerURL");
+        set["ayanovaServerURL"] = "http://ay.test.invalid/"; // as the migration plug-in sends it
+        await Go(HttpMethod.Put, "global-ops-notification-setting", Body(set));
+        Assert.Equal("http://ay.test.invalid/", (string)(await Get("global-ops-notification-setting"))["ayaNovaServerURL"]);
+        var o = await Get("user-option/1");
+        o["emailAddress"] = "su@test.invalid";
+        await Go(HttpMethod.Put, "user-option/1", Body(o));
+        await Post("auth/request-reset-password/1");
+        await inbox.WaitFor("http://ay.test.invalid/home-reset?rc=");
+    }
+
+    [Fact]
     public async Task CustomerIsEmailedWhenHisWorkOrderReachesTheSubscribedStatus()
     {
         s.Unlock();

@@ -56,7 +56,10 @@ public class SeedTests
     {
         s.Unlock();
         var t = await s.Login();
+        Assert.Equal(HttpStatusCode.Created, (await s.Send(HttpMethod.Post, "translation/duplicate/1", null, t)).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Post, "license/permanently-erase-all-data", "I understand", t)).StatusCode);
+        // a custom translation goes with the erase, the stock ones stay
+        Assert.Equal(new[] { "de", "en", "es", "fr" }, ((JArray)(await Ok(HttpMethod.Get, "translation/list", null, t))["data"]).Select(z => (string)z["name"]).Order());
         var log = NullLogger.Instance;
         using (var ct = ServiceProviderProvider.DBContext) Assert.True(await DbUtil.DBIsEmptyAsync(ct, log));
         // SeedKnownObjectsAsync can't run here (its active staff users exceed the no-key user limit): the superuser

@@ -174,6 +174,18 @@ public class UserAndSettingsTests
         fc["template"] = "[{\"fld\":\"NoSuchField\",\"required\":true}]";
         await s.Do(Put, "form-custom/User", fc, tok, want: BadRequest);
 
+        // customer contacts are users: the Contact form's standard fields are the User model's
+        fc = (JObject)(await s.D(Get, "form-custom/Contact", null, tok));
+        fc["template"] = "[{\"fld\":\"Notes\",\"required\":true}]";
+        await s.Do(Put, "form-custom/Contact", fc, tok);
+        var cust = (long)(await s.D(Post, "customer", new { name = "Form " + Guid.NewGuid(), active = true }, tok, want: Created))["id"];
+        var e = await s.Do(Post, "user", new { name = "No notes", userType = 3, customerId = cust, active = false }, tok, want: BadRequest);
+        Assert.Equal("Notes", (string)e["error"]["details"][0]["target"]);
+        await s.Do(Post, "user", new { name = "Noted", userType = 3, customerId = cust, active = false, notes = "n" }, tok, want: Created);
+        fc = (JObject)(await s.D(Get, "form-custom/Contact", null, tok));
+        fc["template"] = "[]";
+        await s.Do(Put, "form-custom/Contact", fc, tok);
+
         await s.Do(Post, "form-user-options", new { formKey = "Customer", options = "{\"cols\":2}" }, tok, want: Created);
         Assert.Equal("{\"cols\":2}", (string)(await s.D(Get, "form-user-options/Customer", null, tok))["options"]);
         await s.Do(Delete, "form-user-options/Customer", null, tok, want: NoContent);

@@ -69,6 +69,19 @@ public class WorkOrderTests
         Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, "work-order/" + id, null, t)).StatusCode);
     }
 
+    [Fact]
+    public async Task WorkOrderMadeFromAServiceRequestDeletesAndThenTheRequestToo()
+    {
+        s.Unlock();
+        var t = await s.Login();
+        long customer = (long)(await Ok(HttpMethod.Post, "customer", new { name = "CSR customer " + Guid.NewGuid() }, t))["id"];
+        long csr = (long)(await Ok(HttpMethod.Post, "csr", new { name = "Req", customerId = customer, requestedByUserId = 1, dateRequested = DateTime.UtcNow }, t))["id"];
+        long id = (long)(await Ok(HttpMethod.Post, "work-order", new { customerId = customer }, t))["id"];
+        await Ok(HttpMethod.Post, "work-order/items", new { workOrderId = id, notes = "from request", sequence = 1, fromCSRId = csr }, t);
+        await Ok(HttpMethod.Delete, "work-order/" + id, null, t, HttpStatusCode.NoContent);
+        await Ok(HttpMethod.Delete, "csr/" + csr, null, t, HttpStatusCode.NoContent);
+    }
+
     // the bodies the migration plug-in (004) posts, then its "Closed (v7)" status: locked and completed
     [Fact]
     public async Task MigratedShapesThenLockedCompletedStatusAndStatusRoles()

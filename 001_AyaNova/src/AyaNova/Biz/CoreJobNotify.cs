@@ -457,7 +457,7 @@ namespace AyaNova.Biz
         /// </summary>
         private static string OpenObjectUrlBuilder(AyaType aType, long id, NotifyEventType net)
         {
-            string url = ServerGlobalOpsSettingsCache.Notify.GarroNexServerURL;
+            string url = ServerGlobalOpsSettingsCache.Notify.AyaNovaServerURL;
             if (String.IsNullOrWhiteSpace(url))
             {
                 // .Wait() blocks on the async call because this builder is synchronous. An ops
@@ -498,7 +498,7 @@ namespace AyaNova.Biz
         private static string OpenSubscriptionUrlBuilder(long id)
         {
             //notification subscription URL path /open/51/:id  (51 = notification subscription type number)
-            string url = ServerGlobalOpsSettingsCache.Notify.GarroNexServerURL;
+            string url = ServerGlobalOpsSettingsCache.Notify.AyaNovaServerURL;
             if (String.IsNullOrWhiteSpace(url))
             {
                 NotifyEventHelper.AddOpsProblemEvent("Notification system: The OPS Notification setting is empty for AyaNova Server URL.  This prevents Notification system from linking events to openable objects.", null).Wait();

@@ -56,7 +56,7 @@ namespace AyaNova.Biz
 
         /// <summary>
         /// The fields of a form that can be customized: the writable properties of the model the key names (the
-        /// model property is the field key) and its 16 custom fields ("{key}Custom1".."{key}Custom16"; work order,
+        /// model property is the field key; customer contacts are users, so Contact takes the User model) and its 16 custom fields ("{key}Custom1".."{key}Custom16"; work order,
         /// quote and PM forms also carry their items' "WorkOrderItemCustomN"). Null for a key that is not a form.
         /// </summary>
         public static List<FormField> FormFieldReferenceList(string formKey)
@@ -67,7 +67,7 @@ namespace AyaNova.Biz
                 foreach (string key in FormFieldKeys)
                 {
                     var l = new List<FormField>();
-                    var model = Type.GetType("AyaNova.Models." + key);
+                    var model = Type.GetType("AyaNova.Models." + (key == "Contact" ? "User" : key));
                     if (model != null)
                         foreach (var p in model.GetProperties())
                             if (p.CanWrite && p.Name != "Id" && p.Name != "Concurrency" && p.Name != "CustomFields" && !p.Name.EndsWith("Viz"))

@@ -662,7 +662,7 @@ namespace AyaNova.Biz
 
             // The server URL is checked before the reset code is saved, so a missing setting never
             // leaves a live code that no e-mail points to.
-            string ServerUrl = ServerGlobalOpsSettingsCache.Notify.GarroNexServerURL;
+            string ServerUrl = ServerGlobalOpsSettingsCache.Notify.AyaNovaServerURL;
             if (string.IsNullOrWhiteSpace(ServerUrl))
             {
                 await NotifyEventHelper.AddOpsProblemEvent("User::SendPasswordResetCode - The OPS Notification setting is empty for AyaNova Server URL.  This prevents Notification system from linking events to openable objects.", null);

@@ -135,6 +135,9 @@ namespace AyaNova.Biz
             }
 
 
+            //a service request this item was made from no longer points at it
+            await ct.Database.ExecuteSqlInterpolatedAsync($"update acustomerservicerequest set workorderitemid = null where workorderitemid = {id}");
+
             //Complex object(s) have been deleted now delete the root object            
             ct.WorkOrderItem.Remove(dbObject);
 

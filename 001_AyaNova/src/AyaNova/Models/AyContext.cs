@@ -290,6 +290,8 @@ namespace AyaNova.Models
             modelBuilder.Entity<WorkOrder>().Property(z => z.Serial).UseIdentityByDefaultColumn();
             modelBuilder.Entity<Quote>().Property(z => z.Serial).UseIdentityByDefaultColumn();
             modelBuilder.Entity<PM>().Property(z => z.Serial).UseIdentityByDefaultColumn();
+            // the schema names this column garronexserverurl
+            modelBuilder.Entity<GlobalOpsNotificationSettings>().Property(z => z.AyaNovaServerURL).HasColumnName("garronexserverurl");
 
         }
     }

@@ -32,6 +32,6 @@ namespace AyaNova.Models
         /// <summary>
         /// Address of this server, used in links in notification e-mails.
         /// </summary>
-        public string GarroNexServerURL { get; set; }
+        public string AyaNovaServerURL { get; set; }
     }
 }

@@ -303,14 +303,14 @@ namespace AyaNova.Util
             return await ct.User.AnyAsync(z => z.Login == "BizAdmin");
         }
 
-        //kept whole by an erase: schema, settings, translations, licence, reports, operations records
+        //kept by an erase: schema, settings, stock translations (custom ones are removed below), licence, reports, operations records
         private static readonly string[] ERASE_KEEP_TABLES = { "aschemaversion", "aglobalbizsettings", "aglobalopsbackupsettings", "aglobalopsnotificationsettings", "atranslation", "atranslationitem", "alicense", "areport", "aopsjob", "aopsjoblog", "ametricmm", "ametricdd", "aformcustom", "apicklisttemplate" };
         //emptied except for the superuser's rows
         private static readonly string[] ERASE_SUPERUSER_TABLES = { "auseroptions", "aformuseroptions", "adatalistsavedfilter", "adatalistcolumnview", "adashboardview" };
 
         /// <summary>
         /// Permanently removes all business data (and attachment files), leaving the superuser,
-        /// settings, translations, reports, licence and the stock warehouse; tax codes stay too
+        /// settings, stock translations, reports, licence and the stock warehouse; tax codes stay too
         /// when keepTaxCodes is set (importing into them).
         /// </summary>
         internal static async Task EmptyBizDataFromDatabaseForSeedingOrImportingAsync(ILogger log, bool keepTaxCodes)
@@ -386,6 +386,15 @@ namespace AyaNova.Util
                     }
                     tables = waiting;
                 }
+
+                //custom translations go with their items; the stock ones stay
+                using (var cmd = new NpgsqlCommand("UPDATE auseroptions SET translationid = @d WHERE translationid IN (SELECT id FROM atranslation WHERE NOT stock)", conn))
+                {
+                    cmd.Parameters.AddWithValue("d", ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID);
+                    await cmd.ExecuteNonQueryAsync();
+                }
+                await Exec("DELETE FROM atranslationitem WHERE translationid IN (SELECT id FROM atranslation WHERE NOT stock)");
+                await Exec("DELETE FROM atranslation WHERE NOT stock");
 
                 //new rows are numbered on from the rows kept, as on a new database (the seeder refers to its rows by those ids)
                 var seqs = new List<(string table, string seq)>();

@@ -48,6 +48,7 @@ namespace AyaNova.Api.Controllers
             if (bizObject is not IExportAbleObject exportable)
                 return BadRequest(new ApiErrorResponse(ApiErrorCode.INVALID_OPERATION, null, $"Export not supported for {selectedRequest.AType} objects"));
 
+            selectedRequest.SelectedRowIds = await selectedRequest.RehydrateIdList(ct, UserRolesFromContext.Roles(HttpContext.Items), log, UserIdFromContext.Id(HttpContext.Items), UserTranslationIdFromContext.Id(HttpContext.Items));
             // Guid.Empty: not run as a tracked job
             return Ok(ApiOkResponse.Response(await exportable.GetExportData(selectedRequest, Guid.Empty)));
         }
