@@ -71,7 +71,7 @@ namespace AyaNova.PlugIn.V8
 
                 theThingie.upc = X.UPC;
                 theThingie.lifeTimeWarranty = X.LifeTimeWarranty;
-                theThingie.introduceDate = util.DateToV8(X.IntroducedDate);
+                theThingie.introducedDate = util.DateToV8(X.IntroducedDate);
                 theThingie.discontinued = X.Discontinued;
                 theThingie.discontinuedDate = util.DateToV8(X.DiscontinuedDate);
                 theThingie.warrantyLength = X.WarrantyLength;

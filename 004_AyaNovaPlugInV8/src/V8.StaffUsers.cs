@@ -53,6 +53,8 @@ namespace AyaNova.PlugIn.V8
                 TagFromv7Guid(u.DispatchZoneID, tags);
                 foreach (UserSkillAssigned s in u.UserSkills) TagFromv7Guid(s.UserSkillID, tags);
                 foreach (UserCertificationAssigned c in u.UserCertifications) TagFromv7Guid(c.UserCertificationID, tags);
+                foreach (ScheduleableUserGroupPickList.ScheduleableUserGroupPickListInfo g in ScheduleableUserGroupPickList.GetList())
+                    if (ScheduleableUserGroupUsersList.GetList(g.ID).Contains(u.ID)) TagFromv7Guid(g.ID, tags);
                 SetTags(o, tags);
                 if (customFieldDataToExport != null)
                     o.customFields = CustomFieldData(u, dateFields);

@@ -25,7 +25,7 @@ namespace AyaNova.PlugIn.V8
 
         /// <summary>
         /// One kind of work order: the header (with its v7 number kept), then per item the item, its unit, scheduled
-        /// users, labor and parts, each posted to the route's item routes; a service order's closed / completed state
+        /// users, labor, travel and parts, each posted to the route's item routes; a service order's closed / completed state
         /// or status last. Afterwards the kind's number seed is set past the highest number migrated. Answers that number.
         /// </summary>
         private async Task<int> ExportWorkorders(ProgressForm progress, WorkorderTypes kind, string route, string idName, util.AyaType ayaType, RootObjectTypes rootType)
@@ -151,6 +151,22 @@ namespace AyaNova.PlugIn.V8
                             ["taxCodeSaleId"] = await Getv7v8IdMapNullOk(l.TaxRateSaleID, RootObjectTypes.TaxCode, true)
                         });
                     }
+                    foreach (WorkorderItemTravel t in wi.Travels)
+                    {
+                        await util.PostAsync(route + "/items/travels", new JObject
+                        {
+                            [itemIdName] = itemId,
+                            ["userId"] = await Getv7v8IdMapNullOk(t.UserID, RootObjectTypes.User, true),
+                            ["travelStartDate"] = WoDate(t.TravelStartDate),
+                            ["travelStopDate"] = WoDate(t.TravelStopDate),
+                            ["travelRateId"] = await GetRate(true, t.TravelRateID),
+                            ["travelDetails"] = t.TravelDetails,
+                            ["travelRateQuantity"] = t.TravelRateQuantity,
+                            ["noChargeQuantity"] = t.NoChargeQuantity,
+                            ["distance"] = t.Distance,
+                            ["taxCodeSaleId"] = await Getv7v8IdMapNullOk(t.TaxRateSaleID, RootObjectTypes.TaxCode, true)
+                        });
+                    }
                     foreach (WorkorderItemPart part in wi.Parts)
                     {
                         long partId = V7ToV8IdMap.ContainsKey(part.PartID) ? V7ToV8IdMap[part.PartID] : await migrateMissingDataPart();
@@ -189,11 +205,22 @@ namespace AyaNova.PlugIn.V8
         }
 
         /// <summary>
-        /// A part request of a service order item; a purchase order item that was ordered for it (PoItemPartRequestMap,
-        /// its request id held in vendorPartNumber meanwhile) is pointed at the new request.
+        /// A part request of a service order item, posted with the purchase order item that was ordered for it
+        /// (PoItemPartRequestMap, its request id held in vendorPartNumber meanwhile); that item is then pointed at the new request.
         /// </summary>
         private async Task ExportPartRequest(WorkorderItemPartRequest pr, long itemId)
         {
+            var pos = new List<dynamic>();
+            long? poItemId = null;
+            foreach (poitemtowoitempartrequest link in PoItemPartRequestMap)
+            {
+                if (link.v7woitempartrequestid != pr.ID || !V7ToV8IdMap.ContainsKey(link.v7poid)) continue;
+                dynamic po = (await util.GetAsync("purchase-order/" + V7ToV8IdMap[link.v7poid])).ObjectResponse["data"];
+                pos.Add(po);
+                foreach (dynamic item in po.items)
+                    if ((string)item.vendorPartNumber == pr.ID.ToString())
+                        poItemId = (long?)item.id;
+            }
             Guid warehouse = pr.PartWarehouseID == Guid.Empty ? PartWarehouse.DefaultWarehouseID : pr.PartWarehouseID;
             long id = util.IdFromResponse(await util.PostAsync("work-order/items/part-requests", new JObject
             {
@@ -202,14 +229,12 @@ namespace AyaNova.PlugIn.V8
                 ["partWarehouseId"] = await Getv7v8IdMap(warehouse, RootObjectTypes.PartWarehouse, true),
                 ["quantity"] = pr.Quantity,
                 ["received"] = pr.Received,
+                ["purchaseOrderItemId"] = poItemId,
                 ["requestDate"] = util.DateToV8(pr.Created),
                 ["requestedByUserId"] = await Getv7v8IdMapNullOk(pr.Creator, RootObjectTypes.User, true)
             }));
-            foreach (poitemtowoitempartrequest link in PoItemPartRequestMap)
+            foreach (dynamic po in pos)
             {
-                if (link.v7woitempartrequestid != pr.ID || !V7ToV8IdMap.ContainsKey(link.v7poid)) continue;
-                long poId = V7ToV8IdMap[link.v7poid];
-                dynamic po = (await util.GetAsync("purchase-order/" + poId)).ObjectResponse["data"];
                 foreach (dynamic item in po.items)
                 {
                     if ((string)item.vendorPartNumber != pr.ID.ToString()) continue;

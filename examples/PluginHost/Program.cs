@@ -52,9 +52,12 @@ namespace PluginHost
 
             if (list != null && list.Count > 0)
             {
-                // The list object is the business list of that type, read from the data file.
-                Type listType = typeof(HostData).Assembly.GetType("GZTW.AyaNova.BLL." + objectType + "List", true);
-                object listObject = listType.GetMethod("GetList", Type.EmptyTypes).Invoke(null, null);
+                // The list object is the business list of that type, read from the data file, looked up under each
+                // name of the type (some have aliases); a type with no such list hands on null.
+                MethodInfo getList = Enum.GetNames(typeof(RootObjectTypes)).Where(n => objectType.Equals(Enum.Parse(typeof(RootObjectTypes), n)))
+                    .Select(n => typeof(HostData).Assembly.GetType("GZTW.AyaNova.BLL." + n + "List"))
+                    .Where(t => t != null).Select(t => t.GetMethod("GetList", Type.EmptyTypes)).FirstOrDefault(m => m != null);
+                object listObject = getList == null ? null : getList.Invoke(null, null);
                 Console.WriteLine("run list item '" + list[0].CommandKey + "' on " + selected.Count + " selected ids");
                 plugin.CommandSelectedForList(list[0].CommandKey, objectType, selected, listObject);
             }

@@ -48,6 +48,13 @@ public class MigrationTests
         var item = wo["items"][0];
         Assert.Equal(("Replaced seal", "W-100 Widget", "Terry Tech", "Urgent"), ((string)item["labors"][0]["serviceDetails"], (string)item["parts"][0]["partNameViz"],
             (string)item["scheduledUsers"][0]["userViz"], (string)item["workOrderItemPriorityNameViz"]));
+        Assert.Equal(new[] { "To site", "Back" }, item["travels"].Select(t => (string)t["travelDetails"]));
+        Assert.All(item["travels"], t => Assert.NotNull((long?)t["travelRateId"]));
+        var request = item["partRequests"][0];
+        Assert.Equal(10m, (decimal)request["received"]);
+        Assert.NotNull((long?)request["purchaseOrderItemId"]);
+        Assert.Equal(new DateTime(2019, 5, 1), ((DateTime)(await Get("unit-model/1"))["introducedDate"]).Date);
+        Assert.Contains("field-team.scheduleableusergroup", (await Get("user/2"))["tags"].Values<string>());
         Assert.Equal(1234, (int)(await Get("unit/meter-reading/1"))["meter"]);
         Assert.Equal("Vacation", (string)(await Get("event-log/objectlog?AyaType=52&AyId=1"))["name"]);//a reminder is read only by its own user
         Assert.Equal("Pump noisy", (string)(await Get("csr/1"))["name"]);

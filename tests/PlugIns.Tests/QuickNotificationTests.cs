@@ -88,6 +88,9 @@ namespace ExportToExcel.Tests
                 Assert.Equal("Re: Van 3 is in for repair\r\nTake van 5 today.", (string)e["Message"]);
             }
             Assert.Equal(2, JObject.Parse(File.ReadAllText(_dataPath))["NotifyEvents"].Count());
+            // its icons are ordinary resources, read by the framework's own reader with nothing beside the plug-in
+            using (var r = new System.Resources.ResourceReader(typeof(QuickNotification).Assembly.GetManifestResourceStream("A.V.resources")))
+                Assert.Equal(3, r.Cast<System.Collections.DictionaryEntry>().Count(e => e.Value is System.Drawing.Image || e.Value is System.Drawing.Icon));
         }
 
         [Fact]

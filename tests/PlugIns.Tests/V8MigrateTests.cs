@@ -56,7 +56,7 @@ namespace ExportToExcel.Tests
             Assert.Equal(partRequest, (long)_server.Requests.Last(r => r.Path == "purchase-order").Json["items"][0]["workOrderItemPartRequestId"]);
             foreach (string route in new[] { "vendor", "part", "unit-model", "unit", "service-rate", "travel-rate", "contract", "head-office",
                 "project", "purchase-order", "quote", "pm", "reminder", "csr", "unit/meter-reading", "attachment", "task-group",
-                "work-order-item-priority", "work-order/items/scheduled-users", "work-order/states" })
+                "work-order-item-priority", "work-order/items/scheduled-users", "work-order/items/travels", "work-order/states" })
                 Assert.True(posts.Any(p => p.Path == route), "nothing posted to " + route);
             Assert.Contains("[ATTACH:", (string)_server.Requests.Last(r => r.Method == "PUT" && r.Path == "customer").Json["wiki"]);
             Assert.Contains("\"serverState\":\"Open\"", posts.Last().Body);

@@ -8,5 +8,12 @@ namespace GZTW.AyaNova.BLL
         public Guid ID { get; set; }
         public Guid UserID { get; set; }
         public DateTime TravelStartDate { get; set; }
+        public DateTime TravelStopDate { get; set; }
+        public Guid TravelRateID { get; set; }
+        public Guid TaxRateSaleID { get; set; }
+        public string TravelDetails { get; set; }
+        public decimal TravelRateQuantity { get; set; }
+        public decimal NoChargeQuantity { get; set; }
+        public decimal Distance { get; set; }
     }
 }
