@@ -24,6 +24,10 @@ namespace AyaNova.PlugIn.V8
             List<int> dateFields = await ExportCustomFieldSchema(customFieldDataToExport, "User", "User");
 
             var users = UserPickList.GetList(false);
+            //each scheduleable user group with its members, read once for all users
+            var groups = new Dictionary<Guid, ScheduleableUserGroupUsersList>();
+            foreach (ScheduleableUserGroupPickList.ScheduleableUserGroupPickListInfo g in ScheduleableUserGroupPickList.GetList())
+                groups[g.ID] = ScheduleableUserGroupUsersList.GetList(g.ID);
             progress.Append($"Exporting staff Users (step 1/2)");
             foreach (UserPickList.UserPickListInfo pick in users)
             {
@@ -53,8 +57,8 @@ namespace AyaNova.PlugIn.V8
                 TagFromv7Guid(u.DispatchZoneID, tags);
                 foreach (UserSkillAssigned s in u.UserSkills) TagFromv7Guid(s.UserSkillID, tags);
                 foreach (UserCertificationAssigned c in u.UserCertifications) TagFromv7Guid(c.UserCertificationID, tags);
-                foreach (ScheduleableUserGroupPickList.ScheduleableUserGroupPickListInfo g in ScheduleableUserGroupPickList.GetList())
-                    if (ScheduleableUserGroupUsersList.GetList(g.ID).Contains(u.ID)) TagFromv7Guid(g.ID, tags);
+                foreach (var g in groups)
+                    if (g.Value.Contains(u.ID)) TagFromv7Guid(g.Key, tags);
                 SetTags(o, tags);
                 if (customFieldDataToExport != null)
                     o.customFields = CustomFieldData(u, dateFields);

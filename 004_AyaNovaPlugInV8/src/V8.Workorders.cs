@@ -211,7 +211,7 @@ namespace AyaNova.PlugIn.V8
         private async Task ExportPartRequest(WorkorderItemPartRequest pr, long itemId)
         {
             var pos = new List<dynamic>();
-            long? poItemId = null;
+            var poItems = new List<dynamic>();
             foreach (poitemtowoitempartrequest link in PoItemPartRequestMap)
             {
                 if (link.v7woitempartrequestid != pr.ID || !V7ToV8IdMap.ContainsKey(link.v7poid)) continue;
@@ -219,7 +219,7 @@ namespace AyaNova.PlugIn.V8
                 pos.Add(po);
                 foreach (dynamic item in po.items)
                     if ((string)item.vendorPartNumber == pr.ID.ToString())
-                        poItemId = (long?)item.id;
+                        poItems.Add(item);
             }
             Guid warehouse = pr.PartWarehouseID == Guid.Empty ? PartWarehouse.DefaultWarehouseID : pr.PartWarehouseID;
             long id = util.IdFromResponse(await util.PostAsync("work-order/items/part-requests", new JObject
@@ -229,20 +229,17 @@ namespace AyaNova.PlugIn.V8
                 ["partWarehouseId"] = await Getv7v8IdMap(warehouse, RootObjectTypes.PartWarehouse, true),
                 ["quantity"] = pr.Quantity,
                 ["received"] = pr.Received,
-                ["purchaseOrderItemId"] = poItemId,
+                ["purchaseOrderItemId"] = poItems.Count == 0 ? null : (long?)poItems[poItems.Count - 1].id,
                 ["requestDate"] = util.DateToV8(pr.Created),
                 ["requestedByUserId"] = await Getv7v8IdMapNullOk(pr.Creator, RootObjectTypes.User, true)
             }));
-            foreach (dynamic po in pos)
+            foreach (dynamic item in poItems)
             {
-                foreach (dynamic item in po.items)
-                {
-                    if ((string)item.vendorPartNumber != pr.ID.ToString()) continue;
-                    item.workOrderItemPartRequestId = id;
-                    item.vendorPartNumber = null;
-                }
-                await util.PutAsync("purchase-order", po);
+                item.workOrderItemPartRequestId = id;
+                item.vendorPartNumber = null;
             }
+            foreach (dynamic po in pos)
+                await util.PutAsync("purchase-order", po);
         }
 
         static string WoDate(DateTime d)

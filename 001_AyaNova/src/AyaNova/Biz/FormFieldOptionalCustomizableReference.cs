@@ -56,8 +56,9 @@ namespace AyaNova.Biz
 
         /// <summary>
         /// The fields of a form that can be customized: the writable properties of the model the key names (the
-        /// model property is the field key; customer contacts are users, so Contact takes the User model) and its 16 custom fields ("{key}Custom1".."{key}Custom16"; work order,
-        /// quote and PM forms also carry their items' "WorkOrderItemCustomN"). Null for a key that is not a form.
+        /// model property is the field key; customer contacts are users, so Contact takes the User model) and its 16
+        /// custom fields ("{key}Custom1".."{key}Custom16"; work order, quote and PM forms also carry their items'
+        /// "WorkOrderItemCustomN"). Null for a key that is not a form.
         /// </summary>
         public static List<FormField> FormFieldReferenceList(string formKey)
         {
