@@ -602,7 +602,7 @@ namespace AyaNova.Api.Controllers
                             DisplayFileName = reader.GetString(2),
                             ContentType = reader.GetString(3),
                             LastModified = reader.GetDateTime(4),
-                            Notes = reader.GetString(5),
+                            Notes = reader.IsDBNull(5) ? null : reader.GetString(5),
                             Size = reader.GetInt64(6),
                             AttachedByUser = reader.GetString(7),
                         });
