@@ -301,6 +301,9 @@ namespace AyaNova.Api.Controllers
         {
             if (!serverState.IsOpen) return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
 
+            //Role based AUTH
+            if (!Authorized.HasCreateRole(HttpContext.Items, AyaType.Translation)) { return StatusCode(403, new ApiNotAuthorizedResponse()); }
+
             // Declared outside the try so the finally block can still reach it; it stays null when
             // the content-type check or the upload processing throws first.
             ApiUploadProcessor.ApiUploadedFilesResult uploadFormData = null;
