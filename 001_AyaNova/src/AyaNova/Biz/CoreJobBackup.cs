@@ -61,7 +61,7 @@ internal static class CoreJobBackup
 			//pg_dump --dbname=postgresql://{username}:{password}@{host}:{port}/{database-name} -Fc > outputfile
 			var csBuilder = new NpgsqlConnectionStringBuilder(ServerBootConfig.AYANOVA_DB_CONNECTION);
 			// The credentials travel on the pg_dump command line as a postgresql URI.
-			var connectionString = $"--dbname=postgresql://{csBuilder.Username}:{csBuilder.Password}@{csBuilder.Host}:{csBuilder.Port}/{csBuilder.Database}";
+			var connectionString = $"--dbname=postgresql://{Uri.EscapeDataString(csBuilder.Username ?? string.Empty)}:{Uri.EscapeDataString(csBuilder.Password ?? string.Empty)}@{csBuilder.Host}:{csBuilder.Port}/{csBuilder.Database}";
 			var fileName = "db-" + FileUtil.GetSafeDateFileName() + ".backup";
 			fileName = FileUtil.GetFullPathForBackupFile(fileName);
 
