@@ -245,7 +245,7 @@ namespace AyaNova.Biz
                         //Generate anon token
                         string anontoken = AuthController.GenRpt(translationSubscriptionId);
 
-                        string printTimeFormat = "'PDFDate':'{0}','PDFTime':'{1}'".FormatWith(new DateTime().ToShortDateString(), new DateTime().ToShortTimeString());
+                        string printTimeFormat = "'PDFDate':'{0}','PDFTime':'{1}'".FormatWith(DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString());
                         var h12 = subscription.Hour12 ? "true" : "false";
 
                         // Newtonsoft accepts the single-quoted JSON used here. The render job uses
