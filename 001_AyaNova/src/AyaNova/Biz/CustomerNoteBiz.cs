@@ -141,16 +141,20 @@ namespace AyaNova.Biz
             if (dbObject == null)
             {
                 AddError(ApiErrorCode.NOT_FOUND);
+                transaction?.Dispose();
                 return false;
             }
 
             //VALIDATION
             //check for use in parent biz
-            if (HasErrors) return false;
+            if (HasErrors) { transaction?.Dispose(); return false; }
 
 
             if (HasErrors)
+            {
+                transaction?.Dispose();
                 return false;
+            }
 
 
             ct.CustomerNote.Remove(dbObject);
