@@ -56,9 +56,10 @@ namespace AyaNova.Biz
                 {
                     Rate = (ServiceRate)oc.Get("servicerate", o.ServiceRateId);
                 }
-                // This assumes the cached or fetched service rate exists. A ServiceRateId that
-                // matches no row is cached as null and Name is then read from it.
-                o.ServiceRateViz = Rate.Name;
+                // A ServiceRateId that matches no row is cached as null, and the rate name is then
+                // left unset.
+                if (Rate != null)
+                    o.ServiceRateViz = Rate.Name;
             }
             TaxCode Tax = null;
             if (o.TaxCodeSaleId != null)
