@@ -29,11 +29,10 @@ namespace AyaNova.Biz
             _logger.LogDebug($"HandlePotentialNotificationEvent processing:  [AyaType:{proposedObj.AyaType}, AyaEvent:{ayaEvent}]");
             bool isNew = currentObj == null;
             var wObj = (PMItem)proposedObj;
-            // The item is keyed by its own PMId, yet the lookup passes AyaType.PMItem; the
-            // result's ParentId is what selects the PM row below.
-            var qid = await GetPMIdFromRelativeAsync(AyaType.PMItem, wObj.PMId, ct);
+            // The item carries its parent PMId directly, which selects the PM row below.
+            var qid = wObj.PMId;
             //We need to get PM serial another way because wobj.PM will be empty
-            var PMSerial = await ct.PM.AsNoTracking().Where(x => x.Id == qid.ParentId).Select(x => new { x.Serial, x.Tags }).FirstOrDefaultAsync();
+            var PMSerial = await ct.PM.AsNoTracking().Where(x => x.Id == qid).Select(x => new { x.Serial, x.Tags }).FirstOrDefaultAsync();
             // Falls back to "??" when no PM row matches, so the notification still goes out with a
             // placeholder name. Tags are not copied for items, only the name.
             wObj.Name = PMSerial != null ? PMSerial.Serial.ToString() : "??";
