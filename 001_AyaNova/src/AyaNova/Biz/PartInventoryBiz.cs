@@ -392,7 +392,7 @@ o.PartUpcViz=vc.Get("partupc",o.PartId);
                             var newObject = await CreateAsync(new dtInternalPartInventory(dt));
                             if (HasErrors)
                             {
-                                string s = $"Import error record {currentRecordNumber}:  " + newObject.Dump();
+                                string s = $"Import error record {currentRecordNumber}:  " + GetErrorsAsString() + " " + dt.Dump();
                                 errors.Add(s);
                                 // Errors are cleared per row, so one failed record does not mark
                                 // the rows that follow as failed.
