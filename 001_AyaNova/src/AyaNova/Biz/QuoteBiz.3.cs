@@ -118,9 +118,9 @@ namespace AyaNova.Biz
                     ContractOverrideType _overrideType = ContractOverrideType.PriceDiscount;
                     bool overrideContractApplied = false;
 
-                    // Every applicable override with a nonzero percentage overwrites the one
-                    // before it, so the value kept is from the last match in descending tag-count
-                    // order. An override applies only when all of its tags are on the rate; an
+                    // The first applicable override with a nonzero percentage, in descending
+                    // tag-count order, is the one used. An override applies only when all of its
+                    // tags are on the rate; an
                     // override with no tags matches every rate.
                     if (Contract.ContractServiceRateOverrideItems.Count > 0 && Rate != null)
                     {
@@ -139,6 +139,7 @@ namespace AyaNova.Biz
 
                                 _overrideType = op.OverrideType;
                                 overrideContractApplied = true;
+                                break;
                             }
                         }
                     }
