@@ -680,6 +680,7 @@ namespace AyaNova.Biz
                                     OverridePct = partOverride.OverridePct / 100;
                                     overrideType = partOverride.OverrideType;
                                     wasFilterMatch = true;
+                                    break;
                                 }
                             }
                         }
