@@ -602,7 +602,7 @@ namespace AyaNova.Biz
             await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, dbObject.Id, putObject.AyaType, AyaEvent.Modified), ct);
 
             //search index
-            await TaskSearchIndexAsync(dbObject, false);
+            await TaskSearchIndexAsync(putObject, false);
 
 
             //POPULATE Viz fields
