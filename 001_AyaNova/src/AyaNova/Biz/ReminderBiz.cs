@@ -548,7 +548,7 @@ namespace AyaNova.Biz
             {
 
                 //Any subscription definitions?
-                var Subs = await ct.NotifySubscription.Where(z => z.EventType == NotifyEventType.ReminderImminent).ToListAsync();
+                var Subs = await ct.NotifySubscription.Where(z => z.EventType == NotifyEventType.ReminderImminent && z.UserId == proposed.UserId).ToListAsync();
                 foreach (var sub in Subs)
                 {
                     //Check that user is active as well
