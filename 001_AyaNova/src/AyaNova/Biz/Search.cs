@@ -37,6 +37,10 @@ public static class Search
         //Parse search phrase into words/wildcards
         //https://www.postgresql.org/docs/current/static/textsearch-controls.html
         var PhraseItems = await BreakSearchPhraseAsync(translationId, searchParameters.Phrase);
+        if (PhraseItems.Count == 0)
+        {
+            return ReturnObject;
+        }
 
         //split lists into wild cards and otherwise
         List<string> AllSearchPhraseItems = PhraseItems;//compatabilty
@@ -81,8 +85,8 @@ public static class Search
             sbSQL.Append($"COUNT(*) FILTER (WHERE asearchdictionary.word LIKE @p{++i}) AS st{i}, ");
         }
 
-        // Drops the trailing ", " left by the last column. If the phrase broke into no words, this
-        // cuts into the SELECT text itself and the SQL is no longer valid.
+        // Drops the trailing ", " left by the last column. The phrase broke into at least one word,
+        // so at least one column is always present here.
         sbSQL.Length = sbSQL.Length - 2;//remove last comma
 
         string clResult = string.Empty;
@@ -731,9 +735,12 @@ public static class Search
             foreach (string stp in this.searchTerms)
             {
                 // '%' is stripped, so a wildcard term is matched as a plain substring. A term made
-                // only of '%' becomes empty, and IndexOf of an empty string matches at every
-                // position.
+                // only of '%' becomes empty and is skipped.
                 string temp = stp.ToLower(System.Globalization.CultureInfo.CurrentCulture).Replace("%", "");
+                if (temp.Length == 0)
+                {
+                    continue;
+                }
                 int nPos = tempText.IndexOf(temp);
                 if (nPos != -1)
                 {
