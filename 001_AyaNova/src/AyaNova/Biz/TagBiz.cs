@@ -46,7 +46,11 @@ namespace AyaNova.Biz
 				return inTags;
 			List<string> NormalizedTags = new List<string>();
 			foreach (string t in inTags)
-				NormalizedTags.Add(NormalizeTag(t));
+			{
+				string nt = NormalizeTag(t);
+				if (!string.IsNullOrEmpty(nt))
+					NormalizedTags.Add(nt);
+			}
 			NormalizedTags.Sort();
 			// Sorting before Distinct makes the result ordered and free of duplicates, so labels
 			// that differ only in case or spacing collapse to one, e.g. "Big  Truck" and "big
