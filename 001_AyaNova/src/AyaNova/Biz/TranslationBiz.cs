@@ -63,6 +63,12 @@ namespace AyaNova.Biz
                 return null;
             }
 
+            if (dbObject.Stock == true)
+            {
+                AddError(ApiErrorCode.INVALID_OPERATION, "object", "Translation is a Stock translation and cannot be modified");
+                return null;
+            }
+
             //ASSIGN PUTOBJECT VALUES TO DBOBJECT AS APPROPRIATE AND TAKE INTO ACCOUNT 
             //AUTOMAPPING OF REFERENCES (INCLUDING COLLECTIONS!)
             //Some props should only be replaced if they are not null, for example a object that updates only the password
@@ -506,7 +512,7 @@ namespace AyaNova.Biz
     }
 
     //Display is required, so if a null(can't add anything to it so it would be null because of the check for differences that removes anything that passed unchanged) was sent default to the Key value
-    foreach (var i in proposedObj.TranslationItems.Where(z => z.Display.Length < 1))
+    foreach (var i in proposedObj.TranslationItems.Where(z => string.IsNullOrEmpty(z.Display)))
             {
                 i.Display = i.Key;
             }
