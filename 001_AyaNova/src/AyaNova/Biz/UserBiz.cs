@@ -563,7 +563,7 @@ namespace AyaNova.Biz
             putObject.PasswordResetCodeExpire = dbObject.PasswordResetCodeExpire;
 
             //new password given means hash it, otherwise keep the old one
-            if (!string.IsNullOrWhiteSpace(putObject.Password))
+            if (!string.IsNullOrWhiteSpace(putObject.Password) && putObject.Password != dbObject.Password)
                 putObject.Password = Hasher.hash(putObject.Salt, putObject.Password);
             else
                 putObject.Password = dbObject.Password;
@@ -757,9 +757,7 @@ namespace AyaNova.Biz
         {
             // A transaction is opened only when the caller gave none. With a parent transaction
             // the commit is left to the caller.
-            IDbContextTransaction transaction = null;
-            if (parentTransaction == null)
-                transaction = await ct.Database.BeginTransactionAsync();
+            await using IDbContextTransaction transaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
 
             //To delete we need the full object with tags, otherwise tags repository won't know it's being deleted
             var dbObject = await ct.User.SingleOrDefaultAsync(z => z.Id == id);
