@@ -96,7 +96,7 @@ namespace AyaNova.Biz
 
             // #XX Work Order - status age  (WO's stuck at a given status)
             //First clear out all the events for this object and this notification type
-            await NotifyEventHelper.ClearPriorEventsForObject(ct, AyaType.WorkOrder, proposedObj.Id, NotifyEventType.WorkorderStatusAge);
+            await NotifyEventHelper.ClearPriorEventsForObject(ct, AyaType.WorkOrder, oProposed.WorkOrderId, NotifyEventType.WorkorderStatusAge);
 
             //--------------
             var staffAllSubscribedTargets = await ct.NotifySubscription.AsNoTracking().Where(z =>
@@ -340,7 +340,7 @@ namespace AyaNova.Biz
 
                 // #XX Work Order - status age  (WO's stuck at a given status)
                 //First clear out all the events for this object and this notification type
-                await NotifyEventHelper.ClearPriorCustomerNotifyEventsForObject(ct, proposedObj.AyaType, proposedObj.Id, NotifyEventType.WorkorderStatusAge);
+                await NotifyEventHelper.ClearPriorCustomerNotifyEventsForObject(ct, AyaType.WorkOrder, oProposed.WorkOrderId, NotifyEventType.WorkorderStatusAge);
 
                 //--------------
                 var customerAllSubscribedTargets = await ct.CustomerNotifySubscription.AsNoTracking().Where(z =>
@@ -348,8 +348,8 @@ namespace AyaNova.Biz
                  .OrderBy(z => z.Id)
                  .ToListAsync();
 
-                // Prior customer status age events were cleared just above, keyed by the state
-                // object's type and id, and at most one new one is added for the lowest matching
+                // Prior customer status age events were cleared just above, keyed by the work
+                // order's type and id, and at most one new one is added for the lowest matching
                 // subscription id.
                 foreach (var sub in customerAllSubscribedTargets)
                 {
