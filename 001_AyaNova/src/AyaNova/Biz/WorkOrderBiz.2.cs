@@ -30,7 +30,7 @@ namespace AyaNova.Biz
             //Start with the wo data for it
             var ret = await ct.WorkOrder.AsNoTracking().Include(x => x.States).SingleOrDefaultAsync(x => x.Id == wid.ParentId, new System.Threading.CancellationToken());
             // No parent work order means there is nothing to report for this id. The caller gets
-            // null, and in a report batch that null goes into the batch list.
+            // null, and a report batch leaves that id out.
             if (ret == null)
                 return null;
 
@@ -181,7 +181,9 @@ namespace AyaNova.Biz
 
                     // Every record is loaded with display names filled in for reporting, whether
                     // the selected row is a work order or a child record.
-                    batchResults.Add(await WorkOrderGetPartialAsync(dataListSelectedRequest.AType, id, dataListSelectedRequest.IncludeWoItemDescendants, true));
+                    var partial = await WorkOrderGetPartialAsync(dataListSelectedRequest.AType, id, dataListSelectedRequest.IncludeWoItemDescendants, true);
+                    if (partial != null)
+                        batchResults.Add(partial);
                 }
 
                 //process received batch of records
@@ -245,7 +247,7 @@ namespace AyaNova.Biz
                 vizFields = await ct.WorkOrderViz
                                         .AsNoTracking()
                                         .Where(z => z.Id == o.Id)
-                                        .Select(z => new WorkOrderViz { Id = z.Id, TenantId = z.TenantId, Number = z.Number, Rev = z.Rev, Name = z.Name, Completed = z.Completed, OriginalEquipmentId = z.OriginalEquipmentId, LastClosed = z.LastClosed, DoNotBill = z.DoNotBill })
+                                        .Select(z => new WorkOrderViz { Id = z.Id, TenantId = z.TenantId, Number = z.Number, Rev = z.Rev, Name = z.Name, Completed = z.Completed, OriginalEquipmentId = z.OriginalEquipmentId, LastClosed = z.LastClosed, DoNotBill = z.DoNotBill, Pmid = z.Pmid })
                                         .SingleOrDefaultAsync();
                 // A null result is cached too. A cache miss is read as null, though, so a missing
                 // row is queried again on every call.
@@ -356,8 +358,8 @@ namespace AyaNova.Biz
             if (eip != null)
             {
                 o.OriginalEquipmentName = eip.CustomerInventoryName;
-                // The location name and id are copied only when the pair's LocationId is null.
-                if (eip.LocationId == null)
+                // The location name and id are copied only when the pair has a LocationId.
+                if (eip.LocationId != null)
                 {
                     o.OriginalEquipmentCurrentLocationName = eip.LocationName;
                     o.OriginalEquipmentCurrentLocationId = eip.LocationId;
