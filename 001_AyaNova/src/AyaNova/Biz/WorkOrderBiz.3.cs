@@ -39,6 +39,11 @@ namespace AyaNova.Biz
             //MUST get "PREVIOUS" status and "NEW" status state roles
             //need them to determine if the user can perform this action based on the roles they have
             WorkOrderStatus NewStatusInfo = await ct.WorkOrderStatus.AsNoTracking().FirstOrDefaultAsync(x => x.Id == newObject.WorkOrderStatusId);
+            if (NewStatusInfo == null)
+            {
+                AddError(ApiErrorCode.VALIDATION_INVALID_VALUE, nameof(newObject.WorkOrderStatusId));
+                return null;
+            }
             // Stays null when the work order has never had a status.
             WorkOrderStatus PreviousStatusInfo = null;
             //Nullable id means that first ever state may not be present so default state, add when we need to
