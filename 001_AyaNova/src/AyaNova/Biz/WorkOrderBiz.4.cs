@@ -574,6 +574,7 @@ namespace AyaNova.Biz
                                     pricePercentToApply = contractServiceRateOverride.OverridePct / 100;
                                     overrideType = contractServiceRateOverride.OverrideType;
                                     skipAllGeneral = true;
+                                    break;
                                 }
                             }
                         }
