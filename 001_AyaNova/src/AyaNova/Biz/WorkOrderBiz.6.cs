@@ -314,6 +314,8 @@ namespace AyaNova.Biz
                 return false;
             }
 
+            var currentObj = await ct.WorkOrderItemScheduledUser.AsNoTracking().SingleOrDefaultAsync(z => z.Id == p.Id);
+
             // The tracked row is changed in place before validating, so SaveChanges writes these
             // three fields together and the caller must not save the context if errors are
             // returned.
@@ -323,7 +325,7 @@ namespace AyaNova.Biz
 
 
             //Validate
-            await ScheduledUserValidateAsync(dbObject, dbObject);
+            await ScheduledUserValidateAsync(dbObject, currentObj);
             if (HasErrors)
                 return false;
 
