@@ -59,6 +59,7 @@ namespace AyaNova.Biz
             //note whether the unit or the return date changed
             bool changeOfUnit = dbObject.LoanUnitId != putObject.LoanUnitId;
             bool changeOfReturned = dbObject.ReturnDate != putObject.ReturnDate;
+            var oldLoanUnitId = dbObject.LoanUnitId;
 
             //copy values from object sent from client onto retrieved db object
             ct.Replace(dbObject, putObject);
@@ -86,12 +87,21 @@ namespace AyaNova.Biz
             await LoanHandlePotentialNotificationEvent(AyaEvent.Modified, putObject, dbObject);
 
             // Runs after the line is saved, so a failure here leaves the line changed but the
-            // unit's loan link unchanged. The unit is looked up by dbObject.LoanUnitId, which
-            // after Replace holds the new unit id. On a change of unit, the old unit is not looked
-            // at here, so it keeps pointing at this line.
+            // unit's loan link unchanged. Replace copies nothing onto dbObject, so the old unit
+            // is oldLoanUnitId and the new one putObject.LoanUnitId. On a change of unit, the old
+            // unit is freed first if it still points at this line.
             if (changeOfUnit || changeOfReturned)
             {
-                var unit = await ct.LoanUnit.FirstOrDefaultAsync(x => x.Id == dbObject.LoanUnitId);
+                if (changeOfUnit)
+                {
+                    var oldUnit = await ct.LoanUnit.FirstOrDefaultAsync(x => x.Id == oldLoanUnitId && x.WorkOrderItemLoanId == putObject.Id);
+                    if (oldUnit != null)
+                    {
+                        oldUnit.WorkOrderItemLoanId = null;
+                        await ct.SaveChangesAsync();
+                    }
+                }
+                var unit = await ct.LoanUnit.FirstOrDefaultAsync(x => x.Id == putObject.LoanUnitId);
                 if (unit != null)
                 {
                     //only touch the unit if it is free or already loaned on this item
