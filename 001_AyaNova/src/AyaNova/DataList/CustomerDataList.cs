@@ -14,8 +14,8 @@ namespace AyaNova.DataList
         {
             DefaultListAType = AyaType.Customer;
             // The lateral subquery runs once per customer and returns at most one work order, the
-            // one with the latest service date. In PostgreSQL a DESC sort puts null service dates
-            // first, so an undated work order is chosen ahead of dated ones. ON TRUE keeps
+            // completed one with the latest service date. Work orders that are not completed or
+            // have no service date are never chosen. ON TRUE keeps
             // customers who have no work orders, and their LastServiceWorkOrder columns come back
             // null. Two work orders with the same service date leave the choice between them
             // unspecified. The alias lwo and the three column names are referenced by the field
@@ -30,6 +30,8 @@ LEFT JOIN LATERAL
 		FROM AWORKORDER
 		LEFT JOIN AWORKORDERSTATUS ON AWORKORDER.LASTSTATUSID = AWORKORDERSTATUS.ID
 		WHERE AWORKORDER.CUSTOMERID = ACUSTOMER.ID
+			AND AWORKORDERSTATUS.COMPLETED = TRUE
+			AND AWORKORDER.SERVICEDATE IS NOT NULL
 		ORDER BY AWORKORDER.SERVICEDATE DESC
 		LIMIT 1) AS LWO ON TRUE";
             // The role set is looked up from DefaultListAType, so the list type set on the line
