@@ -128,8 +128,8 @@ internal class ServiceRequestDataList : DataListProcessingBase
             SqlValueColumnName = "aunit.serial"
         });
 
-        // The id is the work order item id (wi.id), but the shown value is the parent work order
-        // serial (w.serial), reached through two left joins. A request not linked to a work order
+        // The id is the parent work order id (w.id) and the shown value is its serial
+        // (w.serial), reached through two left joins. A request not linked to a work order
         // item gives nulls for both.
         FieldDefinitions.Add(new DataListFieldDefinition
         {
@@ -137,7 +137,7 @@ internal class ServiceRequestDataList : DataListProcessingBase
             TKey = "WorkOrder",
             UiFieldDataType = UiFieldDataType.Numeric,
             AType = AyaType.WorkOrder,
-            SqlIdColumnName = "wi.id",
+            SqlIdColumnName = "w.id",
             SqlValueColumnName = "w.serial"
         });
 
