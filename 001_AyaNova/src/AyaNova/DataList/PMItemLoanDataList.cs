@@ -51,11 +51,11 @@ namespace AyaNova.DataList
             //so the first pass if renaming columns would be to search the UI for any references
             FieldDefinitions = new List<DataListFieldDefinition>();
 
-            // This field is the row id, and its id column is apmitemloan.id rather than the loan
-            // unit id. Opening a row therefore identifies the individual loan record, while the
-            // AType and display name come from the loan unit. Its FieldKey is also used in
-            // DefaultColumns and DefaultSortBy.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemLoanUnit", FieldKey = "WorkOrderItemLoanUnit", UiFieldDataType = UiFieldDataType.String, AType = Biz.AyaType.LoanUnit, SqlIdColumnName = $"apmitemloan.id", SqlValueColumnName = $"aloanunit.name", IsRowId = true });
+            // This field is the row id, and its id column is apmitemloan.id, matching its AType.
+            // Opening a row therefore identifies the individual loan record, while the display
+            // name comes from the loan unit. Its FieldKey is also used in DefaultColumns and
+            // DefaultSortBy.
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemLoanUnit", FieldKey = "WorkOrderItemLoanUnit", UiFieldDataType = UiFieldDataType.String, AType = Biz.AyaType.PMItemLoan, SqlIdColumnName = $"apmitemloan.id", SqlValueColumnName = $"aloanunit.name", IsRowId = true });
             // The stored rate is shown through the LoanUnitRateUnit enum, and EnumType carries
             // that enum's trimmed type name.
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemLoanRate", FieldKey = "WorkOrderItemLoanRate", UiFieldDataType = UiFieldDataType.Enum, EnumType = Util.StringUtil.TrimTypeName(typeof(Biz.LoanUnitRateUnit).ToString()), SqlValueColumnName = $"apmitemloan.rate" });
