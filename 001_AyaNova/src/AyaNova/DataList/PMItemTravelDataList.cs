@@ -118,14 +118,14 @@ namespace AyaNova.DataList
 
 
             // The id column is the rate foreign key, not the travel id, so the cell links to the
-            // rate record; the value comes from the atravelrate join. The AType is ServiceRate
-            // although the join reads the travel rate table.
+            // rate record; the value comes from the atravelrate join. The AType is TravelRate,
+            // matching the travel rate table the join reads.
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderItemTravelServiceRateID",
                 FieldKey = "WorkOrderItemTravelServiceRateID",
                 UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.ServiceRate,
+                AType = (int)AyaType.TravelRate,
                 SqlIdColumnName = "apmitemtravel.travelrateid",
                 SqlValueColumnName = "atravelrate.name",
 
