@@ -65,9 +65,9 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseTaxPaid", FieldKey = "WorkOrderItemExpenseTaxPaid", AType = AyaType.WorkOrderItemExpense, UiFieldDataType = UiFieldDataType.Currency, SqlIdColumnName = "aquoteitemexpense.id", SqlValueColumnName = "aquoteitemexpense.taxpaid" });
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseChargeAmount", FieldKey = "WorkOrderItemExpenseChargeAmount", AType = AyaType.WorkOrderItemExpense, UiFieldDataType = UiFieldDataType.Currency, SqlIdColumnName = "aquoteitemexpense.id", SqlValueColumnName = "aquoteitemexpense.chargeamount" });
             // The value comes from the auser alias, which is joined on the expense's userid. It is
-            // not the quote preparer, which comes from aprepuser. The id column is the expense id,
-            // not the user id.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseUserID", FieldKey = "WorkOrderItemExpenseUserID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemExpense, SqlIdColumnName = "aquoteitemexpense.id", SqlValueColumnName = "auser.name" });
+            // not the quote preparer, which comes from aprepuser. The id column is the expense's
+            // user id.
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseUserID", FieldKey = "WorkOrderItemExpenseUserID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.User, SqlIdColumnName = "aquoteitemexpense.userid", SqlValueColumnName = "auser.name" });
             // This field has no AType and no id column, so it shows a plain boolean value that
             // cannot be opened as a record.
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseChargeToCustomer", FieldKey = "WorkOrderItemExpenseChargeToCustomer", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "aquoteitemexpense.chargetocustomer" });
