@@ -61,9 +61,9 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPartRequestPartID", FieldKey = "WorkOrderItemPartRequestPartID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Part, SqlIdColumnName = "aworkorderitempartrequest.id", SqlValueColumnName = "apart.name", IsRowId = true });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPartRequestPartWarehouseID", FieldKey = "WorkOrderItemPartRequestPartWarehouseID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.PartWarehouse, SqlIdColumnName = "aworkorderitempartrequest.partwarehouseid", SqlValueColumnName = "apartwarehouse.name" });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPartRequestQuantity", FieldKey = "WorkOrderItemPartRequestQuantity", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "aworkorderitempartrequest.quantity" });
-            // Like the part name column, this takes its id from the part request row rather than
-            // the part.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PartUPC", FieldKey = "PartRequestPartUPC", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Part, SqlIdColumnName = "aworkorderitempartrequest.id", SqlValueColumnName = "apart.upc" });
+            // Unlike the part name column, this takes its id from the part rather than the part
+            // request row.
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PartUPC", FieldKey = "PartRequestPartUPC", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Part, SqlIdColumnName = "aworkorderitempartrequest.partid", SqlValueColumnName = "apart.upc" });
             // The three purchase order fields share apurchaseorder.id. All of them are null for a
             // request not yet linked to a purchase order item, because the joins are left joins.
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PurchaseOrder", FieldKey = "WorkOrderItemPartRequestPurchaseOrder", UiFieldDataType = UiFieldDataType.Number, AType = AyaType.PurchaseOrder, SqlIdColumnName = "apurchaseorder.id", SqlValueColumnName = "apurchaseorder.serial" });
