@@ -69,9 +69,10 @@ internal class WorkOrderCreatedCount : IAyaKPI
         // Buckets with no orders produce no row, so the chart has gaps rather than zeros. For
         // example, 'month' across a quarter with nothing created in February gives two points.
         _dataQuery = $@"SELECT row_to_json(t) as res from (	
-                                SELECT COUNT(AWORKORDER.ID) Y,
+                                SELECT COUNT(DISTINCT AWORKORDER.ID) Y,
                                 DATE_TRUNC('{interval}',AWORKORDER.createddate) X
                                 FROM AWORKORDER
+                                LEFT JOIN AWORKORDERITEM ON AWORKORDERITEM.WORKORDERID = AWORKORDER.ID
                                 WHERE {woCreatedDateSpan_criteria} {wotags_criteria} {woitemtags_criteria}
                                 GROUP BY X
                                 ORDER BY X ASC                          
