@@ -233,7 +233,7 @@ namespace AyaNova.PickList
             //do where if it's needed
 
             //Are we going to use a " where " clause?
-            if (preIds.Length > 0 || (sqlAutocompleteSearch.Count > 0) | useVariant | FilterByTag | !IncludeInactive)
+            if (preIds.Length > 0 || (sqlAutocompleteSearch.Count > 0) | useVariant | FilterByTag | !String.IsNullOrWhiteSpace(activeFilter))
             {
                 // Order matters: variant, then tag, then active, then preselected, then the text
                 // search, each ending in and, with the trailing and trimmed below.
@@ -252,7 +252,7 @@ namespace AyaNova.PickList
                 }
 
                 //Include inactive?
-                if (!IncludeInactive)
+                if (!String.IsNullOrWhiteSpace(activeFilter))
                 {
                     //Yes, will we use an " and "?
                     Select.Append(activeFilter);
