@@ -71,7 +71,8 @@ namespace AyaNova.Util
                 };
                 process.Start();
                 //CAREFUL THIS SEEMS TO WORK UNDER WINDOWS AND LINUX BUT I WONDER IF IT WILL FAIL IN OTHER CIRCUMSTANCES
-                string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd() + " ";
+                var stdErrTask = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd() + stdErrTask.Result + " ";
                 //It's good to wait for the termination of
                 //the application so as to return an accurate result
                 if (!process.WaitForExit(waitForExitTimeOut))
