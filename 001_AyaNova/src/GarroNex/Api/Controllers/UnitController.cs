@@ -194,7 +194,7 @@ namespace AyaNova.Api.Controllers
         {
             //GATEKEEPER///////////////////////////////////
             if (!serverState.IsOpen) return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));//503 Service Unavailable
-            if (!Authorized.HasReadFullRole(HttpContext.Items, AyaType.Part)) return StatusCode(403, new ApiNotAuthorizedResponse());//403   
+            if (!Authorized.HasReadFullRole(HttpContext.Items, AyaType.Unit)) return StatusCode(403, new ApiNotAuthorizedResponse());//403   
             if (!ModelState.IsValid) return BadRequest(new ApiErrorResponse(ModelState));//400
             //////////////////////////////////////////////
             if (searchParam.tags.Count == 0) return BadRequest(new ApiErrorResponse(ApiErrorCode.INVALID_OPERATION, "tags", "tags are required"));
