@@ -108,6 +108,15 @@ internal class Program
             // Closing standard input comes before waiting for the database process to exit.
             postgresProcess.StandardInput.Close();
             postgresProcess.WaitForExit();
+            // pg_ctl start leaves the server running in the background, so it is stopped through pg_ctl.
+            var stopInfoPg = new ProcessStartInfo(startInfoPg.FileName);
+            stopInfoPg.Arguments = $"-D \"{Path.Combine(ayaNovadataFilesDirectory, "database")}\" stop";
+            stopInfoPg.WorkingDirectory = startInfoPg.WorkingDirectory;
+            stopInfoPg.UseShellExecute = false;
+            using (var stopPg = Process.Start(stopInfoPg))
+            {
+                stopPg.WaitForExit();
+            }
             Console.WriteLine("Postgres shut down, exiting.");
         }
         return;

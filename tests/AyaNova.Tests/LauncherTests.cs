@@ -42,7 +42,7 @@ public class LauncherTests
     {
         var install = Directory.CreateTempSubdirectory("aylaunch").FullName;
         File.WriteAllText(Path.Combine(install, "config.json"), "{\"AYANOVA_DATA_PATH\":\"%AYTEST_ROOT%/data\"}");
-        Script(Path.Combine(install, "local-postgres", "bin", "pg_ctl.exe"), $"echo \"$@\" > \"{install}/pg_args\"");
+        Script(Path.Combine(install, "local-postgres", "bin", "pg_ctl.exe"), $"echo \"$@\" >> \"{install}/pg_args\"");
         Script(Path.Combine(install, "AyaNova.exe"), "echo booting\necho 'BOOT: COMPLETED - SERVER OPEN'\nsleep 1\necho bye");
 
         var (output, opened) = Run(install);
@@ -54,6 +54,7 @@ public class LauncherTests
             opened.Split('\n', StringSplitOptions.RemoveEmptyEntries));
         var pgArgs = File.ReadAllText(Path.Combine(install, "pg_args"));
         Assert.Contains($"-D {install}/data/database -o -p 5432 -l {install}/data/logs/postgres.log start", pgArgs);
+        Assert.EndsWith($"-D {install}/data/database stop\n", pgArgs);
     }
 
     [Fact]
