@@ -185,7 +185,8 @@ namespace AyaNova.Plugin.ExportToExcel
          // An IListSource is unwrapped to its inner list before filling.
          if (source is IListSource)
          {
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached)
+               System.Diagnostics.Debugger.Break();
             FillDataTable(dt, ((IListSource)source).GetList());
             return;
          }
@@ -195,7 +196,8 @@ namespace AyaNova.Plugin.ExportToExcel
              FillDataTable(dt, (IList)source);
             return;
          }
-         System.Diagnostics.Debugger.Break();
+         if (System.Diagnostics.Debugger.IsAttached)
+            System.Diagnostics.Debugger.Break();
          // A single object is wrapped in a one-item list so the list overload handles it as one
          // row.
          ArrayList al = new ArrayList();
@@ -258,7 +260,8 @@ namespace AyaNova.Plugin.ExportToExcel
          // themselves.
          if (firstItem is ValueType && firstItem.GetType().IsPrimitive)
          {
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached)
+                System.Diagnostics.Debugger.Break();
             ColumnInfo ci;
             ci.columnName = "Nothing";
             ci.columnType = firstItem.GetType();
@@ -269,7 +272,8 @@ namespace AyaNova.Plugin.ExportToExcel
          // A list of strings becomes one column named "Text".
          if (firstItem is string)
          {
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached)
+                System.Diagnostics.Debugger.Break();
             ColumnInfo ci;
             ci.columnName = "Text";
             ci.columnType = typeof(string);
@@ -346,7 +350,8 @@ namespace AyaNova.Plugin.ExportToExcel
           FieldInfo[] fi = itemType.GetFields();
           for (int n = 0; n < fi.Length; n++)
           {
-              System.Diagnostics.Debugger.Break();
+              if (System.Diagnostics.Debugger.IsAttached)
+                  System.Diagnostics.Debugger.Break();
               ColumnInfo ci;
               ci.columnName = fi[n].Name;
               ci.columnType = fi[n].FieldType;
@@ -371,19 +376,22 @@ namespace AyaNova.Plugin.ExportToExcel
           DataRowView drv = target as DataRowView;
           if (drv != null)
           {
-              System.Diagnostics.Debugger.Break();
+              if (System.Diagnostics.Debugger.IsAttached)
+                  System.Diagnostics.Debugger.Break();
               return ((DataRowView)target)[propertyName].ToString();
           }
           else if (target is ValueType && target.GetType().IsPrimitive)
           {
-              System.Diagnostics.Debugger.Break();
+              if (System.Diagnostics.Debugger.IsAttached)
+                  System.Diagnostics.Debugger.Break();
               if (target == null)
                   return string.Empty;
               return target.ToString();
           }
           else if (target is string)
           {
-              System.Diagnostics.Debugger.Break();
+              if (System.Diagnostics.Debugger.IsAttached)
+                  System.Diagnostics.Debugger.Break();
               return (target == null) ? string.Empty : target.ToString();
           }
           
@@ -420,17 +428,20 @@ namespace AyaNova.Plugin.ExportToExcel
           DataRowView drv = target as DataRowView;
           if (drv != null)
           {          
-              System.Diagnostics.Debugger.Break();
+              if (System.Diagnostics.Debugger.IsAttached)
+                  System.Diagnostics.Debugger.Break();
               return ((DataRowView)target)[propertyName].ToString();
           }
           else if (target is ValueType && target.GetType().IsPrimitive)
           {
-              System.Diagnostics.Debugger.Break();
+              if (System.Diagnostics.Debugger.IsAttached)
+                  System.Diagnostics.Debugger.Break();
               return (target == null) ? string.Empty : target.ToString();
           }
           else if (target is string)
           {
-              System.Diagnostics.Debugger.Break();
+              if (System.Diagnostics.Debugger.IsAttached)
+                  System.Diagnostics.Debugger.Break();
               return (target == null) ? string.Empty : target.ToString();
           }
 
