@@ -28,7 +28,7 @@ namespace ExportToExcel.Tests
             {
                 FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                 List<Control> all = Descendants(f).ToList();
-                ComboBox name = all.OfType<ComboBox>().FirstOrDefault(c => c.Text.EndsWith(".xlsx"));
+                ComboBox name = all.OfType<ComboBox>().FirstOrDefault(c => c.Text.EndsWith(".xls"));
                 Button save = all.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save");
                 if (text != null)
                 {

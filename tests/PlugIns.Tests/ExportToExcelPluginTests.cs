@@ -28,7 +28,7 @@ namespace ExportToExcel.Tests
         public void ExportWritesTheHeaderAndOnlyTheSelectedRowsOfAClientList()
         {
             IAyaNovaPlugin plugin = StartPlugin();
-            string path = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            string path = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N") + ".xls");
             var selected = new List<Guid>
             {
                 new Guid("11111111-1111-1111-1111-111111111111"),

@@ -285,7 +285,8 @@ namespace ExportToExcel.Internal
             object idFld = AyaBizUtils.GetBizObjectStaticPropertyValue(sender, "IDField");
             if (idFld == null)
             {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached)
+                    System.Diagnostics.Debugger.Break();
                 idFld = "";
             }
             adapter.Fill(ds, sender, SelectedItems, _localizedText, idFld.ToString());
@@ -373,7 +374,7 @@ namespace ExportToExcel.Internal
             string TypeName = _localizedText.GetLocalizedText(GetObjectName(sender));
             if (String.IsNullOrEmpty(TypeName))
                 TypeName = sender.ToString().Replace("System.Collections.Generic.List`1[", "");
-            dlg.FileName = TypeName + ".xlsx";
+            dlg.FileName = TypeName + ".xls";
             System.Windows.Forms.DialogResult res = dlg.ShowDialog();
 
             // On cancel the workbook is discarded without being saved.
