@@ -70,18 +70,18 @@ namespace AyaNova.PlugIn.V8
             dynamic data2 = resp2.ObjectResponse["data"];
             // SMTP delivery stays off until the user confirms these settings.
             data2.smtpDeliveryActive = false;
-            // When the host holds a colon, only the part before it is sent and the port comes from
-            // NotifySMTPPort. For example, "mailhost:25" sends "mailhost". Without a colon, the
-            // port defaults to 587.
+            // When the host holds a colon, the part before it is sent as the address and the part
+            // after it as the port. For example, "mailhost:25" sends "mailhost" and port 25.
+            // Without a colon, the port comes from NotifySMTPPort.
             if (AyaBizUtils.GlobalSettings.NotifySMTPHost.Contains(":"))
             {
                 data2.smtpServerAddress = AyaBizUtils.GlobalSettings.NotifySMTPHost.Split(':')[0];
-                data2.smtpServerPort = AyaBizUtils.GlobalSettings.NotifySMTPPort;
+                data2.smtpServerPort = int.Parse(AyaBizUtils.GlobalSettings.NotifySMTPHost.Split(':')[1]);
             }
             else
             {
                 data2.smtpServerAddress = AyaBizUtils.GlobalSettings.NotifySMTPHost;
-                data2.smtpServerPort = 587;
+                data2.smtpServerPort = AyaBizUtils.GlobalSettings.NotifySMTPPort;
             }
             data2.smtpAccount = AyaBizUtils.GlobalSettings.NotifySMTPAccount;
             data2.smtpPassword = AyaBizUtils.GlobalSettings.NotifySMTPPassword;
