@@ -108,6 +108,7 @@ namespace AyaNova.PlugIn.V8
                 obj.postAddress = ayaClient.MailToAddress.DeliveryAddress;
                 obj.postCity = ayaClient.MailToAddress.City;
                 obj.postRegion = ayaClient.MailToAddress.StateProv;
+                obj.postCountry = ayaClient.MailToAddress.Country;
                 obj.postCode = ayaClient.MailToAddress.Postal;
 
                 obj.address = ayaClient.GoToAddress.DeliveryAddress;
