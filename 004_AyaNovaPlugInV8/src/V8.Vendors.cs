@@ -74,6 +74,7 @@ namespace AyaNova.PlugIn.V8
                     o.postAddress = vendor.MailToAddress.DeliveryAddress;
                     o.postCity = vendor.MailToAddress.City;
                     o.postRegion = vendor.MailToAddress.StateProv;
+                    o.postCountry = vendor.MailToAddress.Country;
                     o.postCode = vendor.MailToAddress.Postal;
 
                     o.address = vendor.GoToAddress.DeliveryAddress;
