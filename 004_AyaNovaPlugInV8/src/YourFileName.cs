@@ -969,14 +969,14 @@ namespace AyaNova.PlugIn.V8
             foreach (var item in v7AllIDs)
             {
                 var wItem = await util.GetSingleObjectAsync<V7Part>(RootObjectTypes.Part, item.ID);
-                // Only parts whose V7 type is assembly are converted again here. Their ids are
-                // mapped a second time, so Addv7v8IdMap throws for any assembly that the part
-                // export already mapped.
+                // Only parts whose V7 type is assembly are converted again here. An id that the
+                // part export already mapped keeps its existing mapping.
                 if ((PartType)wItem.PartType == PartType.Assembly)
                 {
                     var n = await ConvertV7PartAssy(wItem); //convert this as assembly type
                     finalItems.Add(n);
-                    Addv7v8IdMap(item.ID, n.PartID);
+                    if (!V7ToV8IdMap.ContainsKey(item.ID))
+                        Addv7v8IdMap(item.ID, n.PartID);
                     count++;
 
                     //save to server in pages of 100 
@@ -1172,6 +1172,8 @@ namespace AyaNova.PlugIn.V8
             // maps, so this step has to run after parts and warehouses have been posted.
             V8Parts = await util.GetAllAsync(RootObjectTypes.Part, V8Parts);
             var V8Wh = await util.GetAllAsync(RootObjectTypes.Warehouse, new List<AyaNova.DataList.PartWarehouseItem>());
+            var v7PartIds = new List<V7PartId>();
+            await util.GetAllAsync(RootObjectTypes.PartId, v7PartIds);
 
             for (int i = 0; i < V8Parts.Count; i++)
             {
@@ -1185,7 +1187,8 @@ namespace AyaNova.PlugIn.V8
                     var V7Serials = new List<V7AccountingSync>();
                     //set a filter to pull only those for that part id in the serials
                     //Can't use a non-deleted filter it returns no hits
-                    V7Serials = await util.GetFilteredAsync2(RootObjectTypes.AccountingSync, V7Serials, "PartInventory.Part.UniqueID=guid\"" + V8Parts[i].PartID.ToString() + "\"");
+                    Guid v7PartGuid = v7PartIds.Where(p => V7ToV8IdMap.ContainsKey(p.ID) && V7ToV8IdMap[p.ID] == V8Parts[i].PartID).Select(p => p.ID).FirstOrDefault();
+                    V7Serials = await util.GetFilteredAsync2(RootObjectTypes.AccountingSync, V7Serials, "PartInventory.Part.UniqueID=guid\"" + v7PartGuid.ToString() + "\"");
                     // This holds the serials still on hand for this one part. It is rebuilt for
                     // each serialized part, so serials never carry across parts.
                     var finalSerials = new List<WarehouseSerial>();
