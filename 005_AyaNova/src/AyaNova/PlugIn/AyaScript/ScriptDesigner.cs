@@ -120,23 +120,23 @@ namespace AyaNova.PlugIn.AyaScript
                 return;
             StringBuilder sb = new StringBuilder();
             ScriptID = Guid.NewGuid();
-            // Header directives are separated by tabs, and the body lines below use tabs the same
-            // way. ScriptHeader finds and rewrites these #SCRIPTNAME, #SCRIPTMENULOCATION and
+            // Header directives are separated by line breaks, and the body lines below use line
+            // breaks the same way. ScriptHeader finds and rewrites these #SCRIPTNAME, #SCRIPTMENULOCATION and
             // #SCRIPTTYPE entries.
-            sb.Append ("#SCRIPT AyaScript OBJECT"+System.DateTime.Now.ToString()+"\t");
-            sb.Append("#PROCEDURE Main" + System.DateTime.Now.ToString() + "\t");
-            sb.Append("#SCRIPTNAME MY_SCRIPT_NAME\t");
+            sb.Append ("#SCRIPT AyaScript OBJECT"+System.DateTime.Now.ToString()+"\r\n");
+            sb.Append("#PROCEDURE Main" + System.DateTime.Now.ToString() + "\r\n");
+            sb.Append("#SCRIPTNAME MY_SCRIPT_NAME\r\n");
             sb.Append("#SCRIPTMENULOCATION GLOBAL");
-            sb.Append("\t");
-            sb.Append("\t");
-            sb.Append("\t");
-            sb.Append("\t");
-            sb.Append("\t");
-            sb.Append("using GZTW.AyaNova.BLL;\tpublic class AyaScript\t");
-            sb.Append("{\t   public static void Main(object AyaNovaObject)\t");
-            sb.Append("    {\t");
-            sb.Append("         //Don't change\t");
-            sb.Append("    }\t}\t");
+            sb.Append("\r\n");
+            sb.Append("\r\n");
+            sb.Append("\r\n");
+            sb.Append("\r\n");
+            sb.Append("\r\n");
+            sb.Append("using GZTW.AyaNova.BLL;\r\npublic class AyaScript\r\n");
+            sb.Append("{\r\n   public static void Main(object AyaNovaObject)\r\n");
+            sb.Append("    {\r\n");
+            sb.Append("         //Don't change\r\n");
+            sb.Append("    }\r\n}\r\n");
             // Assigning Text raises TextChanged, so the template counts as unsaved from here on,
             // even if the header dialog is cancelled.
             txtBox.Text = sb.ToString();
@@ -170,6 +170,7 @@ namespace AyaNova.PlugIn.AyaScript
             Util.SaveScript(txtBox.Text, ScriptID);
             _scriptchanged = false;
             _selectednew = false;
+            SetScriptList();
         }
         private void deleteScriptToolStripMenuItem_Click(object sender, EventArgs e)
         {
