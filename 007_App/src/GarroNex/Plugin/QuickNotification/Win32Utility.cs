@@ -20,6 +20,9 @@ namespace AyaNova.Plugin.QuickNotification
         [DllImport("user32.dll")]
         private static extern bool SendMessage(IntPtr hWnd, int msg, int wParam, StringBuilder lParam);    
 
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern bool SendMessage(IntPtr hWnd, int msg, StringBuilder wParam, int lParam);
+
         [DllImport("user32.dll")]
         private static extern bool GetComboBoxInfo(IntPtr hWnd, ref ComboBoxInfo pcbi);
 
@@ -59,12 +62,12 @@ namespace AyaNova.Plugin.QuickNotification
             {
                 ComboBoxInfo combo_box_info = GetComboBoxInfo((ComboBox)control);
 
-                bool success = SendMessage(combo_box_info.EditHandle, EM_GETCUEBANNER, 0, text);
+                bool success = SendMessage(combo_box_info.EditHandle, EM_GETCUEBANNER, text, text.Capacity);
 
             }
             else
             {
-                bool success = SendMessage(control.Handle, EM_GETCUEBANNER, 0, text);
+                bool success = SendMessage(control.Handle, EM_GETCUEBANNER, text, text.Capacity);
             }
 
             return text.ToString();
@@ -92,7 +95,7 @@ namespace AyaNova.Plugin.QuickNotification
             public Int32 Size;
             public Rect ItemBounds;
             public Rect ButtonBounds;
-            public IntPtr ButtonState;
+            public Int32 ButtonState;
             public IntPtr ComboHandle;
             public IntPtr EditHandle;
             public IntPtr ListHandle;
