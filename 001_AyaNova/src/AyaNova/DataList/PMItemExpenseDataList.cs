@@ -47,14 +47,14 @@ namespace AyaNova.DataList
 
             // The expense id is the row id, so each row opens or identifies one expense record. It
             // is not the schedule or the item. The name, cost, tax, charge and user fields below
-            // share the same id column, so they all link to that same expense.
+            // share the same id column except the user, so they link to that same expense.
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseName", FieldKey = "WorkOrderItemExpenseName", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.WorkOrderItemExpense, SqlIdColumnName = "apmitemexpense.id", SqlValueColumnName = "apmitemexpense.name", IsRowId = true });
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseTotalCost", FieldKey = "WorkOrderItemExpenseTotalCost", AType = (int)AyaType.WorkOrderItemExpense, UiFieldDataType = (int)UiFieldDataType.Currency, SqlIdColumnName = "apmitemexpense.id", SqlValueColumnName = "apmitemexpense.totalcost" });
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseTaxPaid", FieldKey = "WorkOrderItemExpenseTaxPaid", AType = (int)AyaType.WorkOrderItemExpense, UiFieldDataType = (int)UiFieldDataType.Currency, SqlIdColumnName = "apmitemexpense.id", SqlValueColumnName = "apmitemexpense.taxpaid" });
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseChargeAmount", FieldKey = "WorkOrderItemExpenseChargeAmount", AType = (int)AyaType.WorkOrderItemExpense, UiFieldDataType = (int)UiFieldDataType.Currency, SqlIdColumnName = "apmitemexpense.id", SqlValueColumnName = "apmitemexpense.chargeamount" });
-            // The id is the expense, while the shown value is the user's name from the auser join.
-            // When the expense has no user, the value is null.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseUserID", FieldKey = "WorkOrderItemExpenseUserID", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.WorkOrderItemExpense, SqlIdColumnName = "apmitemexpense.id", SqlValueColumnName = "auser.name" });
+            // The id is the expense's user, and the shown value is the user's name from the auser
+            // join. When the expense has no user, the value is null.
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseUserID", FieldKey = "WorkOrderItemExpenseUserID", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.User, SqlIdColumnName = "apmitemexpense.userid", SqlValueColumnName = "auser.name" });
             // There is no AType or id column, so this boolean is shown as a plain value with no
             // link to a record.
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseChargeToCustomer", FieldKey = "WorkOrderItemExpenseChargeToCustomer", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "apmitemexpense.chargetocustomer" });

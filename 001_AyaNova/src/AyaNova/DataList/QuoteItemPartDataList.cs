@@ -71,15 +71,14 @@ left join ataxcode on (aquoteitempart.taxpartsaleid=ataxcode.id) ";
 				UiFieldDataType = UiFieldDataType.Decimal,
 				SqlValueColumnName = "aquoteitempart.quantity"
 			});
-			// This shares the part line id with the part name field. Only the displayed column
-			// differs.
+			// This opens the part itself by the line's part id.
 			FieldDefinitions.Add(new DataListFieldDefinition()
 			{
 				TKey = "PartUPC",
 				FieldKey = "PartUPC",
 				UiFieldDataType = UiFieldDataType.String,
 				AType = AyaType.Part,
-				SqlIdColumnName = "aquoteitempart.id",
+				SqlIdColumnName = "aquoteitempart.partid",
 				SqlValueColumnName = "apart.upc"
 			});
 			FieldDefinitions.Add(new DataListFieldDefinition()

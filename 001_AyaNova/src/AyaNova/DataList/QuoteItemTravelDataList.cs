@@ -44,10 +44,10 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelUserID", FieldKey = "WorkOrderItemTravelUserID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.QuoteItemTravel, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "auser.name", IsRowId = true });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelRateQuantity", FieldKey = "WorkOrderItemTravelRateQuantity", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelratequantity" });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDistance", FieldKey = "WorkOrderItemTravelDistance", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.distance" });
-            // The link type is ServiceRates, while the id comes from aquoteitemtravel.travelrateid
-            // and the name from the atravelrate join. A null rate id leaves this cell empty
-            // instead of dropping the row.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelServiceRateID", FieldKey = "WorkOrderItemTravelServiceRateID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.ServiceRate, SqlIdColumnName = "aquoteitemtravel.travelrateid", SqlValueColumnName = "atravelrate.name" });
+            // The link type is TravelRate, the id comes from aquoteitemtravel.travelrateid and the
+            // name from the atravelrate join. A null rate id leaves this cell empty instead of
+            // dropping the row.
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelServiceRateID", FieldKey = "WorkOrderItemTravelServiceRateID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.TravelRate, SqlIdColumnName = "aquoteitemtravel.travelrateid", SqlValueColumnName = "atravelrate.name" });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStartDate", FieldKey = "WorkOrderItemTravelStartDate", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelstartdate" });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStopDate", FieldKey = "WorkOrderItemTravelStopDate", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelstopdate" });
             // With no AType or SqlIdColumnName, this shows as plain text and has no record link.

@@ -76,9 +76,9 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseTaxPaid", FieldKey = "WorkOrderItemExpenseTaxPaid", AType = AyaType.WorkOrderItemExpense, UiFieldDataType = UiFieldDataType.Money, SqlIdColumnName = "aworkorderitemexpense.id", SqlValueColumnName = "aworkorderitemexpense.taxpaid" });
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseChargeAmount", FieldKey = "WorkOrderItemExpenseChargeAmount", AType = AyaType.WorkOrderItemExpense, UiFieldDataType = UiFieldDataType.Money, SqlIdColumnName = "aworkorderitemexpense.id", SqlValueColumnName = "aworkorderitemexpense.chargeamount" });
             // The key says UserID, but the displayed, sorted and filtered value is auser.name. The
-            // id column is the expense id, not the user id. The value is null when the expense has
-            // no user, because auser is LEFT JOINed.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseUserID", FieldKey = "WorkOrderItemExpenseUserID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.WorkOrderItemExpense, SqlIdColumnName = "aworkorderitemexpense.id", SqlValueColumnName = "auser.name" });
+            // id column is the expense's user id. The value is null when the expense has no user,
+            // because auser is LEFT JOINed.
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseUserID", FieldKey = "WorkOrderItemExpenseUserID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.User, SqlIdColumnName = "aworkorderitemexpense.userid", SqlValueColumnName = "auser.name" });
             // Boolean fields with no AType and no SqlIdColumnName carry no link target. Only the
             // raw value is returned.
             FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemExpenseChargeToCustomer", FieldKey = "WorkOrderItemExpenseChargeToCustomer", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "aworkorderitemexpense.chargetocustomer" });

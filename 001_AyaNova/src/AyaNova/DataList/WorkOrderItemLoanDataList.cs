@@ -63,7 +63,7 @@ namespace AyaNova.DataList
                     TKey = "WorkOrderItemLoanUnit",
                     FieldKey = "WorkOrderItemLoanUnit",
                     UiFieldDataType = AyaNova.Biz.UiFieldDataType.Text,
-                    AType = AyaNova.Biz.AyaType.LoanUnit,
+                    AType = AyaNova.Biz.AyaType.WorkOrderItemLoan,
                     SqlIdColumnName = "aworkorderitemloan.id",
                     SqlValueColumnName = "aloanunit.name",
                     IsRowId = true

@@ -104,15 +104,15 @@ namespace AyaNova.DataList
                 SqlValueColumnName = "aworkorderitempart.suggestedquantity"
             });
 
-            // UPC, description and serials reuse the work order item part id as their id. Opening
-            // any of them leads to the same row as the part column.
+            // Description and serials reuse the work order item part id as their id, so opening
+            // either leads to the same row as the part column; the UPC opens the part itself.
             this.FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "PartUPC",
                 FieldKey = "PartUPC",
                 UiFieldDataType = UiFieldDataType.Text,
                 AType = (int)AyaType.Part,
-                SqlIdColumnName = "aworkorderitempart.id",
+                SqlIdColumnName = "aworkorderitempart.partid",
                 SqlValueColumnName = "apart.upc"
             });
 
