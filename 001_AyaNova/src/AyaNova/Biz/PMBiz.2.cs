@@ -149,7 +149,9 @@ namespace AyaNova.Biz
 #pragma warning disable CS0618 // Type or member is obsolete
                     // With a PM type this returns the whole PM. Any other type returns the parent
                     // PM holding only the one item that leads to the requested record.
-                    batchResults.Add(await PMGetPartialAsync(dataListSelectedRequest.AType, currentId, dataListSelectedRequest.IncludeWoItemDescendants, true));
+                    var partial = await PMGetPartialAsync(dataListSelectedRequest.AType, currentId, dataListSelectedRequest.IncludeWoItemDescendants, true);
+                    if (partial != null)
+                        batchResults.Add(partial);
 
 #pragma warning restore CS0618 // Type or member is obsolete
                 };

@@ -44,6 +44,11 @@ namespace AyaNova.Biz
 
             // Read without tracking because the status row is only read for its role flags.
             var NewStatusInfo = await ct.QuoteStatus.AsNoTracking().FirstOrDefaultAsync(x => x.Id == newObject.QuoteStatusId);
+            if (NewStatusInfo == null)
+            {
+                AddError(ApiErrorCode.VALIDATION_INVALID_VALUE, nameof(newObject.QuoteStatusId));
+                return null;
+            }
 
 
             //Ok, can't remove them from the previous status?
