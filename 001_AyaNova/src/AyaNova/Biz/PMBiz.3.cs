@@ -421,7 +421,8 @@ namespace AyaNova.Biz
         {
             // Uses the caller's transaction when given, so a parent delete can roll back this one
             // too. Only a transaction begun here is committed here.
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             var dbObject = await LoanGetAsync(id, false);
             LoanValidateCanDelete(dbObject);

@@ -71,7 +71,8 @@ internal partial class PMBiz : BizObject, IJobObject, ISearchAbleObject, IReport
     internal async Task<bool> OutsideServiceDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
     {
         // Same ownership rule as for parts: a parent transaction is committed only by its owner.
-        var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+        await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+        var transaction = parentTransaction ?? ownTransaction;
         PMItemOutsideService dbObject = await OutsideServiceGetAsync(id, false);
         OutsideServiceValidateCanDelete(dbObject);
 
@@ -423,7 +424,8 @@ internal partial class PMBiz : BizObject, IJobObject, ISearchAbleObject, IReport
     {
         // When a parent transaction is passed in, the caller owns the commit. This method then
         // only commits a transaction it started itself.
-        var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+        await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+        var transaction = parentTransaction ?? ownTransaction;
         PMItemPart dbObject = await PartGetAsync(id, false);
         PartValidateCanDelete(dbObject);
 

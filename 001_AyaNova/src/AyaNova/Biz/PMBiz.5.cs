@@ -166,7 +166,8 @@ namespace AyaNova.Biz
         {
             // A caller that already holds a transaction passes it in so this delete joins that
             // unit of work; only a transaction opened here is committed here.
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             //Note, do not trap for exceptions here, let them ripple up to the controller
             var dbObject = await ScheduledUserGetAsync(id, false);
@@ -388,7 +389,8 @@ namespace AyaNova.Biz
 
         internal async Task<bool> TaskDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             //Note, do not trap for exceptions here, let them ripple up to the controller
             var dbObject = await TaskGetAsync(id, false);

@@ -21,7 +21,8 @@ namespace AyaNova.Biz
         {
             // Runs inside the caller's transaction when one is passed; only a transaction opened
             // here is committed here.
-            IDbContextTransaction transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            IDbContextTransaction transaction = parentTransaction ?? ownTransaction;
 
             //get this object
             var dbObject = await TravelGetAsync(id, false);
@@ -453,7 +454,8 @@ namespace AyaNova.Biz
 
         internal async Task<bool> UnitDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            IDbContextTransaction transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            IDbContextTransaction transaction = parentTransaction ?? ownTransaction;
 
             //get this object
             var dbObject = await UnitGetAsync(id, false);

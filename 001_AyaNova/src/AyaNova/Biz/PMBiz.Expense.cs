@@ -88,7 +88,8 @@ namespace AyaNova.Biz
 
         internal async Task<bool> ExpenseDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
             var dbObject = await ExpenseGetAsync(id, false);
             ExpenseValidateCanDelete(dbObject);
             if (HasErrors)
@@ -336,7 +337,8 @@ namespace AyaNova.Biz
 
         internal async Task<bool> LaborDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
             var dbObject = await LaborGetAsync(id, false);
             LaborValidateCanDelete(dbObject);
             if (HasErrors)

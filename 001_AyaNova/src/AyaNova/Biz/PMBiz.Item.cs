@@ -288,7 +288,8 @@ namespace AyaNova.Biz
         {
             // When a parent transaction is supplied, this delete joins it and leaves committing to
             // the parent. Otherwise it opens and owns its own transaction.
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             //get the object
             var dbObject = await ct.PMItem.AsNoTracking().SingleOrDefaultAsync(z => z.Id == id);

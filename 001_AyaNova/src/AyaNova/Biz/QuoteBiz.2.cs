@@ -384,11 +384,8 @@ namespace AyaNova.Biz
         {
             // With a parent transaction every child delete and the item delete run inside the
             // caller's transaction, and the commit below is skipped so the caller decides.
-            IDbContextTransaction transaction;
-            if (parentTransaction != null)
-                transaction = parentTransaction;
-            else
-                transaction = await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            IDbContextTransaction transaction = parentTransaction ?? ownTransaction;
 
             var dbObject = await ct.QuoteItem.AsNoTracking().SingleOrDefaultAsync(z => z.Id == id);
             if (dbObject == null)

@@ -417,7 +417,8 @@ namespace AyaNova.Biz
         internal async Task<bool> LoanDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
             //Is the local the transaction owner or not?
-            var Transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var Transaction = parentTransaction ?? ownTransaction;
 
             //get the object for logging purposes and for concurrency test
             AyaNova.Models.QuoteItemLoan dbObject = await LoanGetAsync(id, false);

@@ -107,9 +107,8 @@ namespace AyaNova.Biz
         internal async Task<bool> OutsideServiceDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
             //see if transaction passed in or create one and always commit at end, if it's not null then it should be committed by the caller/owner of it
-            IDbContextTransaction transaction = parentTransaction;
-            if (transaction == null)
-                transaction = await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            IDbContextTransaction transaction = parentTransaction ?? ownTransaction;
 
             //Get the object
             var dbObject = await OutsideServiceGetAsync(id, false);
@@ -500,9 +499,8 @@ namespace AyaNova.Biz
         {
 
             //see if transaction passed in or create one and always commit at end, if it's not null then it should be committed by the caller/owner of it
-            IDbContextTransaction transaction = parentTransaction;
-            if (transaction == null)
-                transaction = await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            IDbContextTransaction transaction = parentTransaction ?? ownTransaction;
 
             //Get the object
             var dbObject = await PartGetAsync(id, false);

@@ -285,7 +285,8 @@ namespace AyaNova.Biz
         internal async Task<bool> ScheduledUserDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
             //start a transaction if needed
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             {
                 //fetch with child lists         
@@ -624,7 +625,8 @@ namespace AyaNova.Biz
         internal async Task<bool> TaskDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
             //start a transaction if needed
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             {
                 //fetch with child lists         

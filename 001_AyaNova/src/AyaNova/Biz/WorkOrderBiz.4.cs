@@ -397,7 +397,8 @@ namespace AyaNova.Biz
             //START TRANSACTION
             //parentTransaction will be provided if this is part of a larger delete operation being performed
             //otherwise this is the parent transaction
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             //GET THE OBJECT
             var dbObject = await LaborGetAsync(id, false);

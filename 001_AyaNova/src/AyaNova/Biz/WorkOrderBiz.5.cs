@@ -374,7 +374,8 @@ namespace AyaNova.Biz
         {
             // When a parent transaction is given, that caller owns the commit or rollback; this
             // method commits only a transaction it began itself.
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
             //Get object
             var dbObject = await PartGetAsync(id, false);
 

@@ -371,7 +371,8 @@ namespace AyaNova.Biz
 
             // A caller that already holds a transaction passes it in and commits it; only a
             // transaction begun here is committed here, since nested transactions are not used.
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             //get current object (includes tracking)
             var dbObject = await ScheduledUserGetAsync(id, false);
@@ -825,7 +826,8 @@ namespace AyaNova.Biz
 
             // A caller that already holds a transaction passes it in and commits it; only a
             // transaction begun here is committed here.
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             //get current object (includes tracking)
             var dbObject = await TaskGetAsync(id, false);

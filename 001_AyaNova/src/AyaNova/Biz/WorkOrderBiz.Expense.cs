@@ -159,7 +159,8 @@ namespace AyaNova.Biz
         {
             // Shares the transaction rules of ItemDeleteAsync. The caller's transaction is reused,
             // and the commit happens only when this method opened the transaction.
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             //Get the object with all child objects that it OWNS                        
             var dbObject = await ExpenseGetAsync(id, false);

@@ -26,7 +26,8 @@ namespace AyaNova.Biz
             //WorkOrderItem cannot be deleted through API, it's only deleted when the WorkOrder is deleted
             //It needs to be here for biz functions like backup/restore, job system etc.
             //
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
 
             //Get the object with child objects that it OWNS                        
             var dbObject = await ct.WorkOrderItem.AsNoTracking().SingleOrDefaultAsync(z => z.Id == id);

@@ -125,7 +125,8 @@ namespace AyaNova.Biz
         {
             // A caller that passes its own transaction owns the commit. The transaction is only
             // committed here when it was opened here.
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
             var dbObject = await LoanGetAsync(id, false);
             LoanValidateCanDelete(dbObject);
             // Returning here does not commit or dispose a transaction that was opened above.
@@ -503,7 +504,8 @@ namespace AyaNova.Biz
         /// </summary>
         internal async Task<bool> OutsideServiceDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            var transaction = parentTransaction ?? ownTransaction;
             var dbObject = await OutsideServiceGetAsync(id, false);
             OutsideServiceValidateCanDelete(dbObject);
             if (HasErrors)

@@ -88,7 +88,8 @@ namespace AyaNova.Biz
 
         internal async Task<bool> TravelDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            IDbContextTransaction transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            IDbContextTransaction transaction = parentTransaction ?? ownTransaction;
 
             var dbObject = await TravelGetAsync(id, false);
             TravelValidateCanDelete(dbObject);

@@ -110,7 +110,8 @@ namespace AyaNova.Biz
 
         internal async Task<bool> UnitDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            IDbContextTransaction transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            IDbContextTransaction transaction = parentTransaction ?? ownTransaction;
 
             var dbObject = await UnitGetAsync(id, false);
             UnitValidateCanDelete(dbObject);

@@ -409,7 +409,8 @@ namespace AyaNova.Biz
 
         internal async Task<bool> PartRequestDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            IDbContextTransaction transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+            await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+            IDbContextTransaction transaction = parentTransaction ?? ownTransaction;
             var dbObject = await PartRequestGetAsync(id, false);
             PartRequestValidateCanDelete(dbObject);
             if (HasErrors)

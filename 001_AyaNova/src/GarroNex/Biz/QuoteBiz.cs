@@ -348,7 +348,8 @@ namespace AyaNova.Biz
 		internal async Task<bool> ExpenseDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
 		{
 			//this is becomes part of a delete transaction, either it's started there or passed in here as a transaction
-			var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+			await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+			var transaction = parentTransaction ?? ownTransaction;
 
 			//ExpenseGetAsync checks, returns null if not exists or if user is restricted above and this object doesn't belong to them
 			var dbObject = await ExpenseGetAsync(id, false);
@@ -787,7 +788,8 @@ namespace AyaNova.Biz
 		internal async Task<bool> LaborDeleteAsync(long id, IDbContextTransaction parentTransaction = null)
 		{
 			//this is becomes part of a delete transaction, either it's started there or passed in here as a transaction
-			var transaction = parentTransaction ?? await ct.Database.BeginTransactionAsync();
+			await using var ownTransaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
+			var transaction = parentTransaction ?? ownTransaction;
 
 			//LaborGetAsync checks, returns null if not exists or if user is restricted above and this object doesn't belong to them
 			var dbObject = await LaborGetAsync(id, false);
