@@ -170,9 +170,8 @@ namespace AyaNova.Biz
                         {
                             // An override item applies only when every one of its tags is on the
                             // rate; an item with no tags matches any rate. Items are visited
-                            // most-tags-first and a later match overwrites an earlier one, so
-                            // among matching items with a non-zero percent the one with the fewest
-                            // tags is what ends up applied.
+                            // most-tags-first and the first match with a non-zero percent, the
+                            // one with the most tags, is what ends up applied.
                             if (item.Tags.All(z => Rate.Tags.Any(x => x == z)))
                             {
                                 //This override applies to this item
@@ -184,6 +183,7 @@ namespace AyaNova.Biz
                                     contractPct = item.OverridePct / 100;
                                     overrideType = item.OverrideType;
                                     overriden = true;
+                                    break;
                                 }
                             }
                         }

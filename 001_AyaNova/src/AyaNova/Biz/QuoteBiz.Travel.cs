@@ -187,6 +187,7 @@ namespace AyaNova.Biz
                                     contractPct = item.OverridePct / 100;
                                     overrideType = item.OverrideType;
                                     overriden = true;
+                                    break;
                                 }
                             }
                         }

@@ -206,6 +206,7 @@ namespace AyaNova.Biz
                                     contractPct = item.OverridePct / 100;
                                     overrideType = item.OverrideType;
                                     overriden = true;
+                                    break;
                                 }
                             }
                         }
