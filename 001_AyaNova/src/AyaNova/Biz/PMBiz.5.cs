@@ -376,7 +376,7 @@ namespace AyaNova.Biz
             //log it
             await EventLogProcessor.LogEventToDatabaseAsync(new Event(this.UserId, dbObject.Id, putObject.AyaType, AyaEvent.Modified), ct);
             //index it DO UPDATE ACTION
-            await TaskSearchIndexAsync(dbObject, false);
+            await TaskSearchIndexAsync(putObject, false);
 
             //VIZ FIELDS
             await TaskPopulateVizFields(putObject);

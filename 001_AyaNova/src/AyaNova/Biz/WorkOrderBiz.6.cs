@@ -807,9 +807,9 @@ namespace AyaNova.Biz
 
             await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, dbObject.Id, putObject.AyaType, AyaEvent.Modified), ct);
 
-            // Search text is refreshed from the saved row, replacing the keywords stored when the
+            // Search text is refreshed from the saved task, replacing the keywords stored when the
             // task was created.
-            await TaskSearchIndexAsync(dbObject, false);
+            await TaskSearchIndexAsync(putObject, false);
 
             //fill in Viz fields    
             await TaskPopulateVizFields(putObject);
