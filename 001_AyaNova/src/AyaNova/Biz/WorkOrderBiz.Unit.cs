@@ -215,6 +215,12 @@ namespace AyaNova.Biz
                                 }
                             }
                         }
+                        vc.Add(vc.Get("unitsmodelvendorname", o.UnitId), "modelvendorname", unitInfo.UnitModelId);
+                    }
+                    else
+                    {
+                        vc.Add(vc.Get("unitmodelname", unitInfo.UnitModelId), "unitsmodelname", o.UnitId);
+                        vc.Add(vc.Get("modelvendorname", unitInfo.UnitModelId), "unitsmodelvendorname", o.UnitId);
                     }
                 }
 
