@@ -158,13 +158,16 @@ public class CustomerAndServiceTests
         var night = (long)(await Created("service-rate", new { name = N("Night"), active = true, cost = 40m, charge = 80m, tags = new[] { "after-hours" } }, t))["id"];
         var day = (long)(await Created("service-rate", new { name = N("Day"), active = true, cost = 40m, charge = 80m }, t))["id"];
         var part = (long)(await Created("part", new { name = N("Filter"), cost = 2m, retail = 5m, tags = new[] { "filters" } }, t))["id"];
+        var km = (long)(await Created("travel-rate", new { name = N("Km"), active = true, cost = 10m, charge = 20m, tags = new[] { "after-hours" } }, t))["id"];
         await Created("part-inventory", new { partId = part, partWarehouseId = 1, quantity = 10m, description = "stock" }, t);
-        // general: 10% off list; tagged rate: cost + 25%; tagged part: 15% off list
+        // tagged rate: cost + 25%, untagged rate: 50% off list; tagged part: 15% off list, untagged part: cost + 50%;
+        // tagged travel rate: cost + 50%, untagged travel rate: 10% off list. The tagged override is the more specific.
         var con = (long)(await Created("contract", new
         {
             name = N("Gold"), active = true, partsOverrideType = 1, serviceRatesOverridePct = 10m, serviceRatesOverrideType = 1, travelRatesOverrideType = 1,
-            contractServiceRateOverrideItems = new[] { new { overridePct = 25m, overrideType = 2, tags = new[] { "after-hours" } } },
-            contractPartOverrideItems = new[] { new { overridePct = 15m, overrideType = 1, tags = new[] { "filters" } } },
+            contractServiceRateOverrideItems = new[] { new { overridePct = 25m, overrideType = 2, tags = new[] { "after-hours" } }, new { overridePct = 50m, overrideType = 1, tags = new string[0] } },
+            contractPartOverrideItems = new[] { new { overridePct = 15m, overrideType = 1, tags = new[] { "filters" } }, new { overridePct = 50m, overrideType = 2, tags = new string[0] } },
+            contractTravelRateOverrideItems = new[] { new { overridePct = 50m, overrideType = 2, tags = new[] { "after-hours" } }, new { overridePct = 10m, overrideType = 1, tags = new string[0] } },
         }, t))["id"];
         var cust = (long)(await Created("customer", new { name = N("Contracted"), active = true, contractId = con, contractExpires = DateTime.UtcNow.AddYears(1) }, t))["id"];
         var wo = (long)(await Created("work-order", new { customerId = cust, contractId = con }, t))["id"];
@@ -172,9 +175,11 @@ public class CustomerAndServiceTests
         foreach (var rate in new[] { night, day })
             await Created("work-order/items/labors", new { workOrderItemId = item, userId = 1, serviceRateId = rate, serviceRateQuantity = 1m }, t);
         await Created("work-order/items/parts", new { workOrderItemId = item, partId = part, partWarehouseId = 1, quantity = 1m, cost = 2m, listPrice = 5m }, t);
+        await Created("work-order/items/travels", new { workOrderItemId = item, userId = 1, travelRateId = km, travelRateQuantity = 1m }, t);
         var it = (await s.Json(await s.Send(HttpMethod.Get, $"work-order/{wo}", null, t)))["data"]["items"][0];
-        Assert.Equal(new[] { 50m, 72m }, it["labors"].Select(l => (decimal)l["priceViz"]).OrderBy(x => x));
+        Assert.Equal(new[] { 40m, 50m }, it["labors"].Select(l => (decimal)l["priceViz"]).OrderBy(x => x));
         Assert.Equal(4.25m, (decimal)it["parts"][0]["priceViz"]);
+        Assert.Equal(15m, (decimal)it["travels"][0]["priceViz"]);
     }
 
     [Fact]

@@ -156,14 +156,17 @@ public class DataListTests
     public async Task WorkOrdersCreatedKpiAndSavedDashboardLayout()
     {
         await Start();
-        await Ok(HttpMethod.Post, "work-order", new { customerId = await Customer("KPI" + u), notes = "k" });
-        object Kpi(string interval) => new
+        var wo = (long)(await Ok(HttpMethod.Post, "work-order", new { customerId = await Customer("KPI" + u), notes = "k" }))["id"];
+        for (int i = 1; i <= 2; i++) await Ok(HttpMethod.Post, "work-order/items", new { workOrderId = wo, sequence = i, notes = "k", tags = new[] { "k" + u } });
+        object Kpi(string interval, params string[] woitemtags) => new
         {
             kpiName = "WorkOrderCreatedCount", clientTimeStamp = DateTimeOffset.Now,
-            criteria = new { timeSpan = "*last7days*", interval, wotags = new string[0], wotagsany = false, woitemtags = new string[0], woitemtagsany = false }
+            criteria = new { timeSpan = "*last7days*", interval, wotags = new string[0], wotagsany = false, woitemtags, woitemtagsany = false }
         };
         var r = await Ok(HttpMethod.Post, "kpi", Kpi("day"));
         Assert.True(r["data"].Sum(p => (long)p["y"]) >= 1);
+        // by work order item tag: the one work order whose two items carry it
+        Assert.Equal(1, (await Ok(HttpMethod.Post, "kpi", Kpi("day", "k" + u)))["data"].Sum(p => (long)p["y"]));
         Assert.Equal("Invalid 'interval' criteria", (string)(await Ok(HttpMethod.Post, "kpi", Kpi("day');--")))["message"]);
 
         var layout = $"[{{\"id\":\"dash-wo-count-{u}\"}}]";

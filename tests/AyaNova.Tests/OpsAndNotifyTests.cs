@@ -129,6 +129,28 @@ public class OpsAndNotifyTests
     }
 
     [Fact]
+    public async Task BatchTagKeepsAUsersPasswordAndBatchDeletesGoOnPastARecordThatIsGone()
+    {
+        s.Unlock();
+        t = await s.Login();
+        var login = "bt" + Guid.NewGuid().ToString("N")[..8];
+        long cust = await NewCustomer("Batch user " + login);
+        long user = (long)(await Post("user", new { name = "Contact " + login, userType = 3, customerId = cust, active = true, allowLogin = true, login, password = "pw" }))["id"];
+        Assert.Equal(JobStatus.Completed, await WaitForJob((string)(await Post("tag-list/batch-add/Batched", new { aType = (int)AyaType.User, selectedRowIds = new[] { user } }, HttpStatusCode.Accepted))["jobId"]));
+        await s.Login(login, "pw");
+
+        long note = (long)(await Post("customer-note", new { customerId = cust, userId = 1, noteDate = DateTime.UtcNow, notes = "n" }))["id"];
+        long wo = (long)(await Post("work-order", new { customerId = cust }))["id"];
+        long item = (long)(await Post("work-order/items", new { workOrderId = wo, sequence = 1, notes = "i" }))["id"];
+        long task = (long)(await Post("work-order/items/tasks", new { workOrderItemId = item, sequence = 1, task = "check" }))["id"];
+        foreach (var (aType, id, route) in new[] { (AyaType.CustomerNote, note, "customer-note"), (AyaType.WorkOrderItemTask, task, "work-order/items/tasks"), (AyaType.User, user, "user") })
+        {
+            await WaitForJob((string)(await Post("job-operations/batch-delete", new { aType = (int)aType, selectedRowIds = new[] { 999999999L, id } }, HttpStatusCode.Accepted))["jobId"]);
+            await Go(HttpMethod.Get, $"{route}/{id}", null, HttpStatusCode.NotFound);
+        }
+    }
+
+    [Fact]
     public async Task SubscribedEventIsDeliveredInAppAndByEmailAndDirectMessagesArrive()
     {
         s.Unlock();

@@ -147,6 +147,32 @@ public class QuoteTests
     }
 
     [Fact]
+    public async Task ContractOverridesPriceQuoteLinesMostSpecificFirst()
+    {
+        s.Unlock();
+        var t = await s.Login();
+        var rate = await Id("service-rate", new { name = N("n"), active = true, cost = 40m, charge = 80m, tags = new[] { "after-hours" } }, t);
+        var trate = await Id("travel-rate", new { name = N("tn"), active = true, cost = 10m, charge = 20m, tags = new[] { "after-hours" } }, t);
+        var part = await Id("part", new { name = N("f"), active = true, cost = 2m, retail = 5m, tags = new[] { "filters" } }, t);
+        // each tagged override is more specific than the untagged one beside it
+        var con = await Id("contract", new
+        {
+            name = N("k"), active = true, partsOverrideType = 1, serviceRatesOverrideType = 1, travelRatesOverrideType = 1,
+            contractServiceRateOverrideItems = new[] { new { overridePct = 25m, overrideType = 2, tags = new[] { "after-hours" } }, new { overridePct = 10m, overrideType = 1, tags = new string[0] } },
+            contractTravelRateOverrideItems = new[] { new { overridePct = 50m, overrideType = 2, tags = new[] { "after-hours" } }, new { overridePct = 10m, overrideType = 1, tags = new string[0] } },
+            contractPartOverrideItems = new[] { new { overridePct = 15m, overrideType = 1, tags = new[] { "filters" } }, new { overridePct = 50m, overrideType = 2, tags = new string[0] } },
+        }, t);
+        var (q, item) = await QuoteWithItem(t, new { name = N("kc"), active = true, contractId = con, contractExpires = DateTime.UtcNow.AddYears(1) });
+        await Id("quote/items/labors", new { quoteItemId = item, serviceRateId = rate, serviceRateQuantity = 1m }, t);
+        await Id("quote/items/parts", new { quoteItemId = item, partId = part, partWarehouseId = 1, quantity = 1m }, t);
+        await Id("quote/items/travels", new { quoteItemId = item, travelRateId = trate, travelRateQuantity = 1m }, t);
+        var i = (await Call(Get, $"quote/{q}", null, t, HttpStatusCode.OK))["items"][0];
+        Assert.Equal(50m, (decimal)i["labors"][0]["priceViz"]);   // cost 40 + 25%
+        Assert.Equal(4.25m, (decimal)i["parts"][0]["priceViz"]);  // list 5 - 15%
+        Assert.Equal(15m, (decimal)i["travels"][0]["priceViz"]);  // cost 10 + 50%
+    }
+
+    [Fact]
     public async Task QuoteRequestsAreRefusedWhenInvalidOrStale()
     {
         s.Unlock();
@@ -161,6 +187,7 @@ public class QuoteTests
         await Call(Put, "quote", h, t, HttpStatusCode.Conflict);
         await Call(Get, "quote/id-from-number/987654", null, t, HttpStatusCode.NotFound);
         await Call(Post, "quote/states", new { quoteId = 999999, quoteStatusId = 1, userId = 1 }, t, HttpStatusCode.BadRequest);
+        await Call(Post, "quote/states", new { quoteId = q, quoteStatusId = 999999999, userId = 1 }, t, HttpStatusCode.BadRequest);
         // a work order made from the quote keeps it from deletion
         await Id("work-order", new { customerId = (long)h["customerId"], fromQuoteId = q }, t);
         await Call(Delete, $"quote/{q}", null, t, HttpStatusCode.BadRequest);

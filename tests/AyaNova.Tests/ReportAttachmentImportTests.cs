@@ -82,6 +82,19 @@ public class ReportAttachmentImportTests
     }
 
     [Fact]
+    public async Task ReportDataLeavesOutSelectedRecordsThatAreGone()
+    {
+        var (t, _) = await Login();
+        long cust = await NewCustomer(t);
+        foreach (var (aType, route) in new[] { (34, "work-order"), (21, "pm") })
+        {
+            long id = (long)(await Ok(HttpMethod.Post, route, new { customerId = cust, notes = "report me", active = true, nextServiceDate = DateTime.UtcNow.AddDays(30), repeatUnit = AyaNova.Biz.PMTimeUnit.Months, repeatInterval = 1, generateBeforeUnit = AyaNova.Biz.PMTimeUnit.Days, generateBeforeInterval = 3 }, t, HttpStatusCode.Created))["data"]["id"];
+            var data = (JArray)(await Ok(HttpMethod.Post, "report/data", new { aType, selectedRowIds = new[] { id, 999999999L } }, t))["data"];
+            Assert.Equal(id, (long)data.Single()["Id"]);
+        }
+    }
+
+    [Fact]
     public async Task AttachToCustomerListRenameDownloadMoveMaintainAndDelete()
     {
         var (t, dl) = await Login();
@@ -92,7 +105,7 @@ public class ReportAttachmentImportTests
         long id = (long)item["id"];
         Assert.Equal("notes.txt", (string)item["displayFileName"]);
         Assert.Equal(a, (long)(await Ok(HttpMethod.Get, $"attachment/parent/{id}", null, t))["data"]["id"]);
-        await Ok(HttpMethod.Put, $"attachment/{id}", new { concurrency = (uint)item["concurrency"], displayFileName = "renamed.txt", notes = "n" }, t);
+        await Ok(HttpMethod.Put, $"attachment/{id}", new { concurrency = (uint)item["concurrency"], displayFileName = "renamed.txt", notes = (string)null }, t);
         Assert.Equal("hello attachment", await s.Client.GetStringAsync($"attachment/download/{id}?t={dl}"));
 
         await Ok(HttpMethod.Post, "attachment/batch-move", new { idList = new[] { id }, toType = 8, toId = b }, t, HttpStatusCode.NoContent);

@@ -55,7 +55,9 @@ public class TranslationLogSearchTests
 
         await s.Do(Delete, $"translation/{imported["id"]}", null, tok, want: NoContent);
         await s.Do(Delete, $"translation/{id}", null, tok, want: NoContent);
-        // stock translations stay
+        // stock translations stay, unchanged
+        var stock = await s.D(Get, "translation/1", null, tok);
+        await s.Do(Put, "translation", new JObject { ["id"] = 1, ["concurrency"] = stock["concurrency"], ["name"] = stock["name"], ["stock"] = false, ["baseLanguage"] = stock["baseLanguage"], ["cjkIndex"] = stock["cjkIndex"] }, tok, want: BadRequest);
         await s.Do(Delete, "translation/1", null, tok, want: BadRequest);
     }
 
@@ -84,7 +86,8 @@ public class TranslationLogSearchTests
         s.Unlock();
         var tok = await s.Login();
         var word = "zq" + Guid.NewGuid().ToString("N")[..6];
-        var c = await s.D(Post, "customer", new { name = "Acme " + word, active = true, tags = new[] { word + "-red", word + "-blue" } }, tok, want: Created);
+        var c = await s.D(Post, "customer", new { name = "Acme " + word, active = true, tags = new[] { word + "-red", " ", "-", word + "-blue" } }, tok, want: Created);
+        Assert.Equal(new[] { word + "-blue", word + "-red" }, c["tags"].Values<string>()); // blank tags are dropped
         var id = (long)c["id"];
         await s.D(Post, "user", new { name = "Staff " + word, userType = 2, active = false, tags = new[] { word + "-red" } }, tok, want: Created);
 
@@ -100,7 +103,9 @@ public class TranslationLogSearchTests
         hits = (await s.D(Post, "search", new { phrase = word[..5] + "*", typeOnly = 8 }, tok))["searchResults"];
         Assert.Contains(hits, z => (long)z["id"] == id);
         Assert.Empty((await s.D(Post, "search", new { phrase = word + "nomatch" }, tok))["searchResults"]);
+        Assert.Empty((await s.D(Post, "search", new { phrase = "a" }, tok))["searchResults"]); // too short to be a word
         Assert.Contains(word, (string)await s.D(Get, $"search/info/8/{id}?phrase={word}", null, tok));
+        await s.D(Get, $"search/info/8/{id}?phrase=*", null, tok);
         // only child rows (work order, quote, PM items) have an ancestor
         await s.Do(Get, $"search/ancestor/8/{id}", null, tok, want: BadRequest);
     }

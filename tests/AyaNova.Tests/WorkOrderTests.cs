@@ -82,6 +82,27 @@ public class WorkOrderTests
         await Ok(HttpMethod.Delete, "csr/" + csr, null, t, HttpStatusCode.NoContent);
     }
 
+    [Fact]
+    public async Task LoanMovedToAnotherUnitFreesTheFirstAndHoldsTheSecond()
+    {
+        s.Unlock();
+        var t = await s.Login();
+        var P = HttpMethod.Post;
+        var u = Guid.NewGuid().ToString("N")[..8];
+        long a = (long)(await Ok(P, "loan-unit", new { name = "Loan A " + u, active = true, rateDay = 30m }, t))["id"];
+        long b = (long)(await Ok(P, "loan-unit", new { name = "Loan B " + u, active = true, rateDay = 30m }, t))["id"];
+        long customer = (long)(await Ok(P, "customer", new { name = "Loan customer " + u }, t))["id"];
+        long id = (long)(await Ok(P, "work-order", new { customerId = customer }, t))["id"];
+        long item = (long)(await Ok(P, "work-order/items", new { workOrderId = id, notes = "loan", sequence = 1 }, t))["id"];
+        long loan = (long)(await Ok(P, "work-order/items/loans", new { workOrderItemId = item, loanUnitId = a, quantity = 1m, rate = 3 }, t))["id"];
+        Assert.Equal(loan, (long?)(await Ok(HttpMethod.Get, $"loan-unit/{a}", null, t, HttpStatusCode.OK))["workOrderItemLoanId"]);
+        var line = await Ok(HttpMethod.Get, $"work-order/items/loans/{loan}", null, t, HttpStatusCode.OK);
+        line["loanUnitId"] = b;
+        await Ok(HttpMethod.Put, "work-order/items/loans", line, t, HttpStatusCode.OK);
+        Assert.Null((long?)(await Ok(HttpMethod.Get, $"loan-unit/{a}", null, t, HttpStatusCode.OK))["workOrderItemLoanId"]);
+        Assert.Equal(loan, (long?)(await Ok(HttpMethod.Get, $"loan-unit/{b}", null, t, HttpStatusCode.OK))["workOrderItemLoanId"]);
+    }
+
     // the bodies the migration plug-in (004) posts, then its "Closed (v7)" status: locked and completed
     [Fact]
     public async Task MigratedShapesThenLockedCompletedStatusAndStatusRoles()
@@ -106,7 +127,8 @@ public class WorkOrderTests
         await Ok(P, "work-order/items/part-requests", new { workOrderItemId = item, partId = part, partWarehouseId = 1, quantity = 2m, received = 0m, requestDate = "2020-01-02T00:00:00Z", requestedByUserId = 1 }, t);
         Assert.Equal(id, (long)await Ok(HttpMethod.Get, "work-order/id-from-number/" + serial, null, t, HttpStatusCode.OK));
 
-        // a status whose select roles the user lacks is refused
+        // a status that doesn't exist, or whose select roles the user lacks, is refused
+        await Ok(P, "work-order/states", new { workOrderId = id, workOrderStatusId = 999999999, userId = 1 }, t, HttpStatusCode.BadRequest);
         Assert.Contains("2004", (await Ok(P, "work-order/states", new { workOrderId = id, workOrderStatusId = custOnly, userId = 1 }, t, HttpStatusCode.BadRequest)).ToString());
         await Ok(P, "work-order/states", new { workOrderId = id, workOrderStatusId = closed, userId = 1 }, t);
         var wo = await Ok(HttpMethod.Get, "work-order/" + id, null, t, HttpStatusCode.OK);

@@ -49,6 +49,11 @@ namespace ExportToExcel.Tests
             Assert.Contains("MigrateMode", posts[1].Body);
             Assert.Equal("license/permanently-erase-all-data", posts[2].Path);
             Assert.Equal("Acme Ltd", (string)posts.Single(p => p.Path == "customer").Json["name"]);
+            Assert.Equal("Canada", (string)posts.Single(p => p.Path == "customer").Json["postCountry"]);
+            Assert.Equal("Canada", (string)posts.Single(p => p.Path == "vendor").Json["postCountry"]);
+            JToken smtp = _server.Requests.Last(r => r.Method == "PUT" && r.Path == "global-ops-notification-setting").Json;
+            Assert.Equal("mail.example.test", (string)smtp["smtpServerAddress"]);
+            Assert.Equal(2525, (int)smtp["smtpServerPort"]);
             Assert.Equal("{\"c1\":\"blue\"}", ((string)posts.Single(p => p.Path == "customer").Json["customFields"]).Replace(" ", "").Replace("\n", "").Replace("\r", ""));
             Assert.Equal(1042, (int)posts.Single(p => p.Path == "work-order").Json["serial"]);
             Assert.Equal(2, posts.Count(p => p.Path == "work-order/items/labors" || p.Path == "work-order/items/parts"));
