@@ -15,7 +15,7 @@ namespace AyaNova.PlugIn.V8
 {
     internal partial class V8:IAyaNovaPlugin
     {
-#if V8_23_TRANSLATION_ITEMS // repeat of V8.2's TranslationItem/UpdateTranslationItem: V8.2's copy builds
+#if LOCALES_TRANSLATION_ITEMS // repeat of V8.IdMap's TranslationItem/UpdateTranslationItem: V8.IdMap's copy builds
         /// <summary>
         /// Shape of one item in the server's translation data; only Key is matched, Id and
         /// Concurrency are sent back unchanged.

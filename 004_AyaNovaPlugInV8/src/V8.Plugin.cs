@@ -201,7 +201,7 @@ namespace AyaNova.PlugIn.V8
             return false;
         }
         //---------------------------------------------
-#if V7_CONVERTER_DESIGN // repeats of V8.2's id-map helpers and the second design's CreateSubstitute: kept out of the build (V8.2, V8.3 build)
+#if V7_CONVERTER_DESIGN // repeats of V8.IdMap's id-map helpers and the second design's CreateSubstitute: kept out of the build (V8.IdMap, V8.Substitutes build)
         private async Task<long> Getv7v8IdMap(Guid id, RootObjectTypes desiredType, bool allowPatch = true, bool doNotFail = true, long? extraV8Id = null)
         {
             // An empty V7 id returns 0 when doNotFail is true and throws otherwise. With doNotFail
