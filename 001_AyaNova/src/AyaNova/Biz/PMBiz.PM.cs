@@ -222,7 +222,7 @@ namespace AyaNova.Biz
         #endregion search
 
 
-        #region Notification handlers (in the form of PMBiz.9: the record takes its PM's serial and tags)
+        #region Notification handlers (in the form of PMBiz.Notification: the record takes its PM's serial and tags)
         internal async Task PartHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             if (ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING) return;

@@ -9,7 +9,7 @@ using Microsoft.EntityFrameworkCore.Storage;
 
 namespace AyaNova.Biz
 {
-    //Work order item unit members (in the form of PMBiz units; display fields as QuoteBiz.11 fills them)
+    //Work order item unit members (in the form of PMBiz units; display fields as QuoteBiz.UnitVizFields fills them)
     internal partial class WorkOrderBiz : BizObject, IJobObject, ISearchAbleObject, IReportAbleObject, IExportAbleObject
     {
         internal async Task<bool> UnitExistsAsync(long id)

@@ -9,7 +9,7 @@ using Microsoft.EntityFrameworkCore.Storage;
 
 namespace AyaNova.Biz
 {
-    //Work order item part and task validation (in the form of QuoteBiz.5)
+    //Work order item part and task validation (in the form of QuoteBiz.Task)
     internal partial class WorkOrderBiz : BizObject, IJobObject, ISearchAbleObject, IReportAbleObject, IExportAbleObject
     {
         private async Task PartValidateAsync(WorkOrderItemPart proposedObj, WorkOrderItemPart currentObj)

@@ -321,7 +321,7 @@ namespace AyaNova.Biz
 
 
         #region Notification handlers
-        //items take the serial and tags of their work order (in the form of WorkOrderBiz.8)
+        //items take the serial and tags of their work order (in the form of WorkOrderBiz.LaborLoanNotification)
         internal async Task ItemHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             if (ServerBootConfig.SEEDING || ServerBootConfig.MIGRATING)
@@ -336,7 +336,7 @@ namespace AyaNova.Biz
             await NotifyEventHelper.ProcessStandardObjectEvents(ayaEvent, proposedObj, ct);
         }
 
-        //status changes go to the state handler (WorkOrderBiz.11)
+        //status changes go to the state handler (WorkOrderBiz.StateNotification)
         internal async Task StateHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             await HandlePotentialNotificationEvent(ayaEvent, proposedObj, currentObj);

@@ -291,7 +291,7 @@ namespace AyaNova.Biz
 
         }
 
-#if AY_OUT // repeat: PMBiz.9 LaborHandlePotentialNotificationEvent serves; this copy uses a foreign notification API
+#if AY_OUT // repeat: PMBiz.Notification LaborHandlePotentialNotificationEvent serves; this copy uses a foreign notification API
         public async Task LaborHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var o = new NotificationEvent();
@@ -667,7 +667,7 @@ namespace AyaNova.Biz
 
         }
 
-#if AY_OUT // repeat: PMBiz.9 LoanHandlePotentialNotificationEvent serves; this copy uses a foreign notification API
+#if AY_OUT // repeat: PMBiz.Notification LoanHandlePotentialNotificationEvent serves; this copy uses a foreign notification API
         public async Task LoanHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
             var o = new NotificationEvent();

@@ -231,7 +231,7 @@ namespace AyaNova.Biz
             return ReportData;
         }
 
-#if AY_OUT // foreign fragment (WorkOrderViz, TenantId, Team, ...); WorkOrderBiz.13 WorkOrderPopulateVizFields serves
+#if AY_OUT // foreign fragment (WorkOrderViz, TenantId, Team, ...); WorkOrderBiz.VizFields WorkOrderPopulateVizFields serves
         /// <summary>
         /// Fills in display names and other derived fields from cached lookups. The work order view
         /// is read once per work order id, and names once per referenced id, for as long as the

@@ -187,7 +187,7 @@ namespace AyaNova.Biz
 
 		public async Task ItemHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
 		{
-#if AY_OUT // foreign notification API; QuoteBiz.6 HandlePotentialNotificationEvent serves
+#if AY_OUT // foreign notification API; QuoteBiz.Notification HandlePotentialNotificationEvent serves
 			await Notify.ProcessEventForNotifications(ayaEvent, AyaType.QuoteItem, proposedObj, currentObj);
 #else
 			await HandlePotentialNotificationEvent(ayaEvent, proposedObj, currentObj);
@@ -639,7 +639,7 @@ namespace AyaNova.Biz
 		/// <returns></returns>
 		public async Task ExpenseHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
 		{
-#if AY_OUT // foreign notification API; QuoteBiz.6 HandlePotentialNotificationEvent serves
+#if AY_OUT // foreign notification API; QuoteBiz.Notification HandlePotentialNotificationEvent serves
 			await Notify.ProcessEventForNotifications(ayaEvent, AyaType.QuoteItemExpense, proposedObj, currentObj);
 #else
 			await HandlePotentialNotificationEvent(ayaEvent, proposedObj, currentObj);

@@ -128,7 +128,7 @@ namespace AyaNova.Biz
 
 
 
-#if AY_OUT // repeat: WorkOrderBiz.12 UnitHandlePotentialNotificationEvent serves
+#if AY_OUT // repeat: WorkOrderBiz.TaskTravelUnitNotification UnitHandlePotentialNotificationEvent serves
         public async Task UnitHandlePotentialNotificationEvent(AyaEvent ayaEvent, Models.ICoreBizObjectModel proposedObj, Models.ICoreBizObjectModel currentObj = null)
         {
             // A null proposed object raises no notification.

@@ -188,7 +188,7 @@ namespace AyaNova.Biz
 
 
 
-#if AY_OUT // foreign fragment (Models.Notification, NotificationEngine); WorkOrderBiz.9 OutsideServiceHandlePotentialNotificationEvent serves
+#if AY_OUT // foreign fragment (Models.Notification, NotificationEngine); WorkOrderBiz.OutsideServiceNotification OutsideServiceHandlePotentialNotificationEvent serves
         //HANDLE POTENTIAL NOTIFICATION EVENT
         //
         public async Task OutsideServiceHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)

@@ -328,7 +328,7 @@ namespace AyaNova.Biz
         #endregion //TravelValidateCanDelete
         #region TravelHandlePotentialNotificationEvent
 
-#if AY_OUT // repeat: PMBiz.10 TravelHandlePotentialNotificationEvent (real body) serves; this copy is empty
+#if AY_OUT // repeat: PMBiz.TravelUnitNotification TravelHandlePotentialNotificationEvent (real body) serves; this copy is empty
         public async Task TravelHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
         }
@@ -624,7 +624,7 @@ namespace AyaNova.Biz
 
         #region UnitHandlePotentialNotificationEvent
 
-#if AY_OUT // repeat: PMBiz.10 UnitHandlePotentialNotificationEvent (real body) serves; this copy is empty
+#if AY_OUT // repeat: PMBiz.TravelUnitNotification UnitHandlePotentialNotificationEvent (real body) serves; this copy is empty
         public async Task UnitHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
         }

@@ -731,7 +731,7 @@ namespace AyaNova.Biz
             }
         }//eoc
 
-#if AY_OUT // repeat: WorkOrderBiz.8 LaborHandlePotentialNotificationEvent serves; this copy uses a foreign API (NotifyEventProcessor)
+#if AY_OUT // repeat: WorkOrderBiz.LaborLoanNotification LaborHandlePotentialNotificationEvent serves; this copy uses a foreign API (NotifyEventProcessor)
         //Potential notification event, message gets sent to LOG always plus any other applicable end points
         public async Task LaborHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
         {
