@@ -87,7 +87,7 @@ namespace AyaNova.PlugIn.V8
                 // rate pick list, not by anything on the contract rate itself.
                 foreach (ContractRate R in C.Rates)
                 {
-                    //handle rates that may have ended up null do to rate having been deleted etc... issue #545
+                    //handle rates that may have ended up null do to rate having been deleted etc...
                     if (!CRI.Contains(R.RateID))
                         continue; //retate not found, skip over this one
 

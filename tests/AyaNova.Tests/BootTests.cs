@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AyaNova.Tests;
 
-// Issue S3: the server boots on a new database, answers health, the licence agreement, the superuser's login
+// The server boots on a new database, answers health, the licence agreement, the superuser's login
 // and the licence routes, and stays locked without a key.
 [Collection("server")]
 public class BootTests

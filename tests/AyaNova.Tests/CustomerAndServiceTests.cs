@@ -5,7 +5,7 @@ using Xunit;
 
 namespace AyaNova.Tests;
 
-// Issue S5: customers, head offices, notes, contracts, projects, rates, tax codes, vendors, task groups, memos,
+// Customers, head offices, notes, contracts, projects, rates, tax codes, vendors, task groups, memos,
 // reminders, service requests and integrations, driven over HTTP behind the licence gate.
 [Collection("server")]
 public class CustomerAndServiceTests

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace AyaNova.Tests;
 
-// Issue S10: data lists with saved filters and column views, pick lists, KPIs and the dashboard, over HTTP behind
+// Data lists with saved filters and column views, pick lists, KPIs and the dashboard, over HTTP behind
 // the licence gate; the filter builder's rules against PostgreSQL.
 [Collection("server")]
 public class DataListTests

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace AyaNova.Tests;
 
-// Issue S11: the scheduler's jobs, batch jobs and job monitoring, notifications and e-mail, backup, server state,
+// The scheduler's jobs, batch jobs and job monitoring, notifications and e-mail, backup, server state,
 // metrics, log files and the event log, driven over HTTP behind the licence gate.
 [Collection("server")]
 public class OpsAndNotifyTests

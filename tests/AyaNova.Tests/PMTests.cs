@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AyaNova.Tests;
 
-// Issue S9: preventive maintenance over HTTP behind the gate, and the server's scheduler generating its work orders.
+// Preventive maintenance over HTTP behind the gate, and the server's scheduler generating its work orders.
 [Collection("server")]
 public class PMTests
 {

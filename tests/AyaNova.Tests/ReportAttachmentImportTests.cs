@@ -6,7 +6,7 @@ using Xunit;
 
 namespace AyaNova.Tests;
 
-// Issue S12: reports rendered to PDF by Chromium, attachments, import; over HTTP behind the gate.
+// Reports rendered to PDF by Chromium, attachments, import; over HTTP behind the gate.
 [Collection("server")]
 public class ReportAttachmentImportTests
 {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace AyaNova.Tests;
 
-// Issue S13: seeding sample data. No trial key can be had here, so the seed route and the Seeder's own licence check
+// Seeding sample data. No trial key can be had here, so the seed route and the Seeder's own licence check
 // refuse; the seeding itself is run behind the gate by the test through the Seeder's steps of the smallest level.
 [Collection("server")]
 public class SeedTests

@@ -7,7 +7,7 @@ using static System.Net.HttpStatusCode;
 
 namespace AyaNova.Tests;
 
-// Issue S4: translations, event log, tags and search.
+// Translations, event log, tags and search.
 [Collection("server")]
 public class TranslationLogSearchTests
 {

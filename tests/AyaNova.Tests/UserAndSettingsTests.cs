@@ -9,7 +9,7 @@ using static System.Net.HttpStatusCode;
 
 namespace AyaNova.Tests;
 
-// Issue S4: sign-in (password change, reset, two-factor), users and user options, settings and forms.
+// Sign-in (password change, reset, two-factor), users and user options, settings and forms.
 // Without a key the licence holds one active staff user (the superuser): new staff users here are inactive,
 // and the users who sign in are customer contacts, which the licence does not count.
 [Collection("server")]

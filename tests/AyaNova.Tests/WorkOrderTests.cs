@@ -4,7 +4,7 @@ using Xunit;
 
 namespace AyaNova.Tests;
 
-// Issue S7: work orders, their items and the items' descendants, states and rescheduling, over HTTP behind the gate.
+// Work orders, their items and the items' descendants, states and rescheduling, over HTTP behind the gate.
 [Collection("server")]
 public class WorkOrderTests
 {

@@ -105,7 +105,7 @@ namespace AyaNova.Biz
                 AddError(ApiErrorCode.NOT_FOUND, "id");
                 return null;
             }
-            //Handle #745 - Concurrency error when reminder changes
+            //Handle a concurrency error when the reminder changes
             if (dbObject.Concurrency != putObject.Concurrency)
             {
                 AddError(ApiErrorCode.CONCURRENCY_CONFLICT, "generalerror");
@@ -127,7 +127,7 @@ namespace AyaNova.Biz
 
             //concurrency token handling
             ct.Replace(dbObject, putObject);
-            //Handle #745 - Concurrency error when reminder changes
+            //Handle a concurrency error when the reminder changes
             try
             {
                 await ct.SaveChangesAsync();
@@ -207,7 +207,7 @@ namespace AyaNova.Biz
                 if (HasErrors)
                     return false;
 
-                //#817 go thru all Reviews for this object and delete them manually via ReviewBiz
+                //go thru all Reviews for this object and delete them manually via ReviewBiz
                 //effectively canceling the delete if any Review is locked
                 List<long> RevIdList;
                 var ReviewIdQ = await ct.Review.AsNoTracking().Where(x => x.AType == AyaType.Reminder && x.ObjectId == id).Select(x => x.Id).ToListAsync();

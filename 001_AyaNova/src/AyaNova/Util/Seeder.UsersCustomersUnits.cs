@@ -225,7 +225,7 @@ namespace AyaNova.Util
                     switch (slevel)
                     {
                         case Seeder.Level.SeedLevel.Small:
-#if AY_OUT // no Standard level: the declared levels are Small..Mega (one spelling, issue 16)
+#if AY_OUT // no Standard level: the declared levels are Small..Mega (one spelling of the levels)
                         case Seeder.Level.SeedLevel.Standard:
 #endif
                             await SeedUnitAsync(log, 5, NewObject.Id);
