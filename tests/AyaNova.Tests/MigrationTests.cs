@@ -19,7 +19,7 @@ public class MigrationTests
         await s.Login();//accepts the licence agreement before the plug-in logs in
         var runner = Path.Combine(Environment.GetEnvironmentVariable("NUGET_PACKAGES") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nuget/packages"),
             "xunit.runner.console/2.9.3/tools/net48/xunit.console.exe");
-        var psi = new ProcessStartInfo("xvfb-run", $"-a mono {runner} PlugIns.Tests.dll -method ExportToExcel.Tests.V8MigrateTests.MigrateCommandIntoARealServer")
+        var psi = new ProcessStartInfo("xvfb-run", $"-a mono {runner} PlugIns.Tests.dll -method PlugIns.Tests.V8MigrateTests.MigrateCommandIntoARealServer")
         {
             WorkingDirectory = AppContext.BaseDirectory.Replace("AyaNova.Tests", "PlugIns.Tests").Replace("net10.0", "net48"),
             RedirectStandardOutput = true

@@ -92,12 +92,12 @@ public class UserAndSettingsTests
         var tok = await s.Login();
         var name = "Staff " + Guid.NewGuid().ToString("N")[..8];
         // no salt, login or password from the client: the server makes them
-        var u = (JObject)(await s.D(Post, "user", new { name, userType = 2, active = false, employeeNumber = "E1" }, tok, want: Created));
+        var u = (JObject)(await s.Data(Post, "user", new { name, userType = 2, active = false, employeeNumber = "E1" }, tok, want: Created));
         var id = (long)u["id"];
-        Assert.Equal("E1", (string)(await s.D(Get, $"user/{id}", null, tok))["employeeNumber"]);
-        Assert.Contains(await s.D(Get, "user/list", null, tok), z => (long)z["id"] == id);
-        Assert.True((bool)await s.D(Get, $"user/inside-type/{id}", null, tok));
-        Assert.True((bool)await s.D(Get, "user/amsu", null, tok));
+        Assert.Equal("E1", (string)(await s.Data(Get, $"user/{id}", null, tok))["employeeNumber"]);
+        Assert.Contains(await s.Data(Get, "user/list", null, tok), z => (long)z["id"] == id);
+        Assert.True((bool)await s.Data(Get, $"user/inside-type/{id}", null, tok));
+        Assert.True((bool)await s.Data(Get, "user/amsu", null, tok));
 
         // the migration plug-in's way: PUT the saved user back with login and password left null
         u["notes"] = "moved";
@@ -106,11 +106,11 @@ public class UserAndSettingsTests
         await s.Do(Put, "user", u, tok);
         await s.Do(Put, "user", u, tok, want: Conflict);
 
-        var o = (JObject)(await s.D(Get, $"user-option/{id}", null, tok));
+        var o = (JObject)(await s.Data(Get, $"user-option/{id}", null, tok));
         o["emailAddress"] = "staff@example.com";
         o["phone1"] = "555-0100";
         await s.Do(Put, $"user-option/{id}", o, tok);
-        Assert.Equal("555-0100", (string)(await s.D(Get, $"user-option/{id}", null, tok))["phone1"]);
+        Assert.Equal("555-0100", (string)(await s.Data(Get, $"user-option/{id}", null, tok))["phone1"]);
 
         await s.Do(Delete, $"user/{id}", null, tok, want: NoContent);
         await s.Do(Get, $"user/{id}", null, tok, want: NotFound);
@@ -126,15 +126,15 @@ public class UserAndSettingsTests
         Assert.Equal(2020, (int)e["error"]["details"][0]["error"]);
         e = await s.Do(Post, "user", new { name = "No customer", userType = 3, active = true }, tok, want: BadRequest);
         Assert.Equal("CustomerId", (string)e["error"]["details"][0]["target"]);
-        var su = (JObject)(await s.D(Get, "user/1", null, tok));
+        var su = (JObject)(await s.Data(Get, "user/1", null, tok));
         su["name"] = "Renamed";
         await s.Do(Put, "user", su, tok, want: BadRequest);
 
         var (id, login) = await Contact(tok);
-        var cust = (long)(await s.D(Get, $"user/{id}", null, tok))["customerId"];
-        Assert.Contains(await s.D(Get, $"user/customer-contacts/{cust}", null, tok), z => (long)z["id"] == id);
+        var cust = (long)(await s.Data(Get, $"user/{id}", null, tok))["customerId"];
+        Assert.Contains(await s.Data(Get, $"user/customer-contacts/{cust}", null, tok), z => (long)z["id"] == id);
         var ctok = await s.Login(login, "pw");
-        Assert.False((bool)await s.D(Get, "user/amsu", null, ctok));
+        Assert.False((bool)await s.Data(Get, "user/amsu", null, ctok));
         await s.Do(Get, "user/list", null, ctok, want: Forbidden);
         await s.Do(Post, "user", new { name = "x", userType = 2 }, ctok, want: Forbidden);
         await s.Do(Get, "global-biz-setting", null, ctok, want: Forbidden);
@@ -145,18 +145,18 @@ public class UserAndSettingsTests
     {
         s.Unlock();
         var tok = await s.Login();
-        var g = (JObject)(await s.D(Get, "global-biz-setting", null, tok));
+        var g = (JObject)(await s.Data(Get, "global-biz-setting", null, tok));
         g["phone1"] = "555-0199";
         await s.Do(Put, "global-biz-setting", g, tok);
-        Assert.Equal("555-0199", (string)(await s.D(Get, "global-biz-setting", null, tok))["phone1"]);
+        Assert.Equal("555-0199", (string)(await s.Data(Get, "global-biz-setting", null, tok))["phone1"]);
 
         await s.Do(Put, "global-biz-setting/seeds/26/700", null, tok);
-        Assert.True((long)(await s.D(Get, "global-biz-setting/seeds", null, tok))["purchaseOrder"] >= 700);
+        Assert.True((long)(await s.Data(Get, "global-biz-setting/seeds", null, tok))["purchaseOrder"] >= 700);
         await s.Do(Put, "global-biz-setting/seeds/3/700", null, tok, want: BadRequest);
 
-        Assert.Contains(await s.D(Get, "enum-list/list/authorizationroles", null, tok), z => (int)z["id"] == 2);
-        Assert.Contains("\"User\"", (string)await s.D(Get, "authorization-roles/list?AsJson=true", null, tok));
-        Assert.NotNull((await s.D(Get, "notify/hello"))["suIsDefault"]);
+        Assert.Contains(await s.Data(Get, "enum-list/list/authorizationroles", null, tok), z => (int)z["id"] == 2);
+        Assert.Contains("\"User\"", (string)await s.Data(Get, "authorization-roles/list?AsJson=true", null, tok));
+        Assert.NotNull((await s.Data(Get, "notify/hello"))["suIsDefault"]);
     }
 
     [Fact]
@@ -164,37 +164,37 @@ public class UserAndSettingsTests
     {
         s.Unlock();
         var tok = await s.Login();
-        var fc = (JObject)(await s.D(Get, "form-custom/User", null, tok));
+        var fc = (JObject)(await s.Data(Get, "form-custom/User", null, tok));
         fc["template"] = "[{\"fld\":\"Notes\",\"required\":false,\"hide\":true}]";
         await s.Do(Put, "form-custom/User", fc, tok);
-        Assert.Contains("Notes", (string)(await s.D(Get, "form-custom/User", null, tok))["template"]);
+        Assert.Contains("Notes", (string)(await s.Data(Get, "form-custom/User", null, tok))["template"]);
         // stale token, unknown field
         await s.Do(Put, "form-custom/User", fc, tok, want: Conflict);
-        fc = (JObject)(await s.D(Get, "form-custom/User", null, tok));
+        fc = (JObject)(await s.Data(Get, "form-custom/User", null, tok));
         fc["template"] = "[{\"fld\":\"NoSuchField\",\"required\":true}]";
         await s.Do(Put, "form-custom/User", fc, tok, want: BadRequest);
 
         // customer contacts are users: the Contact form's standard fields are the User model's
-        fc = (JObject)(await s.D(Get, "form-custom/Contact", null, tok));
+        fc = (JObject)(await s.Data(Get, "form-custom/Contact", null, tok));
         fc["template"] = "[{\"fld\":\"Notes\",\"required\":true}]";
         await s.Do(Put, "form-custom/Contact", fc, tok);
-        var cust = (long)(await s.D(Post, "customer", new { name = "Form " + Guid.NewGuid(), active = true }, tok, want: Created))["id"];
+        var cust = (long)(await s.Data(Post, "customer", new { name = "Form " + Guid.NewGuid(), active = true }, tok, want: Created))["id"];
         var e = await s.Do(Post, "user", new { name = "No notes", userType = 3, customerId = cust, active = false }, tok, want: BadRequest);
         Assert.Equal("Notes", (string)e["error"]["details"][0]["target"]);
         await s.Do(Post, "user", new { name = "Noted", userType = 3, customerId = cust, active = false, notes = "n" }, tok, want: Created);
-        fc = (JObject)(await s.D(Get, "form-custom/Contact", null, tok));
+        fc = (JObject)(await s.Data(Get, "form-custom/Contact", null, tok));
         fc["template"] = "[]";
         await s.Do(Put, "form-custom/Contact", fc, tok);
 
         await s.Do(Post, "form-user-options", new { formKey = "Customer", options = "{\"cols\":2}" }, tok, want: Created);
-        Assert.Equal("{\"cols\":2}", (string)(await s.D(Get, "form-user-options/Customer", null, tok))["options"]);
+        Assert.Equal("{\"cols\":2}", (string)(await s.Data(Get, "form-user-options/Customer", null, tok))["options"]);
         await s.Do(Delete, "form-user-options/Customer", null, tok, want: NoContent);
-        Assert.Equal(JTokenType.Null, (await s.D(Get, "form-user-options/Customer", null, tok)).Type);
+        Assert.Equal(JTokenType.Null, (await s.Data(Get, "form-user-options/Customer", null, tok)).Type);
     }
 }
 
-// Sends a request (a JToken body as JSON) and checks the status; Do returns the whole answer, D its "data".
-static class S4Http
+// Sends a request (a JToken body as JSON) and checks the status; Do returns the whole answer, Data its "data".
+static class ServerCalls
 {
     public static async Task<JObject> Do(this ServerFixture s, HttpMethod m, string route, object body = null, string tok = null, HttpStatusCode want = HttpStatusCode.OK)
     {
@@ -204,6 +204,6 @@ static class S4Http
         return text.StartsWith("{") ? JObject.Parse(text) : null;
     }
 
-    public static async Task<JToken> D(this ServerFixture s, HttpMethod m, string route, object body = null, string tok = null, HttpStatusCode want = HttpStatusCode.OK)
+    public static async Task<JToken> Data(this ServerFixture s, HttpMethod m, string route, object body = null, string tok = null, HttpStatusCode want = HttpStatusCode.OK)
         => (await s.Do(m, route, body, tok, want))["data"];
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
-namespace ExportToExcel.Tests
+namespace PlugIns.Tests
 {
     /// <summary>
     /// Answers the plug-in's modal windows from a UI timer (they are managed forms under Mono): message boxes are

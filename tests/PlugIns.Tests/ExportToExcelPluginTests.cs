@@ -8,7 +8,7 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Xunit;
 
-namespace ExportToExcel.Tests
+namespace PlugIns.Tests
 {
     public class ExportToExcelPluginTests
     {

@@ -7,7 +7,7 @@ using GZTW.AyaNova.BLL;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace ExportToExcel.Tests
+namespace PlugIns.Tests
 {
     /// <summary>Plug-in 006: its sync writes the signed-in user's schedule into the Outlook stand-in's calendar file.</summary>
     public class OutlookSchedulerTests : IDisposable

@@ -9,7 +9,7 @@ using GZTW.AyaNova.BLL;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace ExportToExcel.Tests
+namespace PlugIns.Tests
 {
     /// <summary>
     /// Plug-in 007. Its own string table is hidden and ships as a blank placeholder, so the texts it reads from it

@@ -13,7 +13,7 @@ using GZTW.AyaNova.BLL;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace ExportToExcel.Tests
+namespace PlugIns.Tests
 {
     /// <summary>
     /// Plug-in 004 (V8 Migrate): its menu command run as the administrator would, against a stand-in v8 server on
