@@ -352,8 +352,8 @@ o.PartUpcViz=vc.Get("partupc",o.PartId);
     public async Task<List<string>> ImportData(AyImportData importData)
         {
             List<string> errors = new List<string>();
-            T_LocalIdLookup_Long partLookup = null;
-            T_LocalIdLookup_Long partWarehouseLookup = null;
+            LocalIdMap partLookup = null;
+            LocalIdMap partWarehouseLookup = null;
             int currentRecordNumber = 1;
 
             try

@@ -146,7 +146,7 @@ namespace AyaNova.Biz
 
 
         //Calculate effective rights for a customer contact for this user
-        private class TC
+        private class ContactUserInfo
         {
             public UserType UserType { get; set; }
             public long? HeadOfficeId { get; set; }
@@ -166,10 +166,10 @@ namespace AyaNova.Biz
 
                 // FirstAsync throws when no user has this id, so callers must pass an existing
                 // user.
-                TC UserInfo = await ct.User
+                ContactUserInfo UserInfo = await ct.User
                 .AsNoTracking()
                 .Where(x => x.Id == userId)
-                .Select(x => new TC
+                .Select(x => new ContactUserInfo
             {
                     UserType = x.UserType,
                     HeadOfficeId = x.HeadOfficeId,

@@ -7,7 +7,7 @@ namespace AyaNova.Util
     /// <summary>
     /// Sender's local id to server id, for one kind of record.
     /// </summary>
-    internal class T_LocalIdLookup_Long : Dictionary<long, long> { }
+    internal class LocalIdMap : Dictionary<long, long> { }
 
     /// <summary>
     /// Local id lookups for an import whose rows refer to other records by the sender's own ids.
@@ -18,9 +18,9 @@ namespace AyaNova.Util
         /// The lookup table named tableName in the import's Streamer ({"localId": serverId, ...});
         /// empty when the sender gave none.
         /// </summary>
-        internal static Task<T_LocalIdLookup_Long> LocalIdLookup(JObject streamer, string tableName)
+        internal static Task<LocalIdMap> LocalIdLookup(JObject streamer, string tableName)
         {
-            var ret = new T_LocalIdLookup_Long();
+            var ret = new LocalIdMap();
             if (streamer?[tableName] is JObject table)
                 foreach (var p in table.Properties())
                     ret[long.Parse(p.Name)] = p.Value.Value<long>();

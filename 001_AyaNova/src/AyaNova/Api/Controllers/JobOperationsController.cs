@@ -169,7 +169,7 @@ namespace AyaNova.Api.Controllers
 
             await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserIdFromContext.Id(HttpContext.Items), 0, AyaType.ServerJob, AyaEvent.Created, $"{job.JobType} {job.Name}"), ct);
 
-            return Accepted(new bg<Guid>(job.GId));
+            return Accepted(new JobIdReply<Guid>(job.GId));
 
         }//eom
 
@@ -208,7 +208,7 @@ namespace AyaNova.Api.Controllers
             //use JObject instead, works with JSON import too    
             string JobName = $"LT:BatchDeleteJob - LT:{selectedRequest.AType} ({selectedRequest.SelectedRowIds.Length}) LT:User {UserNameFromContext.Name(HttpContext.Items)}";
 
-            var JobParams = JObject.FromObject(new bw<long[]>(selectedRequest.SelectedRowIds));
+            var JobParams = JObject.FromObject(new IdListJobParameters<long[]>(selectedRequest.SelectedRowIds));
 
             //Add to job manager
             OpsJob job = new OpsJob();
@@ -223,7 +223,7 @@ namespace AyaNova.Api.Controllers
 
             await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserIdFromContext.Id(HttpContext.Items), 0, AyaType.ServerJob, AyaEvent.Created, JobName), ct);
 
-            return Accepted(new bg<Guid>(job.GId));
+            return Accepted(new JobIdReply<Guid>(job.GId));
         }//eom
 
 
@@ -277,7 +277,7 @@ namespace AyaNova.Api.Controllers
             //--------------------------------------------
             //use JObject instead, works with JSON import too    
             string JobName = $"LT:BatchDirectSMTP - LT:{batchDirectSMTPParams.SelectedRequest.AType} ({batchDirectSMTPParams.SelectedRequest.SelectedRowIds.Length}), LT:User {UserNameFromContext.Name(HttpContext.Items)}, LT:MemoSubject '{batchDirectSMTPParams.Subject}'";
-            var JobParams = JObject.FromObject(new bx<long[], string, string>(batchDirectSMTPParams.SelectedRequest.SelectedRowIds, batchDirectSMTPParams.Subject, batchDirectSMTPParams.TextBody));
+            var JobParams = JObject.FromObject(new BatchMessageJobParameters<long[], string, string>(batchDirectSMTPParams.SelectedRequest.SelectedRowIds, batchDirectSMTPParams.Subject, batchDirectSMTPParams.TextBody));
 
             //Add to job manager
             OpsJob job = new OpsJob();
@@ -292,7 +292,7 @@ namespace AyaNova.Api.Controllers
 
             await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserIdFromContext.Id(HttpContext.Items), 0, AyaType.ServerJob, AyaEvent.Created, JobName), ct);
 
-            return Accepted(new bg<Guid>(job.GId));
+            return Accepted(new JobIdReply<Guid>(job.GId));
         }//eom
 
 

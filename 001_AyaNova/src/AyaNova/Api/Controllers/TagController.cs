@@ -98,7 +98,7 @@ namespace AyaNova.Api.Controllers
             await JobsBiz.AddJobAsync(job);
 
             await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserIdFromContext.Id(HttpContext.Items), 0, AyaType.ServerJob, AyaEvent.Created, JobName), ct);
-            return Accepted(new bg<Guid>(job.GId));
+            return Accepted(new JobIdReply<Guid>(job.GId));
         }
     }
 }
