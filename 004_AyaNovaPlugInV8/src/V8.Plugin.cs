@@ -930,7 +930,7 @@ namespace AyaNova.PlugIn.V8
                 return mSubstitutePartId;
 
             //Trap it here there is none
-            if (GARRATO.AyaNova.AyaOptionsData.SubstitutePartId == Guid.Empty)
+            if (GZTW.AyaNova.AyaOptionsData.SubstitutePartId == Guid.Empty)
             {
                 throw new Exception("Missing Substitute Part Id, must stop migration here");
             }
@@ -941,7 +941,7 @@ namespace AyaNova.PlugIn.V8
             {
                 // The configured substitute must be a real V7 part. If it is not in the part list,
                 // the migration stops.
-                if (item.ID == GARRATO.AyaNova.AyaOptionsData.SubstitutePartId)
+                if (item.ID == GZTW.AyaNova.AyaOptionsData.SubstitutePartId)
                 {
                     // If the substitute part has not been exported yet, this returns 0, since
                     // doNotFail is true by default. A 0 is never cached, so a later call looks it
@@ -1675,7 +1675,7 @@ namespace AyaNova.PlugIn.V8
                 var n = await ConvertV7WorkOrderItemStatus(wItem);
 
                 //SPECIAL this ensures there is always both an open and closed state
-                var V7ServerSettings = await util.GetSingleObjectAsync<V7ServerSettings>(RootObjectTypes.ServerSettings, GARRATO.AyaNova.AyaOptionsData.ServerSettingsID);
+                var V7ServerSettings = await util.GetSingleObjectAsync<V7ServerSettings>(RootObjectTypes.ServerSettings, GZTW.AyaNova.AyaOptionsData.ServerSettingsID);
 
                 // A V7 status whose name matches a required status is not posted. The required
                 // Open and Closed statuses seeded below stand in for it, which keeps the server
