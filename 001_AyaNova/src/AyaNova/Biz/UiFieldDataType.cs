@@ -2,9 +2,8 @@ namespace AyaNova.Biz
 {
     /// <summary>
     /// How the client shows, sorts and filters a list column or pick list field. The number is sent to the
-    /// client ("dt"); the numbers 1, 4, 5, 6, 7, 9, 13 and 14 are fixed by data lists that give them as
-    /// plain numbers. The names after the blank line are other spellings the list definitions use for
-    /// the same kinds.
+    /// client ("dt"). The names after the blank line are other spellings the list definitions use for the
+    /// same kinds.
     /// </summary>
     public enum UiFieldDataType : int
     {

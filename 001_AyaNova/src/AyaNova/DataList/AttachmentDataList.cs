@@ -29,8 +29,8 @@ namespace AyaNova.DataList
             {
                 TKey = "FileAttachment",
                 FieldKey = "displayfilename",
-                AType = 17,
-                UiFieldDataType = 4,
+                AType = Biz.AyaType.FileAttachment,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlIdColumnName = "afileattachment.id",
                 SqlValueColumnName = "afileattachment.displayfilename",
                 IsRowId = true
@@ -42,8 +42,8 @@ namespace AyaNova.DataList
             {
                 TKey = "User",
                 FieldKey = "username",
-                AType = 3,
-                UiFieldDataType = 4,
+                AType = Biz.AyaType.User,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlIdColumnName = "auser.id",
                 SqlValueColumnName = "auser.name",
                 IsRowId = false
@@ -54,7 +54,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AttachmentExists",
                 FieldKey = "exists",
-                UiFieldDataType = 6,//UiFieldDataTypes.Boolean
+                UiFieldDataType = Biz.UiFieldDataType.Bool,
                 SqlValueColumnName = "afileattachment.exists"
             });
 
@@ -67,7 +67,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Object",
                 FieldKey = "object",
-                UiFieldDataType = 4,//UiFieldDataTypes.String
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlIdColumnName = "afileattachment.AttachToObjectid",
                 //Generates once and is cached per query which is only one item so best choice for only getting once per query run
                 SqlValueColumnName = $"AYGETNAME(afileattachment.AttachToObjectid, afileattachment.attachtoatype,{translationId})",
@@ -80,7 +80,7 @@ namespace AyaNova.DataList
             {
                 TKey = "FileSize",
                 FieldKey = "size",
-                UiFieldDataType = 14, //UiFieldDataTypes.Long but is massaged to be actual size in MB on the controller as a derived column
+                UiFieldDataType = Biz.UiFieldDataType.MemorySize, //massaged to be actual size in MB on the controller as a derived column
                 SqlValueColumnName = "afileattachment.size",
             });
 
@@ -88,7 +88,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AttachmentNotes",
                 FieldKey = "notes",
-                UiFieldDataType = 4,//UiFieldDataTypes.String
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "afileattachment.notes"
             });
 

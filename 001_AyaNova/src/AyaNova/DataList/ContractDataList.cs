@@ -33,8 +33,8 @@ namespace AyaNova.DataList
             {
                 TKey = "ContractName",
                 FieldKey = "contractname",
-                AType = (int)Biz.AyaType.Contract,
-                UiFieldDataType = 4,//UiFieldDataTypes.String
+                AType = Biz.AyaType.Contract,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name",
                 IsRowId = true
@@ -43,14 +43,14 @@ namespace AyaNova.DataList
             {
                 TKey = "ContractNotes",
                 FieldKey = "contractnotes",
-                UiFieldDataType = 4,//UiFieldDataTypes.String
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "acontract.notes"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "Active",
                 FieldKey = "contractactive",
-                UiFieldDataType = 6,//UiFieldDataTypes.Boolean
+                UiFieldDataType = Biz.UiFieldDataType.Bool,
                 SqlValueColumnName = "acontract.active"
             });
 
@@ -59,7 +59,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Tags",
                 FieldKey = "contracttags",
-                UiFieldDataType = 9,//UiFieldDataTypes.Tag
+                UiFieldDataType = Biz.UiFieldDataType.Tags,
                 SqlValueColumnName = "acontract.tags"
             });
 
@@ -69,7 +69,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AlertNotes",
                 FieldKey = "AlertNotes",
-                UiFieldDataType = 4,//UiFieldDataTypes.String                
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "acontract.alertnotes"
             });
 

@@ -55,8 +55,8 @@ LEFT JOIN LATERAL
             {
                 FieldKey = "LastServiceWorkOrder",
                 TKey = "LastServiceWorkOrder",
-                AType = (int)AyaType.WorkOrder,
-                UiFieldDataType = (int)UiFieldDataType.Object,
+                AType = AyaType.WorkOrder,
+                UiFieldDataType = UiFieldDataType.Object,
                 SqlIdColumnName = "lwo.LASTWORKORDERID",
                 SqlValueColumnName = "lwo.lastworkorderserial"
             });
@@ -66,7 +66,7 @@ LEFT JOIN LATERAL
             {
                 TKey = "LastServiceWorkOrderServiceDate",
                 FieldKey = "LastServiceWorkOrderServiceDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "lwo.lastworkorderservicedate"
             });
             // This is the row id field, so acustomer.id identifies each row and is the record that
@@ -75,8 +75,8 @@ LEFT JOIN LATERAL
             {
                 TKey = "CustomerName",
                 FieldKey = "customername",
-                AType = (int)AyaType.Customer,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.Customer,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.name",
                 IsRowId = true
@@ -85,35 +85,35 @@ LEFT JOIN LATERAL
             {
                 TKey = "CustomerNotes",
                 FieldKey = "customernotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.notes"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "Active",
                 FieldKey = "customeractive",
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "acustomer.active"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "Tags",
                 FieldKey = "customertags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "acustomer.tags"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WebAddress",
                 FieldKey = "customerwebaddress",
-                UiFieldDataType = (int)UiFieldDataType.Url,
+                UiFieldDataType = UiFieldDataType.Url,
                 SqlValueColumnName = "acustomer.webaddress"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerAlertNotes",
                 FieldKey = "CustomerAlertNotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.alertnotes"
             });
 
@@ -125,8 +125,8 @@ LEFT JOIN LATERAL
             {//parent
                 TKey = "HeadOffice",
                 FieldKey = "customerheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.HeadOffice,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name"
             });
@@ -134,21 +134,21 @@ LEFT JOIN LATERAL
             {
                 TKey = "CustomerBillHeadOffice",
                 FieldKey = "customerbillheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "acustomer.billheadoffice"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerTechNotes",
                 FieldKey = "customertechnotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.technotes"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerAccountNumber",
                 FieldKey = "customeraccountnumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.accountnumber"
             });
             // The contract is also joined with a left join, so customers with no contract keep
@@ -158,8 +158,8 @@ LEFT JOIN LATERAL
             {//parent
                 TKey = "Contract",
                 FieldKey = "customercontract",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Contract,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Contract,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name"
             });
@@ -167,119 +167,119 @@ LEFT JOIN LATERAL
             {
                 TKey = "ContractExpires",
                 FieldKey = "customercontractexpires",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "acustomer.contractexpires"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerPhone1",
                 FieldKey = "customerphone1",
-                UiFieldDataType = (int)UiFieldDataType.Phone,
+                UiFieldDataType = UiFieldDataType.Phone,
                 SqlValueColumnName = "acustomer.phone1"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerPhone2",
                 FieldKey = "customerphone2",
-                UiFieldDataType = (int)UiFieldDataType.Phone,
+                UiFieldDataType = UiFieldDataType.Phone,
                 SqlValueColumnName = "acustomer.phone2"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerPhone3",
                 FieldKey = "customerphone3",
-                UiFieldDataType = (int)UiFieldDataType.Phone,
+                UiFieldDataType = UiFieldDataType.Phone,
                 SqlValueColumnName = "acustomer.phone3"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerPhone4",
                 FieldKey = "customerphone4",
-                UiFieldDataType = (int)UiFieldDataType.Phone,
+                UiFieldDataType = UiFieldDataType.Phone,
                 SqlValueColumnName = "acustomer.phone4"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerPhone5",
                 FieldKey = "customerphone5",
-                UiFieldDataType = (int)UiFieldDataType.Phone,
+                UiFieldDataType = UiFieldDataType.Phone,
                 SqlValueColumnName = "acustomer.phone5"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerEmail",
                 FieldKey = "customeremail",
-                UiFieldDataType = (int)UiFieldDataType.Email,
+                UiFieldDataType = UiFieldDataType.Email,
                 SqlValueColumnName = "acustomer.emailaddress"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalDeliveryAddress",
                 FieldKey = "customerpostaddress",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.postaddress"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalCity",
                 FieldKey = "customerpostcity",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.postcity"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalStateProv",
                 FieldKey = "customerpostregion",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.postregion"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalCountry",
                 FieldKey = "customerpostcountry",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.postcountry"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalPostal",
                 FieldKey = "customerpostcode",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.postcode"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressDeliveryAddress",
                 FieldKey = "customeraddress",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.address"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressCity",
                 FieldKey = "customercity",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.city"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressStateProv",
                 FieldKey = "customerregion",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.region"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressCountry",
                 FieldKey = "customercountry",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.country"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostal",
                 FieldKey = "customeraddresspostal",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.addresspostal"
             });
             // Latitude and longitude are typed as Decimal so they sort and filter numerically
@@ -288,14 +288,14 @@ LEFT JOIN LATERAL
             {
                 TKey = "AddressLatitude",
                 FieldKey = "customerlatitude",
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlValueColumnName = "acustomer.latitude"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressLongitude",
                 FieldKey = "customerlongitude",
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlValueColumnName = "acustomer.longitude"
             });
 
@@ -455,7 +455,7 @@ LEFT JOIN LATERAL
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "metaheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.id",
                 IsMeta = true

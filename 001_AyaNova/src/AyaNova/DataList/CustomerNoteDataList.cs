@@ -29,8 +29,8 @@ namespace AyaNova.DataList
             {//parent
                 TKey = "User",
                 FieldKey = "username",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.User,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.User,
                 SqlIdColumnName = "auser.id",
                 SqlValueColumnName = "auser.name",
                 IsRowId = false
@@ -40,8 +40,8 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerNoteNotes",
                 FieldKey = "notes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.CustomerNote,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.CustomerNote,
                 SqlIdColumnName = "acustomernote.id",
                 SqlValueColumnName = "acustomernote.notes",
                 IsRowId = true
@@ -50,14 +50,14 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerNoteNoteDate",
                 FieldKey = "notedate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "acustomernote.notedate"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "Tags",
                 FieldKey = "customernotetags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "acustomernote.tags"
             });
 
@@ -65,7 +65,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "metacustomer",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "acustomernote.customerid",
                 SqlValueColumnName = "acustomernote.customerid",
                 IsMeta = true

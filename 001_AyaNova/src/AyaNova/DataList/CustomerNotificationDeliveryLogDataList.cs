@@ -31,8 +31,8 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerNotifySubscription",
                 FieldKey = "CustomerNotifySubscription",
-                AType = (int)AyaType.CustomerNotifySubscription,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.CustomerNotifySubscription,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "acustomernotifysubscription.id",
                 SqlValueColumnName = "acustomernotifysubscription.id",
                 IsRowId = false
@@ -41,7 +41,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Processed",
                 FieldKey = "Processed",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "acustomernotifydeliverylog.processed"
             });
             // EnumType carries the trimmed enum type name so the stored eventtype number can be
@@ -50,7 +50,7 @@ namespace AyaNova.DataList
             {
                 TKey = "NotifyEventType",
                 FieldKey = "NotifyEventType",
-                UiFieldDataType = (int)UiFieldDataType.Enum,
+                UiFieldDataType = UiFieldDataType.Enum,
                 EnumType = StringUtil.TrimTypeName(typeof(NotifyEventType).ToString()),
                 SqlValueColumnName = "acustomernotifysubscription.eventtype"
             });
@@ -58,21 +58,21 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerTags",
                 FieldKey = "CustomerTags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "acustomernotifysubscription.customertags"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "Failed",
                 FieldKey = "Failed",
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "acustomernotifydeliverylog.fail"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "Errors",
                 FieldKey = "Errors",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomernotifydeliverylog.error"
             });
 

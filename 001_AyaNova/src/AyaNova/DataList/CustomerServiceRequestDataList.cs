@@ -29,8 +29,8 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerServiceRequestTitle",
                 FieldKey = "CustomerServiceRequestTitle",
-                AType = (int)AyaType.CustomerServiceRequest,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.CustomerServiceRequest,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "acustomerservicerequest.id",
                 SqlValueColumnName = "acustomerservicerequest.name",
                 IsRowId = true
@@ -39,14 +39,14 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerServiceRequestDetails",
                 FieldKey = "CustomerServiceRequestDetails",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomerservicerequest.notes"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "Created",
                 FieldKey = "Created",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "acustomerservicerequest.daterequested"
             });
             // Customer, unit, work order and requested-by are plain text with no id column, so
@@ -55,35 +55,35 @@ namespace AyaNova.DataList
             {
                 FieldKey = "Customer",
                 TKey= "Customer",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.name"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "CustomerServiceRequestItemUnitID",
                 TKey= "CustomerServiceRequestItemUnitID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aunit.serial"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "WorkOrder",
                 TKey= "WorkOrder",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "w.serial"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "CustomerServiceRequestRequestedBy",
                 TKey= "CustomerServiceRequestRequestedBy",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "auser.name"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "CustomerServiceRequestCustomerReferenceNumber",
                 FieldKey = "CustomerServiceRequestCustomerReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomerservicerequest.customerreferencenumber"
             });
 
@@ -93,7 +93,7 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerServiceRequestStatus",
                 FieldKey = "CustomerServiceRequestStatus",
-                UiFieldDataType = (int)UiFieldDataType.Enum,
+                UiFieldDataType = UiFieldDataType.Enum,
                 EnumType = StringUtil.TrimTypeName(typeof(CustomerServiceRequestStatus).ToString()),
                 SqlValueColumnName = "acustomerservicerequest.status"
             });
@@ -101,7 +101,7 @@ namespace AyaNova.DataList
             {
                 TKey = "CustomerServiceRequestPriority",
                 FieldKey = "CustomerServiceRequestPriority",
-                UiFieldDataType = (int)UiFieldDataType.Enum,
+                UiFieldDataType = UiFieldDataType.Enum,
                 EnumType = StringUtil.TrimTypeName(typeof(CustomerServiceRequestPriority).ToString()),
                 SqlValueColumnName = "acustomerservicerequest.priority"
             });
@@ -110,7 +110,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "metacustomer",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.id",
                 IsMeta = true
@@ -118,7 +118,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "metaheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.id",
                 IsMeta = true

@@ -30,8 +30,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderSerialNumber",
                 FieldKey = "WorkOrderSerialNumber",
-                AType = (int)AyaType.WorkOrder,
-                UiFieldDataType = (int)UiFieldDataType.Object,
+                AType = AyaType.WorkOrder,
+                UiFieldDataType = UiFieldDataType.Object,
                 SqlIdColumnName = "aworkorder.id",
                 SqlValueColumnName = "aworkorder.serial",
                 IsRowId = true
@@ -41,35 +41,35 @@ namespace AyaNova.DataList
             {
                 FieldKey = "Customer",
                 TKey= "Customer",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "acustomer.name"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderCustomerReferenceNumber",
                 FieldKey = "WorkOrderCustomerReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aworkorder.customerreferencenumber"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderCustomerContactName",
                 FieldKey = "WorkOrderCustomerContactName",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aworkorder.customercontactname"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderServiceDate",
                 FieldKey = "WorkOrderServiceDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "aworkorder.servicedate"
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderInvoiceNumber",
                 FieldKey = "WorkOrderInvoiceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aworkorder.invoicenumber"
             });
 
@@ -77,7 +77,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "metacustomer",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.id",
                 IsMeta = true
@@ -85,7 +85,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "metaheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.id",
                 IsMeta = true

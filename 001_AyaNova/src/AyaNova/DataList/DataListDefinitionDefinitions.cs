@@ -51,32 +51,32 @@ namespace AyaNova.DataList
             new DataListFieldDefinition{
                 // StatusName is the row id field, so aquotestatus.id becomes the record id for
                 // each row, and it is also the default sort.
-                TKey = "StatusName", FieldKey = "StatusName", AType = (int)AyaType.QuoteStatus, UiFieldDataType =(int)UiFieldDataType.String, SqlIdColumnName = "aquotestatus.id",SqlValueColumnName="aquotestatus.name", SqlColorColumnName="aquotestatus.color", IsRowId = true
+                TKey = "StatusName", FieldKey = "StatusName", AType = AyaType.QuoteStatus, UiFieldDataType =UiFieldDataType.String, SqlIdColumnName = "aquotestatus.id",SqlValueColumnName="aquotestatus.name", SqlColorColumnName="aquotestatus.color", IsRowId = true
 
             },
              new DataListFieldDefinition{
-                TKey = "StatusNotes", FieldKey = "StatusNotes", UiFieldDataType =(int)UiFieldDataType.String, SqlValueColumnName="aquotestatus.notes"
+                TKey = "StatusNotes", FieldKey = "StatusNotes", UiFieldDataType =UiFieldDataType.String, SqlValueColumnName="aquotestatus.notes"
 
             },
 
              new DataListFieldDefinition{
-                TKey = "Active", FieldKey = "Active", UiFieldDataType =(int)UiFieldDataType.Bool, SqlValueColumnName="aquotestatus.active"
+                TKey = "Active", FieldKey = "Active", UiFieldDataType =UiFieldDataType.Bool, SqlValueColumnName="aquotestatus.active"
 
             },
             new DataListFieldDefinition{
-                TKey = "StatusCompleted", FieldKey = "StatusCompleted", UiFieldDataType =(int)UiFieldDataType.Bool, SqlValueColumnName="aquotestatus.completed"
+                TKey = "StatusCompleted", FieldKey = "StatusCompleted", UiFieldDataType =UiFieldDataType.Bool, SqlValueColumnName="aquotestatus.completed"
 
             },
              new DataListFieldDefinition{
-                TKey = "StatusLocked", FieldKey = "StatusLocked", UiFieldDataType =(int)UiFieldDataType.Bool, SqlValueColumnName="aquotestatus.locked"
+                TKey = "StatusLocked", FieldKey = "StatusLocked", UiFieldDataType =UiFieldDataType.Bool, SqlValueColumnName="aquotestatus.locked"
 
             },
 
             new DataListFieldDefinition{
-                TKey = "SelectRoles", FieldKey = "SelectRoles", UiFieldDataType =(int)UiFieldDataType.FlaggedEnum, EnumType= StringUtil.TrimTypeName(typeof(AuthorizationRoles).ToString()),SqlValueColumnName="aquotestatus.selectroles"   },
+                TKey = "SelectRoles", FieldKey = "SelectRoles", UiFieldDataType =UiFieldDataType.FlaggedEnum, EnumType= StringUtil.TrimTypeName(typeof(AuthorizationRoles).ToString()),SqlValueColumnName="aquotestatus.selectroles"   },
 
             new DataListFieldDefinition{
-                TKey = "RemoveRoles", FieldKey = "RemoveRoles", UiFieldDataType =(int)UiFieldDataType.FlaggedEnum, EnumType= StringUtil.TrimTypeName(typeof(AuthorizationRoles).ToString()),SqlValueColumnName="aquotestatus.removeroles"   },
+                TKey = "RemoveRoles", FieldKey = "RemoveRoles", UiFieldDataType =UiFieldDataType.FlaggedEnum, EnumType= StringUtil.TrimTypeName(typeof(AuthorizationRoles).ToString()),SqlValueColumnName="aquotestatus.removeroles"   },
 
             };
 
@@ -148,20 +148,20 @@ namespace AyaNova.DataList
             new DataListFieldDefinition{
                 // IsRowId makes areminder.id the id for each row. The color column lets the UI
                 // colour the name cell.
-                TKey = "ReminderName", FieldKey = "ReminderName", AType = (int)AyaType.Reminder, UiFieldDataType =(int)UiFieldDataType.String, SqlIdColumnName = "areminder.id",SqlValueColumnName="areminder.name", SqlColorColumnName="areminder.color", IsRowId = true},
+                TKey = "ReminderName", FieldKey = "ReminderName", AType = AyaType.Reminder, UiFieldDataType =UiFieldDataType.String, SqlIdColumnName = "areminder.id",SqlValueColumnName="areminder.name", SqlColorColumnName="areminder.color", IsRowId = true},
 
             new DataListFieldDefinition{
-                TKey = "ReminderNotes", FieldKey = "ReminderNotes", UiFieldDataType =(int)UiFieldDataType.String, SqlValueColumnName="areminder.notes"},
+                TKey = "ReminderNotes", FieldKey = "ReminderNotes", UiFieldDataType =UiFieldDataType.String, SqlValueColumnName="areminder.notes"},
 
             new DataListFieldDefinition{
-                TKey = "ReminderStartDate", FieldKey = "ReminderStartDate", UiFieldDataType =(int)UiFieldDataType.Date, SqlValueColumnName = "areminder.startdate"},
+                TKey = "ReminderStartDate", FieldKey = "ReminderStartDate", UiFieldDataType =UiFieldDataType.Date, SqlValueColumnName = "areminder.startdate"},
             new DataListFieldDefinition{
-                TKey = "ReminderStopDate", FieldKey = "ReminderStopDate", UiFieldDataType =(int)UiFieldDataType.Date, SqlValueColumnName = "areminder.stopdate"},
+                TKey = "ReminderStopDate", FieldKey = "ReminderStopDate", UiFieldDataType =UiFieldDataType.Date, SqlValueColumnName = "areminder.stopdate"},
 
             new DataListFieldDefinition{
-                TKey = "Tags", FieldKey = "ReminderTags", UiFieldDataType =(int)UiFieldDataType.StringArray,  SqlValueColumnName = "areminder.tags"},
+                TKey = "Tags", FieldKey = "ReminderTags", UiFieldDataType =UiFieldDataType.StringArray,  SqlValueColumnName = "areminder.tags"},
 
-            new DataListFieldDefinition { FieldKey = "metareminderuser", UiFieldDataType = (int)UiFieldDataType.Id, SqlIdColumnName = "areminder.userid", SqlValueColumnName = "areminder.userid", IsMeta = true},
+            new DataListFieldDefinition { FieldKey = "metareminderuser", UiFieldDataType = UiFieldDataType.Id, SqlIdColumnName = "areminder.userid", SqlValueColumnName = "areminder.userid", IsMeta = true},
 
             new DataListFieldDefinition{ //custom
                 TKey = "ReminderCustom1", FieldKey = "ReminderCustom1",IsCustomField=true, IsFilterable=false, IsSortable=false, SqlValueColumnName="areminder.customfields"},
@@ -238,21 +238,21 @@ namespace AyaNova.DataList
             new DataListFieldDefinition{
                 // FieldKey "name" is the key DefaultColumns and DefaultSortBy use, not the TKey
                 // "Report". IsRowId makes aReport.id the id for each row.
-                TKey = "Report", FieldKey = "name", AType = (int)AyaType.Report, UiFieldDataType =(int)UiFieldDataType.String, SqlIdColumnName = "aReport.id",SqlValueColumnName="aReport.name", IsRowId = true
+                TKey = "Report", FieldKey = "name", AType = AyaType.Report, UiFieldDataType =UiFieldDataType.String, SqlIdColumnName = "aReport.id",SqlValueColumnName="aReport.name", IsRowId = true
             },
              new DataListFieldDefinition{
-                TKey = "AyaType", FieldKey = "aType", UiFieldDataType =(int)UiFieldDataType.AyaType, EnumType= StringUtil.TrimTypeName(typeof(AyaType).ToString()), SqlValueColumnName="areport.AType"
+                TKey = "AyaType", FieldKey = "aType", UiFieldDataType =UiFieldDataType.AyaType, EnumType= StringUtil.TrimTypeName(typeof(AyaType).ToString()), SqlValueColumnName="areport.AType"
             },
 
             new DataListFieldDefinition{
-                TKey = "ReportNotes", FieldKey = "ReportNotes", UiFieldDataType =(int)UiFieldDataType.String, SqlValueColumnName="areport.notes"
+                TKey = "ReportNotes", FieldKey = "ReportNotes", UiFieldDataType =UiFieldDataType.String, SqlValueColumnName="areport.notes"
             },
              new DataListFieldDefinition{
-                TKey = "Active", FieldKey = "active", UiFieldDataType =(int)UiFieldDataType.Bool, SqlValueColumnName="aReport.active"
+                TKey = "Active", FieldKey = "active", UiFieldDataType =UiFieldDataType.Bool, SqlValueColumnName="aReport.active"
             },
 
              new DataListFieldDefinition{
-                TKey = "SelectRoles", FieldKey = "roles", UiFieldDataType =(int)UiFieldDataType.FlaggedEnum, EnumType= StringUtil.TrimTypeName(typeof(AuthorizationRoles).ToString()),SqlValueColumnName="areport.roles"   },
+                TKey = "SelectRoles", FieldKey = "roles", UiFieldDataType =UiFieldDataType.FlaggedEnum, EnumType= StringUtil.TrimTypeName(typeof(AuthorizationRoles).ToString()),SqlValueColumnName="areport.roles"   },
 
 
             };
@@ -368,39 +368,39 @@ namespace AyaNova.DataList
                 // point at a record of a different type. SqlATypeColumnName hands the per-row type
                 // to the editor link. translationId is placed straight into the SQL text, and it
                 // is a long value.
-                TKey = "Object", FieldKey = "Object", UiFieldDataType =(int)UiFieldDataType.String , SqlIdColumnName = "areview.objectid",SqlValueColumnName=$"AYGETNAME(areview.objectid, areview.aType,{translationId})",  SqlATypeColumnName="areview.aType", Translate=true
+                TKey = "Object", FieldKey = "Object", UiFieldDataType =UiFieldDataType.String , SqlIdColumnName = "areview.objectid",SqlValueColumnName=$"AYGETNAME(areview.objectid, areview.aType,{translationId})",  SqlATypeColumnName="areview.aType", Translate=true
 
             },
             new DataListFieldDefinition{
-                TKey = "AyaType", FieldKey = "AyaType", UiFieldDataType =(int)UiFieldDataType.AyaType, EnumType= StringUtil.TrimTypeName(typeof(AyaType).ToString()), SqlValueColumnName="areview.aType"
+                TKey = "AyaType", FieldKey = "AyaType", UiFieldDataType =UiFieldDataType.AyaType, EnumType= StringUtil.TrimTypeName(typeof(AyaType).ToString()), SqlValueColumnName="areview.aType"
             },
             new DataListFieldDefinition{
-                TKey = "ReviewName", FieldKey = "ReviewName", AType = (int)AyaType.Review, UiFieldDataType =(int)UiFieldDataType.String, SqlIdColumnName = "areview.id",SqlValueColumnName="areview.name", IsRowId = true
-            },
-
-            new DataListFieldDefinition{
-                TKey = "ReviewNotes", FieldKey = "ReviewNotes", UiFieldDataType =(int)UiFieldDataType.String, SqlValueColumnName="areview.notes"
-            },
-            new DataListFieldDefinition{
-                TKey = "ReviewDate", FieldKey = "ReviewDate", UiFieldDataType =(int)UiFieldDataType.Date, SqlValueColumnName="areview.reviewdate"
+                TKey = "ReviewName", FieldKey = "ReviewName", AType = AyaType.Review, UiFieldDataType =UiFieldDataType.String, SqlIdColumnName = "areview.id",SqlValueColumnName="areview.name", IsRowId = true
             },
 
             new DataListFieldDefinition{
-                TKey = "ReviewCompletedDate", FieldKey = "ReviewCompletedDate", UiFieldDataType =(int)UiFieldDataType.Date, SqlValueColumnName="areview.completeddate"
+                TKey = "ReviewNotes", FieldKey = "ReviewNotes", UiFieldDataType =UiFieldDataType.String, SqlValueColumnName="areview.notes"
+            },
+            new DataListFieldDefinition{
+                TKey = "ReviewDate", FieldKey = "ReviewDate", UiFieldDataType =UiFieldDataType.Date, SqlValueColumnName="areview.reviewdate"
+            },
+
+            new DataListFieldDefinition{
+                TKey = "ReviewCompletedDate", FieldKey = "ReviewCompletedDate", UiFieldDataType =UiFieldDataType.Date, SqlValueColumnName="areview.completeddate"
             },
 
              new DataListFieldDefinition{
-                TKey = "ReviewCompletionNotes", FieldKey = "ReviewCompletionNotes", UiFieldDataType =(int)UiFieldDataType.String, SqlValueColumnName="areview.completionnotes"
+                TKey = "ReviewCompletionNotes", FieldKey = "ReviewCompletionNotes", UiFieldDataType =UiFieldDataType.String, SqlValueColumnName="areview.completionnotes"
             },
             new DataListFieldDefinition{
-                TKey = "ReviewUserId", FieldKey = "ReviewUserId", AType = (int)AyaType.User,  UiFieldDataType =(int)UiFieldDataType.String, SqlIdColumnName = "uassto.id",SqlValueColumnName="uassto.name"
+                TKey = "ReviewUserId", FieldKey = "ReviewUserId", AType = AyaType.User,  UiFieldDataType =UiFieldDataType.String, SqlIdColumnName = "uassto.id",SqlValueColumnName="uassto.name"
             },
             new DataListFieldDefinition{
-                TKey = "ReviewAssignedByUserId", FieldKey = "ReviewAssignedByUserId", AType = (int)AyaType.User,  UiFieldDataType =(int)UiFieldDataType.String, SqlIdColumnName = "uassby.id",SqlValueColumnName="uassby.name"
+                TKey = "ReviewAssignedByUserId", FieldKey = "ReviewAssignedByUserId", AType = AyaType.User,  UiFieldDataType =UiFieldDataType.String, SqlIdColumnName = "uassby.id",SqlValueColumnName="uassby.name"
             },
 
             new DataListFieldDefinition{
-                TKey = "Tags", FieldKey = "ReviewTags", UiFieldDataType =(int)UiFieldDataType.StringArray,  SqlValueColumnName = "areview.tags"},
+                TKey = "Tags", FieldKey = "ReviewTags", UiFieldDataType =UiFieldDataType.StringArray,  SqlValueColumnName = "areview.tags"},
 
             //custom
             new DataListFieldDefinition{
@@ -438,10 +438,10 @@ namespace AyaNova.DataList
 
            
 
-            new DataListFieldDefinition { FieldKey = "metareviewuser", UiFieldDataType = (int)UiFieldDataType.Id, SqlIdColumnName = "areview.userid", SqlValueColumnName = "areview.userid", IsMeta = true},
+            new DataListFieldDefinition { FieldKey = "metareviewuser", UiFieldDataType = UiFieldDataType.Id, SqlIdColumnName = "areview.userid", SqlValueColumnName = "areview.userid", IsMeta = true},
 
-            new DataListFieldDefinition { FieldKey = "metaobjectid", UiFieldDataType = (int)UiFieldDataType.Id, SqlIdColumnName = "areview.objectid", SqlValueColumnName = "areview.objectid", IsMeta = true},
-            new DataListFieldDefinition { FieldKey = "metaobjecttype", UiFieldDataType = (int)UiFieldDataType.AyaType, EnumType= StringUtil.TrimTypeName(typeof(AyaType).ToString()), SqlValueColumnName="areview.aType", IsMeta = true},
+            new DataListFieldDefinition { FieldKey = "metaobjectid", UiFieldDataType = UiFieldDataType.Id, SqlIdColumnName = "areview.objectid", SqlValueColumnName = "areview.objectid", IsMeta = true},
+            new DataListFieldDefinition { FieldKey = "metaobjecttype", UiFieldDataType = UiFieldDataType.AyaType, EnumType= StringUtil.TrimTypeName(typeof(AyaType).ToString()), SqlValueColumnName="areview.aType", IsMeta = true},
            };
         }
 

@@ -6,8 +6,8 @@ namespace AyaNova.DataList
 {
     /// <summary>
     /// The number held by DataListFieldDefinition.AType and .UiFieldDataType. List definitions set these
-    /// from an AyaType or UiFieldDataType value, from its (int) cast or from a plain number; each is kept
-    /// as the int, which is what readers compare and what the client receives.
+    /// from an AyaType or UiFieldDataType value; each is kept as the int, which is what readers compare
+    /// and what the client receives.
     /// </summary>
     [JsonConverter(typeof(DataListTypeCodeJsonConverter))]
     public readonly struct DataListTypeCode

@@ -24,24 +24,24 @@ namespace AyaNova.DataList
                 new KeyValuePair<string, string>("LoanUnitName","+")});
             FieldDefinitions = new System.Collections.Generic.List<DataListFieldDefinition>();
             // Row id column: the grid opens loan unit records by aloanunit.id.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitName", FieldKey = "LoanUnitName", AType = (int)AyaNova.Biz.AyaType.LoanUnit, UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlIdColumnName = "aloanunit.id", SqlValueColumnName = "aloanunit.name", IsRowId = true });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitSerial", FieldKey = "LoanUnitSerial", UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlValueColumnName = "aloanunit.serial" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitNotes", FieldKey = "LoanUnitNotes", UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlValueColumnName = "aloanunit.notes" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Active", FieldKey = "Active", UiFieldDataType = (int)Biz.UiFieldDataType.Boolean, SqlValueColumnName = "aloanunit.active" });
-			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "Tags", UiFieldDataType = (int)Biz.UiFieldDataType.Tags, SqlValueColumnName = "aloanunit.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitName", FieldKey = "LoanUnitName", AType = AyaNova.Biz.AyaType.LoanUnit, UiFieldDataType = Biz.UiFieldDataType.Text, SqlIdColumnName = "aloanunit.id", SqlValueColumnName = "aloanunit.name", IsRowId = true });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitSerial", FieldKey = "LoanUnitSerial", UiFieldDataType = Biz.UiFieldDataType.Text, SqlValueColumnName = "aloanunit.serial" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitNotes", FieldKey = "LoanUnitNotes", UiFieldDataType = Biz.UiFieldDataType.Text, SqlValueColumnName = "aloanunit.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Active", FieldKey = "Active", UiFieldDataType = Biz.UiFieldDataType.Boolean, SqlValueColumnName = "aloanunit.active" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "Tags", UiFieldDataType = Biz.UiFieldDataType.Tags, SqlValueColumnName = "aloanunit.tags" });
 			// Shows the work order serial but links by the loan item id, so opening the value goes
 			// to the work order item loan, not the work order. Both are null when the unit is not
 			// out on loan.
-			FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "LoanUnitCurrentWorkOrderItemLoan", TKey = "LoanUnitCurrentWorkOrderItemLoan", UiFieldDataType = (int)Biz.UiFieldDataType.Integer, AType = (int)AyaNova.Biz.AyaType.WorkOrderItemLoan, SqlIdColumnName = "wil.id", SqlValueColumnName = "w.serial" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "LoanUnitCurrentWorkOrderItemLoan", TKey = "LoanUnitCurrentWorkOrderItemLoan", UiFieldDataType = Biz.UiFieldDataType.Integer, AType = AyaNova.Biz.AyaType.WorkOrderItemLoan, SqlIdColumnName = "wil.id", SqlValueColumnName = "w.serial" });
 			// The double int cast is redundant but harmless; the value is still the Money type.
-			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateDay", FieldKey = "LoanUnitRateDay", UiFieldDataType = (int)(int)Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.rateday" });
-			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateHalfDay", FieldKey = "LoanUnitRateHalfDay", UiFieldDataType = (int)Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.ratehalfday" });
-			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateHour", FieldKey = "LoanUnitRateHour", UiFieldDataType = (int)Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.ratehour" });
-			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateMonth", FieldKey = "LoanUnitRateMonth", UiFieldDataType = (int)Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.ratemonth" });
-			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateWeek", FieldKey = "LoanUnitRateWeek", UiFieldDataType = (int)Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.rateweek" });
-			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateYear", FieldKey = "LoanUnitRateYear", UiFieldDataType = (int)Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.rateyear" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateDay", FieldKey = "LoanUnitRateDay", UiFieldDataType = Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.rateday" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateHalfDay", FieldKey = "LoanUnitRateHalfDay", UiFieldDataType = Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.ratehalfday" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateHour", FieldKey = "LoanUnitRateHour", UiFieldDataType = Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.ratehour" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateMonth", FieldKey = "LoanUnitRateMonth", UiFieldDataType = Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.ratemonth" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateWeek", FieldKey = "LoanUnitRateWeek", UiFieldDataType = Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.rateweek" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitRateYear", FieldKey = "LoanUnitRateYear", UiFieldDataType = Biz.UiFieldDataType.Money, SqlValueColumnName = "aloanunit.rateyear" });
 			// Shows the serial of the shadow unit while linking by its id.
-			FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "LoanUnitShadowUnit", TKey = "LoanUnitShadowUnit", UiFieldDataType = (int)Biz.UiFieldDataType.Text, AType = (int)AyaNova.Biz.AyaType.Unit, SqlIdColumnName = "shadowunit.id", SqlValueColumnName = "shadowunit.serial" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "LoanUnitShadowUnit", TKey = "LoanUnitShadowUnit", UiFieldDataType = Biz.UiFieldDataType.Text, AType = AyaNova.Biz.AyaType.Unit, SqlIdColumnName = "shadowunit.id", SqlValueColumnName = "shadowunit.serial" });
 			// All sixteen custom fields read the same customfields column and are told apart only
 			// by FieldKey. None can be filtered or sorted, since the value is not a plain column.
 			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LoanUnitCustom1", FieldKey = "loanunitcustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "aloanunit.customfields" });

@@ -19,20 +19,20 @@ namespace AyaNova.DataList
                 new KeyValuePair<string, string>("MemoSent","-")});
             FieldDefinitions = new System.Collections.Generic.List<DataListFieldDefinition>();
             // Row id column: rows open the memo by amemo.id.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoSubject", FieldKey = "MemoSubject", AType = (int)AyaNova.Biz.AyaType.Memo, UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlIdColumnName = "amemo.id", SqlValueColumnName = "amemo.name", IsRowId = true });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoMessage", FieldKey = "MemoMessage", UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlValueColumnName = "amemo.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoSubject", FieldKey = "MemoSubject", AType = AyaNova.Biz.AyaType.Memo, UiFieldDataType = Biz.UiFieldDataType.Text, SqlIdColumnName = "amemo.id", SqlValueColumnName = "amemo.name", IsRowId = true });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoMessage", FieldKey = "MemoMessage", UiFieldDataType = Biz.UiFieldDataType.Text, SqlValueColumnName = "amemo.notes" });
             // Shows the sender name and links to the sender user record. IsRowId is false because
             // the row id is the memo, not the user.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoFromID", FieldKey = "MemoFromID", AType = (int)AyaNova.Biz.AyaType.User, UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlIdColumnName = "auser.id", SqlValueColumnName = "auser.name", IsRowId = false });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoSent", FieldKey = "MemoSent", UiFieldDataType = (int)Biz.UiFieldDataType.Date, SqlValueColumnName = "amemo.sent" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoReplied", FieldKey = "MemoReplied", UiFieldDataType = (int)Biz.UiFieldDataType.Boolean, SqlValueColumnName = "amemo.replied" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoViewed", FieldKey = "MemoViewed", UiFieldDataType = (int)Biz.UiFieldDataType.Boolean, SqlValueColumnName = "amemo.viewed" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoFromID", FieldKey = "MemoFromID", AType = AyaNova.Biz.AyaType.User, UiFieldDataType = Biz.UiFieldDataType.Text, SqlIdColumnName = "auser.id", SqlValueColumnName = "auser.name", IsRowId = false });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoSent", FieldKey = "MemoSent", UiFieldDataType = Biz.UiFieldDataType.Date, SqlValueColumnName = "amemo.sent" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoReplied", FieldKey = "MemoReplied", UiFieldDataType = Biz.UiFieldDataType.Boolean, SqlValueColumnName = "amemo.replied" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoViewed", FieldKey = "MemoViewed", UiFieldDataType = Biz.UiFieldDataType.Boolean, SqlValueColumnName = "amemo.viewed" });
             // The translation key is shared with other lists, but the field key is MemoTags, so
             // default columns and client filters must use MemoTags.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "MemoTags", UiFieldDataType = (int)Biz.UiFieldDataType.Tags, SqlValueColumnName = "amemo.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "MemoTags", UiFieldDataType = Biz.UiFieldDataType.Tags, SqlValueColumnName = "amemo.tags" });
             // Meta column that exists only so DataListInternalCriteria can filter on the
             // recipient. It has no translation key and is not meant as a visible column.
-            FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metamemoto", UiFieldDataType = (int)Biz.UiFieldDataType.List, SqlIdColumnName = "amemo.toid", SqlValueColumnName = "amemo.toid", IsMeta = true });
+            FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metamemoto", UiFieldDataType = Biz.UiFieldDataType.List, SqlIdColumnName = "amemo.toid", SqlValueColumnName = "amemo.toid", IsMeta = true });
 			// The custom fields all read amemo.customfields and differ only by FieldKey. They are
 			// neither filterable nor sortable.
 			FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "MemoCustom1", FieldKey = "MemoCustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "amemo.customfields" });

@@ -24,14 +24,14 @@ namespace AyaNova.DataList
             DefaultSortBy = new System.Collections.Generic.Dictionary<string, string>(new KeyValuePair<string, string>[]{
                 new KeyValuePair<string, string>("Processed","-")});
             FieldDefinitions = new System.Collections.Generic.List<DataListFieldDefinition>();
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Processed", FieldKey = "Processed", UiFieldDataType = (int)Biz.UiFieldDataType.Date, SqlValueColumnName = "anotifydeliverylog.processed" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Processed", FieldKey = "Processed", UiFieldDataType = Biz.UiFieldDataType.Date, SqlValueColumnName = "anotifydeliverylog.processed" });
             // Event type and object type come from the subscription, not the log row. The enum
             // name given to the client is the trimmed type name.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "NotifyEventType", FieldKey = "NotifyEventType", UiFieldDataType = (int)Biz.UiFieldDataType.Enum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.NotifyEventType).ToString()), SqlValueColumnName = "anotifysubscription.eventtype" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AyaType", FieldKey = "AyaType", UiFieldDataType = (int)Biz.UiFieldDataType.Enum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.AyaType).ToString()), SqlValueColumnName = "anotifysubscription.ayatype" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Failed", FieldKey = "Failed", UiFieldDataType = (int)Biz.UiFieldDataType.Boolean, SqlValueColumnName = "anotifydeliverylog.fail" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Errors", FieldKey = "Errors", UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlValueColumnName = "anotifydeliverylog.error" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "User", TKey = "User", UiFieldDataType = (int)Biz.UiFieldDataType.Text, AType = (int)Biz.AyaType.User, SqlIdColumnName = "auser.id", SqlValueColumnName = "auser.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "NotifyEventType", FieldKey = "NotifyEventType", UiFieldDataType = Biz.UiFieldDataType.Enum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.NotifyEventType).ToString()), SqlValueColumnName = "anotifysubscription.eventtype" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AyaType", FieldKey = "AyaType", UiFieldDataType = Biz.UiFieldDataType.Enum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.AyaType).ToString()), SqlValueColumnName = "anotifysubscription.ayatype" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Failed", FieldKey = "Failed", UiFieldDataType = Biz.UiFieldDataType.Boolean, SqlValueColumnName = "anotifydeliverylog.fail" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Errors", FieldKey = "Errors", UiFieldDataType = Biz.UiFieldDataType.Text, SqlValueColumnName = "anotifydeliverylog.error" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "User", TKey = "User", UiFieldDataType = Biz.UiFieldDataType.Text, AType = Biz.AyaType.User, SqlIdColumnName = "auser.id", SqlValueColumnName = "auser.name" });
         }
     }
 }

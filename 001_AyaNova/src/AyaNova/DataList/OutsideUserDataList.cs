@@ -21,22 +21,22 @@ namespace AyaNova.DataList
             DefaultSortBy = new System.Collections.Generic.Dictionary<string, string>(new KeyValuePair<string, string>[]{
                 new KeyValuePair<string, string>("name","+")});
             FieldDefinitions = new System.Collections.Generic.List<DataListFieldDefinition>();
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "User", FieldKey = "name", AType = (int)AyaNova.Biz.AyaType.User, UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlIdColumnName = "auser.id", SqlValueColumnName = "auser.name", IsRowId = true });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Active", FieldKey = "active", UiFieldDataType = (int)Biz.UiFieldDataType.Boolean, SqlValueColumnName = "auser.active" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AllowLogin", FieldKey = "allowlogin", UiFieldDataType = (int)Biz.UiFieldDataType.Boolean, SqlValueColumnName = "auser.allowlogin" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "UserType", FieldKey = "usertype", UiFieldDataType = (int)Biz.UiFieldDataType.Enum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.UserType).ToString()), SqlValueColumnName = "auser.usertype" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "User", FieldKey = "name", AType = AyaNova.Biz.AyaType.User, UiFieldDataType = Biz.UiFieldDataType.Text, SqlIdColumnName = "auser.id", SqlValueColumnName = "auser.name", IsRowId = true });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Active", FieldKey = "active", UiFieldDataType = Biz.UiFieldDataType.Boolean, SqlValueColumnName = "auser.active" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AllowLogin", FieldKey = "allowlogin", UiFieldDataType = Biz.UiFieldDataType.Boolean, SqlValueColumnName = "auser.allowlogin" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "UserType", FieldKey = "usertype", UiFieldDataType = Biz.UiFieldDataType.Enum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.UserType).ToString()), SqlValueColumnName = "auser.usertype" });
             // Roles are stored as a bit set, so FlagsEnum lets the client show and filter several
             // roles per user.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AuthorizationRoles", FieldKey = "roles", UiFieldDataType = (int)Biz.UiFieldDataType.FlagsEnum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.AuthorizationRoles).ToString()), SqlValueColumnName = "auser.roles" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LastLogin", FieldKey = "lastlogin", UiFieldDataType = (int)Biz.UiFieldDataType.Date, SqlValueColumnName = "auser.lastlogin" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "HeadOffice", FieldKey = "userheadoffice", UiFieldDataType = (int)Biz.UiFieldDataType.Text, AType = (int)AyaNova.Biz.AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Customer", FieldKey = "usercustomer", UiFieldDataType = (int)Biz.UiFieldDataType.Text, AType = (int)AyaNova.Biz.AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AuthTwoFactor", FieldKey = "AuthTwoFactor", UiFieldDataType = (int)Biz.UiFieldDataType.Boolean, SqlValueColumnName = "auser.twofactorenabled" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Translation", FieldKey = "Translation", UiFieldDataType = (int)Biz.UiFieldDataType.Text, AType = (int)AyaNova.Biz.AyaType.Translation, SqlIdColumnName = "atranslation.id", SqlValueColumnName = "atranslation.name" });            
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "Tags", UiFieldDataType = (int)Biz.UiFieldDataType.Tags, SqlValueColumnName = "auser.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AuthorizationRoles", FieldKey = "roles", UiFieldDataType = Biz.UiFieldDataType.FlagsEnum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.AuthorizationRoles).ToString()), SqlValueColumnName = "auser.roles" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "LastLogin", FieldKey = "lastlogin", UiFieldDataType = Biz.UiFieldDataType.Date, SqlValueColumnName = "auser.lastlogin" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "HeadOffice", FieldKey = "userheadoffice", UiFieldDataType = Biz.UiFieldDataType.Text, AType = AyaNova.Biz.AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Customer", FieldKey = "usercustomer", UiFieldDataType = Biz.UiFieldDataType.Text, AType = AyaNova.Biz.AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AuthTwoFactor", FieldKey = "AuthTwoFactor", UiFieldDataType = Biz.UiFieldDataType.Boolean, SqlValueColumnName = "auser.twofactorenabled" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Translation", FieldKey = "Translation", UiFieldDataType = Biz.UiFieldDataType.Text, AType = AyaNova.Biz.AyaType.Translation, SqlIdColumnName = "atranslation.id", SqlValueColumnName = "atranslation.name" });            
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "Tags", UiFieldDataType = Biz.UiFieldDataType.Tags, SqlValueColumnName = "auser.tags" });
             // Hidden meta copy of usertype. It gives the internal filter a column of its own that
             // stays usable whatever the client does with the visible usertype column.
-            FieldDefinitions.Add(new DataListFieldDefinition() {FieldKey = "metausertype", UiFieldDataType = (int)Biz.UiFieldDataType.Enum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.UserType).ToString()), SqlValueColumnName = "auser.usertype", IsMeta = true });
+            FieldDefinitions.Add(new DataListFieldDefinition() {FieldKey = "metausertype", UiFieldDataType = Biz.UiFieldDataType.Enum, EnumType = AyaNova.Util.StringUtil.TrimTypeName(typeof(AyaNova.Biz.UserType).ToString()), SqlValueColumnName = "auser.usertype", IsMeta = true });
         }
         /// <summary>
         /// Adds a fixed user type filter to whatever the client sends, so the client cannot widen

@@ -41,8 +41,8 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "PMSerialNumber",
                 FieldKey = "PMSerialNumber",
-                AType = (int)AyaType.PM,
-                UiFieldDataType = (int)UiFieldDataType.AutoString,
+                AType = AyaType.PM,
+                UiFieldDataType = UiFieldDataType.AutoString,
                 SqlIdColumnName = "apm.id",
                 SqlValueColumnName = "apm.serial",
                 IsRowId = true
@@ -53,7 +53,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "PMStopGeneratingDate",
                 FieldKey = "PMStopGeneratingDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apm.stopgeneratingdate"
             }
             );
@@ -64,7 +64,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "Active",
                 FieldKey = "pmactive",
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "apm.active"
             }
             );
@@ -72,7 +72,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "PMNextServiceDate",
                 FieldKey = "PMNextServiceDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apm.nextservicedate"
             }
             );
@@ -81,7 +81,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "PMNextWoGenerateDate",
                 FieldKey = "PMNextWoGenerateDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apm.generatedate"
             }
             );
@@ -90,8 +90,8 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 FieldKey = "Customer",
                 TKey = "Customer",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Customer,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Customer,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.name"
             }
@@ -104,8 +104,8 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "HeadOffice",
                 FieldKey = "workorderheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.HeadOffice,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name"
             }
@@ -117,7 +117,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "WorkOrderSummary",
                 FieldKey = "workordernotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.notes"
             }
             );
@@ -126,7 +126,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "Tags",
                 FieldKey = "workordertags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "apm.tags"
             }
            );
@@ -135,8 +135,8 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 FieldKey = "Project",
                 TKey = "Project",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Project,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Project,
                 SqlIdColumnName = "aproject.id",
                 SqlValueColumnName = "aproject.name"
             }
@@ -146,8 +146,8 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "Contract",
                 FieldKey = "Contract",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Contract,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Contract,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name"
             }
@@ -157,7 +157,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "WorkOrderInternalReferenceNumber",
                 FieldKey = "WorkOrderInternalReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.internalreferencenumber"
             }
            );
@@ -166,7 +166,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "WorkOrderCustomerReferenceNumber",
                 FieldKey = "WorkOrderCustomerReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.customerreferencenumber"
             }
            );
@@ -175,7 +175,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "WorkOrderCustomerContactName",
                 FieldKey = "WorkOrderCustomerContactName",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.customercontactname"
             }
            );
@@ -184,7 +184,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "WorkOrderOnsite",
                 FieldKey = "WorkOrderOnsite",
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "apm.onsite"
             }
            );
@@ -193,7 +193,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressPostalDeliveryAddress",
                 FieldKey = "workorderpostaddress",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postaddress"
             }
            );
@@ -202,7 +202,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressPostalCity",
                 FieldKey = "workorderpostcity",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcity"
             }
            );
@@ -211,7 +211,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressPostalStateProv",
                 FieldKey = "workorderpostregion",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postregion"
             }
            );
@@ -220,7 +220,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressPostalCountry",
                 FieldKey = "workorderpostcountry",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcountry"
             }
            );
@@ -229,7 +229,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressPostalPostal",
                 FieldKey = "workorderpostcode",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcode"
             }
            );
@@ -238,7 +238,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressDeliveryAddress",
                 FieldKey = "workorderaddress",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.address"
             }
            );
@@ -247,7 +247,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressCity",
                 FieldKey = "workordercity",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.city"
             }
            );
@@ -256,7 +256,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressStateProv",
                 FieldKey = "workorderregion",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.region"
             }
            );
@@ -265,7 +265,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressCountry",
                 FieldKey = "workordercountry",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.country"
             }
            );
@@ -274,7 +274,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressPostal",
                 FieldKey = "workorderaddresspostal",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.addresspostal"
             }
            );
@@ -284,7 +284,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressLatitude",
                 FieldKey = "workorderlatitude",
-                UiFieldDataType = (int)UiFieldDataType.Number,
+                UiFieldDataType = UiFieldDataType.Number,
                 SqlValueColumnName = "apm.latitude"
             }
            );
@@ -293,7 +293,7 @@ left join acontract on (apm.contractid = acontract.id)";
             {
                 TKey = "AddressLongitude",
                 FieldKey = "workorderlongitude",
-                UiFieldDataType = (int)UiFieldDataType.Number,
+                UiFieldDataType = UiFieldDataType.Number,
                 SqlValueColumnName = "apm.longitude"
             }
            );
@@ -321,7 +321,7 @@ left join acontract on (apm.contractid = acontract.id)";
 			FieldDefinitions.Add(new DataListFieldDefinition()
 			{
 				FieldKey = "metacustomer",
-				UiFieldDataType = (int)UiFieldDataType.IdNumber,
+				UiFieldDataType = UiFieldDataType.IdNumber,
 				SqlIdColumnName = "acustomer.id",
 				SqlValueColumnName = "acustomer.id",
 				IsMeta = true
@@ -334,7 +334,7 @@ left join acontract on (apm.contractid = acontract.id)";
 			FieldDefinitions.Add(new DataListFieldDefinition()
 			{
 				FieldKey = "metaproject",
-				UiFieldDataType = (int)UiFieldDataType.IdNumber,
+				UiFieldDataType = UiFieldDataType.IdNumber,
 				SqlIdColumnName = "aproject.id",
 				SqlValueColumnName = "aproject.id",
 				IsMeta = true

@@ -46,19 +46,19 @@ namespace AyaNova.DataList
             FieldDefinitions = new List<DataListFieldDefinition>();
             // The row id is the job line id, not the schedule id. Selecting or opening a row
             // therefore targets the WorkOrderItem, and rows from the same schedule stay distinct.
-            FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = (byte)AyaType.WorkOrderItem, UiFieldDataType = (int)UiFieldDataType.Text, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.notes", IsRowId = true });
-            FieldDefinitions.Add(new DataListFieldDefinition() {TKey="Sequence", FieldKey = "WorkOrderItemSequence", AType = (byte)AyaType.WorkOrderItem, UiFieldDataType = (int)UiFieldDataType.Numeric_Integer, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.sequence" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apmitem.technotes" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = (int)UiFieldDataType.TagList, SqlValueColumnName = "apmitem.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = (byte)AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Text, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.notes", IsRowId = true });
+            FieldDefinitions.Add(new DataListFieldDefinition() {TKey="Sequence", FieldKey = "WorkOrderItemSequence", AType = (byte)AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Numeric_Integer, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.sequence" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apmitem.technotes" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = UiFieldDataType.TagList, SqlValueColumnName = "apmitem.tags" });
 			// The id column points at the job line's status. The color column lets the list tint
 			// the cell, and the name from the joined status table is the text that is shown,
 			// filtered and sorted. The status is null when the line has no status.
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (byte)AyaType.WorkOrderItemStatus, SqlIdColumnName = "apmitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = UiFieldDataType.Text, AType = (byte)AyaType.WorkOrderItemStatus, SqlIdColumnName = "apmitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
             // This works the same way as status but uses the priority table. The value and color
             // are null when no priority is set.
-            FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (byte)AyaType.WorkOrderItemPriority, SqlIdColumnName = "apmitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "apmitem.requestdate" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = (int)UiFieldDataType.Boolean, SqlValueColumnName = "apmitem.warrantyservice" });
+            FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = UiFieldDataType.Text, AType = (byte)AyaType.WorkOrderItemPriority, SqlIdColumnName = "apmitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "apmitem.requestdate" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "apmitem.warrantyservice" });
 			// All sixteen item custom fields read the same apmitem.customfields column, and
 			// FieldKey picks which entry to show. Because the value lives inside that shared
 			// column, these fields cannot be filtered or sorted. TKeySection keeps their labels
@@ -81,45 +81,45 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemCustom16", FieldKey = "workorderitemcustom16", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "apmitem.customfields", TKeySection = "WorkOrderItem" });
             // Hidden meta column that exposes the job line id. The internal criteria filter on it,
             // so it has to stay in FieldDefinitions even though it is never shown.
-            FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metapmitemid", UiFieldDataType = (int)UiFieldDataType.InternalId, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.id", IsMeta = true });
+            FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metapmitemid", UiFieldDataType = UiFieldDataType.InternalId, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.id", IsMeta = true });
             // Although each row is a job line, this column carries apm.id as its id and the PM
             // type. The serial number therefore links to the whole schedule.
-            FieldDefinitions.Add(new DataListFieldDefinition() {TKey="PMSerialNumber", FieldKey = "PMSerialNumber", AType = (byte)AyaType.PM, UiFieldDataType = (int)UiFieldDataType.Numeric_Integer, SqlIdColumnName = "apm.id", SqlValueColumnName = "apm.serial" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="PMStopGeneratingDate", FieldKey = "PMStopGeneratingDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "apm.stopgeneratingdate" });
+            FieldDefinitions.Add(new DataListFieldDefinition() {TKey="PMSerialNumber", FieldKey = "PMSerialNumber", AType = (byte)AyaType.PM, UiFieldDataType = UiFieldDataType.Numeric_Integer, SqlIdColumnName = "apm.id", SqlValueColumnName = "apm.serial" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="PMStopGeneratingDate", FieldKey = "PMStopGeneratingDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "apm.stopgeneratingdate" });
 			// The FieldKey differs from the TKey. This stops it from clashing with other active
 			// flags and is the name DefaultColumns uses.
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="Active", FieldKey = "pmactive", UiFieldDataType = (int)UiFieldDataType.Boolean, SqlValueColumnName = "apm.active" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="PMNextServiceDate", FieldKey = "PMNextServiceDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "apm.nextservicedate" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="PMNextWoGenerateDate", FieldKey = "PMNextWoGenerateDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "apm.generatedate" });
-			FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "Customer", TKey ="Customer",UiFieldDataType = (int)UiFieldDataType.Text, AType = (byte)AyaType.Customer,SqlIdColumnName = "acustomer.id",SqlValueColumnName = "acustomer.name" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="Active", FieldKey = "pmactive", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "apm.active" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="PMNextServiceDate", FieldKey = "PMNextServiceDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "apm.nextservicedate" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="PMNextWoGenerateDate", FieldKey = "PMNextWoGenerateDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "apm.generatedate" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "Customer", TKey ="Customer",UiFieldDataType = UiFieldDataType.Text, AType = (byte)AyaType.Customer,SqlIdColumnName = "acustomer.id",SqlValueColumnName = "acustomer.name" });
 			// Head office is reached through the customer's headofficeid, not through a column on
 			// apm. It is empty whenever the schedule has no customer or the customer has no head
 			// office.
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = (int)UiFieldDataType.Text, AType = (byte)AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = UiFieldDataType.Text, AType = (byte)AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
 			// The FieldKeys here use workorder names but read columns from apm. Keep the names as
 			// they are, because saved column choices and filters refer to them.
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.notes" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="Tags", FieldKey = "workordertags", UiFieldDataType = (int)UiFieldDataType.TagList, SqlValueColumnName = "apm.tags" });
-			FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "Project", TKey ="Project",UiFieldDataType = (int)UiFieldDataType.Text, AType = (byte)AyaType.Project,SqlIdColumnName = "aproject.id",SqlValueColumnName = "aproject.name"} );
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="Contract", FieldKey = "Contract", UiFieldDataType = (int)UiFieldDataType.Text, AType = (byte)AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name"} );
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.internalreferencenumber" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.customerreferencenumber" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.customercontactname" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = (int)UiFieldDataType.Boolean, SqlValueColumnName = "apm.onsite" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.postaddress" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.postcity" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.postregion" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.postcountry" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.postcode" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.address" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressCity", FieldKey = "workordercity", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.city" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.region" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressCountry", FieldKey = "workordercountry", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.country" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "apm.addresspostal" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.notes" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="Tags", FieldKey = "workordertags", UiFieldDataType = UiFieldDataType.TagList, SqlValueColumnName = "apm.tags" });
+			FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "Project", TKey ="Project",UiFieldDataType = UiFieldDataType.Text, AType = (byte)AyaType.Project,SqlIdColumnName = "aproject.id",SqlValueColumnName = "aproject.name"} );
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="Contract", FieldKey = "Contract", UiFieldDataType = UiFieldDataType.Text, AType = (byte)AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name"} );
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.internalreferencenumber" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.customerreferencenumber" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.customercontactname" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "apm.onsite" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.postaddress" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.postcity" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.postregion" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.postcountry" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.postcode" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.address" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressCity", FieldKey = "workordercity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.city" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.region" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressCountry", FieldKey = "workordercountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.country" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "apm.addresspostal" });
 			// Latitude and longitude are typed as float so they filter and sort numerically rather
 			// than as text.
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = (int)UiFieldDataType.Numeric_Float, SqlValueColumnName = "apm.latitude" });
-			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = (int)UiFieldDataType.Numeric_Float, SqlValueColumnName = "apm.longitude" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = UiFieldDataType.Numeric_Float, SqlValueColumnName = "apm.latitude" });
+			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = UiFieldDataType.Numeric_Float, SqlValueColumnName = "apm.longitude" });
 			// The schedule's custom fields also share one column, apm.customfields. Like the item
 			// custom fields, they are display only and cannot be filtered or sorted.
 			FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderCustom1", FieldKey = "workordercustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "apm.customfields" });

@@ -53,8 +53,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemLaborUserID",
         FieldKey = "WorkOrderItemLaborUserID",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.PMItemLabor,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.PMItemLabor,
         SqlIdColumnName = "apmitemlabor.id",
         SqlValueColumnName = "auser.name",
         IsRowId = true
@@ -63,8 +63,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemLaborServiceRateQuantity",
         FieldKey = "WorkOrderItemLaborServiceRateQuantity",
-        AType = (int)AyaType.PMItemLabor,
-        UiFieldDataType = (int)UiFieldDataType.Decimal,
+        AType = AyaType.PMItemLabor,
+        UiFieldDataType = UiFieldDataType.Decimal,
         SqlIdColumnName = "apmitemlabor.id",
         SqlValueColumnName = "apmitemlabor.serviceratequantity"
       });
@@ -74,8 +74,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemLaborServiceRateID",
         FieldKey = "WorkOrderItemLaborServiceRateID",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.ServiceRate,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.ServiceRate,
         SqlIdColumnName = "apmitemlabor.servicerateid",
         SqlValueColumnName = "aservicerate.name"
       });
@@ -83,8 +83,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemLaborServiceStartDate",
         FieldKey = "WorkOrderItemLaborServiceStartDate",
-        AType = (int)AyaType.PMItemLabor,
-        UiFieldDataType = (int)UiFieldDataType.DateTime,
+        AType = AyaType.PMItemLabor,
+        UiFieldDataType = UiFieldDataType.DateTime,
         SqlIdColumnName = "apmitemlabor.id",
         SqlValueColumnName = "apmitemlabor.servicestartdate"
       });
@@ -92,8 +92,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemLaborServiceStopDate",
         FieldKey = "WorkOrderItemLaborServiceStopDate",
-        AType = (int)AyaType.PMItemLabor,
-        UiFieldDataType = (int)UiFieldDataType.DateTime,
+        AType = AyaType.PMItemLabor,
+        UiFieldDataType = UiFieldDataType.DateTime,
         SqlIdColumnName = "apmitemlabor.id",
         SqlValueColumnName = "apmitemlabor.servicestopdate"
       });
@@ -103,15 +103,15 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemLaborServiceDetails",
         FieldKey = "WorkOrderItemLaborServiceDetails",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apmitemlabor.servicedetails"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "WorkOrderItemLaborNoChargeQuantity",
         FieldKey = "WorkOrderItemLaborNoChargeQuantity",
-        AType = (int)AyaType.PMItemLabor,
-        UiFieldDataType = (int)UiFieldDataType.Decimal,
+        AType = AyaType.PMItemLabor,
+        UiFieldDataType = UiFieldDataType.Decimal,
         SqlIdColumnName = "apmitemlabor.id",
         SqlValueColumnName = "apmitemlabor.nochargequantity"
       });
@@ -121,8 +121,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemLaborTaxRateSaleID",
         FieldKey = "WorkOrderItemLaborTaxRateSaleID",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.TaxCode,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.TaxCode,
         SqlIdColumnName = "apmitemlabor.taxcodesaleid",
         SqlValueColumnName = "ataxcode.name"
       });
@@ -131,7 +131,7 @@ namespace AyaNova.DataList
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
           FieldKey = "metawoitemlaborid",
-          UiFieldDataType = (int)UiFieldDataType.InternalId,
+          UiFieldDataType = UiFieldDataType.InternalId,
           SqlIdColumnName = "apmitemlabor.id",
           SqlValueColumnName = "apmitemlabor.id",
           IsMeta = true
@@ -141,7 +141,7 @@ namespace AyaNova.DataList
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
           FieldKey = "metauser",
-          UiFieldDataType = (int)UiFieldDataType.InternalId,
+          UiFieldDataType = UiFieldDataType.InternalId,
           SqlIdColumnName = "apmitemlabor.userid",
           SqlValueColumnName = "apmitemlabor.userid",
           IsMeta = true
@@ -152,8 +152,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemSummary",
         FieldKey = "WorkOrderItemSummary",
-        AType = (int)AyaType.PMItem,
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        AType = AyaType.PMItem,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlIdColumnName = "apmitem.id",
         SqlValueColumnName = "apmitem.notes"
       });
@@ -164,8 +164,8 @@ namespace AyaNova.DataList
       {
         TKey = "Sequence",
         FieldKey = "WorkOrderItemSequence",
-        AType = (int)AyaType.PMItem,
-        UiFieldDataType = (int)UiFieldDataType.Integer,
+        AType = AyaType.PMItem,
+        UiFieldDataType = UiFieldDataType.Integer,
         SqlIdColumnName = "apmitem.id",
         SqlValueColumnName = "apmitem.sequence"
       });
@@ -173,14 +173,14 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemTechNotes",
         FieldKey = "WorkOrderItemTechNotes",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apmitem.technotes"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "WorkOrderItemTags",
         FieldKey = "WorkOrderItemTags",
-        UiFieldDataType = (int)UiFieldDataType.Tags,
+        UiFieldDataType = UiFieldDataType.Tags,
         SqlValueColumnName = "apmitem.tags"
       });
       // The color column comes from the joined status row. It is null when the item has no status,
@@ -189,8 +189,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemWorkOrderStatusID",
         FieldKey = "WorkOrderItemWorkOrderStatusID",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.WorkOrderItemStatus,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.WorkOrderItemStatus,
         SqlIdColumnName = "apmitem.workorderitemstatusid",
         SqlColorColumnName = "aworkorderitemstatus.color",
         SqlValueColumnName = "aworkorderitemstatus.name"
@@ -199,8 +199,8 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemPriorityID",
         FieldKey = "WorkOrderItemPriorityID",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.WorkOrderItemPriority,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.WorkOrderItemPriority,
         SqlIdColumnName = "apmitem.workorderitempriorityid",
         SqlColorColumnName = "aworkorderitempriority.color",
         SqlValueColumnName = "aworkorderitempriority.name"
@@ -209,14 +209,14 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderItemRequestDate",
         FieldKey = "WorkOrderItemRequestDate",
-        UiFieldDataType = (int)UiFieldDataType.DateTime,
+        UiFieldDataType = UiFieldDataType.DateTime,
         SqlValueColumnName = "apmitem.requestdate"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "WorkOrderItemWarrantyService",
         FieldKey = "WorkOrderItemWarrantyService",
-        UiFieldDataType = (int)UiFieldDataType.Bool,
+        UiFieldDataType = UiFieldDataType.Bool,
         SqlValueColumnName = "apmitem.warrantyservice"
       });
       // All sixteen item custom fields read the same apmitem.customfields column, and FieldKey
@@ -241,7 +241,7 @@ namespace AyaNova.DataList
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
           FieldKey = "metapmitemid",
-          UiFieldDataType = (int)UiFieldDataType.InternalId,
+          UiFieldDataType = UiFieldDataType.InternalId,
           SqlIdColumnName = "apmitem.id",
           SqlValueColumnName = "apmitem.id",
           IsMeta = true
@@ -254,8 +254,8 @@ namespace AyaNova.DataList
       {
         TKey = "PMSerialNumber",
         FieldKey = "PMSerialNumber",
-        AType = (int)AyaType.PM,
-        UiFieldDataType = (int)UiFieldDataType.Integer,
+        AType = AyaType.PM,
+        UiFieldDataType = UiFieldDataType.Integer,
         SqlIdColumnName = "apm.id",
         SqlValueColumnName = "apm.serial"
       });
@@ -263,7 +263,7 @@ namespace AyaNova.DataList
       {
         TKey = "PMStopGeneratingDate",
         FieldKey = "PMStopGeneratingDate",
-        UiFieldDataType = (int)UiFieldDataType.DateTime,
+        UiFieldDataType = UiFieldDataType.DateTime,
         SqlValueColumnName = "apm.stopgeneratingdate"
       });
       // The FieldKey is "pmactive" while the TKey is the shared "Active".
@@ -271,14 +271,14 @@ namespace AyaNova.DataList
       {
         TKey = "Active",
         FieldKey = "pmactive",
-        UiFieldDataType = (int)UiFieldDataType.Bool,
+        UiFieldDataType = UiFieldDataType.Bool,
         SqlValueColumnName = "apm.active"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "PMNextServiceDate",
         FieldKey = "PMNextServiceDate",
-        UiFieldDataType = (int)UiFieldDataType.DateTime,
+        UiFieldDataType = UiFieldDataType.DateTime,
         SqlValueColumnName = "apm.nextservicedate"
       });
       // The next work order generation date comes from apm.generatedate, whose column name differs
@@ -287,7 +287,7 @@ namespace AyaNova.DataList
       {
         TKey = "PMNextWoGenerateDate",
         FieldKey = "PMNextWoGenerateDate",
-        UiFieldDataType = (int)UiFieldDataType.DateTime,
+        UiFieldDataType = UiFieldDataType.DateTime,
         SqlValueColumnName = "apm.generatedate"
       });
       // The id comes from the joined customer row, so it is null when the PM has no customer.
@@ -295,8 +295,8 @@ namespace AyaNova.DataList
       {
         FieldKey = "Customer",
         TKey = "Customer",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.Customer,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.Customer,
         SqlIdColumnName = "acustomer.id",
         SqlValueColumnName = "acustomer.name"
       });
@@ -306,8 +306,8 @@ namespace AyaNova.DataList
       {
         TKey = "HeadOffice",
         FieldKey = "workorderheadoffice",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.HeadOffice,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.HeadOffice,
         SqlIdColumnName = "aheadoffice.id",
         SqlValueColumnName = "aheadoffice.name"
 
@@ -318,22 +318,22 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderSummary",
         FieldKey = "workordernotes",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.notes"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "Tags",
         FieldKey = "workordertags",
-        UiFieldDataType = (int)UiFieldDataType.Tags,
+        UiFieldDataType = UiFieldDataType.Tags,
         SqlValueColumnName = "apm.tags"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         FieldKey = "Project",
         TKey = "Project",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.Project,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.Project,
         SqlIdColumnName = "aproject.id",
         SqlValueColumnName = "aproject.name"
       });
@@ -341,8 +341,8 @@ namespace AyaNova.DataList
       {
         TKey = "Contract",
         FieldKey = "Contract",
-        UiFieldDataType = (int)UiFieldDataType.Text,
-        AType = (int)AyaType.Contract,
+        UiFieldDataType = UiFieldDataType.Text,
+        AType = AyaType.Contract,
         SqlIdColumnName = "acontract.id",
         SqlValueColumnName = "acontract.name"
       });
@@ -350,112 +350,112 @@ namespace AyaNova.DataList
       {
         TKey = "WorkOrderInternalReferenceNumber",
         FieldKey = "WorkOrderInternalReferenceNumber",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.internalreferencenumber"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "WorkOrderCustomerReferenceNumber",
         FieldKey = "WorkOrderCustomerReferenceNumber",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.customerreferencenumber"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "WorkOrderCustomerContactName",
         FieldKey = "WorkOrderCustomerContactName",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.customercontactname"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "WorkOrderOnsite",
         FieldKey = "WorkOrderOnsite",
-        UiFieldDataType = (int)UiFieldDataType.Bool,
+        UiFieldDataType = UiFieldDataType.Bool,
         SqlValueColumnName = "apm.onsite"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressPostalDeliveryAddress",
         FieldKey = "workorderpostaddress",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.postaddress"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressPostalCity",
         FieldKey = "workorderpostcity",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.postcity"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressPostalStateProv",
         FieldKey = "workorderpostregion",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.postregion"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressPostalCountry",
         FieldKey = "workorderpostcountry",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.postcountry"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressPostalPostal",
         FieldKey = "workorderpostcode",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.postcode"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressDeliveryAddress",
         FieldKey = "workorderaddress",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.address"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressCity",
         FieldKey = "workordercity",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.city"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressStateProv",
         FieldKey = "workorderregion",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.region"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressCountry",
         FieldKey = "workordercountry",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.country"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressPostal",
         FieldKey = "workorderaddresspostal",
-        UiFieldDataType = (int)UiFieldDataType.Text,
+        UiFieldDataType = UiFieldDataType.Text,
         SqlValueColumnName = "apm.addresspostal"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressLatitude",
         FieldKey = "workorderlatitude",
-        UiFieldDataType = (int)UiFieldDataType.Decimal,
+        UiFieldDataType = UiFieldDataType.Decimal,
         SqlValueColumnName = "apm.latitude"
       });
       FieldDefinitions.Add(new DataListFieldDefinition()
       {
         TKey = "AddressLongitude",
         FieldKey = "workorderlongitude",
-        UiFieldDataType = (int)UiFieldDataType.Decimal,
+        UiFieldDataType = UiFieldDataType.Decimal,
         SqlValueColumnName = "apm.longitude"
       });
       // All sixteen PM custom fields read apm.customfields, and FieldKey tells them apart. Unlike

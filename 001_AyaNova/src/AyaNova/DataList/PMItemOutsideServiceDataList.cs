@@ -64,8 +64,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Unit",
                 FieldKey = "WorkOrderItemOutsideServiceUnit",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Unit,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Unit,
                 SqlIdColumnName = "apmitemoutsideservice.id",
                 SqlValueColumnName = "aunit.serial",
                 IsRowId = true
@@ -78,8 +78,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceVendorSentToID",
                 FieldKey = "WorkOrderItemOutsideServiceVendorSentToID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Vendor,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Vendor,
                 SqlIdColumnName = "apmitemoutsideservice.vendorsenttoid",
                 SqlValueColumnName = "vendto.name"
             });
@@ -90,8 +90,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceVendorSentViaID",
                 FieldKey = "WorkOrderItemOutsideServiceVendorSentViaID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Vendor,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Vendor,
                 SqlIdColumnName = "apmitemoutsideservice.vendorsentviaid",
                 SqlValueColumnName = "vendvia.name"
             });
@@ -100,7 +100,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceRMANumber",
                 FieldKey = "WorkOrderItemOutsideServiceRMANumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = 
                     "apmitemoutsideservice.rmanumber"
             });
@@ -109,7 +109,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceTrackingNumber",
                 FieldKey = "WorkOrderItemOutsideServiceTrackingNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = 
                     "apmitemoutsideservice.trackingnumber"
             });
@@ -121,7 +121,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceDateSent",
                 FieldKey = "WorkOrderItemOutsideServiceDateSent",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apmitemoutsideservice.SentDate"
             });
 
@@ -129,7 +129,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceDateETA",
                 FieldKey = "WorkOrderItemOutsideServiceDateETA",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apmitemoutsideservice.etadate"
             });
 
@@ -137,7 +137,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceDateReturned",
                 FieldKey = "WorkOrderItemOutsideServiceDateReturned",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apmitemoutsideservice.returndate"
             });
 
@@ -145,7 +145,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceNotes",
                 FieldKey = "WorkOrderItemOutsideServiceNotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apmitemoutsideservice.notes"
             });
 
@@ -155,8 +155,8 @@ namespace AyaNova.DataList
             {            
                 TKey = "Tax",
                 FieldKey = "WorkOrderItemOutsideServiceTaxCode",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.TaxCode,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.TaxCode,
                 SqlIdColumnName = "apmitemoutsideservice.taxcodeid",
                 SqlValueColumnName = "ataxcode.name"            
             });
@@ -165,7 +165,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add( new DataListFieldDefinition
             {
                 FieldKey = "metawoitemoutsideserviceid",
-                UiFieldDataType = (int)UiFieldDataType.Link,
+                UiFieldDataType = UiFieldDataType.Link,
                 SqlIdColumnName = "apmitemoutsideservice.id",
                 SqlValueColumnName = "apmitemoutsideservice.id",
                 IsMeta = true
@@ -176,8 +176,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemSummary",
                 FieldKey = "WorkOrderItemSummary", 
-                AType = (int)AyaType.WorkOrderItem,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.WorkOrderItem,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "apmitem.id",
                 SqlValueColumnName = "apmitem.notes"
             });
@@ -188,8 +188,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Sequence",
                 FieldKey = "WorkOrderItemSequence", 
-                AType = (int)AyaType.WorkOrderItem,
-                UiFieldDataType = (int)UiFieldDataType.Numeric,
+                AType = AyaType.WorkOrderItem,
+                UiFieldDataType = UiFieldDataType.Numeric,
                 SqlIdColumnName = "apmitem.id",
                 SqlValueColumnName = "apmitem.sequence"
             });
@@ -198,7 +198,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTechNotes",
                 FieldKey = "WorkOrderItemTechNotes",                
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apmitem.technotes"
             });
 
@@ -206,7 +206,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTags",
                 FieldKey = "WorkOrderItemTags",                
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "apmitem.tags"
             });
 
@@ -216,8 +216,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemWorkOrderStatusID",
                 FieldKey = "WorkOrderItemWorkOrderStatusID",
-                UiFieldDataType = (int)UiFieldDataType.Text, 
-                AType = (int)AyaType.WorkOrderItemStatus,
+                UiFieldDataType = UiFieldDataType.Text, 
+                AType = AyaType.WorkOrderItemStatus,
                 SqlIdColumnName = "apmitem.workorderitemstatusid",
                 SqlColorColumnName = "aworkorderitemstatus.color", 
                 SqlValueColumnName = "aworkorderitemstatus.name",
@@ -227,8 +227,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemPriorityID",
                 FieldKey = "WorkOrderItemPriorityID",
-                UiFieldDataType = (int)UiFieldDataType.Text, 
-                AType = (int)AyaType.WorkOrderItemPriority,
+                UiFieldDataType = UiFieldDataType.Text, 
+                AType = AyaType.WorkOrderItemPriority,
                 SqlIdColumnName = "apmitem.workorderitempriorityid",
                 SqlColorColumnName = "aworkorderitempriority.color", 
                 SqlValueColumnName = "aworkorderitempriority.name",
@@ -238,7 +238,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemRequestDate",
                 FieldKey = "WorkOrderItemRequestDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apmitem.requestdate"
             });
 
@@ -246,7 +246,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemWarrantyService",
                 FieldKey = "WorkOrderItemWarrantyService",                
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "apmitem.warrantyservice"
             });
 
@@ -470,7 +470,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add( new DataListFieldDefinition
             {
                 FieldKey = "metapmitemid",
-                UiFieldDataType = (int)UiFieldDataType.Link,
+                UiFieldDataType = UiFieldDataType.Link,
                 SqlIdColumnName = "apmitem.id",
                 SqlValueColumnName = "apmitem.id",
                 IsMeta = true,
@@ -483,8 +483,8 @@ namespace AyaNova.DataList
             {
                 TKey = "PMSerialNumber",
                 FieldKey = "PMSerialNumber",
-                AType = (int)AyaType.PM,
-                UiFieldDataType = (int)UiFieldDataType.Numeric,
+                AType = AyaType.PM,
+                UiFieldDataType = UiFieldDataType.Numeric,
                 SqlIdColumnName = "apm.id",
                 SqlValueColumnName = "apm.serial"
             });
@@ -495,7 +495,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PMStopGeneratingDate",
                 FieldKey = "PMStopGeneratingDate", 
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apm.stopgeneratingdate"
             });
 
@@ -503,7 +503,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Active",
                 FieldKey = "pmactive", 
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "apm.active"
             });
 
@@ -511,7 +511,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PMNextServiceDate",
                 FieldKey = "PMNextServiceDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apm.nextservicedate"
             });
 
@@ -519,7 +519,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PMNextWoGenerateDate",
                 FieldKey = "PMNextWoGenerateDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "apm.generatedate"
             });
 
@@ -528,8 +528,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Customer",
                 FieldKey = "Customer",
-                AType = (int)AyaType.Customer,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.Customer,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.name"
             });        
@@ -541,8 +541,8 @@ namespace AyaNova.DataList
             {
                 TKey = "HeadOffice",
                 FieldKey = "workorderheadoffice", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.HeadOffice,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name"
             });        
@@ -554,7 +554,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderSummary",
                 FieldKey = "workordernotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.notes"
             });
 
@@ -562,7 +562,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Tags",
                 FieldKey = "workordertags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "apm.tags"
             });    
             
@@ -573,8 +573,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "Project", 
                 TKey = "Project",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Project,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Project,
                 SqlIdColumnName = "aproject.id",
                 SqlValueColumnName = "aproject.name"
             });
@@ -583,8 +583,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Contract", 
                 FieldKey = "Contract",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Contract,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Contract,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name"
             });
@@ -594,7 +594,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderInternalReferenceNumber",
                 FieldKey = "WorkOrderInternalReferenceNumber", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.internalreferencenumber"
             });
 
@@ -602,7 +602,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderCustomerReferenceNumber",
                 FieldKey = "WorkOrderCustomerReferenceNumber", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.customerreferencenumber"
             });
 
@@ -611,7 +611,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderCustomerContactName",
                 FieldKey = "WorkOrderCustomerContactName", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.customercontactname"
             });
 
@@ -619,7 +619,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderOnsite",
                 FieldKey = "WorkOrderOnsite", 
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "apm.onsite"
             });
 
@@ -628,7 +628,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalDeliveryAddress",
                 FieldKey = "workorderpostaddress", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postaddress"
             });
 
@@ -636,7 +636,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalCity",
                 FieldKey = "workorderpostcity", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcity"
             });
 
@@ -644,7 +644,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalStateProv",
                 FieldKey = "workorderpostregion", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postregion"
             });
 
@@ -652,7 +652,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalCountry",
                 FieldKey = "workorderpostcountry", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcountry"
             });
 
@@ -660,7 +660,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalPostal",
                 FieldKey = "workorderpostcode", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcode"
             });            
 
@@ -669,7 +669,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressDeliveryAddress",
                 FieldKey = "workorderaddress", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.address"
             });
 
@@ -677,7 +677,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressCity",
                 FieldKey = "workordercity", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.city"
             });
 
@@ -685,7 +685,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressStateProv",
                 FieldKey = "workorderregion", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.region"
             });
 
@@ -693,7 +693,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressCountry",
                 FieldKey = "workordercountry", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.country"
             });
 
@@ -701,7 +701,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostal",
                 FieldKey = "workorderaddresspostal", 
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.addresspostal"
             });
 
@@ -711,7 +711,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressLatitude",
                 FieldKey = "workorderlatitude", 
-                UiFieldDataType = (int)UiFieldDataType.Location,
+                UiFieldDataType = UiFieldDataType.Location,
                 SqlValueColumnName = "apm.latitude"
             });
 
@@ -719,7 +719,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressLongitude",
                 FieldKey = "workorderlongitude", 
-                UiFieldDataType = (int)UiFieldDataType.Location,
+                UiFieldDataType = UiFieldDataType.Location,
                 SqlValueColumnName = "apm.longitude"
             });
             

@@ -99,50 +99,50 @@ namespace AyaNova.DataList
             FieldDefinitions = new List<DataListFieldDefinition>();
 
             //WorkOrderItemTaskTaskID
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTaskTaskID", FieldKey = "WorkOrderItemTaskTaskID", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.PMItemTask, SqlIdColumnName = "apmitemtask.id", SqlValueColumnName = "apmitemtask.task", IsRowId = true });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTaskTaskID", FieldKey = "WorkOrderItemTaskTaskID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.PMItemTask, SqlIdColumnName = "apmitemtask.id", SqlValueColumnName = "apmitemtask.task", IsRowId = true });
 
             //WorkOrderItemTaskSequence
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Sequence", FieldKey = "WorkOrderItemTaskSequence", AType = (int)AyaType.PMItemTask, UiFieldDataType = (int)UiFieldDataType.Integer, SqlIdColumnName = "apmitemtask.id", SqlValueColumnName = "apmitemtask.sequence" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Sequence", FieldKey = "WorkOrderItemTaskSequence", AType = AyaType.PMItemTask, UiFieldDataType = UiFieldDataType.Integer, SqlIdColumnName = "apmitemtask.id", SqlValueColumnName = "apmitemtask.sequence" });
 
             //WorkOrderItemTaskWorkOrderItemTaskCompletionType
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType", FieldKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType", UiFieldDataType = (int)UiFieldDataType.Enum, EnumType = StringUtil.TrimTypeName(typeof(AyaNova.Biz.WorkOrderItemTaskCompletionType).ToString()), SqlValueColumnName = "apmitemtask.status" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType", FieldKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType", UiFieldDataType = UiFieldDataType.Enum, EnumType = StringUtil.TrimTypeName(typeof(AyaNova.Biz.WorkOrderItemTaskCompletionType).ToString()), SqlValueColumnName = "apmitemtask.status" });
 
             //WorkOrderItemTaskUser
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTaskUser", FieldKey = "WorkOrderItemTaskUser", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.User, SqlIdColumnName = "apmitemtask.completedbyuserid", SqlValueColumnName = "auser.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTaskUser", FieldKey = "WorkOrderItemTaskUser", UiFieldDataType = UiFieldDataType.String, AType = AyaType.User, SqlIdColumnName = "apmitemtask.completedbyuserid", SqlValueColumnName = "auser.name" });
 
             //WorkOrderItemTaskCompletedDate
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTaskCompletedDate", FieldKey = "WorkOrderItemTaskCompletedDate", AType = (int)AyaType.PMItemTask, UiFieldDataType = (int)UiFieldDataType.Date, SqlIdColumnName = "apmitemtask.id", SqlValueColumnName = "apmitemtask.completeddate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTaskCompletedDate", FieldKey = "WorkOrderItemTaskCompletedDate", AType = AyaType.PMItemTask, UiFieldDataType = UiFieldDataType.Date, SqlIdColumnName = "apmitemtask.id", SqlValueColumnName = "apmitemtask.completeddate" });
 
 
             //================================================================
             //hidden columns to enable client to do navigation
             // comma separated
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metapmitemtaskid", UiFieldDataType = (int)UiFieldDataType.Long, SqlIdColumnName = "apmitemtask.id", SqlValueColumnName = "apmitemtask.id", IsMeta = true });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metapmitemtaskid", UiFieldDataType = UiFieldDataType.Long, SqlIdColumnName = "apmitemtask.id", SqlValueColumnName = "apmitemtask.id", IsMeta = true });
 
 
             //WorkOrderItemSummary
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = (int)AyaType.PMItem, UiFieldDataType = (int)UiFieldDataType.String, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = AyaType.PMItem, UiFieldDataType = UiFieldDataType.String, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.notes" });
 
             //WorkOrderItemSequence
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = (int)AyaType.PMItem, UiFieldDataType = (int)UiFieldDataType.Integer, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.sequence" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = AyaType.PMItem, UiFieldDataType = UiFieldDataType.Integer, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.sequence" });
 
             //WorkOrderItemTechNotes
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apmitem.technotes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apmitem.technotes" });
 
             //WorkOrderItemTags
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = (int)UiFieldDataType.StringArray, SqlValueColumnName = "apmitem.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = UiFieldDataType.StringArray, SqlValueColumnName = "apmitem.tags" });
 
             //WorkOrderItemWorkOrderStatusID
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.WorkOrderItemStatus, SqlIdColumnName = "apmitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.WorkOrderItemStatus, SqlIdColumnName = "apmitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
 
             //WorkOrderItemPriorityID
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.WorkOrderItemPriority, SqlIdColumnName = "apmitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.WorkOrderItemPriority, SqlIdColumnName = "apmitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
 
             //WorkOrderItemRequestDate
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "apmitem.requestdate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "apmitem.requestdate" });
 
             //WorkOrderItemWarrantyService
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "apmitem.warrantyservice" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "apmitem.warrantyservice" });
 
             //WorkOrderItemCustom1
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemCustom1", FieldKey = "workorderitemcustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "apmitem.customfields", TKeySection = "WorkOrderItem" });
@@ -195,89 +195,89 @@ namespace AyaNova.DataList
             //================================================================
             //hidden columns to enable client to do navigation
             // comma separated
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metapmitemid", UiFieldDataType = (int)UiFieldDataType.Long, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.id", IsMeta = true });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metapmitemid", UiFieldDataType = UiFieldDataType.Long, SqlIdColumnName = "apmitem.id", SqlValueColumnName = "apmitem.id", IsMeta = true });
 
 
             //PMSerialNumber
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PMSerialNumber", FieldKey = "PMSerialNumber", AType = (int)AyaType.PM, UiFieldDataType = (int)UiFieldDataType.Integer, SqlIdColumnName = "apm.id", SqlValueColumnName = "apm.serial" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PMSerialNumber", FieldKey = "PMSerialNumber", AType = AyaType.PM, UiFieldDataType = UiFieldDataType.Integer, SqlIdColumnName = "apm.id", SqlValueColumnName = "apm.serial" });
 
             //PMStopGeneratingDate
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PMStopGeneratingDate", FieldKey = "PMStopGeneratingDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "apm.stopgeneratingdate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PMStopGeneratingDate", FieldKey = "PMStopGeneratingDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "apm.stopgeneratingdate" });
 
             //Active
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Active", FieldKey = "pmactive", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "apm.active" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Active", FieldKey = "pmactive", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "apm.active" });
 
             //PMNextServiceDate
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PMNextServiceDate", FieldKey = "PMNextServiceDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "apm.nextservicedate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PMNextServiceDate", FieldKey = "PMNextServiceDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "apm.nextservicedate" });
 
             //PMNextWoGenerateDate
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PMNextWoGenerateDate", FieldKey = "PMNextWoGenerateDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "apm.generatedate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "PMNextWoGenerateDate", FieldKey = "PMNextWoGenerateDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "apm.generatedate" });
 
             //Customer
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Customer", TKey = "Customer", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Customer", TKey = "Customer", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
 
             //HeadOffice
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = UiFieldDataType.String, AType = AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
 
             //WorkOrderSummary
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.notes" });
 
             //WorkOrderTags
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = (int)UiFieldDataType.StringArray, SqlValueColumnName = "apm.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = UiFieldDataType.StringArray, SqlValueColumnName = "apm.tags" });
 
             //WorkOrderProject
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Project", TKey = "Project", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Project", TKey = "Project", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" });
 
             //WorkOrderContract
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" });
 
             //WorkOrderInternalReferenceNumber
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.internalreferencenumber" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.internalreferencenumber" });
 
             //WorkOrderCustomerReferenceNumber
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.customerreferencenumber" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.customerreferencenumber" });
 
             //WorkOrderCustomerContactName
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.customercontactname" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.customercontactname" });
 
             //WorkOrderOnsite
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "apm.onsite" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "apm.onsite" });
 
             //AddressPostalDeliveryAddress
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.postaddress" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.postaddress" });
 
             //AddressPostalCity
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.postcity" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.postcity" });
 
             //AddressPostalStateProv
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.postregion" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.postregion" });
 
             //AddressPostalCountry
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.postcountry" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.postcountry" });
 
             //AddressPostalPostal
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.postcode" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.postcode" });
 
             //AddressDeliveryAddress
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.address" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.address" });
 
             //AddressCity
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.city" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.city" });
 
             //AddressStateProv
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.region" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.region" });
 
             //AddressCountry
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.country" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.country" });
 
             //AddressPostal
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "apm.addresspostal" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "apm.addresspostal" });
 
             //AddressLatitude
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "apm.latitude" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "apm.latitude" });
 
             //AddressLongitude
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "apm.longitude" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "apm.longitude" });
 
             //WorkOrderCustom1
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustom1", FieldKey = "workordercustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "apm.customfields" });

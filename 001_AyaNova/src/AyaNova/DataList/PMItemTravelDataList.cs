@@ -87,8 +87,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelUserID",
                 FieldKey = "WorkOrderItemTravelUserID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.PMItemTravel,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.PMItemTravel,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "auser.name",
                 IsRowId = true
@@ -99,8 +99,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelRateQuantity",
                 FieldKey = "WorkOrderItemTravelRateQuantity",
-                AType = (int)AyaType.PMItemTravel,
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                AType = AyaType.PMItemTravel,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.travelratequantity",
             });
@@ -110,8 +110,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelDistance",
                 FieldKey = "WorkOrderItemTravelDistance",
-                AType = (int)AyaType.PMItemTravel,
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                AType = AyaType.PMItemTravel,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.distance",
             });
@@ -124,8 +124,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelServiceRateID",
                 FieldKey = "WorkOrderItemTravelServiceRateID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.TravelRate,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.TravelRate,
                 SqlIdColumnName = "apmitemtravel.travelrateid",
                 SqlValueColumnName = "atravelrate.name",
 
@@ -137,8 +137,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelStartDate",
                 FieldKey = "WorkOrderItemTravelStartDate",
-                AType = (int)AyaType.PMItemTravel,
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                AType = AyaType.PMItemTravel,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.travelstartdate",
             });
@@ -147,8 +147,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelStopDate",
                 FieldKey = "WorkOrderItemTravelStopDate",
-                AType = (int)AyaType.PMItemTravel,
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                AType = AyaType.PMItemTravel,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.travelstopdate",
             });
@@ -160,7 +160,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelDetails",
                 FieldKey = "WorkOrderItemTravelDetails",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apmitemtravel.traveldetails",
             });
 
@@ -172,8 +172,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelNoChargeQuantity",
                 FieldKey = "WorkOrderItemTravelNoChargeQuantity",
-                AType = (int)AyaType.PMItemTravel,
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                AType = AyaType.PMItemTravel,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.nochargequantity",
             });
@@ -184,8 +184,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTravelTaxRateSaleID",
                 FieldKey = "WorkOrderItemTravelTaxRateSaleID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.TaxCode,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.TaxCode,
                 SqlIdColumnName = "apmitemtravel.taxcodesaleid",
                 SqlValueColumnName = "ataxcode.name"
             });
@@ -197,7 +197,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 FieldKey = "metapmitemtravelid",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "apmitemtravel.id",
                 SqlValueColumnName = "apmitemtravel.id",
                 IsMeta = true
@@ -210,8 +210,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemSummary",
                 FieldKey = "WorkOrderItemSummary",
-                AType = (int)AyaType.WorkOrderItem,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.WorkOrderItem,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "apmitem.id",
                 SqlValueColumnName = "apmitem.notes"
             });
@@ -222,8 +222,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Sequence",
                 FieldKey = "WorkOrderItemSequence",
-                AType = (int)AyaType.WorkOrderItem,
-                UiFieldDataType = (int)UiFieldDataType.Integer,
+                AType = AyaType.WorkOrderItem,
+                UiFieldDataType = UiFieldDataType.Integer,
                 SqlIdColumnName = "apmitem.id",
                 SqlValueColumnName = "apmitem.sequence",
             });
@@ -233,7 +233,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTechNotes",
                 FieldKey = "WorkOrderItemTechNotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apmitem.technotes"
             });
 
@@ -244,7 +244,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTags",
                 FieldKey = "WorkOrderItemTags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "apmitem.tags"
             });
 
@@ -254,8 +254,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemWorkOrderStatusID",
                 FieldKey = "WorkOrderItemWorkOrderStatusID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.WorkOrderItemStatus,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.WorkOrderItemStatus,
                 SqlIdColumnName = "apmitem.workorderitemstatusid",
                 SqlColorColumnName = "aworkorderitemstatus.color",
                 SqlValueColumnName = "aworkorderitemstatus.name"
@@ -266,8 +266,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemPriorityID",
                 FieldKey = "WorkOrderItemPriorityID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.WorkOrderItemPriority,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.WorkOrderItemPriority,
                 SqlIdColumnName = "apmitem.workorderitempriorityid",
                 SqlColorColumnName = "aworkorderitempriority.color",
                 SqlValueColumnName = "aworkorderitempriority.name"
@@ -281,7 +281,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemRequestDate",
                 FieldKey = "WorkOrderItemRequestDate",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "apmitem.requestdate",
             });
 
@@ -290,7 +290,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemWarrantyService",
                 FieldKey = "WorkOrderItemWarrantyService",
-                UiFieldDataType = (int)UiFieldDataType.Bool,
+                UiFieldDataType = UiFieldDataType.Bool,
                 SqlValueColumnName = "apmitem.warrantyservice",
             });
 
@@ -324,7 +324,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 FieldKey = "metapmitemid",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "apmitem.id",
                 SqlValueColumnName = "apmitem.id",
                 IsMeta = true
@@ -336,8 +336,8 @@ namespace AyaNova.DataList
             {
                 TKey = "PMSerialNumber",
                 FieldKey = "PMSerialNumber",
-                AType = (int)AyaType.PM,
-                UiFieldDataType = (int)UiFieldDataType.Integer,
+                AType = AyaType.PM,
+                UiFieldDataType = UiFieldDataType.Integer,
                 SqlIdColumnName = "apm.id",
                 SqlValueColumnName = "apm.serial",
             });
@@ -351,7 +351,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PMStopGeneratingDate",
                 FieldKey = "PMStopGeneratingDate",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "apm.stopgeneratingdate",
             });
 
@@ -362,7 +362,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Active",
                 FieldKey = "pmactive",
-                UiFieldDataType = (int)UiFieldDataType.Bool,
+                UiFieldDataType = UiFieldDataType.Bool,
                 SqlValueColumnName = "apm.active",
             });
 
@@ -371,7 +371,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PMNextServiceDate",
                 FieldKey = "PMNextServiceDate",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "apm.nextservicedate",
             });
             // The FieldKey says WoGenerate but the value column is apm.generatedate.
@@ -379,7 +379,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PMNextWoGenerateDate",
                 FieldKey = "PMNextWoGenerateDate",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "apm.generatedate",
             });
 
@@ -390,8 +390,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "Customer",
                 TKey = "Customer",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Customer,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Customer,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.name",
             });
@@ -403,8 +403,8 @@ namespace AyaNova.DataList
             {
                 TKey = "HeadOffice",
                 FieldKey = "workorderheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.HeadOffice,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name"
             });
@@ -416,7 +416,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderSummary",
                 FieldKey = "workordernotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.notes",
             });
 
@@ -426,7 +426,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Tags",
                 FieldKey = "workordertags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "apm.tags",
             });
 
@@ -436,8 +436,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "Project",
                 TKey = "Project",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Project,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Project,
                 SqlIdColumnName = "aproject.id",
                 SqlValueColumnName = "aproject.name"
             });
@@ -450,8 +450,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Contract",
                 FieldKey = "Contract",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Contract,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Contract,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name",
             });
@@ -463,7 +463,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderInternalReferenceNumber",
                 FieldKey = "WorkOrderInternalReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.internalreferencenumber"
             });
             // Customer reference number is plain header text.
@@ -471,7 +471,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderCustomerReferenceNumber",
                 FieldKey = "WorkOrderCustomerReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.customerreferencenumber"
             });
 
@@ -481,7 +481,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderCustomerContactName",
                 FieldKey = "WorkOrderCustomerContactName",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.customercontactname"
             });
 
@@ -490,7 +490,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderOnsite",
                 FieldKey = "WorkOrderOnsite",
-                UiFieldDataType = (int)UiFieldDataType.Bool,
+                UiFieldDataType = UiFieldDataType.Bool,
                 SqlValueColumnName = "apm.onsite",
             });
 
@@ -501,7 +501,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalDeliveryAddress",
                 FieldKey = "workorderpostaddress",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postaddress",
             });
 
@@ -510,7 +510,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalCity",
                 FieldKey = "workorderpostcity",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcity",
             });
 
@@ -519,7 +519,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalStateProv",
                 FieldKey = "workorderpostregion",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postregion"
             });
 
@@ -528,7 +528,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalCountry",
                 FieldKey = "workorderpostcountry",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcountry"
             });
 
@@ -537,7 +537,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalPostal",
                 FieldKey = "workorderpostcode",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.postcode",
             });
 
@@ -547,7 +547,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressDeliveryAddress",
                 FieldKey = "workorderaddress",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.address",
             });
 
@@ -556,7 +556,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressCity",
                 FieldKey = "workordercity",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.city",
             });
 
@@ -565,7 +565,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressStateProv",
                 FieldKey = "workorderregion",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.region"
             });
 
@@ -574,7 +574,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressCountry",
                 FieldKey = "workordercountry",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.country"
             });
 
@@ -583,7 +583,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostal",
                 FieldKey = "workorderaddresspostal",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apm.addresspostal",
             });
 
@@ -592,7 +592,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressLatitude",
                 FieldKey = "workorderlatitude",
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlValueColumnName = "apm.latitude",
             });
 
@@ -601,7 +601,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressLongitude",
                 FieldKey = "workorderlongitude",
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlValueColumnName = "apm.longitude",
             });
 

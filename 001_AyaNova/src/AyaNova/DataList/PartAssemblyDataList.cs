@@ -18,12 +18,12 @@ namespace AyaNova.DataList
                 new KeyValuePair<string, string>("partassemblyname","+")});
             FieldDefinitions = new System.Collections.Generic.List<DataListFieldDefinition>();
             // Row id column: the grid opens assemblies by apartassembly.id and shows the name.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "PartAssemblyName", FieldKey = "partassemblyname", AType = (int)AyaNova.Biz.AyaType.PartAssembly, UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlIdColumnName = "apartassembly.id", SqlValueColumnName = "apartassembly.name", IsRowId = true });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "PartAssemblyName", FieldKey = "partassemblyname", AType = AyaNova.Biz.AyaType.PartAssembly, UiFieldDataType = Biz.UiFieldDataType.Text, SqlIdColumnName = "apartassembly.id", SqlValueColumnName = "apartassembly.name", IsRowId = true });
             // This field key is Notes, not prefixed like the rest, so saved column choices must
             // use that exact key.
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "PartAssemblyNotes", FieldKey = "Notes", UiFieldDataType = (int)Biz.UiFieldDataType.Text, SqlValueColumnName = "apartassembly.notes" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Active", FieldKey = "partassemblyactive", UiFieldDataType = (int)Biz.UiFieldDataType.Boolean, SqlValueColumnName = "apartassembly.active" });
-            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "partassemblytags", UiFieldDataType = (int)Biz.UiFieldDataType.Tags, SqlValueColumnName = "apartassembly.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "PartAssemblyNotes", FieldKey = "Notes", UiFieldDataType = Biz.UiFieldDataType.Text, SqlValueColumnName = "apartassembly.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Active", FieldKey = "partassemblyactive", UiFieldDataType = Biz.UiFieldDataType.Boolean, SqlValueColumnName = "apartassembly.active" });
+            FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "partassemblytags", UiFieldDataType = Biz.UiFieldDataType.Tags, SqlValueColumnName = "apartassembly.tags" });
 
             // All sixteen custom fields share the customfields column and differ only by FieldKey.
             // None can be filtered or sorted.

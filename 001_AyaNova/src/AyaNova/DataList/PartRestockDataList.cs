@@ -36,8 +36,8 @@ namespace AyaNova.DataList
             {
                 TKey = "PartName",
                 FieldKey = "PartName",
-                AType = (int)AyaType.Part,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.Part,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "partid",
                 SqlValueColumnName = "partname"
             }
@@ -47,8 +47,8 @@ namespace AyaNova.DataList
             {
                 TKey = "PartDescription",
                 FieldKey = "PartDescription",
-                AType = (int)AyaType.Part,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.Part,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "partid",
                 SqlValueColumnName = "partdescription"
             }
@@ -59,8 +59,8 @@ namespace AyaNova.DataList
             {
                 TKey = "PartWarehouseName",
                 FieldKey = "PartWarehouseName",
-                AType = (int)AyaType.PartWarehouse,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.PartWarehouse,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "partwarehouseid",
                 SqlValueColumnName = "displaywarehouse"
             }
@@ -73,8 +73,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "PartManufacturerID",
                 TKey = "PartManufacturerID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Vendor,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Vendor,
                 SqlIdColumnName = "manufacturerid",
                 SqlValueColumnName = "displaymanufacturer"
             }
@@ -84,8 +84,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "PartWholesalerID",
                 TKey = "PartWholesalerID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Vendor,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Vendor,
                 SqlIdColumnName = "wholesalerid",
                 SqlValueColumnName = "displaywholesaler"
             }
@@ -95,8 +95,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "PartAlternativeWholesalerID",
                 TKey = "PartAlternativeWholesalerID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Vendor,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Vendor,
                 SqlIdColumnName = "alternativewholesalerid",
                 SqlValueColumnName = "displayalternativewholesaler"
             }
@@ -109,7 +109,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PartByWarehouseInventoryMinStockLevel",
                 FieldKey = "PartByWarehouseInventoryMinStockLevel",
-                UiFieldDataType = (int)UiFieldDataType.Number,
+                UiFieldDataType = UiFieldDataType.Number,
                 SqlValueColumnName = "minimumquantity"
             }
             );
@@ -118,7 +118,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PartInventoryBalance",
                 FieldKey = "PartInventoryBalance",
-                UiFieldDataType = (int)UiFieldDataType.Number,
+                UiFieldDataType = UiFieldDataType.Number,
                 SqlValueColumnName = "balance"
             }
             );
@@ -127,7 +127,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PartByWarehouseInventoryQuantityOnOrder",
                 FieldKey = "PartByWarehouseInventoryQuantityOnOrder",
-                UiFieldDataType = (int)UiFieldDataType.Number,
+                UiFieldDataType = UiFieldDataType.Number,
                 SqlValueColumnName = "onorderquantity"
             }
             );
@@ -138,7 +138,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PartByWarehouseInventoryReorderQuantity",
                 FieldKey = "PartByWarehouseInventoryReorderQuantity",
-                UiFieldDataType = (int)UiFieldDataType.Number,
+                UiFieldDataType = UiFieldDataType.Number,
                 SqlValueColumnName = "requiredquantity"
             }
             );

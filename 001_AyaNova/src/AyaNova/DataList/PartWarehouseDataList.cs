@@ -35,8 +35,8 @@ namespace AyaNova.DataList
             {
                 TKey = "PartWarehouseName",
                 FieldKey = "PartWarehouseName",
-                AType = (int)AyaType.PartWarehouse,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.PartWarehouse,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "apartwarehouse.id",
                 SqlValueColumnName = "apartwarehouse.name",
                 IsRowId = true
@@ -47,7 +47,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PartWarehouseNotes",
                 FieldKey = "PartWarehouseNotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "apartwarehouse.notes"
             }
             );
@@ -56,7 +56,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Active",
                 FieldKey = "Active",
-                UiFieldDataType = (int)UiFieldDataType.Boolean,
+                UiFieldDataType = UiFieldDataType.Boolean,
                 SqlValueColumnName = "apartwarehouse.active"
             }
            );
@@ -65,7 +65,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Tags",
                 FieldKey = "Tags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "apartwarehouse.tags"
             }
            );

@@ -64,7 +64,7 @@ namespace AyaNova.DataList
                     TKey = "ProjectName",   //see TKey* files for naming, used as translation key
                     FieldKey = "projectname", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     AType = AyaType.Project,    //See aType remarks above
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlIdColumnName = "aproject.id",
                     SqlValueColumnName = "aproject.name",
                     IsRowId = true  //primary key
@@ -77,7 +77,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "ProjectNotes",   //see TKey* files for naming, used as translation key
                     FieldKey = "projectnotes", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aproject.notes"
                 });
 
@@ -86,7 +86,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "Active",   //see TKey* files for naming, used as translation key
                     FieldKey = "projectactive", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Boolean,
+                    UiFieldDataType = UiFieldDataType.Boolean,
                     SqlValueColumnName = "aproject.active"
                 });
             FieldDefinitions.Add(
@@ -94,7 +94,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "Tags",   //see TKey* files for naming, used as translation key
                     FieldKey = "projecttags", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Tags,
+                    UiFieldDataType = UiFieldDataType.Tags,
                     SqlValueColumnName = "aproject.tags"
                 });
 
@@ -106,7 +106,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "ProjectAccountNumber",   //see TKey* files for naming, used as translation key
                     FieldKey = "ProjectAccountNumber", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aproject.accountnumber"
                 });
             // Overseer comes from the left join in SQLFrom. A project with no overseer is still
@@ -117,7 +117,7 @@ namespace AyaNova.DataList
                 {
                     FieldKey = "ProjectProjectOverseerID",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     TKey = "ProjectProjectOverseerID",   //see TKey* files for naming, used as translation key
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.User, //Where the lookup "id" field points to
                     SqlIdColumnName = "auser.id",
                     SqlValueColumnName = "auser.name"
@@ -130,7 +130,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "ProjectDateStarted",   //see TKey* files for naming, used as translation key
                     FieldKey = "ProjectDateStarted", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "aproject.datestarted"
                 });
             FieldDefinitions.Add(
@@ -138,7 +138,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "ProjectDateCompleted",   //see TKey* files for naming, used as translation key
                     FieldKey = "ProjectDateCompleted", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "aproject.datecompleted"
                 });
 

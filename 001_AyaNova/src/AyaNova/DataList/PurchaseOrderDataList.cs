@@ -62,7 +62,7 @@ namespace AyaNova.DataList
                     TKey = "PurchaseOrderPONumber",   //see TKey* files for naming, used as translation key
                     FieldKey = "PurchaseOrderPONumber", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     AType = AyaType.PurchaseOrder,    //See aType remarks above
-                    UiFieldDataType = (int)UiFieldDataType.Numeric,
+                    UiFieldDataType = UiFieldDataType.Numeric,
                     SqlIdColumnName = "apurchaseorder.id",
                     SqlValueColumnName = "apurchaseorder.serial",
                     IsRowId = true  //primary key
@@ -75,7 +75,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "PurchaseOrderNotes",   //see TKey* files for naming, used as translation key
                     FieldKey = "PurchaseOrderNotes", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "apurchaseorder.notes"
                 });
             // The FieldKey is just "Tags", with no PO prefix, unlike the project list. A client
@@ -85,7 +85,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "Tags",   //see TKey* files for naming, used as translation key
                     FieldKey = "Tags", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Tags,
+                    UiFieldDataType = UiFieldDataType.Tags,
                     SqlValueColumnName = "apurchaseorder.tags"
                 });
 
@@ -95,7 +95,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "PurchaseOrderVendorMemo",   //see TKey* files for naming, used as translation key
                     FieldKey = "PurchaseOrderVendorMemo", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "apurchaseorder.vendormemo"
                 });
             // The drop-ship customer comes from a left join, so purchase orders that are not
@@ -106,7 +106,7 @@ namespace AyaNova.DataList
                 {
                     FieldKey = "PurchaseOrderDropShipToCustomerID",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     TKey = "PurchaseOrderDropShipToCustomerID",   //see TKey* files for naming, used as translation key
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.Customer, //Where the lookup "id" field points to
                     SqlIdColumnName = "acustomer.id",
                     SqlValueColumnName = "acustomer.name"
@@ -117,7 +117,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "PurchaseOrderReferenceNumber",   //see TKey* files for naming, used as translation key
                     FieldKey = "PurchaseOrderReferenceNumber", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "apurchaseorder.referencenumber"
                 });
             // Vendor is also a left join, so a PO with no vendor, or one whose vendor row is
@@ -128,7 +128,7 @@ namespace AyaNova.DataList
                 {
                     FieldKey = "Vendor",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     TKey = "Vendor",   //see TKey* files for naming, used as translation key
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.Vendor, //Where the lookup "id" field points to
                     SqlIdColumnName = "avendor.id",
                     SqlValueColumnName = "avendor.name"
@@ -140,7 +140,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "PurchaseOrderOrderedDate",   //see TKey* files for naming, used as translation key
                     FieldKey = "PurchaseOrderOrderedDate", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "apurchaseorder.ordereddate"
                 });
             // Plain date value. There is no AType because it is not a lookup.
@@ -149,7 +149,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "PurchaseOrderExpectedReceiveDate",   //see TKey* files for naming, used as translation key
                     FieldKey = "PurchaseOrderExpectedReceiveDate", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "apurchaseorder.expectedreceivedate"
                 });
 
@@ -160,7 +160,7 @@ namespace AyaNova.DataList
             {
                 TKey = "PurchaseOrderStatus",
                 FieldKey = "PurchaseOrderStatus",
-                UiFieldDataType = (int)UiFieldDataType.Enum,
+                UiFieldDataType = UiFieldDataType.Enum,
                 EnumType = typeof(PurchaseOrderStatus).ToString().TrimTypeName(),
                 SqlValueColumnName = "apurchaseorder.status"
             });
@@ -171,7 +171,7 @@ namespace AyaNova.DataList
                 {
                     FieldKey = "Project",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     TKey = "Project",   //see TKey* files for naming, used as translation key
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.Project, //Where the lookup "id" field points to
                     SqlIdColumnName = "aproject.id",
                     SqlValueColumnName = "aproject.name"
@@ -184,7 +184,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "PurchaseOrderReceiptText1",   //see TKey* files for naming, used as translation key
                     FieldKey = "PurchaseOrderReceiptText1", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "apurchaseorder.text1"
                 });
             // Second receipt text field. It is defined the same way as the first.
@@ -193,7 +193,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "PurchaseOrderReceiptText2",   //see TKey* files for naming, used as translation key
                     FieldKey = "PurchaseOrderReceiptText2", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "apurchaseorder.text2"
                 });
 

@@ -63,7 +63,7 @@ namespace AyaNova.DataList
                     TKey = "QuoteSerialNumber",   //see TKey* files for naming, used as translation key
                     FieldKey = "QuoteSerialNumber", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     AType = AyaType.Quote,    //See aType remarks above
-                    UiFieldDataType = (int)UiFieldDataType.Numeric,
+                    UiFieldDataType = UiFieldDataType.Numeric,
                     SqlIdColumnName = "aquote.id",
                     SqlValueColumnName = "aquote.serial",
                     IsRowId = true  //primary key
@@ -75,7 +75,7 @@ namespace AyaNova.DataList
                 {
                     FieldKey = "Customer",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     TKey = "Customer",   //see TKey* files for naming, used as translation key
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.Customer, //Where the lookup "id" field points to
                     SqlIdColumnName = "acustomer.id",
                     SqlValueColumnName = "acustomer.name"
@@ -89,7 +89,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "HeadOffice",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderheadoffice", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.HeadOffice, //Where the lookup "id" field points to
                     SqlIdColumnName = "aheadoffice.id",
                     SqlValueColumnName = "aheadoffice.name"
@@ -105,7 +105,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "QuotePreparedByID",   //see TKey* files for naming, used as translation key
                     FieldKey = "QuotePreparedByID",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.User, //Where the lookup "id" field points to
                     SqlIdColumnName = "aquote.preparedbyid",
                     SqlValueColumnName = "auser.name"
@@ -118,7 +118,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "QuoteQuoteStatusType",   //see TKey* files for naming, used as translation key
                     FieldKey = "QuoteQuoteStatusType", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.QuoteStatus, //Where the lookup "id" field points to
                     //This one also includes a color used to highlight the client output
                     SqlIdColumnName = "aquote.laststatusid",
@@ -134,7 +134,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderSummary",   //see TKey* files for naming, used as translation key
                     FieldKey = "workordernotes", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.notes"
                 });
             // "Tags" translation with a workorder-style key. The value is read from aquote.tags.
@@ -143,7 +143,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "Tags",   //see TKey* files for naming, used as translation key
                     FieldKey = "workordertags", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Tags,
+                    UiFieldDataType = UiFieldDataType.Tags,
                     SqlValueColumnName = "aquote.tags"
                 });
             // Project is a left join, and it is also the source for the metaproject filter below.
@@ -152,7 +152,7 @@ namespace AyaNova.DataList
                 {
                     FieldKey = "Project",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                     TKey = "Project",   //see TKey* files for naming, used as translation key
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.Project, //Where the lookup "id" field points to
                     SqlIdColumnName = "aproject.id",
                     SqlValueColumnName = "aproject.name"
@@ -164,7 +164,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "Contract",   //see TKey* files for naming, used as translation key
                     FieldKey = "Contract", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
+                    UiFieldDataType = UiFieldDataType.Text,    //Type of value you want to be displayed by client, e.g. note in this case it would need to be Lookup listType 3 but
                     AType = AyaType.Contract, //Where the lookup "id" field points to
                     SqlIdColumnName = "acontract.id",
                     SqlValueColumnName = "acontract.name"
@@ -176,7 +176,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderInternalReferenceNumber",   //see TKey* files for naming, used as translation key
                     FieldKey = "WorkOrderInternalReferenceNumber", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.internalreferencenumber"
                 });
             FieldDefinitions.Add(
@@ -184,7 +184,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderCustomerReferenceNumber",   //see TKey* files for naming, used as translation key
                     FieldKey = "WorkOrderCustomerReferenceNumber", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.customerreferencenumber"
                 });
             FieldDefinitions.Add(
@@ -192,7 +192,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderCustomerContactName",   //see TKey* files for naming, used as translation key
                     FieldKey = "WorkOrderCustomerContactName", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.customercontactname"
                 });
             // Request date is a default column. The other quote dates below are available to pick
@@ -202,7 +202,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "QuoteQuoteRequestDate",   //see TKey* files for naming, used as translation key
                     FieldKey = "QuoteQuoteRequestDate", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "aquote.requested"
                 });
 
@@ -211,7 +211,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "QuoteValidUntilDate",   //see TKey* files for naming, used as translation key
                     FieldKey = "QuoteValidUntilDate", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "aquote.validuntil"
                 });
             FieldDefinitions.Add(
@@ -219,7 +219,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "QuoteDateSubmitted",   //see TKey* files for naming, used as translation key
                     FieldKey = "QuoteDateSubmitted", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "aquote.submitted"
                 });
             FieldDefinitions.Add(
@@ -227,7 +227,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "QuoteDateApproved",   //see TKey* files for naming, used as translation key
                     FieldKey = "QuoteDateApproved", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Date,
+                    UiFieldDataType = UiFieldDataType.Date,
                     SqlValueColumnName = "aquote.approved"
                 });
             FieldDefinitions.Add(
@@ -235,7 +235,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "QuoteIntroduction",   //see TKey* files for naming, used as translation key
                     FieldKey = "QuoteIntroduction", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.introduction"
                 });
             // Onsite is a boolean on the quote row.
@@ -244,7 +244,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "WorkOrderOnsite",   //see TKey* files for naming, used as translation key
                     FieldKey = "WorkOrderOnsite", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Boolean,
+                    UiFieldDataType = UiFieldDataType.Boolean,
                     SqlValueColumnName = "aquote.onsite"
                 });
 
@@ -255,7 +255,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressPostalDeliveryAddress",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderpostaddress", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.postaddress"
                 });
             FieldDefinitions.Add(
@@ -263,7 +263,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressPostalCity",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderpostcity", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.postcity"
                 });
             FieldDefinitions.Add(
@@ -271,7 +271,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressPostalStateProv",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderpostregion", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.postregion"
                 });
             FieldDefinitions.Add(
@@ -279,7 +279,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressPostalCountry",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderpostcountry", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.postcountry"
                 });
             FieldDefinitions.Add(
@@ -287,7 +287,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressPostalPostal",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderpostcode", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.postcode"
                 });
             // Physical address fields are also stored on the quote itself.
@@ -296,7 +296,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressDeliveryAddress",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderaddress", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.address"
                 });
             FieldDefinitions.Add(
@@ -304,7 +304,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressCity",   //see TKey* files for naming, used as translation key
                     FieldKey = "workordercity", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.city"
                 });
             FieldDefinitions.Add(
@@ -312,7 +312,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressStateProv",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderregion", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.region"
                 });
             FieldDefinitions.Add(
@@ -320,7 +320,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressCountry",   //see TKey* files for naming, used as translation key
                     FieldKey = "workordercountry", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.country"
                 });
             FieldDefinitions.Add(
@@ -328,7 +328,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressPostal",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderaddresspostal", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Text,
+                    UiFieldDataType = UiFieldDataType.Text,
                     SqlValueColumnName = "aquote.addresspostal"
                 });
             // Latitude and longitude are Real values, so the client formats them as decimals.
@@ -337,7 +337,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressLatitude",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderlatitude", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Real,
+                    UiFieldDataType = UiFieldDataType.Real,
                     SqlValueColumnName = "aquote.latitude"
                 });
             FieldDefinitions.Add(
@@ -345,7 +345,7 @@ namespace AyaNova.DataList
                 {
                     TKey = "AddressLongitude",   //see TKey* files for naming, used as translation key
                     FieldKey = "workorderlongitude", //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
-                    UiFieldDataType = (int)UiFieldDataType.Real,
+                    UiFieldDataType = UiFieldDataType.Real,
                     SqlValueColumnName = "aquote.longitude"
                 });
 
@@ -374,7 +374,7 @@ namespace AyaNova.DataList
                 {
                     FieldKey = "metacustomer",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                                                  //NOTE: no TKEY for these as they are never seen
-                    UiFieldDataType = (int)UiFieldDataType.Meta,    //Meta
+                    UiFieldDataType = UiFieldDataType.Meta,    //Meta
                     SqlIdColumnName = "acustomer.id",
                     SqlValueColumnName = "acustomer.id",
                     IsMeta = true
@@ -388,7 +388,7 @@ namespace AyaNova.DataList
                 {
                     FieldKey = "metaproject",   //name of field and the column/field name used in query definition, client call and output for all cases where queried and returned
                                                 //NOTE: no TKEY for these as they are never seen
-                    UiFieldDataType = (int)UiFieldDataType.Meta,    //Meta
+                    UiFieldDataType = UiFieldDataType.Meta,    //Meta
                     SqlIdColumnName = "aproject.id",
                     SqlValueColumnName = "aproject.id",
                     IsMeta = true

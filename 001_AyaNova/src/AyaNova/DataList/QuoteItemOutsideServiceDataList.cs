@@ -44,8 +44,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Unit",
                 FieldKey = "WorkOrderItemOutsideServiceUnit",
-                UiFieldDataType = 4,
-                AType = 79,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.QuoteItemOutsideService,
                 SqlIdColumnName = "aquoteitemoutsideservice.id",
                 SqlValueColumnName = "aunit.serial",
                 IsRowId = true
@@ -56,8 +56,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceVendorSentToID",
                 FieldKey = "WorkOrderItemOutsideServiceVendorSentToID",
-                UiFieldDataType = 4,
-                AType = 33,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.Vendor,
                 SqlIdColumnName = "aquoteitemoutsideservice.vendorsenttoid",
                 SqlValueColumnName = "vendto.name"
             });
@@ -66,8 +66,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceVendorSentViaID",
                 FieldKey = "WorkOrderItemOutsideServiceVendorSentViaID",
-                UiFieldDataType = 4,
-                AType = 33,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.Vendor,
                 SqlIdColumnName = "aquoteitemoutsideservice.vendorsentviaid",
                 SqlValueColumnName = "vendvia.name"
             });
@@ -75,14 +75,14 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceRMANumber",
                 FieldKey = "WorkOrderItemOutsideServiceRMANumber",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquoteitemoutsideservice.rmanumber"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderItemOutsideServiceTrackingNumber",
                 FieldKey = "WorkOrderItemOutsideServiceTrackingNumber",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquoteitemoutsideservice.trackingnumber"
             });
             // PostgreSQL folds unquoted identifiers to lower case, so SentDate resolves to the
@@ -91,28 +91,28 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemOutsideServiceDateSent",
                 FieldKey = "WorkOrderItemOutsideServiceDateSent",
-                UiFieldDataType = 1,
+                UiFieldDataType = Biz.UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquoteitemoutsideservice.SentDate"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderItemOutsideServiceDateETA",
                 FieldKey = "WorkOrderItemOutsideServiceDateETA",
-                UiFieldDataType = 1,
+                UiFieldDataType = Biz.UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquoteitemoutsideservice.etadate"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderItemOutsideServiceDateReturned",
                 FieldKey = "WorkOrderItemOutsideServiceDateReturned",
-                UiFieldDataType = 1,
+                UiFieldDataType = Biz.UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquoteitemoutsideservice.returndate"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderItemOutsideServiceNotes",
                 FieldKey = "WorkOrderItemOutsideServiceNotes",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquoteitemoutsideservice.notes"
             });
             // The tax code joins from the outside service, not from the quote item.
@@ -120,8 +120,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Tax",
                 FieldKey = "WorkOrderItemOutsideServiceTaxCode",
-                UiFieldDataType = 4,
-                AType = 64,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.TaxCode,
                 SqlIdColumnName = "aquoteitemoutsideservice.taxcodeid",
                 SqlValueColumnName = "ataxcode.name"
             });
@@ -131,7 +131,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 FieldKey = "metawoitemoutsideserviceid",
-                UiFieldDataType = 13,
+                UiFieldDataType = Biz.UiFieldDataType.InternalId,
                 SqlIdColumnName = "aquoteitemoutsideservice.id",
                 SqlValueColumnName = "aquoteitemoutsideservice.id",
                 IsMeta = true
@@ -142,8 +142,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemSummary",
                 FieldKey = "WorkOrderItemSummary",
-                AType = 28,
-                UiFieldDataType = 4,
+                AType = Biz.AyaType.QuoteItem,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlIdColumnName = "aquoteitem.id",
                 SqlValueColumnName = "aquoteitem.notes"
             });
@@ -153,8 +153,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Sequence",
                 FieldKey = "WorkOrderItemSequence",
-                AType = 28,
-                UiFieldDataType = 5,
+                AType = Biz.AyaType.QuoteItem,
+                UiFieldDataType = Biz.UiFieldDataType.Integer,
                 SqlIdColumnName = "aquoteitem.id",
                 SqlValueColumnName = "aquoteitem.sequence"
             });
@@ -162,14 +162,14 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTechNotes",
                 FieldKey = "WorkOrderItemTechNotes",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquoteitem.technotes"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderItemTags",
                 FieldKey = "WorkOrderItemTags",
-                UiFieldDataType = 9,
+                UiFieldDataType = Biz.UiFieldDataType.Tags,
                 SqlValueColumnName = "aquoteitem.tags"
             });
             // The status name and color come from the item's own status, not from the quote's
@@ -178,8 +178,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemWorkOrderStatusID",
                 FieldKey = "WorkOrderItemWorkOrderStatusID",
-                UiFieldDataType = 4,
-                AType = 75,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.WorkOrderItemStatus,
                 SqlIdColumnName = "aquoteitem.workorderitemstatusid",
                 SqlColorColumnName = "aworkorderitemstatus.color",
                 SqlValueColumnName = "aworkorderitemstatus.name"
@@ -190,8 +190,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemPriorityID",
                 FieldKey = "WorkOrderItemPriorityID",
-                UiFieldDataType = 4,
-                AType = 74,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.WorkOrderItemPriority,
                 SqlIdColumnName = "aquoteitem.workorderitempriorityid",
                 SqlColorColumnName = "aworkorderitempriority.color",
                 SqlValueColumnName = "aworkorderitempriority.name"
@@ -200,14 +200,14 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemRequestDate",
                 FieldKey = "WorkOrderItemRequestDate",
-                UiFieldDataType = 1,
+                UiFieldDataType = Biz.UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquoteitem.requestdate"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderItemWarrantyService",
                 FieldKey = "WorkOrderItemWarrantyService",
-                UiFieldDataType = 6, //boolean
+                UiFieldDataType = Biz.UiFieldDataType.Bool, //boolean
                 SqlValueColumnName = "aquoteitem.warrantyservice"
             });
             // All sixteen item custom fields read the same customfields column, and the FieldKey
@@ -377,7 +377,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 FieldKey = "metaquoteitemid",
-                UiFieldDataType = 13,
+                UiFieldDataType = Biz.UiFieldDataType.InternalId,
                 SqlIdColumnName = "aquoteitem.id",
                 SqlValueColumnName = "aquoteitem.id",
                 IsMeta = true
@@ -387,8 +387,8 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteSerialNumber",
                 FieldKey = "QuoteSerialNumber",
-                AType = 27,
-                UiFieldDataType = 5,
+                AType = Biz.AyaType.Quote,
+                UiFieldDataType = Biz.UiFieldDataType.Integer,
                 SqlIdColumnName = "aquote.id",
                 SqlValueColumnName = "aquote.serial"
             });
@@ -396,8 +396,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "Customer",
                 TKey = "Customer",
-                UiFieldDataType = 4,
-                AType = 8,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.Customer,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.name"
             });
@@ -407,8 +407,8 @@ namespace AyaNova.DataList
             {
                 TKey = "HeadOffice",
                 FieldKey = "workorderheadoffice",
-                UiFieldDataType = 4,
-                AType = 15,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name"
             });
@@ -418,8 +418,8 @@ namespace AyaNova.DataList
             {
                 TKey = "QuotePreparedByID",
                 FieldKey = "QuotePreparedByID",
-                UiFieldDataType = 4,
-                AType = 3,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.User,
                 SqlIdColumnName = "aquote.preparedbyid",
                 SqlValueColumnName = "aprepuser.name"
             });
@@ -429,8 +429,8 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteQuoteStatusType",
                 FieldKey = "QuoteQuoteStatusType",
-                UiFieldDataType = 4,
-                AType = 78,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.QuoteStatus,
                 SqlIdColumnName = "aquote.laststatusid",
                 SqlColorColumnName = "aquotestatus.color",
                 SqlValueColumnName = "aquotestatus.name"
@@ -439,22 +439,22 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderSummary",
                 FieldKey = "workordernotes",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.notes"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "Tags",
                 FieldKey = "workordertags",
-                UiFieldDataType = 9,
+                UiFieldDataType = Biz.UiFieldDataType.Tags,
                 SqlValueColumnName = "aquote.tags"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 FieldKey = "Project",
                 TKey = "Project",
-                UiFieldDataType = 4,  //4==text, for ID must match the name of mapped enum
-                AType = 25,
+                UiFieldDataType = Biz.UiFieldDataType.Text,  //4==text, for ID must match the name of mapped enum
+                AType = Biz.AyaType.Project,
                 SqlIdColumnName = "aproject.id",
                 SqlValueColumnName = "aproject.name"
             });
@@ -462,8 +462,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Contract",
                 FieldKey = "Contract",
-                UiFieldDataType = 4,
-                AType = 10,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
+                AType = Biz.AyaType.Contract,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name"
             });
@@ -471,147 +471,147 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderInternalReferenceNumber",
                 FieldKey = "WorkOrderInternalReferenceNumber",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.internalreferencenumber"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderCustomerReferenceNumber",
                 FieldKey = "WorkOrderCustomerReferenceNumber",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.customerreferencenumber"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderCustomerContactName",
                 FieldKey = "WorkOrderCustomerContactName",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.customercontactname"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "QuoteQuoteRequestDate",
                 FieldKey = "QuoteQuoteRequestDate",
-                UiFieldDataType = 1,
+                UiFieldDataType = Biz.UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquote.requested"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "QuoteValidUntilDate",
                 FieldKey = "QuoteValidUntilDate",
-                UiFieldDataType = 1,
+                UiFieldDataType = Biz.UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquote.validuntil"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "QuoteDateSubmitted",
                 FieldKey = "QuoteDateSubmitted",
-                UiFieldDataType = 1,
+                UiFieldDataType = Biz.UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquote.submitted"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "QuoteDateApproved",
                 FieldKey = "QuoteDateApproved",
-                UiFieldDataType = 1,
+                UiFieldDataType = Biz.UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquote.approved"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "QuoteIntroduction",
                 FieldKey = "QuoteIntroduction",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.introduction"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "WorkOrderOnsite",
                 FieldKey = "WorkOrderOnsite",
-                UiFieldDataType = 6, //boolean
+                UiFieldDataType = Biz.UiFieldDataType.Bool, //boolean
                 SqlValueColumnName = "aquote.onsite"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressPostalDeliveryAddress",
                 FieldKey = "workorderpostaddress",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postaddress"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressPostalCity",
                 FieldKey = "workorderpostcity",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postcity"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressPostalStateProv",
                 FieldKey = "workorderpostregion",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postregion"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressPostalCountry",
                 FieldKey = "workorderpostcountry",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postcountry"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressPostalPostal",
                 FieldKey = "workorderpostcode",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postcode"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressDeliveryAddress",
                 FieldKey = "workorderaddress",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.address"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressCity",
                 FieldKey = "workordercity",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.city"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressStateProv",
                 FieldKey = "workorderregion",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.region"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressCountry",
                 FieldKey = "workordercountry",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.country"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressPostal",
                 FieldKey = "workorderaddresspostal",
-                UiFieldDataType = 4,
+                UiFieldDataType = Biz.UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.addresspostal"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressLatitude",
                 FieldKey = "workorderlatitude",
-                UiFieldDataType = 7,
+                UiFieldDataType = Biz.UiFieldDataType.Decimal,
                 SqlValueColumnName = "aquote.latitude"
             });
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 TKey = "AddressLongitude",
                 FieldKey = "workorderlongitude",
-                UiFieldDataType = 7,
+                UiFieldDataType = Biz.UiFieldDataType.Decimal,
                 SqlValueColumnName = "aquote.longitude"
             });
             // As with the item custom fields, all sixteen header custom fields share the single

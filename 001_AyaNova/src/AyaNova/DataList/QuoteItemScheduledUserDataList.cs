@@ -77,8 +77,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserStartDate",
                 FieldKey = "WorkOrderItemScheduledUserStartDate",
-                AType = (int)AyaType.WorkOrderItemScheduledUser,
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                AType = AyaType.WorkOrderItemScheduledUser,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlIdColumnName = "aquoteitemscheduleduser.id",
                 SqlValueColumnName = "aquoteitemscheduleduser.startdate",
                 IsRowId = true
@@ -88,8 +88,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserStopDate",
                 FieldKey = "WorkOrderItemScheduledUserStopDate",
-                AType = (int)AyaType.WorkOrderItemScheduledUser,
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                AType = AyaType.WorkOrderItemScheduledUser,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlIdColumnName = "aquoteitemscheduleduser.id",
                 SqlValueColumnName = "aquoteitemscheduleduser.stopdate",
             });
@@ -101,8 +101,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserUserID",
                 FieldKey = "WorkOrderItemScheduledUserUserID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.User,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.User,
                 SqlIdColumnName = "aquoteitemscheduleduser.userid",
                 SqlValueColumnName = "auser.name",
             });
@@ -113,8 +113,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserServiceRateID",
                 FieldKey = "WorkOrderItemScheduledUserServiceRateID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.ServiceRate,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.ServiceRate,
                 SqlIdColumnName = "aquoteitemscheduleduser.servicerateid",
                 SqlValueColumnName = "aservicerate.name",
             });
@@ -123,8 +123,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserEstimatedQuantity",
                 FieldKey = "WorkOrderItemScheduledUserEstimatedQuantity",
-                AType = (int)AyaType.WorkOrderItemScheduledUser,
-                UiFieldDataType = (int)UiFieldDataType.Float,
+                AType = AyaType.WorkOrderItemScheduledUser,
+                UiFieldDataType = UiFieldDataType.Float,
                 SqlIdColumnName = "aquoteitemscheduleduser.id",
                 SqlValueColumnName = "aquoteitemscheduleduser.estimatedquantity",
 
@@ -136,7 +136,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 FieldKey = "metaquoteitemscheduserid",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "aquoteitemscheduleduser.id",
                 SqlValueColumnName = "aquoteitemscheduleduser.id",
                 IsMeta = true,
@@ -148,7 +148,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 FieldKey = "metauser",//THIS IS FOR CUSTOM FILTERING, DONT REMOVE!
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "aquoteitemscheduleduser.userid",
                 SqlValueColumnName = "aquoteitemscheduleduser.userid",
                 IsMeta = true,
@@ -158,8 +158,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemSummary",
                 FieldKey = "WorkOrderItemSummary",
-                AType = (int)AyaType.WorkOrderItem,
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                AType = AyaType.WorkOrderItem,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "aquoteitem.id",
                 SqlValueColumnName = "aquoteitem.notes",
             });
@@ -171,8 +171,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Sequence",
                 FieldKey = "WorkOrderItemSequence",
-                AType = (int)AyaType.WorkOrderItem,
-                UiFieldDataType = (int)UiFieldDataType.Integer,
+                AType = AyaType.WorkOrderItem,
+                UiFieldDataType = UiFieldDataType.Integer,
                 SqlIdColumnName = "aquoteitem.id",
                 SqlValueColumnName = "aquoteitem.sequence",
             });
@@ -183,7 +183,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTechNotes",
                 FieldKey = "WorkOrderItemTechNotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquoteitem.technotes",
             });
 
@@ -191,7 +191,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTags",
                 FieldKey = "WorkOrderItemTags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "aquoteitem.tags",
             });
 
@@ -201,8 +201,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemWorkOrderStatusID",
                 FieldKey = "WorkOrderItemWorkOrderStatusID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.WorkOrderItemStatus,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.WorkOrderItemStatus,
                 SqlIdColumnName = "aquoteitem.workorderitemstatusid",
                 SqlColorColumnName = "aworkorderitemstatus.color",
                 SqlValueColumnName = "aworkorderitemstatus.name",
@@ -212,8 +212,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemPriorityID",
                 FieldKey = "WorkOrderItemPriorityID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.WorkOrderItemPriority,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.WorkOrderItemPriority,
                 SqlIdColumnName = "aquoteitem.workorderitempriorityid",
                 SqlColorColumnName = "aworkorderitempriority.color",
                 SqlValueColumnName = "aworkorderitempriority.name",
@@ -223,7 +223,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemRequestDate",
                 FieldKey = "WorkOrderItemRequestDate",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquoteitem.requestdate",
             });
 
@@ -231,7 +231,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemWarrantyService",
                 FieldKey = "WorkOrderItemWarrantyService",
-                UiFieldDataType = (int)UiFieldDataType.Bool,
+                UiFieldDataType = UiFieldDataType.Bool,
                 SqlValueColumnName = "aquoteitem.warrantyservice",
             });
 
@@ -436,7 +436,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition()
             {
                 FieldKey = "metaquoteitemid",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "aquoteitem.id",
                 SqlValueColumnName = "aquoteitem.id",
                 IsMeta = true,
@@ -448,8 +448,8 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteSerialNumber",
                 FieldKey = "QuoteSerialNumber",
-                AType = (int)AyaType.Quote,
-                UiFieldDataType = (int)UiFieldDataType.Integer,
+                AType = AyaType.Quote,
+                UiFieldDataType = UiFieldDataType.Integer,
                 SqlIdColumnName = "aquote.id",
                 SqlValueColumnName = "aquote.serial",
             });
@@ -458,8 +458,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Customer",
                 FieldKey = "Customer",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Customer,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Customer,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.name",
             });
@@ -470,8 +470,8 @@ namespace AyaNova.DataList
             {
                 TKey = "HeadOffice",
                 FieldKey = "workorderheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.HeadOffice,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name"
             });
@@ -482,8 +482,8 @@ namespace AyaNova.DataList
             {
                 TKey = "QuotePreparedByID",
                 FieldKey = "QuotePreparedByID",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.User,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.User,
                 SqlIdColumnName = "aquote.preparedbyid",
                 SqlValueColumnName = "aprepuser.name",
             });
@@ -494,8 +494,8 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteQuoteStatusType",
                 FieldKey = "QuoteQuoteStatusType",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.QuoteStatus,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.QuoteStatus,
                 SqlIdColumnName = "aquote.laststatusid",
                 SqlColorColumnName = "aquotestatus.color",
                 SqlValueColumnName = "aquotestatus.name"
@@ -508,7 +508,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderSummary",
                 FieldKey = "workordernotes",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.notes"
             });
 
@@ -516,7 +516,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Tags",
                 FieldKey = "workordertags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "aquote.tags"
             });
 
@@ -524,8 +524,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Project",
                 FieldKey = "Project",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Project,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Project,
                 SqlIdColumnName = "aproject.id",
                 SqlValueColumnName = "aproject.name",
             });
@@ -534,8 +534,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Contract",
                 FieldKey = "Contract",
-                UiFieldDataType = (int)UiFieldDataType.Text,
-                AType = (int)AyaType.Contract,
+                UiFieldDataType = UiFieldDataType.Text,
+                AType = AyaType.Contract,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name",
             });
@@ -544,7 +544,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderInternalReferenceNumber",
                 FieldKey = "WorkOrderInternalReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.internalreferencenumber",
             });
 
@@ -552,7 +552,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderCustomerReferenceNumber",
                 FieldKey = "WorkOrderCustomerReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.customerreferencenumber",
             });
 
@@ -560,7 +560,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderCustomerContactName",
                 FieldKey = "WorkOrderCustomerContactName",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.customercontactname",
             });
 
@@ -568,7 +568,7 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteQuoteRequestDate",
                 FieldKey = "QuoteQuoteRequestDate",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquote.requested",
             });
 
@@ -576,7 +576,7 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteValidUntilDate",
                 FieldKey = "QuoteValidUntilDate",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquote.validuntil",
             });
 
@@ -584,7 +584,7 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteDateSubmitted",
                 FieldKey = "QuoteDateSubmitted",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquote.submitted",
             });
 
@@ -592,7 +592,7 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteDateApproved",
                 FieldKey = "QuoteDateApproved",
-                UiFieldDataType = (int)UiFieldDataType.DateTime,
+                UiFieldDataType = UiFieldDataType.DateTime,
                 SqlValueColumnName = "aquote.approved",
             });
 
@@ -600,7 +600,7 @@ namespace AyaNova.DataList
             {
                 TKey = "QuoteIntroduction",
                 FieldKey = "QuoteIntroduction",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.introduction",
             });
 
@@ -608,7 +608,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderOnsite",
                 FieldKey = "WorkOrderOnsite",
-                UiFieldDataType = (int)UiFieldDataType.Bool,
+                UiFieldDataType = UiFieldDataType.Bool,
                 SqlValueColumnName = "aquote.onsite",
             });
 
@@ -616,7 +616,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalDeliveryAddress",
                 FieldKey = "workorderpostaddress",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postaddress"
             });
 
@@ -624,7 +624,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalCity",
                 FieldKey = "workorderpostcity",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postcity"
             });
 
@@ -632,7 +632,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalStateProv",
                 FieldKey = "workorderpostregion",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postregion"
             });
 
@@ -640,7 +640,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalCountry",
                 FieldKey = "workorderpostcountry",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postcountry"
             });
 
@@ -648,7 +648,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalPostal",
                 FieldKey = "workorderpostcode",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.postcode"
             });
 
@@ -656,7 +656,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressDeliveryAddress",
                 FieldKey = "workorderaddress",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.address"
             });
 
@@ -664,7 +664,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressCity",
                 FieldKey = "workordercity",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.city"
             });
 
@@ -672,7 +672,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressStateProv",
                 FieldKey = "workorderregion",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.region"
             });
 
@@ -680,7 +680,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressCountry",
                 FieldKey = "workordercountry",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.country"
             });
 
@@ -688,7 +688,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostal",
                 FieldKey = "workorderaddresspostal",
-                UiFieldDataType = (int)UiFieldDataType.Text,
+                UiFieldDataType = UiFieldDataType.Text,
                 SqlValueColumnName = "aquote.addresspostal"
             });
 
@@ -696,7 +696,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressLatitude",
                 FieldKey = "workorderlatitude",
-                UiFieldDataType = (int)UiFieldDataType.Float,
+                UiFieldDataType = UiFieldDataType.Float,
                 SqlValueColumnName = "aquote.latitude",
             });
 
@@ -704,7 +704,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressLongitude",
                 FieldKey = "workorderlongitude",
-                UiFieldDataType = (int)UiFieldDataType.Float,
+                UiFieldDataType = UiFieldDataType.Float,
                 SqlValueColumnName = "aquote.longitude",
             });
 

@@ -29,36 +29,36 @@ internal class QuoteItemTaskDataList : DataListProcessingBase, IDataListInternal
         FieldDefinitions = new List<DataListFieldDefinition>();
         // This is the row id field, so each row stands for one quote item task rather than a quote
         // or an item. The shown text is the task text, but the id behind it is aquoteitemtask.id.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTaskTaskID", FieldKey = "WorkOrderItemTaskTaskID", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.WorkOrderItemTask, SqlIdColumnName = "aquoteitemtask.id", SqlValueColumnName = "aquoteitemtask.task", IsRowId = true });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTaskTaskID", FieldKey = "WorkOrderItemTaskTaskID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemTask, SqlIdColumnName = "aquoteitemtask.id", SqlValueColumnName = "aquoteitemtask.task", IsRowId = true });
         // This shares the TKey "Sequence" with the item sequence field below, so both show the
         // same label. They are kept apart only by FieldKey, which must stay unique across the
         // list. Default columns and default sort refer to them by FieldKey.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Sequence", FieldKey = "WorkOrderItemTaskSequence", AType = AyaType.WorkOrderItemTask, UiFieldDataType = (int)UiFieldDataType.Integer, SqlIdColumnName = "aquoteitemtask.id", SqlValueColumnName = "aquoteitemtask.sequence" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Sequence", FieldKey = "WorkOrderItemTaskSequence", AType = AyaType.WorkOrderItemTask, UiFieldDataType = UiFieldDataType.Integer, SqlIdColumnName = "aquoteitemtask.id", SqlValueColumnName = "aquoteitemtask.sequence" });
         // The enum is named by its trimmed type name, not the full namespace-qualified one, so the
         // client can match it to its enum list. There is no id column, so this cell links to
         // nothing.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType", FieldKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType", UiFieldDataType = (int)UiFieldDataType.Enum, EnumType = StringUtil.TrimTypeName(typeof(WorkOrderItemTaskCompletionType).ToString()), SqlValueColumnName = "aquoteitemtask.status" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType", FieldKey = "WorkOrderItemTaskWorkOrderItemTaskCompletionType", UiFieldDataType = UiFieldDataType.Enum, EnumType = StringUtil.TrimTypeName(typeof(WorkOrderItemTaskCompletionType).ToString()), SqlValueColumnName = "aquoteitemtask.status" });
         // The id comes from the task's completed-by user, and the name comes from the auser join.
         // For a task nobody has completed, both are null and the cell is empty.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTaskUser", FieldKey = "WorkOrderItemTaskUser", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.User, SqlIdColumnName = "aquoteitemtask.completedbyuserid", SqlValueColumnName = "auser.name" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTaskCompletedDate", FieldKey = "WorkOrderItemTaskCompletedDate", AType = AyaType.WorkOrderItemTask, UiFieldDataType = (int)UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtask.id", SqlValueColumnName = "aquoteitemtask.completeddate" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTaskUser", FieldKey = "WorkOrderItemTaskUser", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.User, SqlIdColumnName = "aquoteitemtask.completedbyuserid", SqlValueColumnName = "auser.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTaskCompletedDate", FieldKey = "WorkOrderItemTaskCompletedDate", AType = AyaType.WorkOrderItemTask, UiFieldDataType = UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtask.id", SqlValueColumnName = "aquoteitemtask.completeddate" });
         // The internal criteria look up this meta field by its FieldKey "metaquoteitemtaskid".
         // Renaming it here alone would break the filter that hides task-less rows. Value and id
         // both read the task id, so a row with no task gives null here.
-        FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaquoteitemtaskid", UiFieldDataType = (int)UiFieldDataType.InternalId, SqlIdColumnName = "aquoteitemtask.id", SqlValueColumnName = "aquoteitemtask.id", IsMeta = true });
+        FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaquoteitemtaskid", UiFieldDataType = UiFieldDataType.InternalId, SqlIdColumnName = "aquoteitemtask.id", SqlValueColumnName = "aquoteitemtask.id", IsMeta = true });
 
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = AyaType.WorkOrderItem, UiFieldDataType = (int)UiFieldDataType.Text, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.notes" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Text, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.notes" });
         // This uses the same "Sequence" label as the task sequence above. The FieldKey
         // "WorkOrderItemSequence" is what the default sort and columns use to tell the two apart.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = AyaType.WorkOrderItem, UiFieldDataType = (int)UiFieldDataType.Integer, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.sequence" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquoteitem.technotes" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = (int)UiFieldDataType.Tags, SqlValueColumnName = "aquoteitem.tags" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Integer, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.sequence" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquoteitem.technotes" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = UiFieldDataType.Tags, SqlValueColumnName = "aquoteitem.tags" });
         // The color column comes from the item status join. An item with no status gets null for
         // the name, the id and the color.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.WorkOrderItemStatus, SqlIdColumnName = "aquoteitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.WorkOrderItemPriority, SqlIdColumnName = "aquoteitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquoteitem.requestdate" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = (int)UiFieldDataType.Boolean, SqlValueColumnName = "aquoteitem.warrantyservice" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemStatus, SqlIdColumnName = "aquoteitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemPriority, SqlIdColumnName = "aquoteitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquoteitem.requestdate" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "aquoteitem.warrantyservice" });
 
         // All sixteen item custom fields read the same JSON column, aquoteitem.customfields, and
         // each is picked out by its own key. They cannot be filtered or sorted, because the column
@@ -82,52 +82,52 @@ internal class QuoteItemTaskDataList : DataListProcessingBase, IDataListInternal
         FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemCustom16", FieldKey = "workorderitemcustom16", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "aquoteitem.customfields", TKeySection = "WorkOrderItem" });
         // This is a hidden item id, so item-level actions can be done on a row even when no item
         // column is shown.
-        FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaquoteitemid", UiFieldDataType = (int)UiFieldDataType.InternalId, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.id", IsMeta = true });
+        FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaquoteitemid", UiFieldDataType = UiFieldDataType.InternalId, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.id", IsMeta = true });
 
 
         // The link id is the quote id, not the serial, so clicking opens the quote while the
         // serial is what the user sees.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteSerialNumber", FieldKey = "QuoteSerialNumber", AType = AyaType.Quote, UiFieldDataType = (int)UiFieldDataType.Integer, SqlIdColumnName = "aquote.id", SqlValueColumnName = "aquote.serial" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteSerialNumber", FieldKey = "QuoteSerialNumber", AType = AyaType.Quote, UiFieldDataType = UiFieldDataType.Integer, SqlIdColumnName = "aquote.id", SqlValueColumnName = "aquote.serial" });
         // Customer and head office come from a chain of left joins. A customer with no head office
         // still shows, with an empty head office cell.
-        FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "Customer", TKey = "Customer", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "Customer", TKey = "Customer", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
         // This field reaches the head office through the customer, not through the quote, so it
         // follows the customer's head office id.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
         // This uses the aprepuser alias. Using the bare auser here would show the task completer
         // instead of the quote's preparer.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuotePreparedByID", FieldKey = "QuotePreparedByID", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.User, SqlIdColumnName = "aquote.preparedbyid", SqlValueColumnName = "aprepuser.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuotePreparedByID", FieldKey = "QuotePreparedByID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.User, SqlIdColumnName = "aquote.preparedbyid", SqlValueColumnName = "aprepuser.name" });
         // Status comes from the quote's last status id through the aquotestatus join, and the
         // color comes along with it. A quote with no status shows empty.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteQuoteStatusType", FieldKey = "QuoteQuoteStatusType", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.QuoteStatus, SqlIdColumnName = "aquote.laststatusid", SqlColorColumnName = "aquotestatus.color", SqlValueColumnName = "aquotestatus.name" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.notes" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = (int)UiFieldDataType.Tags, SqlValueColumnName = "aquote.tags" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "Project", TKey = "Project", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = (int)UiFieldDataType.Text, AType = AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.internalreferencenumber" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.customerreferencenumber" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.customercontactname" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteQuoteRequestDate", FieldKey = "QuoteQuoteRequestDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.requested" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteValidUntilDate", FieldKey = "QuoteValidUntilDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.validuntil" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteDateSubmitted", FieldKey = "QuoteDateSubmitted", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.submitted" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteDateApproved", FieldKey = "QuoteDateApproved", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.approved" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteIntroduction", FieldKey = "QuoteIntroduction", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.introduction" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = (int)UiFieldDataType.Boolean, SqlValueColumnName = "aquote.onsite" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteQuoteStatusType", FieldKey = "QuoteQuoteStatusType", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.QuoteStatus, SqlIdColumnName = "aquote.laststatusid", SqlColorColumnName = "aquotestatus.color", SqlValueColumnName = "aquotestatus.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.notes" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = UiFieldDataType.Tags, SqlValueColumnName = "aquote.tags" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "Project", TKey = "Project", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.internalreferencenumber" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.customerreferencenumber" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.customercontactname" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteQuoteRequestDate", FieldKey = "QuoteQuoteRequestDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.requested" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteValidUntilDate", FieldKey = "QuoteValidUntilDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.validuntil" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteDateSubmitted", FieldKey = "QuoteDateSubmitted", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.submitted" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteDateApproved", FieldKey = "QuoteDateApproved", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.approved" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteIntroduction", FieldKey = "QuoteIntroduction", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.introduction" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "aquote.onsite" });
 
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postaddress" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postcity" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postregion" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postcountry" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postcode" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.address" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.city" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.region" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.country" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.addresspostal" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postaddress" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postcity" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postregion" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postcountry" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postcode" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.address" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.city" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.region" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.country" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.addresspostal" });
         // DoubleRaw sends the coordinate as a raw number, so it does not get the usual number
         // formatting.
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "aquote.latitude" });
-        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "aquote.longitude" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "aquote.latitude" });
+        FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "aquote.longitude" });
 
         // These header custom fields read aquote.customfields and carry no TKeySection, unlike the
         // item custom fields above. Like those, they cannot be filtered or sorted.

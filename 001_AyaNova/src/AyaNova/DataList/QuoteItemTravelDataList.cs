@@ -41,41 +41,41 @@ namespace AyaNova.DataList
 
 
             //QUOTE ITEM TRAVEL 
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelUserID", FieldKey = "WorkOrderItemTravelUserID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.QuoteItemTravel, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "auser.name", IsRowId = true });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelRateQuantity", FieldKey = "WorkOrderItemTravelRateQuantity", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelratequantity" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDistance", FieldKey = "WorkOrderItemTravelDistance", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.distance" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelUserID", FieldKey = "WorkOrderItemTravelUserID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.QuoteItemTravel, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "auser.name", IsRowId = true });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelRateQuantity", FieldKey = "WorkOrderItemTravelRateQuantity", AType = AyaType.QuoteItemTravel, UiFieldDataType = UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelratequantity" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDistance", FieldKey = "WorkOrderItemTravelDistance", AType = AyaType.QuoteItemTravel, UiFieldDataType = UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.distance" });
             // The link type is TravelRate, the id comes from aquoteitemtravel.travelrateid and the
             // name from the atravelrate join. A null rate id leaves this cell empty instead of
             // dropping the row.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelServiceRateID", FieldKey = "WorkOrderItemTravelServiceRateID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.TravelRate, SqlIdColumnName = "aquoteitemtravel.travelrateid", SqlValueColumnName = "atravelrate.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStartDate", FieldKey = "WorkOrderItemTravelStartDate", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelstartdate" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStopDate", FieldKey = "WorkOrderItemTravelStopDate", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelstopdate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelServiceRateID", FieldKey = "WorkOrderItemTravelServiceRateID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.TravelRate, SqlIdColumnName = "aquoteitemtravel.travelrateid", SqlValueColumnName = "atravelrate.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStartDate", FieldKey = "WorkOrderItemTravelStartDate", AType = AyaType.QuoteItemTravel, UiFieldDataType = UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelstartdate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStopDate", FieldKey = "WorkOrderItemTravelStopDate", AType = AyaType.QuoteItemTravel, UiFieldDataType = UiFieldDataType.Date, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.travelstopdate" });
             // With no AType or SqlIdColumnName, this shows as plain text and has no record link.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDetails", FieldKey = "WorkOrderItemTravelDetails", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquoteitemtravel.traveldetails" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelNoChargeQuantity", FieldKey = "WorkOrderItemTravelNoChargeQuantity", AType = (int)AyaType.QuoteItemTravel, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.nochargequantity" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDetails", FieldKey = "WorkOrderItemTravelDetails", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquoteitemtravel.traveldetails" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelNoChargeQuantity", FieldKey = "WorkOrderItemTravelNoChargeQuantity", AType = AyaType.QuoteItemTravel, UiFieldDataType = UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.nochargequantity" });
             // The id is the sale tax code on the travel line, and the name comes from the ataxcode
             // join on that same column.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelTaxRateSaleID", FieldKey = "WorkOrderItemTravelTaxRateSaleID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.TaxCode, SqlIdColumnName = "aquoteitemtravel.taxcodesaleid", SqlValueColumnName = "ataxcode.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelTaxRateSaleID", FieldKey = "WorkOrderItemTravelTaxRateSaleID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.TaxCode, SqlIdColumnName = "aquoteitemtravel.taxcodesaleid", SqlValueColumnName = "ataxcode.name" });
             // This is the hidden meta column that the internal criteria filters on. Its id and
             // value are both the travel id, so it is null exactly when the row has no travel
             // record.
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metaquoteitemtravelid", UiFieldDataType = (int)UiFieldDataType.MetaId, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.id", IsMeta = true });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metaquoteitemtravelid", UiFieldDataType = UiFieldDataType.MetaId, SqlIdColumnName = "aquoteitemtravel.id", SqlValueColumnName = "aquoteitemtravel.id", IsMeta = true });
 
             //QUOTE ITEM
 
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = (int)AyaType.WorkOrderItem, UiFieldDataType = (int)UiFieldDataType.Text, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Text, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.notes" });
             // Here the TKey "Sequence" differs from the FieldKey "WorkOrderItemSequence".
             // DefaultColumns and DefaultSortBy use the FieldKey, so renaming the FieldKey means
             // updating both of them.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = (int)AyaType.WorkOrderItem, UiFieldDataType = (int)UiFieldDataType.Int, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.sequence" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquoteitem.technotes" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = (int)UiFieldDataType.Tags, SqlValueColumnName = "aquoteitem.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Int, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.sequence" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquoteitem.technotes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = UiFieldDataType.Tags, SqlValueColumnName = "aquoteitem.tags" });
             // SqlColorColumnName supplies the status color next to the name. Both come from
             // aworkorderitemstatus, so both are empty when the item has no status.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.WorkOrderItemStatus, SqlIdColumnName = "aquoteitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.WorkOrderItemPriority, SqlIdColumnName = "aquoteitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquoteitem.requestdate" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "aquoteitem.warrantyservice" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemStatus, SqlIdColumnName = "aquoteitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemPriority, SqlIdColumnName = "aquoteitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquoteitem.requestdate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "aquoteitem.warrantyservice" });
             //Quote item custom fields
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemCustom1", FieldKey = "workorderitemcustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "aquoteitem.customfields", TKeySection = "WorkOrderItem" });
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemCustom2", FieldKey = "workorderitemcustom2", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "aquoteitem.customfields", TKeySection = "WorkOrderItem" });
@@ -97,61 +97,61 @@ namespace AyaNova.DataList
 
             // This is a hidden meta id for the quote item. It is null for quotes without items,
             // but those rows are already removed by the travel-id criteria.
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metaquoteitemid", UiFieldDataType = (int)UiFieldDataType.MetaId, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.id", IsMeta = true });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metaquoteitemid", UiFieldDataType = UiFieldDataType.MetaId, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.id", IsMeta = true });
 
 
             //QUOTE
 
             
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteSerialNumber", FieldKey = "QuoteSerialNumber", AType = (int)AyaType.Quote, UiFieldDataType = (int)UiFieldDataType.Int, SqlIdColumnName = "aquote.id", SqlValueColumnName = "aquote.serial" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteSerialNumber", FieldKey = "QuoteSerialNumber", AType = AyaType.Quote, UiFieldDataType = UiFieldDataType.Int, SqlIdColumnName = "aquote.id", SqlValueColumnName = "aquote.serial" });
             // The id comes from acustomer.id rather than aquote.customerid, so a missing customer
             // row leaves both the id and the name empty.
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Customer", TKey = "Customer", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Customer", TKey = "Customer", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
             // The FieldKey is lower case and differs from the TKey. Any reference by key must use
             // "workorderheadoffice".
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
             // The name comes from the aprepuser alias, not auser, so it shows who prepared the
             // quote rather than who travelled.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuotePreparedByID", FieldKey = "QuotePreparedByID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.User, SqlIdColumnName = "aquote.preparedbyid", SqlValueColumnName = "aprepuser.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuotePreparedByID", FieldKey = "QuotePreparedByID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.User, SqlIdColumnName = "aquote.preparedbyid", SqlValueColumnName = "aprepuser.name" });
             // The status shown is the quote's last status, taken through laststatusid, with its
             // color from aquotestatus.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteQuoteStatusType", FieldKey = "QuoteQuoteStatusType", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.QuoteStatus, SqlIdColumnName = "aquote.laststatusid", SqlColorColumnName = "aquotestatus.color", SqlValueColumnName = "aquotestatus.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.notes" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = (int)UiFieldDataType.Tags, SqlValueColumnName = "aquote.tags" });
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Project", TKey = "Project", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.internalreferencenumber" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.customerreferencenumber" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.customercontactname" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteQuoteStatusType", FieldKey = "QuoteQuoteStatusType", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.QuoteStatus, SqlIdColumnName = "aquote.laststatusid", SqlColorColumnName = "aquotestatus.color", SqlValueColumnName = "aquotestatus.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = UiFieldDataType.Tags, SqlValueColumnName = "aquote.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Project", TKey = "Project", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.internalreferencenumber" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.customerreferencenumber" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.customercontactname" });
 
             // This is one of the default columns, so its FieldKey must stay in sync with
             // DefaultColumns.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteQuoteRequestDate", FieldKey = "QuoteQuoteRequestDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.requested" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteValidUntilDate", FieldKey = "QuoteValidUntilDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.validuntil" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteDateSubmitted", FieldKey = "QuoteDateSubmitted", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.submitted" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteDateApproved", FieldKey = "QuoteDateApproved", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.approved" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteIntroduction", FieldKey = "QuoteIntroduction", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.introduction" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteQuoteRequestDate", FieldKey = "QuoteQuoteRequestDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.requested" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteValidUntilDate", FieldKey = "QuoteValidUntilDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.validuntil" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteDateSubmitted", FieldKey = "QuoteDateSubmitted", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.submitted" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteDateApproved", FieldKey = "QuoteDateApproved", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.approved" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "QuoteIntroduction", FieldKey = "QuoteIntroduction", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.introduction" });
 
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "aquote.onsite" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "aquote.onsite" });
 
             //ADDRESS
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postaddress" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postcity" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postregion" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postcountry" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.postcode" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postaddress" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postcity" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postregion" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postcountry" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.postcode" });
 
             // The delivery address fields also read the quote row, so they reflect what was stored
             // on the quote itself.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.address" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.city" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.region" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.country" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "aquote.addresspostal" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.address" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.city" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.region" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.country" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aquote.addresspostal" });
             // Latitude and longitude are shown as decimals from the quote row, and they are empty
             // when not set.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "aquote.latitude" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "aquote.longitude" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "aquote.latitude" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "aquote.longitude" });
 
             //Quote custom fields
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustom1", FieldKey = "workordercustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "aquote.customfields" });

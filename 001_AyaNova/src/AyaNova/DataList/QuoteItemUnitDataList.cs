@@ -51,10 +51,10 @@ namespace AyaNova.DataList
 
          // This is the row id column, so a row's identity is the quote item unit id, not the unit
          // id. The displayed value is the unit serial, from the joined aunit row.
-         this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Unit", FieldKey = "WorkOrderItemUnit", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.Unit, SqlIdColumnName = "aquoteitemunit.id", SqlValueColumnName = "aunit.serial", IsRowId = true });
+         this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Unit", FieldKey = "WorkOrderItemUnit", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Unit, SqlIdColumnName = "aquoteitemunit.id", SqlValueColumnName = "aunit.serial", IsRowId = true });
  		// The notes belong to the quote item unit link row, not to the unit itself. The id column
  		// matches the one used by the unit column above.
- 		this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemUnitNotes", FieldKey = "WorkOrderItemUnitNotes", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.Unit, SqlIdColumnName = "aquoteitemunit.id", SqlValueColumnName = "aquoteitemunit.notes" }); 
+ 		this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemUnitNotes", FieldKey = "WorkOrderItemUnitNotes", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Unit, SqlIdColumnName = "aquoteitemunit.id", SqlValueColumnName = "aquoteitemunit.notes" }); 
     // All sixteen unit custom fields read the same customfields column of aquoteitemunit. They are
     // told apart only by FieldKey, and they can be neither filtered nor sorted. TKeySection groups
     // them under WorkOrderItemUnit.
@@ -79,20 +79,20 @@ namespace AyaNova.DataList
     // FieldKey ("metaquoteitemunitid", "metaunit", "metaunitmodel"). Renaming a key here without
     // changing DataListInternalCriteria would break the null filter or the unit and model
     // narrowing.
-    this.FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaquoteitemunitid", UiFieldDataType = (int)UiFieldDataType.Id, SqlIdColumnName = "aquoteitemunit.id", SqlValueColumnName = "aquoteitemunit.id", IsMeta = true });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaunit", UiFieldDataType = (int)UiFieldDataType.Id, SqlIdColumnName = "aquoteitemunit.unitid", SqlValueColumnName = "aquoteitemunit.unitid", IsMeta = true });
+    this.FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaquoteitemunitid", UiFieldDataType = UiFieldDataType.Id, SqlIdColumnName = "aquoteitemunit.id", SqlValueColumnName = "aquoteitemunit.id", IsMeta = true });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaunit", UiFieldDataType = UiFieldDataType.Id, SqlIdColumnName = "aquoteitemunit.unitid", SqlValueColumnName = "aquoteitemunit.unitid", IsMeta = true });
 // The unit model id comes from the joined unit row, so it is null for units without a model.
-this.FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaunitmodel", UiFieldDataType = (int)UiFieldDataType.Id, SqlIdColumnName = "aunit.unitmodelid", SqlValueColumnName = "aunit.unitmodelid", IsMeta = true });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = (int)AyaType.WorkOrderItem, UiFieldDataType = (int)UiFieldDataType.String, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.notes" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = (int)AyaType.WorkOrderItem, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.sequence" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquoteitem.technotes" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = (int)UiFieldDataType.Tag, SqlValueColumnName = "aquoteitem.tags" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaunitmodel", UiFieldDataType = UiFieldDataType.Id, SqlIdColumnName = "aunit.unitmodelid", SqlValueColumnName = "aunit.unitmodelid", IsMeta = true });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.String, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.notes" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Decimal, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.sequence" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquoteitem.technotes" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = UiFieldDataType.Tag, SqlValueColumnName = "aquoteitem.tags" });
 // Status and priority also supply a color column, so the value can be shown with its color. Both
 // come from left joins and may be null when the item has no status or priority.
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.WorkOrderItemStatus, SqlIdColumnName = "aquoteitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.WorkOrderItemPriority, SqlIdColumnName = "aquoteitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquoteitem.requestdate" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = (int)UiFieldDataType.Boolean, SqlValueColumnName = "aquoteitem.warrantyservice" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.WorkOrderItemStatus, SqlIdColumnName = "aquoteitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.WorkOrderItemPriority, SqlIdColumnName = "aquoteitem.workorderitempriorityid", SqlColorColumnName = "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquoteitem.requestdate" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "aquoteitem.warrantyservice" });
 // The item custom fields work the same way. All sixteen share aquoteitem.customfields and cannot
 // be filtered or sorted.
 this.FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemCustom1", FieldKey="workorderitemcustom1", IsCustomField=true, IsFilterable=false, IsSortable=false, SqlValueColumnName="aquoteitem.customfields", TKeySection="WorkOrderItem"});
@@ -112,42 +112,42 @@ this.FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemCust
     this.FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemCustom15", FieldKey="workorderitemcustom15", IsCustomField=true, IsFilterable=false, IsSortable=false, SqlValueColumnName="aquoteitem.customfields", TKeySection="WorkOrderItem"});
     this.FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderItemCustom16", FieldKey="workorderitemcustom16", IsCustomField=true, IsFilterable=false, IsSortable=false, SqlValueColumnName="aquoteitem.customfields", TKeySection="WorkOrderItem"});
 
-    this.FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaquoteitemid", UiFieldDataType = (int)UiFieldDataType.Id, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.id", IsMeta = true });
+    this.FieldDefinitions.Add(new DataListFieldDefinition() { FieldKey = "metaquoteitemid", UiFieldDataType = UiFieldDataType.Id, SqlIdColumnName = "aquoteitem.id", SqlValueColumnName = "aquoteitem.id", IsMeta = true });
 // The serial is typed as Decimal so it sorts and filters numerically rather than as text.
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteSerialNumber", FieldKey = "QuoteSerialNumber", AType = (int)AyaType.Quote, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aquote.id", SqlValueColumnName = "aquote.serial" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Customer", FieldKey = "Customer", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteSerialNumber", FieldKey = "QuoteSerialNumber", AType = AyaType.Quote, UiFieldDataType = UiFieldDataType.Decimal, SqlIdColumnName = "aquote.id", SqlValueColumnName = "aquote.serial" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Customer", FieldKey = "Customer", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
 // The head office is reached through the customer, so it is null when the customer has none or
 // when the quote has no customer.
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = UiFieldDataType.String, AType = AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });
 // The value shows the preparer's name, while the id stays the user id on the quote, so a missing
 // user still leaves the id column readable.
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuotePreparedByID", FieldKey = "QuotePreparedByID", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.User, SqlIdColumnName = "aquote.preparedbyid", SqlValueColumnName = "aprepuser.name" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteQuoteStatusType", FieldKey = "QuoteQuoteStatusType", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.QuoteStatus, SqlIdColumnName = "aquote.laststatusid", SqlColorColumnName = "aquotestatus.color", SqlValueColumnName = "aquotestatus.name" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.notes" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = (int)UiFieldDataType.Tag, SqlValueColumnName = "aquote.tags" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Project", FieldKey = "Project", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = (int)UiFieldDataType.String, AType = (int)AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.internalreferencenumber" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.customerreferencenumber" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.customercontactname" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteQuoteRequestDate", FieldKey = "QuoteQuoteRequestDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.requested" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteValidUntilDate", FieldKey = "QuoteValidUntilDate", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.validuntil" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteDateSubmitted", FieldKey = "QuoteDateSubmitted", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.submitted" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteDateApproved", FieldKey = "QuoteDateApproved", UiFieldDataType = (int)UiFieldDataType.Date, SqlValueColumnName = "aquote.approved" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteIntroduction", FieldKey = "QuoteIntroduction", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.introduction" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = (int)UiFieldDataType.Boolean, SqlValueColumnName = "aquote.onsite" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.postaddress" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.postcity" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.postregion" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.postcountry" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.postcode" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.address" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.city" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.region" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.country" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aquote.addresspostal" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "aquote.latitude" });
-this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "aquote.longitude" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuotePreparedByID", FieldKey = "QuotePreparedByID", UiFieldDataType = UiFieldDataType.String, AType = AyaType.User, SqlIdColumnName = "aquote.preparedbyid", SqlValueColumnName = "aprepuser.name" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteQuoteStatusType", FieldKey = "QuoteQuoteStatusType", UiFieldDataType = UiFieldDataType.String, AType = AyaType.QuoteStatus, SqlIdColumnName = "aquote.laststatusid", SqlColorColumnName = "aquotestatus.color", SqlValueColumnName = "aquotestatus.name" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.notes" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = UiFieldDataType.Tag, SqlValueColumnName = "aquote.tags" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Project", FieldKey = "Project", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = UiFieldDataType.String, AType = AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.internalreferencenumber" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.customerreferencenumber" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.customercontactname" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteQuoteRequestDate", FieldKey = "QuoteQuoteRequestDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.requested" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteValidUntilDate", FieldKey = "QuoteValidUntilDate", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.validuntil" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteDateSubmitted", FieldKey = "QuoteDateSubmitted", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.submitted" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteDateApproved", FieldKey = "QuoteDateApproved", UiFieldDataType = UiFieldDataType.Date, SqlValueColumnName = "aquote.approved" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "QuoteIntroduction", FieldKey = "QuoteIntroduction", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.introduction" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = UiFieldDataType.Boolean, SqlValueColumnName = "aquote.onsite" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.postaddress" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.postcity" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.postregion" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.postcountry" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.postcode" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.address" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.city" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.region" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.country" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aquote.addresspostal" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "aquote.latitude" });
+this.FieldDefinitions.Add(new DataListFieldDefinition() { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "aquote.longitude" });
 // The quote-level custom fields share aquote.customfields. Unlike the item and unit ones, they
 // carry no TKeySection.
 this.FieldDefinitions.Add(new DataListFieldDefinition() {TKey="WorkOrderCustom1", FieldKey="workordercustom1", IsCustomField=true, IsFilterable=false, IsSortable=false, SqlValueColumnName="aquote.customfields"});

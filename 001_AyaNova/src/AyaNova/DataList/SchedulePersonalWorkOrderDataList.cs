@@ -63,8 +63,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserStartDate",
                 FieldKey = "WorkOrderItemScheduledUserStartDate",
-                AType = (int)AyaType.WorkOrderItemScheduledUser,
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                AType = AyaType.WorkOrderItemScheduledUser,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlIdColumnName = "aworkorderitemscheduleduser.id",
                 SqlValueColumnName = "aworkorderitemscheduleduser.startdate",
                 IsRowId = true
@@ -73,8 +73,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserStopDate",
                 FieldKey = "WorkOrderItemScheduledUserStopDate",
-                AType = (int)AyaType.WorkOrderItemScheduledUser,
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                AType = AyaType.WorkOrderItemScheduledUser,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlIdColumnName = "aworkorderitemscheduleduser.id",
                 SqlValueColumnName = "aworkorderitemscheduleduser.stopdate",
             });
@@ -84,8 +84,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserUserID",
                 FieldKey = "WorkOrderItemScheduledUserUserID",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.User,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.User,
                 SqlIdColumnName = "aworkorderitemscheduleduser.userid",
                 SqlValueColumnName = "auser.name",
             });
@@ -94,8 +94,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserServiceRateID",
                 FieldKey = "WorkOrderItemScheduledUserServiceRateID",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.ServiceRate,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.ServiceRate,
                 SqlIdColumnName = "aworkorderitemscheduleduser.servicerateid",
                 SqlValueColumnName = "aservicerate.name",
             });
@@ -103,8 +103,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemScheduledUserEstimatedQuantity",
                 FieldKey = "WorkOrderItemScheduledUserEstimatedQuantity",
-                AType = (int)AyaType.WorkOrderItemScheduledUser,
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                AType = AyaType.WorkOrderItemScheduledUser,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlIdColumnName = "aworkorderitemscheduleduser.id",
                 SqlValueColumnName = "aworkorderitemscheduleduser.estimatedquantity",
             });
@@ -112,7 +112,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "metawoitemscheduserid",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "aworkorderitemscheduleduser.id",
                 SqlValueColumnName = "aworkorderitemscheduleduser.id",
                 IsMeta = true
@@ -122,7 +122,7 @@ namespace AyaNova.DataList
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 FieldKey = "metauser",
-                UiFieldDataType = (int)UiFieldDataType.InternalId,
+                UiFieldDataType = UiFieldDataType.InternalId,
                 SqlIdColumnName = "aworkorderitemscheduleduser.userid",
                 SqlValueColumnName = "aworkorderitemscheduleduser.userid",
                 IsMeta = true
@@ -133,8 +133,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemSummary",
                 FieldKey = "WorkOrderItemSummary",
-                AType = (int)AyaType.WorkOrderItem,
-                UiFieldDataType = (int)UiFieldDataType.String,
+                AType = AyaType.WorkOrderItem,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlIdColumnName = "aworkorderitem.id",
                 SqlValueColumnName = "aworkorderitem.notes",
             });
@@ -142,8 +142,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Sequence",
                 FieldKey = "WorkOrderItemSequence",
-                AType = (int)AyaType.WorkOrderItem,
-                UiFieldDataType = (int)UiFieldDataType.Long,
+                AType = AyaType.WorkOrderItem,
+                UiFieldDataType = UiFieldDataType.Long,
                 SqlIdColumnName = "aworkorderitem.id",
                 SqlValueColumnName = "aworkorderitem.sequence",
             });
@@ -153,14 +153,14 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemTechNotes",
                 FieldKey = "WorkOrderItemTechNotes",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "aworkorderitem.technotes",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderItemTags",
                 FieldKey = "WorkOrderItemTags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "aworkorderitem.tags",
             });
 
@@ -168,8 +168,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemWorkOrderStatusID",
                 FieldKey = "WorkOrderItemWorkOrderStatusID",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.WorkOrderItemStatus,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.WorkOrderItemStatus,
                 SqlIdColumnName = "aworkorderitem.workorderitemstatusid",
                 SqlColorColumnName = "aworkorderitemstatus.color",
                 SqlValueColumnName = "aworkorderitemstatus.name",
@@ -178,8 +178,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemPriorityID",
                 FieldKey = "WorkOrderItemPriorityID",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.WorkOrderItemPriority,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.WorkOrderItemPriority,
                 SqlIdColumnName = "aworkorderitem.workorderitempriorityid",
                 SqlColorColumnName = "aworkorderitempriority.color",
                 SqlValueColumnName = "aworkorderitempriority.name",
@@ -188,14 +188,14 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemRequestDate",
                 FieldKey = "WorkOrderItemRequestDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "aworkorderitem.requestdate",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderItemWarrantyService",
                 FieldKey = "WorkOrderItemWarrantyService",
-                UiFieldDataType = (int)UiFieldDataType.Bool,
+                UiFieldDataType = UiFieldDataType.Bool,
                 SqlValueColumnName = "aworkorderitem.warrantyservice",
             });
             //CUSTOM FIELDS
@@ -226,8 +226,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderSerialNumber",
                 FieldKey = "WorkOrderSerialNumber",
-                AType = (int)AyaType.WorkOrder,
-                UiFieldDataType = (int)UiFieldDataType.Long,
+                AType = AyaType.WorkOrder,
+                UiFieldDataType = UiFieldDataType.Long,
                 SqlIdColumnName = "viewworkorder.id",
                 SqlValueColumnName = "viewworkorder.serial",
             });
@@ -236,8 +236,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "Customer",
                 TKey = "Customer",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.Customer,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.Customer,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.name",
             });
@@ -247,8 +247,8 @@ namespace AyaNova.DataList
             {
                 TKey = "HeadOffice",
                 FieldKey = "workorderheadoffice",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.HeadOffice,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name",
             });
@@ -258,8 +258,8 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderStatus",
                 FieldKey = "WorkOrderStatus",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.WorkOrderStatus,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.WorkOrderStatus,
                 SqlIdColumnName = "viewworkorder.laststatusid",
                 SqlColorColumnName = "aworkorderstatus.color",
                 SqlValueColumnName = "aworkorderstatus.name",
@@ -268,7 +268,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderSummary",
                 FieldKey = "workordernotes",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.notes",
             });
 
@@ -276,7 +276,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Tags",
                 FieldKey = "workordertags",
-                UiFieldDataType = (int)UiFieldDataType.Tags,
+                UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "viewworkorder.tags",
             });
 
@@ -284,8 +284,8 @@ namespace AyaNova.DataList
             {
                 FieldKey = "Project",
                 TKey = "Project",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.Project,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.Project,
                 SqlIdColumnName = "aproject.id",
                 SqlValueColumnName = "aproject.name",
             });
@@ -294,8 +294,8 @@ namespace AyaNova.DataList
             {
                 TKey = "Contract",
                 FieldKey = "Contract",
-                UiFieldDataType = (int)UiFieldDataType.String,
-                AType = (int)AyaType.Contract,
+                UiFieldDataType = UiFieldDataType.String,
+                AType = AyaType.Contract,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name",
             });
@@ -304,49 +304,49 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderInternalReferenceNumber",
                 FieldKey = "WorkOrderInternalReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.internalreferencenumber",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderCustomerReferenceNumber",
                 FieldKey = "WorkOrderCustomerReferenceNumber",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.customerreferencenumber",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderCustomerContactName",
                 FieldKey = "WorkOrderCustomerContactName",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.customercontactname",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderServiceDate",
                 FieldKey = "WorkOrderServiceDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "viewworkorder.servicedate",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderCloseByDate",
                 FieldKey = "WorkOrderCloseByDate",
-                UiFieldDataType = (int)UiFieldDataType.Date,
+                UiFieldDataType = UiFieldDataType.Date,
                 SqlValueColumnName = "viewworkorder.completebydate",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderInvoiceNumber",
                 FieldKey = "WorkOrderInvoiceNumber",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.invoicenumber",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "WorkOrderOnsite",
                 FieldKey = "WorkOrderOnsite",
-                UiFieldDataType = (int)UiFieldDataType.Bool,
+                UiFieldDataType = UiFieldDataType.Bool,
                 SqlValueColumnName = "viewworkorder.onsite",
             });
 
@@ -355,35 +355,35 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressPostalDeliveryAddress",
                 FieldKey = "workorderpostaddress",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.postaddress",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalCity",
                 FieldKey = "workorderpostcity",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.postcity",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalStateProv",
                 FieldKey = "workorderpostregion",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.postregion",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalCountry",
                 FieldKey = "workorderpostcountry",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.postcountry",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostalPostal",
                 FieldKey = "workorderpostcode",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.postcode",
             });
 
@@ -392,35 +392,35 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressDeliveryAddress",
                 FieldKey = "workorderaddress",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.address",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressCity",
                 FieldKey = "workordercity",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.city",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressStateProv",
                 FieldKey = "workorderregion",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.region",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressCountry",
                 FieldKey = "workordercountry",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.country",
             });
             FieldDefinitions.Add(new DataListFieldDefinition
             {
                 TKey = "AddressPostal",
                 FieldKey = "workorderaddresspostal",
-                UiFieldDataType = (int)UiFieldDataType.String,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlValueColumnName = "viewworkorder.addresspostal",
             });
 
@@ -428,7 +428,7 @@ namespace AyaNova.DataList
             {
                 TKey = "AddressLatitude",
                 FieldKey = "workorderlatitude",
-                UiFieldDataType = (int)UiFieldDataType.Decimal,
+                UiFieldDataType = UiFieldDataType.Decimal,
                 SqlValueColumnName = "viewworkorder.latitude",
             });
 

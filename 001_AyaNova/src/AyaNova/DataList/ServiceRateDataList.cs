@@ -48,23 +48,23 @@ namespace AyaNova.DataList
             {
                 TKey = "Name",
                 FieldKey = "Name",
-                AType = (int)AyaType.ServiceRate,
-                UiFieldDataType = (int)UiFieldDataType.String,
+                AType = AyaType.ServiceRate,
+                UiFieldDataType = UiFieldDataType.String,
                 SqlIdColumnName = "aservicerate.id",
                 SqlValueColumnName = "aservicerate.name",
                 IsRowId = true
             });
 
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "ServiceRateNotes", FieldKey = "ServiceRateNotes", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aservicerate.notes" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Active", FieldKey = "Active", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "aservicerate.active" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "Tags", UiFieldDataType = (int)UiFieldDataType.Tags, SqlValueColumnName = "aservicerate.tags" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "RateAccountNumber", FieldKey = "RateAccountNumber", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aservicerate.accountnumber" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Cost", FieldKey = "Cost", UiFieldDataType = (int)UiFieldDataType.Money, SqlValueColumnName = "aservicerate.cost" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "RateCharge", FieldKey = "RateCharge", UiFieldDataType = (int)UiFieldDataType.Money, SqlValueColumnName = "aservicerate.charge" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "RateUnitChargeDescriptionID", FieldKey = "RateUnitChargeDescriptionID", UiFieldDataType = (int)UiFieldDataType.String, SqlValueColumnName = "aservicerate.unit" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "ServiceRateNotes", FieldKey = "ServiceRateNotes", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aservicerate.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Active", FieldKey = "Active", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "aservicerate.active" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "Tags", UiFieldDataType = UiFieldDataType.Tags, SqlValueColumnName = "aservicerate.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "RateAccountNumber", FieldKey = "RateAccountNumber", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aservicerate.accountnumber" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Cost", FieldKey = "Cost", UiFieldDataType = UiFieldDataType.Money, SqlValueColumnName = "aservicerate.cost" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "RateCharge", FieldKey = "RateCharge", UiFieldDataType = UiFieldDataType.Money, SqlValueColumnName = "aservicerate.charge" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "RateUnitChargeDescriptionID", FieldKey = "RateUnitChargeDescriptionID", UiFieldDataType = UiFieldDataType.String, SqlValueColumnName = "aservicerate.unit" });
             // The TKey and FieldKey differ here. Saved views and filters refer to "ContractOnly",
             // while the label comes from "RateContractRate".
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "RateContractRate", FieldKey = "ContractOnly", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "aservicerate.contractonly" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "RateContractRate", FieldKey = "ContractOnly", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "aservicerate.contractonly" });
 
             //CUSTOM FIELDS
             //These are mapped in the code against the customfields json column in c#

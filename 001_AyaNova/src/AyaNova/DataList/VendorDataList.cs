@@ -29,49 +29,49 @@ namespace AyaNova.DataList
             FieldDefinitions = new List<DataListFieldDefinition>();
 
             //FIELD DEFINITIONS
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorName", FieldKey = "vendorname", AType = (int)AyaType.Vendor, UiFieldDataType = (int)UiFieldDataType.Text, SqlIdColumnName = "avendor.id", SqlValueColumnName = "avendor.name", IsRowId = true });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorName", FieldKey = "vendorname", AType = AyaType.Vendor, UiFieldDataType = UiFieldDataType.Text, SqlIdColumnName = "avendor.id", SqlValueColumnName = "avendor.name", IsRowId = true });
             // Fields without AType or SqlIdColumnName are plain values with no link to another
             // record.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorNotes", FieldKey = "vendornotes", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.notes" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Active", FieldKey = "vendoractive", UiFieldDataType = (int)UiFieldDataType.Bool, SqlValueColumnName = "avendor.active" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "vendortags", UiFieldDataType = (int)UiFieldDataType.Tags, SqlValueColumnName = "avendor.tags" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WebAddress", FieldKey = "vendorwebaddress", UiFieldDataType = (int)UiFieldDataType.Url, SqlValueColumnName = "avendor.webaddress" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorAlertNotes", FieldKey = "VendorAlertNotes", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.alertnotes" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorAccountNumber", FieldKey = "vendoraccountnumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.accountnumber" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorNotes", FieldKey = "vendornotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.notes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Active", FieldKey = "vendoractive", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "avendor.active" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "vendortags", UiFieldDataType = UiFieldDataType.Tags, SqlValueColumnName = "avendor.tags" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WebAddress", FieldKey = "vendorwebaddress", UiFieldDataType = UiFieldDataType.Url, SqlValueColumnName = "avendor.webaddress" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorAlertNotes", FieldKey = "VendorAlertNotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.alertnotes" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorAccountNumber", FieldKey = "vendoraccountnumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.accountnumber" });
 
             //PHONES
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone1", FieldKey = "vendorphone1", UiFieldDataType = (int)UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone1" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone1", FieldKey = "vendorphone1", UiFieldDataType = UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone1" });
             // Each phone column uses the Phone type, so the UI can treat it as a dialable number.
             // Only phone1 is in the default columns.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone2", FieldKey = "vendorphone2", UiFieldDataType = (int)UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone2" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone3", FieldKey = "vendorphone3", UiFieldDataType = (int)UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone3" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone4", FieldKey = "vendorphone4", UiFieldDataType = (int)UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone4" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone5", FieldKey = "vendorphone5", UiFieldDataType = (int)UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone5" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone2", FieldKey = "vendorphone2", UiFieldDataType = UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone2" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone3", FieldKey = "vendorphone3", UiFieldDataType = UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone3" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone4", FieldKey = "vendorphone4", UiFieldDataType = UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone4" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorPhone5", FieldKey = "vendorphone5", UiFieldDataType = UiFieldDataType.Phone, SqlValueColumnName = "avendor.phone5" });
 
             //EMAIL
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorEmail", FieldKey = "vendoremail", UiFieldDataType = (int)UiFieldDataType.Email, SqlValueColumnName = "avendor.emailaddress" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "VendorEmail", FieldKey = "vendoremail", UiFieldDataType = UiFieldDataType.Email, SqlValueColumnName = "avendor.emailaddress" });
 
             //POSTAL ADDRESS
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalDeliveryAddress", FieldKey = "vendorpostaddress", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.postaddress" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalDeliveryAddress", FieldKey = "vendorpostaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.postaddress" });
             // The postal block and the physical address block below map to separate columns. Edits
             // to one block do not carry over to the other.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCity", FieldKey = "vendorpostcity", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.postcity" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalStateProv", FieldKey = "vendorpostregion", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.postregion" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCountry", FieldKey = "vendorpostcountry", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.postcountry" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalPostal", FieldKey = "vendorpostcode", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.postcode" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCity", FieldKey = "vendorpostcity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.postcity" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalStateProv", FieldKey = "vendorpostregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.postregion" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCountry", FieldKey = "vendorpostcountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.postcountry" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalPostal", FieldKey = "vendorpostcode", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.postcode" });
 
             //Address
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressDeliveryAddress", FieldKey = "vendoraddress", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.address" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCity", FieldKey = "vendorcity", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.city" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressStateProv", FieldKey = "vendorregion", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.region" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCountry", FieldKey = "vendorcountry", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.country" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "avendor.addresspostal" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressDeliveryAddress", FieldKey = "vendoraddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.address" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCity", FieldKey = "vendorcity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.city" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressStateProv", FieldKey = "vendorregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.region" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCountry", FieldKey = "vendorcountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.country" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "avendor.addresspostal" });
 
             //GEOLOCATION
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLatitude", FieldKey = "vendorlatitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "avendor.latitude" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLatitude", FieldKey = "vendorlatitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "avendor.latitude" });
             // Latitude and longitude are exposed as Decimal, so they filter and sort numerically
             // rather than as text.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLongitude", FieldKey = "vendorlongitude", UiFieldDataType = (int)UiFieldDataType.Decimal, SqlValueColumnName = "avendor.longitude" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLongitude", FieldKey = "vendorlongitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "avendor.longitude" });
 
             //CUSTOM FIELDS
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = $"VendorCustom1", FieldKey = $"vendorcustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "avendor.customfields" });

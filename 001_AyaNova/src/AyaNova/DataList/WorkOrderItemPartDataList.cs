@@ -72,7 +72,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderItemPartPartID",
                 FieldKey = "WorkOrderItemPartPartID",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.Part,
+                AType = AyaType.Part,
                 SqlIdColumnName = "aworkorderitempart.id",
                 SqlValueColumnName = "apart.name",
                 IsRowId = true
@@ -83,7 +83,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderItemPartPartWarehouseID",
                 FieldKey = "WorkOrderItemPartPartWarehouseID",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.PartWarehouse,
+                AType = AyaType.PartWarehouse,
                 SqlIdColumnName = "aworkorderitempart.partwarehouseid",
                 SqlValueColumnName = "apartwarehouse.name"
             });
@@ -111,7 +111,7 @@ namespace AyaNova.DataList
                 TKey = "PartUPC",
                 FieldKey = "PartUPC",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.Part,
+                AType = AyaType.Part,
                 SqlIdColumnName = "aworkorderitempart.partid",
                 SqlValueColumnName = "apart.upc"
             });
@@ -121,7 +121,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderItemPartDescription",
                 FieldKey = "WorkOrderItemPartDescription",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.Part,
+                AType = AyaType.Part,
                 SqlIdColumnName = "aworkorderitempart.id",
                 SqlValueColumnName = "aworkorderitempart.description"
             });
@@ -131,7 +131,7 @@ namespace AyaNova.DataList
                 TKey = "PurchaseOrderItemSerialNumbers",
                 FieldKey = "PurchaseOrderItemSerialNumbers",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.Part,
+                AType = AyaType.Part,
                 SqlIdColumnName = "aworkorderitempart.id",
                 SqlValueColumnName = "aworkorderitempart.serials"
             });
@@ -141,7 +141,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderItemPartTaxPartSaleID",
                 FieldKey = "WorkOrderItemPartTaxPartSaleID",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.TaxCode,
+                AType = AyaType.TaxCode,
                 SqlIdColumnName = "aworkorderitempart.taxpartsaleid",
                 SqlValueColumnName = "ataxcode.name"
             });
@@ -178,7 +178,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderItemSummary",
                 FieldKey = "WorkOrderItemSummary",
-                AType = (int)AyaType.WorkOrderItem,
+                AType = AyaType.WorkOrderItem,
                 UiFieldDataType = UiFieldDataType.Text,
                 SqlIdColumnName = "aworkorderitem.id",
                 SqlValueColumnName = "aworkorderitem.notes"
@@ -192,7 +192,7 @@ namespace AyaNova.DataList
             {
                 TKey = "Sequence",
                 FieldKey = "WorkOrderItemSequence",
-                AType = (int)AyaType.WorkOrderItem,
+                AType = AyaType.WorkOrderItem,
                 UiFieldDataType = UiFieldDataType.Integer,
                 SqlIdColumnName = "aworkorderitem.id",
                 SqlValueColumnName = "aworkorderitem.sequence"
@@ -227,7 +227,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderItemWorkOrderStatusID",
                 FieldKey = "WorkOrderItemWorkOrderStatusID",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.WorkOrderItemStatus,
+                AType = AyaType.WorkOrderItemStatus,
                 SqlIdColumnName = "aworkorderitem.workorderitemstatusid",
                 SqlColorColumnName = "aworkorderitemstatus.color",
                 SqlValueColumnName = "aworkorderitemstatus.name"
@@ -238,7 +238,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderItemPriorityID",
                 FieldKey = "WorkOrderItemPriorityID",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.WorkOrderItemPriority,
+                AType = AyaType.WorkOrderItemPriority,
                 SqlIdColumnName = "aworkorderitem.workorderitempriorityid",
                 SqlColorColumnName = "aworkorderitempriority.color",
                 SqlValueColumnName = "aworkorderitempriority.name"
@@ -455,7 +455,7 @@ namespace AyaNova.DataList
             {
                 TKey = "WorkOrderSerialNumber",
                 FieldKey = "WorkOrderSerialNumber",
-                AType = (int)AyaType.WorkOrder,
+                AType = AyaType.WorkOrder,
                 UiFieldDataType = UiFieldDataType.Integer,
                 SqlIdColumnName = "viewworkorder.id",
                 SqlValueColumnName = "viewworkorder.serial"
@@ -466,7 +466,7 @@ namespace AyaNova.DataList
                 FieldKey = "Customer",
                 TKey = "Customer",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.Customer,
+                AType = AyaType.Customer,
                 SqlIdColumnName = "acustomer.id",
                 SqlValueColumnName = "acustomer.name"
             });
@@ -477,7 +477,7 @@ namespace AyaNova.DataList
                 TKey = "HeadOffice",
                 FieldKey = "workorderheadoffice",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.HeadOffice,
+                AType = AyaType.HeadOffice,
                 SqlIdColumnName = "aheadoffice.id",
                 SqlValueColumnName = "aheadoffice.name"
             });
@@ -490,7 +490,7 @@ namespace AyaNova.DataList
                 TKey = "WorkOrderStatus",
                 FieldKey = "WorkOrderStatus",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.WorkOrderStatus,
+                AType = AyaType.WorkOrderStatus,
                 SqlIdColumnName = "viewworkorder.laststatusid",
                 SqlColorColumnName = "aworkorderstatus.color",
                 SqlValueColumnName = "aworkorderstatus.name"
@@ -523,7 +523,7 @@ namespace AyaNova.DataList
                 FieldKey = "Project",
                 TKey = "Project",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.Project,
+                AType = AyaType.Project,
                 SqlIdColumnName = "aproject.id",
                 SqlValueColumnName = "aproject.name"
             });
@@ -533,7 +533,7 @@ namespace AyaNova.DataList
                 TKey = "Contract",
                 FieldKey = "Contract",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = (int)AyaType.Contract,
+                AType = AyaType.Contract,
                 SqlIdColumnName = "acontract.id",
                 SqlValueColumnName = "acontract.name"
             });

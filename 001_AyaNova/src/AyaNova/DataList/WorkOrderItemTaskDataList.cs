@@ -61,7 +61,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "WorkOrderItemTaskTaskID",
             FieldKey = "WorkOrderItemTaskTaskID",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.WorkOrderItemTask,
+            AType = AyaType.WorkOrderItemTask,
             SqlIdColumnName = "aworkorderitemtask.id",
             SqlValueColumnName = "aworkorderitemtask.task",
             IsRowId = true
@@ -73,7 +73,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "Sequence",
             FieldKey = "WorkOrderItemTaskSequence",
-            AType = (int)AyaType.WorkOrderItemTask,
+            AType = AyaType.WorkOrderItemTask,
             UiFieldDataType = (short)UiFieldDataType.Int,
             SqlIdColumnName = "aworkorderitemtask.id",
             SqlValueColumnName = "aworkorderitemtask.sequence"
@@ -98,7 +98,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "WorkOrderItemTaskUser",
             FieldKey = "WorkOrderItemTaskUser",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.User,
+            AType = AyaType.User,
             SqlIdColumnName = "aworkorderitemtask.completedbyuserid",
             SqlValueColumnName = "auser.name"
         });
@@ -108,7 +108,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemTaskCompletedDate",
             FieldKey = "WorkOrderItemTaskCompletedDate",
-            AType = (int)AyaType.WorkOrderItemTask,
+            AType = AyaType.WorkOrderItemTask,
             UiFieldDataType = (short)UiFieldDataType.Date,
             SqlIdColumnName = "aworkorderitemtask.id",
             SqlValueColumnName = "aworkorderitemtask.completeddate"
@@ -134,7 +134,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderItemSummary",
             FieldKey = "WorkOrderItemSummary",
-            AType = (int)AyaType.WorkOrderItem,
+            AType = AyaType.WorkOrderItem,
             UiFieldDataType = (short)UiFieldDataType.Text,
             SqlIdColumnName = "aworkorderitem.id",
             SqlValueColumnName = "aworkorderitem.notes"
@@ -145,7 +145,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "Sequence",
             FieldKey = "WorkOrderItemSequence",
-            AType = (int)AyaType.WorkOrderItem,
+            AType = AyaType.WorkOrderItem,
             UiFieldDataType = (short)UiFieldDataType.Int,
             SqlIdColumnName = "aworkorderitem.id",
             SqlValueColumnName = "aworkorderitem.sequence"
@@ -175,7 +175,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "WorkOrderItemWorkOrderStatusID",
             FieldKey = "WorkOrderItemWorkOrderStatusID",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.WorkOrderItemStatus,
+            AType = AyaType.WorkOrderItemStatus,
             SqlIdColumnName = "aworkorderitem.workorderitemstatusid",
             SqlColorColumnName = "aworkorderitemstatus.color",
             SqlValueColumnName = "aworkorderitemstatus.name"
@@ -188,7 +188,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "WorkOrderItemPriorityID",
             FieldKey = "WorkOrderItemPriorityID",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.WorkOrderItemPriority,
+            AType = AyaType.WorkOrderItemPriority,
             SqlIdColumnName = "aworkorderitem.workorderitempriorityid",
             SqlColorColumnName = "aworkorderitempriority.color",
             SqlValueColumnName = "aworkorderitempriority.name"
@@ -384,7 +384,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
         {
             TKey = "WorkOrderSerialNumber",
             FieldKey = "WorkOrderSerialNumber",
-            AType = (int)AyaType.WorkOrder,
+            AType = AyaType.WorkOrder,
             UiFieldDataType = (short)UiFieldDataType.Int,
             SqlIdColumnName = "viewworkorder.id",
             SqlValueColumnName = "viewworkorder.serial"
@@ -397,7 +397,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             FieldKey = "Customer",
             TKey = "Customer",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.Customer,
+            AType = AyaType.Customer,
             SqlIdColumnName = "acustomer.id",
             SqlValueColumnName = "acustomer.name"
         });
@@ -408,7 +408,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "HeadOffice",
             FieldKey = "workorderheadoffice",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.HeadOffice,
+            AType = AyaType.HeadOffice,
             SqlIdColumnName = "aheadoffice.id",
             SqlValueColumnName = "aheadoffice.name"
         });
@@ -419,7 +419,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "WorkOrderStatus",
             FieldKey = "WorkOrderStatus",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.WorkOrderStatus,
+            AType = AyaType.WorkOrderStatus,
             SqlIdColumnName = "viewworkorder.laststatusid",
             SqlColorColumnName = "aworkorderstatus.color",
             SqlValueColumnName = "aworkorderstatus.name"
@@ -446,7 +446,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             FieldKey = "Project",
             TKey = "Project",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.Project,
+            AType = AyaType.Project,
             SqlIdColumnName = "aproject.id",
             SqlValueColumnName = "aproject.name"
 
@@ -456,7 +456,7 @@ class WorkOrderItemTaskDataList : DataListProcessingBase, IDataListInternalCrite
             TKey = "Contract",
             FieldKey = "Contract",
             UiFieldDataType = (short)UiFieldDataType.Text,
-            AType = (int)AyaType.Contract,
+            AType = AyaType.Contract,
             SqlIdColumnName = "acontract.id",
             SqlValueColumnName = "acontract.name"
         });

@@ -44,43 +44,43 @@ namespace AyaNova.DataList {
             // This is the only definition marked IsRowId, so the travel entry id is what
             // identifies a row. Each returned row is therefore one aworkorderitemtravel record,
             // and opening a row targets the travel entry rather than its work order or item.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelUserID", FieldKey = "WorkOrderItemTravelUserID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.WorkOrderItemTravel, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "auser.name", IsRowId = true }); ;
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelRateQuantity", FieldKey = "WorkOrderItemTravelRateQuantity", AType = (int)AyaType.WorkOrderItemTravel, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.travelratequantity" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDistance", FieldKey = "WorkOrderItemTravelDistance", AType = (int)AyaType.WorkOrderItemTravel, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.distance" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelUserID", FieldKey = "WorkOrderItemTravelUserID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemTravel, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "auser.name", IsRowId = true }); ;
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelRateQuantity", FieldKey = "WorkOrderItemTravelRateQuantity", AType = AyaType.WorkOrderItemTravel, UiFieldDataType = UiFieldDataType.Decimal, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.travelratequantity" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDistance", FieldKey = "WorkOrderItemTravelDistance", AType = AyaType.WorkOrderItemTravel, UiFieldDataType = UiFieldDataType.Decimal, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.distance" });
             // The id column is the travel rate foreign key, not the travel entry id, so this cell
             // links to the rate record itself. When an entry has no rate, the left join leaves the
             // name null.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelServiceRateID", FieldKey = "WorkOrderItemTravelServiceRateID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.TravelRate, SqlIdColumnName = "aworkorderitemtravel.travelrateid", SqlValueColumnName = "atravelrate.name" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStartDate", FieldKey = "WorkOrderItemTravelStartDate", AType = (int)AyaType.WorkOrderItemTravel, UiFieldDataType = (int)UiFieldDataType.DateTime, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.travelstartdate" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStopDate", FieldKey = "WorkOrderItemTravelStopDate", AType = (int)AyaType.WorkOrderItemTravel, UiFieldDataType = (int)UiFieldDataType.DateTime, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.travelstopdate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelServiceRateID", FieldKey = "WorkOrderItemTravelServiceRateID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.TravelRate, SqlIdColumnName = "aworkorderitemtravel.travelrateid", SqlValueColumnName = "atravelrate.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStartDate", FieldKey = "WorkOrderItemTravelStartDate", AType = AyaType.WorkOrderItemTravel, UiFieldDataType = UiFieldDataType.DateTime, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.travelstartdate" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelStopDate", FieldKey = "WorkOrderItemTravelStopDate", AType = AyaType.WorkOrderItemTravel, UiFieldDataType = UiFieldDataType.DateTime, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.travelstopdate" });
             // This column carries no AType or id column, so the travel details text is shown as
             // plain text with no link.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDetails", FieldKey = "WorkOrderItemTravelDetails", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "aworkorderitemtravel.traveldetails" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelNoChargeQuantity", FieldKey = "WorkOrderItemTravelNoChargeQuantity", AType = (int)AyaType.WorkOrderItemTravel, UiFieldDataType = (int)UiFieldDataType.Decimal, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.nochargequantity" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelDetails", FieldKey = "WorkOrderItemTravelDetails", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aworkorderitemtravel.traveldetails" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelNoChargeQuantity", FieldKey = "WorkOrderItemTravelNoChargeQuantity", AType = AyaType.WorkOrderItemTravel, UiFieldDataType = UiFieldDataType.Decimal, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.nochargequantity" });
             // As with the rate column, the id here is the sale tax code foreign key, so the cell
             // links to the tax code; it is null when no tax code is set.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelTaxRateSaleID", FieldKey = "WorkOrderItemTravelTaxRateSaleID", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.TaxCode, SqlIdColumnName = "aworkorderitemtravel.taxcodesaleid", SqlValueColumnName = "ataxcode.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTravelTaxRateSaleID", FieldKey = "WorkOrderItemTravelTaxRateSaleID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.TaxCode, SqlIdColumnName = "aworkorderitemtravel.taxcodesaleid", SqlValueColumnName = "ataxcode.name" });
             // This meta column has no TKey and is marked IsMeta. It exists so the internal
             // criteria below can filter on the travel id by its FieldKey, so renaming the FieldKey
             // here means changing the Column name in DataListInternalCriteria to match.
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metawoitemtravelid", UiFieldDataType = ((int)UiFieldDataType.InternalId), SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.id", IsMeta = true });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "metawoitemtravelid", UiFieldDataType = UiFieldDataType.InternalId, SqlIdColumnName = "aworkorderitemtravel.id", SqlValueColumnName = "aworkorderitemtravel.id", IsMeta = true });
             
             
             // The item summary reads the item notes column; the TKey and the SQL column differ by
             // design of the mapping, so filters on this field act on aworkorderitem.notes.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = ((int)AyaType.WorkOrderItem), UiFieldDataType = ((int)UiFieldDataType.Text), SqlIdColumnName = "aworkorderitem.id", SqlValueColumnName = "aworkorderitem.notes" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemSummary", FieldKey = "WorkOrderItemSummary", AType = AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Text, SqlIdColumnName = "aworkorderitem.id", SqlValueColumnName = "aworkorderitem.notes" }); //WO
             // The TKey here is the generic Sequence label while the FieldKey is
             // WorkOrderItemSequence. The default columns and the default sort both refer to the
             // FieldKey.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = ((int)AyaType.WorkOrderItem), UiFieldDataType = ((int)UiFieldDataType.Integer), SqlIdColumnName = "aworkorderitem.id", SqlValueColumnName = "aworkorderitem.sequence" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "aworkorderitem.technotes" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = ((int)UiFieldDataType.Tags), SqlValueColumnName = "aworkorderitem.tags" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Sequence", FieldKey = "WorkOrderItemSequence", AType = AyaType.WorkOrderItem, UiFieldDataType = UiFieldDataType.Integer, SqlIdColumnName = "aworkorderitem.id", SqlValueColumnName = "aworkorderitem.sequence" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTechNotes", FieldKey = "WorkOrderItemTechNotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "aworkorderitem.technotes" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemTags", FieldKey = "WorkOrderItemTags", UiFieldDataType = UiFieldDataType.Tags, SqlValueColumnName = "aworkorderitem.tags" }); //WO
             // Besides the id and name, this column has a color source, so the status cell can be
             // tinted from aworkorderitemstatus.color.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = ((int)UiFieldDataType.Text), AType = (int)AyaType.WorkOrderItemStatus, SqlIdColumnName = "aworkorderitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = ((int)UiFieldDataType.Text), AType = (int)AyaType.WorkOrderItemPriority, SqlIdColumnName = "aworkorderitem.workorderitempriorityid",  SqlColorColumnName= "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = ((int)UiFieldDataType.DateTime), SqlValueColumnName = "aworkorderitem.requestdate" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = ((int)UiFieldDataType.Bool), SqlValueColumnName = "aworkorderitem.warrantyservice" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWorkOrderStatusID", FieldKey = "WorkOrderItemWorkOrderStatusID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemStatus, SqlIdColumnName = "aworkorderitem.workorderitemstatusid", SqlColorColumnName = "aworkorderitemstatus.color", SqlValueColumnName = "aworkorderitemstatus.name" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemPriorityID", FieldKey = "WorkOrderItemPriorityID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemPriority, SqlIdColumnName = "aworkorderitem.workorderitempriorityid",  SqlColorColumnName= "aworkorderitempriority.color", SqlValueColumnName = "aworkorderitempriority.name" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemRequestDate", FieldKey = "WorkOrderItemRequestDate", UiFieldDataType = UiFieldDataType.DateTime, SqlValueColumnName = "aworkorderitem.requestdate" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemWarrantyService", FieldKey = "WorkOrderItemWarrantyService", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "aworkorderitem.warrantyservice" }); //WO
             
             // WorkOrderItem Custom 
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemCustom1", FieldKey = "workorderitemcustom1", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "aworkorderitem.customfields", TKeySection = "WorkOrderItem" });
@@ -104,53 +104,53 @@ namespace AyaNova.DataList {
             FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemCustom16", FieldKey = "workorderitemcustom16", IsCustomField = true, IsFilterable = false, IsSortable = false, SqlValueColumnName = "aworkorderitem.customfields", TKeySection = "WorkOrderItem" });
             // The serial links to the work order through viewworkorder.id, and it is the primary
             // default sort key.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderSerialNumber", FieldKey = "WorkOrderSerialNumber", AType = (int)AyaType.WorkOrder, UiFieldDataType = (int)UiFieldDataType.Integer, SqlIdColumnName = "viewworkorder.id", SqlValueColumnName = "viewworkorder.serial" });
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Customer", TKey = "Customer", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderSerialNumber", FieldKey = "WorkOrderSerialNumber", AType = AyaType.WorkOrder, UiFieldDataType = UiFieldDataType.Integer, SqlIdColumnName = "viewworkorder.id", SqlValueColumnName = "viewworkorder.serial" });
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Customer", TKey = "Customer", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Customer, SqlIdColumnName = "acustomer.id", SqlValueColumnName = "acustomer.name" });
             // The head office comes in through the customer, so it is null whenever the order has
             // no customer or the customer has no head office.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });//WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "HeadOffice", FieldKey = "workorderheadoffice", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.HeadOffice, SqlIdColumnName = "aheadoffice.id", SqlValueColumnName = "aheadoffice.name" });//WO
             // The status shown is the work order's last status, joined on laststatusid; its color
             // comes from the status record.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderStatus", FieldKey = "WorkOrderStatus", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.WorkOrderStatus, SqlIdColumnName = "viewworkorder.laststatusid", SqlColorColumnName = "aworkorderstatus.color", SqlValueColumnName = "aworkorderstatus.name" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.notes" });//WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = ((int)UiFieldDataType.Tags), SqlValueColumnName = "viewworkorder.tags" });//WO
-            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Project", TKey = "Project", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = (int)UiFieldDataType.Text, AType = (int)AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.internalreferencenumber" });//WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.customerreferencenumber" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.customercontactname" });//WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderServiceDate", FieldKey = "WorkOrderServiceDate", UiFieldDataType = ((int)UiFieldDataType.DateTime), SqlValueColumnName = "viewworkorder.servicedate" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderStatus", FieldKey = "WorkOrderStatus", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderStatus, SqlIdColumnName = "viewworkorder.laststatusid", SqlColorColumnName = "aworkorderstatus.color", SqlValueColumnName = "aworkorderstatus.name" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderSummary", FieldKey = "workordernotes", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.notes" });//WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Tags", FieldKey = "workordertags", UiFieldDataType = UiFieldDataType.Tags, SqlValueColumnName = "viewworkorder.tags" });//WO
+            FieldDefinitions.Add(new DataListFieldDefinition { FieldKey = "Project", TKey = "Project", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Project, SqlIdColumnName = "aproject.id", SqlValueColumnName = "aproject.name" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Contract", FieldKey = "Contract", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Contract, SqlIdColumnName = "acontract.id", SqlValueColumnName = "acontract.name" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderInternalReferenceNumber", FieldKey = "WorkOrderInternalReferenceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.internalreferencenumber" });//WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerReferenceNumber", FieldKey = "WorkOrderCustomerReferenceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.customerreferencenumber" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCustomerContactName", FieldKey = "WorkOrderCustomerContactName", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.customercontactname" });//WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderServiceDate", FieldKey = "WorkOrderServiceDate", UiFieldDataType = UiFieldDataType.DateTime, SqlValueColumnName = "viewworkorder.servicedate" }); //WO
             // This definition and the later one share the TKey and FieldKey WorkOrderCloseByDate
             // but read different SQL columns, completebydate here and closebydate there. A lookup
             // by FieldKey can only reach one of them.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCloseByDate", FieldKey = "WorkOrderCloseByDate", UiFieldDataType = ((int)UiFieldDataType.DateTime), SqlValueColumnName = "viewworkorder.completebydate" });//WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderInvoiceNumber", FieldKey = "WorkOrderInvoiceNumber", UiFieldDataType = (int)UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.invoicenumber" }); //WO
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = ((int)UiFieldDataType.Bool), SqlValueColumnName = "viewworkorder.onsite" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCloseByDate", FieldKey = "WorkOrderCloseByDate", UiFieldDataType = UiFieldDataType.DateTime, SqlValueColumnName = "viewworkorder.completebydate" });//WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderInvoiceNumber", FieldKey = "WorkOrderInvoiceNumber", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.invoicenumber" }); //WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderOnsite", FieldKey = "WorkOrderOnsite", UiFieldDataType = UiFieldDataType.Bool, SqlValueColumnName = "viewworkorder.onsite" }); //WO
 
             //WORKORDER ADDRESS INFORMATION
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.postaddress" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalDeliveryAddress", FieldKey = "workorderpostaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.postaddress" }); //CALC
             // The address columns here and below are read straight from viewworkorder. They carry
             // no id column, so they show as plain values with no link.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.postcity" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.postregion" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.postcountry" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.postcode" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.address" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.city" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.region" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.country" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = ((int)UiFieldDataType.Text), SqlValueColumnName = "viewworkorder.addresspostal" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCity", FieldKey = "workorderpostcity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.postcity" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalStateProv", FieldKey = "workorderpostregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.postregion" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalCountry", FieldKey = "workorderpostcountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.postcountry" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostalPostal", FieldKey = "workorderpostcode", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.postcode" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressDeliveryAddress", FieldKey = "workorderaddress", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.address" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCity", FieldKey = "workordercity", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.city" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressStateProv", FieldKey = "workorderregion", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.region" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressCountry", FieldKey = "workordercountry", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.country" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressPostal", FieldKey = "workorderaddresspostal", UiFieldDataType = UiFieldDataType.Text, SqlValueColumnName = "viewworkorder.addresspostal" }); //CALC
             // Latitude and longitude are typed as decimals, so they take numeric filters and
             // sorting rather than text ones.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = ((int)UiFieldDataType.Decimal), SqlValueColumnName = "viewworkorder.latitude" }); //CALC
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = ((int)UiFieldDataType.Decimal), SqlValueColumnName = "viewworkorder.longitude" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLatitude", FieldKey = "workorderlatitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "viewworkorder.latitude" }); //CALC
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "AddressLongitude", FieldKey = "workorderlongitude", UiFieldDataType = UiFieldDataType.Decimal, SqlValueColumnName = "viewworkorder.longitude" }); //CALC
             
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCloseByDate", FieldKey = "WorkOrderCloseByDate", UiFieldDataType = ((int)UiFieldDataType.DateTime), SqlValueColumnName = "viewworkorder.closebydate" });//WO
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderCloseByDate", FieldKey = "WorkOrderCloseByDate", UiFieldDataType = UiFieldDataType.DateTime, SqlValueColumnName = "viewworkorder.closebydate" });//WO
 
             // Age and time to completion name bare columns with no table prefix. They must be
             // columns that the view or the select provides under exactly these names.
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderAge", FieldKey = "WorkOrderAge", UiFieldDataType = ((int)UiFieldDataType.TimeSpan), SqlValueColumnName = "expwoage" });
-            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "TimeToCompletion", FieldKey = "TimeToCompletion", UiFieldDataType = ((int)UiFieldDataType.TimeSpan), SqlValueColumnName = "durationtocompleted" });//XREF from WorkOrder
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderAge", FieldKey = "WorkOrderAge", UiFieldDataType = UiFieldDataType.TimeSpan, SqlValueColumnName = "expwoage" });
+            FieldDefinitions.Add(new DataListFieldDefinition { TKey = "TimeToCompletion", FieldKey = "TimeToCompletion", UiFieldDataType = UiFieldDataType.TimeSpan, SqlValueColumnName = "durationtocompleted" });//XREF from WorkOrder
 
 
 
