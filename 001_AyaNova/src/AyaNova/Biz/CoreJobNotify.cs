@@ -293,7 +293,7 @@ namespace AyaNova.Biz
                 }
 
                 //Threshold value:  OPTIONAL: Display the dollars value as an svg float pre-formatted to string in the message when it's a notify threshold breach event
-                if (ne.DecValue != (decimal)0 && ne.EventType == NotifyEventType.WorkorderTotalExceedsThreshold)
+                if (ne.DecValue != 0 && ne.EventType == NotifyEventType.WorkorderTotalExceedsThreshold)
                 {
                     TranslationKeysToFetch.Add("Total");
                 }
@@ -334,7 +334,7 @@ namespace AyaNova.Biz
                 string FIELD_UserThresholdValueString = "";
                 // A zero DecValue is treated as meaning no value, so a threshold of exactly 0 is
                 // never shown.
-                if (ne.DecValue != (decimal)0)
+                if (ne.DecValue != 0)
                 {
                     if (ne.EventType == NotifyEventType.WorkorderTotalExceedsThreshold)
                         FIELD_UserThresholdValueString = translations["Total"] + ": " + ne.DecValue.ToString("N2", System.Globalization.CultureInfo.InvariantCulture) + "\n";

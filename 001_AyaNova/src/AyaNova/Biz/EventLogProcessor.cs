@@ -60,7 +60,7 @@ namespace AyaNova.Biz
             // When no limit is given, a page holds 20 events. An offset of 40 with the default
             // limit returns events 41 to 60, newest first.
             int useLimit = opt.Limit ?? DEFAULT_EVENT_LIMIT;
-            int useOffset = (int)(opt.Offset ?? 0);
+            int useOffset = opt.Offset ?? 0;
 
             // AsNoTracking is used because these rows are only read for display and never saved
             // back.
@@ -115,7 +115,7 @@ namespace AyaNova.Biz
             var ret = new EventLogController.UserEventLog();
 
             int useLimit = opt.Limit ?? DEFAULT_EVENT_LIMIT;
-            int useOffset = (int)(opt.Offset ?? 0);
+            int useOffset = opt.Offset ?? 0;
 
             var query = ct.Event.Select(z => z).AsNoTracking();
 

@@ -236,7 +236,7 @@ namespace AyaNova.Biz
             List<long> idList = new List<long> { };
             // This counts only delete and save failures, and the summary line at the end reports
             // it next to the total number of ids.
-            long FailedObjectCount = (long)0;
+            long FailedObjectCount = 0;
             JObject jobData = JObject.Parse(job.JobInfo);
 
             //validate job type has valid WO's and get the wo id's for this job type
@@ -359,7 +359,7 @@ namespace AyaNova.Biz
 
 
             //Log records failed
-            await JobsBiz.LogJobAsync(job.GId, $"LT:BatchJob {job.SubType} {idList.Count}{(FailedObjectCount > (long)0 ? " - LT:Failed " + FailedObjectCount.ToString() : "")}");
+            await JobsBiz.LogJobAsync(job.GId, $"LT:BatchJob {job.SubType} {idList.Count}{(FailedObjectCount > 0 ? " - LT:Failed " + FailedObjectCount.ToString() : "")}");
 
             //job status auto set on completion of async job exit
             await JobsBiz.UpdateJobStatusAsync(job.GId, JobStatus.Completed);

@@ -99,7 +99,7 @@ namespace AyaNova.Biz
 
 			if (logTheGetEvent && ret != null)
 			{
-				await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, (long)id, BizType, AyaEvent.Retrieved), ct);
+				await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, id, BizType, AyaEvent.Retrieved), ct);
 			}
 
 			if (populatePartNames && ret != null && ret.Items != null && ret.Items.Count > 0)
@@ -176,7 +176,7 @@ namespace AyaNova.Biz
 			}
 
 			//event log
-			await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, (long)dbObject.Id, BizType, AyaEvent.Modified), ct);
+			await EventLogProcessor.LogEventToDatabaseAsync(new Event(UserId, dbObject.Id, BizType, AyaEvent.Modified), ct);
 
 			//SEARCH INDEXING: only for core object itself, child objects don't get this
 			await SearchIndexAsync(putObject, false);

@@ -377,9 +377,9 @@ o.PartUpcViz=vc.Get("partupc",o.PartId);
                                 if (importData.ApplyLocalIdRefLookup)
                                 {
                                     if (partLookup.ContainsKey(dt.PartId))
-                                        dt.PartId = (long)partLookup[dt.PartId];
+                                        dt.PartId = partLookup[dt.PartId];
                                     if (partWarehouseLookup.ContainsKey(dt.PartWarehouseId))
-                                        dt.PartWarehouseId = (long)partWarehouseLookup[dt.PartWarehouseId];
+                                        dt.PartWarehouseId = partWarehouseLookup[dt.PartWarehouseId];
                                 }
                             }
                             // The id is reset so every imported row is stored as a new entry,

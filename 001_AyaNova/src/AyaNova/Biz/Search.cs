@@ -763,14 +763,14 @@ public static class Search
             //Term hits ** length of term are up to 25% of extract
 
             //This is what's awarded of 75% which is what search terms fill from unique terms
-            float UniqueHitPercentageContribution = 75.0f * ((float)uniqueHitCount / (float)(this.searchTerms.GetLength(0)));
+            float UniqueHitPercentageContribution = 75.0f * ((float)uniqueHitCount / this.searchTerms.GetLength(0));
 
             //This is the secondary % of 25% consisting of how MUCH of the extract consists of THE SEARCH TERMS FOUND
             float OccurencesPercentageContribution = 0.0f;
             if (totalSearchTermCharactersFound > 0)
             {
                 // For example, 10 term characters in a 40-character window gives 6.25.
-                OccurencesPercentageContribution = 25.0f * ((float)(totalSearchTermCharactersFound) / (float)tempText.Length);
+                OccurencesPercentageContribution = 25.0f * ((float)totalSearchTermCharactersFound / tempText.Length);
             }
 
             return UniqueHitPercentageContribution + OccurencesPercentageContribution;

@@ -42,7 +42,7 @@ namespace AyaNova.Biz
                     {
                         vc.Add(await ct.Vendor.AsNoTracking().Where(x => x.Id == o.VendorSentToId).Select(x => x.Name).FirstOrDefaultAsync(), "vendorname", o.VendorSentToId);
                     }
-                    o.VendorSentToViz = ((string)vc.Get("vendorname", o.VendorSentToId));
+                    o.VendorSentToViz = vc.Get("vendorname", o.VendorSentToId);
                 }
                 if (o.VendorSentViaId.HasValue)
                 {
@@ -50,7 +50,7 @@ namespace AyaNova.Biz
                     {
                         vc.Add(await ct.Vendor.AsNoTracking().Where(x => x.Id == o.VendorSentViaId).Select(x => x.Name).FirstOrDefaultAsync(), "vendorname", o.VendorSentViaId);
                     }
-                    o.VendorSentViaViz = (string)vc.Get("vendorname", o.VendorSentViaId);
+                    o.VendorSentViaViz = vc.Get("vendorname", o.VendorSentViaId);
                 }
             }
 

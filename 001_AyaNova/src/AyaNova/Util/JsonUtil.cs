@@ -90,7 +90,7 @@ internal static class JsonUtil
                 {
                     // Numbers and booleans come back as their string form, and a JSON null becomes
                     // a null entry in the list.
-                    result.Add(((JToken)pair.Value).Value<string>());
+                    result.Add(pair.Value.Value<string>());
                 }
             }
         }

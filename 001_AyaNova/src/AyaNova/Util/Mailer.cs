@@ -102,7 +102,7 @@ namespace AyaNova.Util
 
                     // Any non-zero security setting turns SSL on in MailKit's bool overload; the
                     // particular non-zero value makes no difference here.
-                    bool useSSL = (int)smtpSettings.ConnectionSecurity != 0;
+                    bool useSSL = smtpSettings.ConnectionSecurity != Biz.NotifyMailSecurity.None;
 
                     await client.ConnectAsync(smtpSettings.SmtpServerAddress, smtpSettings.SmtpServerPort, useSSL);
                     await client.AuthenticateAsync(smtpSettings.SmtpAccount, smtpSettings.SmtpPassword);

@@ -82,7 +82,7 @@ namespace AyaNova.Util
                     }
                 }
                 //Must be valid timezone
-                if (timeZoneOffset > (decimal)14 || timeZoneOffset < (decimal)-12)
+                if (timeZoneOffset > 14 || timeZoneOffset < -12)
                 {
                     string msg = "Time zone offset \"" + timeZoneOffset.ToString() + "\" is not valid";
                     await LogStatusAsync(JobId, LogJob, log, msg);

@@ -135,10 +135,10 @@ namespace AyaNova.Api.Controllers
 
             //NOTE: No need to use a search path here in postgresql since the keys and tables are unique to avoid namespace collisions
             //and the sequence is created accordingly, if that were not the case then a search path would be needed here
-            var woSeed = (long)0;
-            var poSeed = (long)0;
-            var quoteSeed = (long)0;
-            var pmSeed = (long)0;
+            long woSeed = 0;
+            long poSeed = 0;
+            long quoteSeed = 0;
+            long pmSeed = 0;
             // Raw SQL on the context's own connection; it is opened and closed by hand because the
             // sequences have no entity mapping.
             using (DbCommand command = ct.Database.GetDbConnection().CreateCommand())

@@ -111,12 +111,12 @@ namespace AyaNova.Api.Controllers
 
 
             //downsample
-            var DSCPU = (metricsMM.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.CPU)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
+            var DSCPU = metricsMM.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.CPU)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
             // Each series is downsampled on its own, so with a bucket count set the selected
             // timestamps can differ between series.
-            var DSAlloc = (metricsMM.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.Allocated)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
-            var DSWorking = (metricsMM.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.WorkingSet)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
-            var DSPrivate = (metricsMM.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.PrivateBytes)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
+            var DSAlloc = metricsMM.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.Allocated)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
+            var DSWorking = metricsMM.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.WorkingSet)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
+            var DSPrivate = metricsMM.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.PrivateBytes)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
 
             // Memory values are divided by MB (1048576) and truncated to whole megabytes, e.g.
             // 157286400 bytes gives 150; CPU is passed through unchanged as a double.
@@ -158,13 +158,13 @@ namespace AyaNova.Api.Controllers
 
             // Timestamps go through OLE Automation dates so the downsampler can treat time as a
             // double; converting back with FromOADate can shift times by sub-millisecond rounding.
-            var DSFileCount = (metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.AttachmentFileCount)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
-            var DSFileSize = (metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.AttachmentFileSize)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
-            var DSFileAvail = (metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.AttachmentFilesAvailableSpace)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
+            var DSFileCount = metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.AttachmentFileCount)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
+            var DSFileSize = metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.AttachmentFileSize)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
+            var DSFileAvail = metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.AttachmentFilesAvailableSpace)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
 
-            var DSUtilityFileCount = (metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.UtilityFileCount)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
-            var DSUtilityFileSize = (metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.UtilityFileSize)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
-            var DSUtilityFilesAvailableSpace = (metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.UtilityFilesAvailableSpace)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
+            var DSUtilityFileCount = metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.UtilityFileCount)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
+            var DSUtilityFileSize = metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.UtilityFileSize)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
+            var DSUtilityFilesAvailableSpace = metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.UtilityFilesAvailableSpace)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
 
 
             // File counts are passed through as counts, while sizes and available space are
@@ -217,7 +217,7 @@ namespace AyaNova.Api.Controllers
 
             // Only the total size comes from stored metrics; table sizes below are read live from
             // the database.
-            var DSDBTotalSize = (metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.DBTotalSize)).ToList() as List<Tuple<double, double>>).LargestTriangleThreeBuckets(maxRecords.Value) as List<Tuple<double, double>>;
+            var DSDBTotalSize = metricsDD.Select(z => new Tuple<double, double>(z.t.ToOADate(), z.DBTotalSize)).ToList().LargestTriangleThreeBuckets(maxRecords.Value);
 
             //db sizes
 

@@ -394,7 +394,7 @@ namespace AyaNova.Api.Controllers
             if (UnitInfo == null || UnitInfo.ContractExpires >= DateTime.UtcNow == false)
             {
                 //null contract or not active 
-                return Ok(ApiOkResponse.Response(ret: new { ContractDetails = (NameIdItem)new NameIdItem() { Name = string.Empty, Id = 0 }, Metered = UnitInfo?.Metered ?? false }));//200
+                return Ok(ApiOkResponse.Response(ret: new { ContractDetails = new NameIdItem() { Name = string.Empty, Id = 0 }, Metered = UnitInfo?.Metered ?? false }));//200
             }
 
             //Get the the name of the related contract if there is one
@@ -404,11 +404,11 @@ namespace AyaNova.Api.Controllers
             if (u == null || u.Active == false)
             {
                 //null contract or not active
-                return Ok(ApiOkResponse.Response(ret: new { ContractDetails = (NameIdItem)new NameIdItem() { Name = string.Empty, Id = 0 }, Metered = UnitInfo.Metered }));//200
+                return Ok(ApiOkResponse.Response(ret: new { ContractDetails = new NameIdItem() { Name = string.Empty, Id = 0 }, Metered = UnitInfo.Metered }));//200
             }
             else
             {
-                return Ok(ApiOkResponse.Response(ret: new { ContractDetails = (NameIdItem)new NameIdItem() { Name = u.Name, Id = u.Id }, Metered = UnitInfo.Metered }));//200
+                return Ok(ApiOkResponse.Response(ret: new { ContractDetails = new NameIdItem() { Name = u.Name, Id = u.Id }, Metered = UnitInfo.Metered }));//200
             }
 
         }
