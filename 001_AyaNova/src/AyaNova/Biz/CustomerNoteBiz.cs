@@ -40,8 +40,7 @@ namespace AyaNova.Biz
         }
         internal async Task<bool> ExistsAsync(long id)
         {
-            var exists = await ct.CustomerNote.AnyAsync(z => z.Id == id);
-            return exists;
+            return await ct.CustomerNote.AnyAsync(z => z.Id == id);
         }
         /// <summary>
         /// Runs no validation, so the caller must pass a complete object. The note is saved first

@@ -30,8 +30,7 @@ namespace AyaNova.Biz
 
 		internal async Task<bool> ExistsAsync(long id)
 		{
-			var exists = await ct.CustomerNotifySubscription.AnyAsync(z => z.Id == id);
-			return exists;
+			return await ct.CustomerNotifySubscription.AnyAsync(z => z.Id == id);
 		}
 		/// <summary>
 		/// Both tag lists are normalized before saving, and each is registered in the tag

@@ -444,8 +444,7 @@ namespace AyaNova.Biz
 
         public async Task<JArray> GetExportData(DataListSelectedRequest dataListSelectedRequest, Guid jobId)
         {
-            var ExportData = await GetReportData(dataListSelectedRequest, jobId);
-            return ExportData;
+            return await GetReportData(dataListSelectedRequest, jobId);
         }
 
 

@@ -417,8 +417,7 @@ namespace AyaNova.Biz
         {
             //reusing the report fetch data here, can always make separate export one later if needed
             //include the ID in export
-            var result = await GetReportData(dataListSelectedRequest, jobId);
-            return result;
+            return await GetReportData(dataListSelectedRequest, jobId);
         }
         #endregion Export data
 

@@ -207,8 +207,7 @@ namespace AyaNova.Biz
         /// </summary>
         public async Task<JArray> GetExportData(DataListSelectedRequest dataListSelectedRequest, Guid jobId)
         {
-            var ret = await GetReportData(dataListSelectedRequest, jobId);
-            return ret;
+            return await GetReportData(dataListSelectedRequest, jobId);
         }
 
         /// <summary>

@@ -60,8 +60,7 @@ internal partial class PMBiz : BizObject, IJobObject, ISearchAbleObject, IReport
     internal async Task<bool> PMExistsAsync(long id)
     {
 
-        var Exists = await ct.PM.AnyAsync(z => z.Id == id);
-        return Exists;
+        return await ct.PM.AnyAsync(z => z.Id == id);
     }
 
     //CREATE

@@ -430,8 +430,7 @@ namespace AyaNova.Biz
 
 		public async Task<Newtonsoft.Json.Linq.JArray?> GetExportData(DataListSelectedRequest dataListSelectedRequest, Guid jobId)
 		{
-			var ret = await GetReportData(dataListSelectedRequest, jobId);
-			return ret;
+			return await GetReportData(dataListSelectedRequest, jobId);
 		}
 
 		#endregion

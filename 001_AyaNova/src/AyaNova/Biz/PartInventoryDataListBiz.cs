@@ -67,8 +67,7 @@ namespace AyaNova.Biz
         }
 
 	public async Task<JArray> GetExportData(DataListSelectedRequest dataListSelectedRequest, Guid jobId) {
-		var ReportData = await GetReportData(dataListSelectedRequest, jobId);
-		return ReportData;
+		return await GetReportData(dataListSelectedRequest, jobId);
 	}
 
     }

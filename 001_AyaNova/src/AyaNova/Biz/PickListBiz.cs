@@ -127,8 +127,7 @@ namespace AyaNova.Biz
                 tagsParent = null;
             }
 
-            var response = await PickListFetcher.GetResponseAsync(PickList, tagsLeaf, tagsParent, inactive, preIds, variant, ct, log, template);
-            return response;
+            return await PickListFetcher.GetResponseAsync(PickList, tagsLeaf, tagsParent, inactive, preIds, variant, ct, log, template);
         }
         //Get the templated name
         internal async Task<string> GetTemplatedNameAsync(AyaType ayaType, long id, string? variant, ILogger? log, string? template)

@@ -120,8 +120,7 @@ namespace AyaNova.Biz
 
         internal async Task<bool> ScheduledUserExistsAsync(long id)
         {
-            var ret = await ct.QuoteItemScheduledUser.AnyAsync(z => z.Id == id);
-            return ret;
+            return await ct.QuoteItemScheduledUser.AnyAsync(z => z.Id == id);
         }
 
 
@@ -475,8 +474,7 @@ namespace AyaNova.Biz
 
         internal async Task<bool> TaskExistsAsync(long id)
         {
-            var ret = await ct.QuoteItemTask.AnyAsync(z => z.Id == id);
-            return ret;
+            return await ct.QuoteItemTask.AnyAsync(z => z.Id == id);
         }
 
 
@@ -873,8 +871,7 @@ namespace AyaNova.Biz
         //---------------------------------------------------
         internal async Task<bool> TravelExistsAsync(long id)
         {
-            var ret = await ct.QuoteItemTravel.AnyAsync(z => z.Id == id);
-            return ret;
+            return await ct.QuoteItemTravel.AnyAsync(z => z.Id == id);
         }
 
 

@@ -313,8 +313,7 @@ namespace AyaNova.Biz
         //GET
         internal async Task<Translation> GetAsync(long fetchId)
         {
-            var dbObject = await ct.Translation.Include("TranslationItems").SingleOrDefaultAsync(z => z.Id == fetchId);
-            return dbObject;
+            return await ct.Translation.Include("TranslationItems").SingleOrDefaultAsync(z => z.Id == fetchId);
         }//end of get
 
 
@@ -395,8 +394,7 @@ namespace AyaNova.Biz
                     translationId = ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID;
                 }
 
-                var ret = await ct.TranslationItem.AsNoTracking().Where(z => z.TranslationId == translationId && param.Contains(z.Key)).ToDictionaryAsync(z => z.Key, z => z.Display);
-                return ret;
+                return await ct.TranslationItem.AsNoTracking().Where(z => z.TranslationId == translationId && param.Contains(z.Key)).ToDictionaryAsync(z => z.Key, z => z.Display);
             }
         }
 
@@ -449,8 +447,7 @@ namespace AyaNova.Biz
             {
                 // Keyed by TranslationId, so this assumes at most one item per key in each
                 // translation; a duplicate would throw.
-                var qry = await ct.TranslationItem.AsNoTracking().Where(z => z.Key == translationKey).ToDictionaryAsync(z => z.TranslationId, z => z.Display);
-                return qry;
+                return await ct.TranslationItem.AsNoTracking().Where(z => z.Key == translationKey).ToDictionaryAsync(z => z.TranslationId, z => z.Display);
             }
         }
 
@@ -467,8 +464,7 @@ namespace AyaNova.Biz
             using (var ct = ServiceProviderProvider.DBContext)
             {
                 //The base list with translation id 1 (English) is the base language
-                var qry = await ct.TranslationItem.AsNoTracking().Where(z => z.TranslationId == 1).OrderBy(z => z.Key).Select(z => z.Key).ToListAsync();
-                return qry;
+                return await ct.TranslationItem.AsNoTracking().Where(z => z.TranslationId == 1).OrderBy(z => z.Key).Select(z => z.Key).ToListAsync();
 
             }
 

@@ -159,64 +159,52 @@ namespace AyaNova.Biz
                     {
                         // The three flags after the id pick the WorkOrderGetAsync load options.
                         // The item fetches below pass their own flags.
-                        var WorkOrder = await WorkOrderGetAsync(id, false, true, false);
-                        return WorkOrder;
+                        return await WorkOrderGetAsync(id, false, true, false);
                     }
                 case AyaType.WorkOrderItem:
                     {
-                        var WorkOrderItem = await ItemGetAsync(id, false);                       
-                        return WorkOrderItem;
+                        return await ItemGetAsync(id, false);
                     }
                 case AyaType.WorkOrderItemExpense:
                     {
-                        var WorkOrderItemExpense = await ExpenseGetAsync(id, false);
-                        return WorkOrderItemExpense;
+                        return await ExpenseGetAsync(id, false);
                     }
                 case AyaType.WorkOrderItemLabor:
                     {
-                        var WorkOrderItemLabor = await LaborGetAsync(id, false);
-                        return WorkOrderItemLabor;
+                        return await LaborGetAsync(id, false);
                     }
                 case AyaType.WorkOrderItemLoan:
                     {
-                        var WorkOrderItemLoan = await LoanGetAsync(id, false, false);
-                        return WorkOrderItemLoan;
+                        return await LoanGetAsync(id, false, false);
                     }
                 case AyaType.WorkOrderItemPart:
                     {
-                        var WorkOrderItemPart = await PartGetAsync(id, false);
-                        return WorkOrderItemPart;
+                        return await PartGetAsync(id, false);
                     }
                 case AyaType.WorkOrderItemPartRequest:
                     {
-                        var WorkOrderItemPartRequest = await PartRequestGetAsync(id, false);
-                        return WorkOrderItemPartRequest;
+                        return await PartRequestGetAsync(id, false);
                     }
                 case AyaType.WorkOrderItemScheduledUser:
                     {
-                        var WorkOrderItemScheduledUser = await ScheduledUserGetAsync(id, false);
-                        return WorkOrderItemScheduledUser;
+                        return await ScheduledUserGetAsync(id, false);
                     }
                 case AyaType.WorkOrderItemTask:
                     {
-                        var WorkOrderItemTask = await TaskGetAsync(id, false);
-                        return WorkOrderItemTask;
+                        return await TaskGetAsync(id, false);
                     }
                 case AyaType.WorkOrderItemTravel:
                     {
-                        var WorkOrderItemTravel = await TravelGetAsync(id, false);
-                        return WorkOrderItemTravel;
+                        return await TravelGetAsync(id, false);
                     }
                
                 case AyaType.WorkOrderItemUnit:
                     {
-                        var itm = await UnitGetAsync(id, false);
-                        return itm;
+                        return await UnitGetAsync(id, false);
                     }
                 case AyaType.WorkOrderItemOutsideService:
                     {
-                        var WorkOrderItemOutsideService = await OutsideServiceGetAsync(id, false);
-                        return WorkOrderItemOutsideService;
+                        return await OutsideServiceGetAsync(id, false);
                     }
                 default:
                     throw new ArgumentOutOfRangeException($"WorkOrder::GetWorkOrderGraphItem -> Invalid ayaType{ayaType}");

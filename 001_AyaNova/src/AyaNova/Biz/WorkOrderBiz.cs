@@ -78,8 +78,7 @@ namespace AyaNova.Biz
         //VALIDATE
         internal async Task<bool> WorkOrderExistsAsync(long id)
         {
-            var exists = await ct.WorkOrder.AnyAsync(z => z.Id == id);
-            return exists;
+            return await ct.WorkOrder.AnyAsync(z => z.Id == id);
         }
 
 

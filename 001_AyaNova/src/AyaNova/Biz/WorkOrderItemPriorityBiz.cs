@@ -45,8 +45,7 @@ namespace AyaNova.Biz
         /// <returns></returns>
         internal async Task<bool> ExistsAsync(long id)
         {
-            var ret = await ct.WorkOrderItemPriority.AnyAsync(z => z.Id == id);
-            return ret;
+            return await ct.WorkOrderItemPriority.AnyAsync(z => z.Id == id);
         }
 
         #endregion // Exists

@@ -45,8 +45,7 @@ namespace AyaNova.Biz
         /// <returns></returns>
         internal async Task<bool> ExistsAsync(long id)
         {
-            var ret = await ct.WorkOrderItemStatus.AnyAsync(z => z.Id == id);
-            return ret;
+            return await ct.WorkOrderItemStatus.AnyAsync(z => z.Id == id);
         }
 
         #endregion // Exists

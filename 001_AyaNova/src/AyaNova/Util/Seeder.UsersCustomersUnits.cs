@@ -25,8 +25,7 @@ namespace AyaNova.Util
                 // Passes 0 for translationId so the full overload substitutes
                 // ServerBootConfig.AYANOVA_DEFAULT_TRANSLATION_ID, and no vendor, customer or head
                 // office link is set.
-                var NewUserId = await SeedUserAsync(log, count, roles, userType, forceEmail, appendPassword, true, login, password, 0, tags);
-                return NewUserId;
+                return await SeedUserAsync(log, count, roles, userType, forceEmail, appendPassword, true, login, password, 0, tags);
             }
             catch
             {

@@ -212,12 +212,10 @@ namespace AyaNova.Api.Controllers
             {
                 case NotifyEventType.WorkorderStatusChange:
                 case NotifyEventType.WorkorderStatusAge:
-                    var wsName = await ct.WorkOrderStatus.AsNoTracking().Where(x => x.Id == s.IdValue).Select(x => x.Name).FirstOrDefaultAsync();
-                    return wsName;
+                    return await ct.WorkOrderStatus.AsNoTracking().Where(x => x.Id == s.IdValue).Select(x => x.Name).FirstOrDefaultAsync();
                 case NotifyEventType.QuoteStatusChange:
                 case NotifyEventType.QuoteStatusAge:
-                    var qsName = await ct.QuoteStatus.AsNoTracking().Where(x => x.Id == s.IdValue).Select(x => x.Name).FirstOrDefaultAsync();
-                    return qsName;
+                    return await ct.QuoteStatus.AsNoTracking().Where(x => x.Id == s.IdValue).Select(x => x.Name).FirstOrDefaultAsync();
             }
             return string.Empty;
         }

@@ -192,8 +192,7 @@ namespace AyaNova.Api.Controllers
 
 
 				case NotifyEventType.QuoteStatusChange: case NotifyEventType.QuoteStatusAge:
-					var namequote = await ct.QuoteStatus.AsNoTracking().Where(x => x.Id == s.IdValue).Select(x => x.Name).FirstOrDefaultAsync();
-					return namequote;
+					return await ct.QuoteStatus.AsNoTracking().Where(x => x.Id == s.IdValue).Select(x => x.Name).FirstOrDefaultAsync();
 
 			}
 			// Empty string marks an event type with no status, so callers can tell it apart from a
