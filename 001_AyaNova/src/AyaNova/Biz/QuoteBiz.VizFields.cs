@@ -14,7 +14,7 @@ namespace AyaNova.Biz
     /// </summary>
     internal partial class QuoteBiz : BizObject, IJobObject, ISearchAbleObject, IReportAbleObject, IExportAbleObject
     {
-        #region Quote specific validation support methods
+        #region Viz fields
         /// <summary>
         /// Fills display-only Viz fields from related records; related names are cached in vc so
         /// repeated quotes for the same customer, project, user or contract reuse one lookup.

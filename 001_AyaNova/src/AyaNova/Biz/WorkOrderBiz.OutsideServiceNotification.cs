@@ -7,7 +7,7 @@ namespace AyaNova.Biz
 {
     internal partial class WorkOrderBiz : BizObject, IJobObject, ISearchAbleObject, IReportAbleObject, IExportAbleObject
     {
-        #region JOBS
+        #region OutsideService notification
         //HANDLE POTENTIAL NOTIFICATION EVENT OUTSIDESERVICE NOTIFIES
         //
         internal async Task OutsideServiceHandlePotentialNotificationEvent(AyaEvent ayaEvent, ICoreBizObjectModel proposedObj, ICoreBizObjectModel currentObj = null)
