@@ -128,11 +128,7 @@ namespace AyaNova.Biz
         /// </summary>
         internal async Task<bool> DeleteAsync(long id, IDbContextTransaction parentTransaction = null)
         {
-            IDbContextTransaction transaction = null;
-            if (parentTransaction == null)
-            {
-                transaction = await ct.Database.BeginTransactionAsync();
-            }
+            await using IDbContextTransaction transaction = parentTransaction == null ? await ct.Database.BeginTransactionAsync() : null;
 
             // Reads with logging off, because the object's event log is replaced by a delete entry
             // further down.
@@ -140,20 +136,16 @@ namespace AyaNova.Biz
             if (dbObject == null)
             {
                 AddError(ApiErrorCode.NOT_FOUND);
-                transaction?.Dispose();
                 return false;
             }
 
             //VALIDATION
             //check for use in parent biz
-            if (HasErrors) { transaction?.Dispose(); return false; }
+            if (HasErrors) return false;
 
 
             if (HasErrors)
-            {
-                transaction?.Dispose();
                 return false;
-            }
 
 
             ct.CustomerNote.Remove(dbObject);

@@ -59,7 +59,6 @@ namespace AyaNova.Biz
             //note whether the unit or the return date changed
             bool changeOfUnit = dbObject.LoanUnitId != putObject.LoanUnitId;
             bool changeOfReturned = dbObject.ReturnDate != putObject.ReturnDate;
-            var oldLoanUnitId = dbObject.LoanUnitId;
 
             //copy values from object sent from client onto retrieved db object
             ct.Replace(dbObject, putObject);
@@ -88,13 +87,13 @@ namespace AyaNova.Biz
 
             // Runs after the line is saved, so a failure here leaves the line changed but the
             // unit's loan link unchanged. Replace copies nothing onto dbObject, so the old unit
-            // is oldLoanUnitId and the new one putObject.LoanUnitId. On a change of unit, the old
+            // is dbObject.LoanUnitId and the new one putObject.LoanUnitId. On a change of unit, the old
             // unit is freed first if it still points at this line.
             if (changeOfUnit || changeOfReturned)
             {
                 if (changeOfUnit)
                 {
-                    var oldUnit = await ct.LoanUnit.FirstOrDefaultAsync(x => x.Id == oldLoanUnitId && x.WorkOrderItemLoanId == putObject.Id);
+                    var oldUnit = await ct.LoanUnit.FirstOrDefaultAsync(x => x.Id == dbObject.LoanUnitId && x.WorkOrderItemLoanId == putObject.Id);
                     if (oldUnit != null)
                     {
                         oldUnit.WorkOrderItemLoanId = null;

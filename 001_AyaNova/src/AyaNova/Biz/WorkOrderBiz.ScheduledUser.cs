@@ -314,7 +314,8 @@ namespace AyaNova.Biz
                 return false;
             }
 
-            var currentObj = await ct.WorkOrderItemScheduledUser.AsNoTracking().SingleOrDefaultAsync(z => z.Id == p.Id);
+            // The row as it was read, for the checks that compare the new times with the old.
+            var currentObj = (WorkOrderItemScheduledUser)ct.Entry(dbObject).OriginalValues.ToObject();
 
             // The tracked row is changed in place before validating, so SaveChanges writes these
             // three fields together and the caller must not save the context if errors are
