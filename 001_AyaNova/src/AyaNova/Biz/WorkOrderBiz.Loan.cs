@@ -128,7 +128,7 @@ namespace AyaNova.Biz
             var transaction = parentTransaction ?? ownTransaction;
             var dbObject = await LoanGetAsync(id, false);
             LoanValidateCanDelete(dbObject);
-            // Returning here does not commit or dispose a transaction that was opened above.
+            // Returning here disposes a transaction opened above without a commit.
             if (HasErrors)
                 return false;
 
