@@ -199,5 +199,29 @@ public class CustomerAndServiceTests
         }
         var noName = await s.Send(HttpMethod.Post, "customer", new { active = true }, t);
         Assert.Equal(HttpStatusCode.BadRequest, noName.StatusCode);
+        // a head office's own contacts don't hold it: they go with it
+        var ho2 = (long)(await Created("head-office", new { name = N("HQ2"), active = true }, t))["id"];
+        var contact = (long)(await Created("user", new { name = N("HO contact"), login = N("hoc"), password = "pw", active = true, allowLogin = true, userType = 4, headOfficeId = ho2, roles = 0, tags = new string[0] }, t))["id"];
+        Assert.Equal(HttpStatusCode.NoContent, (await s.Send(HttpMethod.Delete, $"head-office/{ho2}", null, t)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await s.Send(HttpMethod.Get, $"user/{contact}", null, t)).StatusCode);
+    }
+
+    [Fact]
+    public async Task ContractPartsOverridePricesPartsNoRuleMatches()
+    {
+        var t = await Open();
+        var part = (long)(await Created("part", new { name = N("Belt"), cost = 2m, retail = 5m }, t))["id"];
+        await Created("part-inventory", new { partId = part, partWarehouseId = 1, quantity = 10m, description = "stock" }, t);
+        // 20% off list for parts; the service rates' 10% is not for parts
+        var con = (long)(await Created("contract", new { name = N("Parts"), active = true, partsOverridePct = 20m, partsOverrideType = 1, serviceRatesOverridePct = 10m, serviceRatesOverrideType = 1, travelRatesOverrideType = 1 }, t))["id"];
+        var cust = (long)(await Created("customer", new { name = N("Parts"), active = true, contractId = con, contractExpires = DateTime.UtcNow.AddYears(1) }, t))["id"];
+        foreach (var (doc, parent) in new[] { ("work-order", "workOrder"), ("quote", "quote"), ("pm", "pm") })
+        {
+            var id = (long)(await Created(doc, new { customerId = cust, contractId = con, active = true, nextServiceDate = DateTime.UtcNow.AddDays(30), repeatUnit = 4, repeatInterval = 1, generateBeforeUnit = 3, generateBeforeInterval = 1 }, t))["id"];
+            var itemId = (long)(await Created($"{doc}/items", new Dictionary<string, object> { [parent + "Id"] = id, ["sequence"] = 1, ["notes"] = "parts" }, t))["id"];
+            await Created($"{doc}/items/parts", new Dictionary<string, object> { [parent + "ItemId"] = itemId, ["partId"] = part, ["partWarehouseId"] = 1, ["quantity"] = 1m, ["cost"] = 2m, ["listPrice"] = 5m }, t);
+            var got = (await s.Json(await s.Send(HttpMethod.Get, $"{doc}/{id}", null, t)))["data"]["items"][0]["parts"][0];
+            Assert.True(4m == (decimal)got["priceViz"], $"{doc}: {got["priceViz"]}");
+        }
     }
 }

@@ -150,6 +150,28 @@ public class DataListTests
         Assert.Equal($"PK{u}a pk{u}", (string)await Ok(HttpMethod.Post, "pick-list/single", new { ayaType = 8, id = a }));
         await Ok(HttpMethod.Delete, "pick-list/template/8");
         Assert.Equal($"PK{u}a", (string)await Ok(HttpMethod.Post, "pick-list/single", new { ayaType = 8, id = a }));
+
+        // a contract held to its own rates that lists none offers no rate
+        var con = (long)(await Ok(HttpMethod.Post, "contract", new { name = "PK" + u, active = true, contractServiceRatesOnly = true, partsOverrideType = 1, serviceRatesOverrideType = 1, travelRatesOverrideType = 1 }))["id"];
+        Assert.Empty(await Names(new { ayaType = (int)AyaType.ServiceRate, listVariant = "contractid:" + con }));
+        Assert.Empty(await Names(new { ayaType = (int)AyaType.TravelRate, listVariant = "contractid:" + con }));
+
+        // the template list, like the templates, is for users holding a role
+        Assert.NotEmpty(await Ok(HttpMethod.Get, "pick-list/template/list"));
+        await Ok(HttpMethod.Post, "user", new { name = "PU" + u, login = "pu" + u, password = "pw", active = true, allowLogin = true, userType = 3, customerId = a, roles = 0, tags = new string[0] });
+        t = await s.Login("pu" + u, "pw");
+        Assert.Equal(HttpStatusCode.Forbidden, await Code(HttpMethod.Get, "pick-list/template/list"));
+    }
+
+    [Fact]
+    public async Task ListLinksNameTheTypeOfTheRecordTheirIdOpens()
+    {
+        await Start();
+        foreach (var (key, field, type) in new[] {
+            ("WorkOrderItemOutsideServiceDataList", "WorkOrderItemOutsideServiceUnit", AyaType.WorkOrderItemOutsideService),
+            ("PMItemOutsideServiceDataList", "WorkOrderItemOutsideServiceUnit", AyaType.PMItemOutsideService),
+            ("QuoteItemDataList", "WorkOrderItemWorkOrderStatusID", AyaType.WorkOrderItemStatus) })
+            Assert.Equal((int)type, (int)(await Ok(HttpMethod.Get, "data-list/listfields?DataListKey=" + key)).First(f => (string)f["fieldKey"] == field)["aType"]);
     }
 
     [Fact]

@@ -182,6 +182,12 @@ public class OpsAndNotifyTests
         await NewCustomer("Untagged " + tag); // no subscription tag: not delivered
         await Post("notify/direct-message", new { message = "Direct " + tag, users = new[] { 1L } }, HttpStatusCode.NoContent);
         await Post("notify/direct-smtp", new { toAddress = "x@test.invalid", subject = "Direct smtp", textBody = "hello " + tag }, HttpStatusCode.Accepted);
+        // mailing a record takes the right to change it: a portal user with no role may not mail a customer
+        var mailed = await NewCustomer("Mailed " + tag, "m@test.invalid");
+        await Post("user", new { name = "NM" + tag, login = "nm" + tag, password = "pw", active = true, allowLogin = true, userType = 3, customerId = mailed, roles = 0, tags = new string[0] });
+        var staff = t; t = await s.Login("nm" + tag, "pw");
+        await Post("notify/direct-smtp", new { aType = (int)AyaType.Customer, objectId = mailed, subject = "x", textBody = "x" }, HttpStatusCode.Forbidden);
+        t = staff;
         await inbox.WaitFor("hello " + tag);
 
         // the scheduler delivers the queued events (CoreJobNotify runs every 61 s)

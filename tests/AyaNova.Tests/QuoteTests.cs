@@ -42,7 +42,8 @@ public class QuoteTests
         var trate = await Id("travel-rate", new { name = N("trate"), active = true, cost = 10m, charge = 20m }, t);
         var part = await Id("part", new { name = N("part"), active = true, cost = 5m, retail = 8m }, t);
         var loan = await Id("loan-unit", new { name = N("loan"), active = true, rateDay = 30m }, t);
-        var unit = await Id("unit", new { serial = N("unit"), active = true, customerId = cust }, t);
+        var model = await Id("unit-model", new { name = N("model"), active = true, tags = new string[0] }, t);
+        var unit = await Id("unit", new { serial = N("unit"), active = true, customerId = cust, unitModelId = model }, t);
         var vendor = await Id("vendor", new { name = N("vendor"), active = true }, t);
 
         // the header as the migration plug-in (004) posts it: its own number kept, then PUT back as answered
@@ -56,6 +57,7 @@ public class QuoteTests
         await Id("quote/items/expenses", new { quoteItemId = item, description = "taxi", totalCost = 12m, chargeAmount = 15m, taxPaid = 0m, chargeToCustomer = true }, t);
         await Id("quote/items/loans", new { quoteItemId = item, loanUnitId = loan, quantity = 2m, rate = 3 }, t);
         await Id("quote/items/tasks", new { quoteItemId = item, task = "check", sequence = 1, status = 1 }, t);
+        await Id("quote/items/units", new { quoteItemId = item, unitId = unit }, t);
         await Id("quote/items/units", new { quoteItemId = item, unitId = unit }, t);
         await Id("quote/items/outside-services", new { quoteItemId = item, unitId = unit, vendorSentToId = vendor, repairCost = 50m, repairPrice = 70m, shippingCost = 0m, shippingPrice = 0m }, t);
         await Id("quote/items/scheduled-users", new { quoteItemId = item, userId = 1, estimatedQuantity = 1m, serviceRateId = rate }, t);
@@ -75,7 +77,10 @@ public class QuoteTests
         Assert.Equal(20m, (decimal)i["travels"][0]["lineTotalViz"]);
         Assert.Equal(60m, (decimal)i["loans"][0]["lineTotalViz"]);   // 2 days x 30
         Assert.Equal(70m, (decimal)i["outsideServices"][0]["lineTotalViz"]);
-        Assert.Single(i["expenses"]); Assert.Single(i["tasks"]); Assert.Single(i["units"]); Assert.Single(i["scheduledUsers"]);
+        Assert.Single(i["expenses"]); Assert.Single(i["tasks"]); Assert.Single(i["scheduledUsers"]);
+        // the same unit twice: each line names its model
+        Assert.All(i["units"], x => Assert.StartsWith("model", (string)x["unitModelNameViz"]));
+        Assert.Equal(2, i["units"].Count());
 
         await Call(Delete, $"quote/{qid}", null, t, HttpStatusCode.NoContent);
         await Call(Get, $"quote/{qid}", null, t, HttpStatusCode.NotFound);

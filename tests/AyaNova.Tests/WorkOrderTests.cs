@@ -112,7 +112,8 @@ public class WorkOrderTests
         var P = HttpMethod.Post;
         var u = Guid.NewGuid().ToString();
         long customer = (long)(await Ok(P, "customer", new { name = "Mig " + u }, t))["id"];
-        long unit = (long)(await Ok(P, "unit", new { serial = "S" + u, customerId = customer, active = true }, t))["id"];
+        long model = (long)(await Ok(P, "unit-model", new { name = "Model " + u, active = true, tags = new string[0] }, t))["id"];
+        long unit = (long)(await Ok(P, "unit", new { serial = "S" + u, customerId = customer, active = true, unitModelId = model }, t))["id"];
         long part = (long)(await Ok(P, "part", new { name = "Mig part " + u }, t))["id"];
         long itemStatus = (long)(await Ok(P, "work-order-item-status", new { name = "Mig " + u, active = true, color = "#00ff00", tags = new[] { "v7-import" } }, t))["id"];
         long priority = (long)(await Ok(P, "work-order-item-priority", new { name = "Mig " + u, active = true, color = "#ff0000" }, t))["id"];
@@ -121,6 +122,7 @@ public class WorkOrderTests
         long serial = 900000 + Random.Shared.Next(99999);
         long id = (long)(await Ok(P, "work-order", new { serial, notes = "v7", customerId = customer, onsite = true, createdDate = "2020-01-02T03:04:05Z", serviceDate = "2020-01-03T00:00:00Z", invoiceNumber = "I1", tags = new[] { "v7-import" } }, t))["id"];
         long item = (long)(await Ok(P, "work-order/items", new { workOrderId = id, sequence = 1, notes = "i", techNotes = "tn", requestDate = "2020-01-02T00:00:00Z", warrantyService = true, workOrderItemStatusId = itemStatus, workOrderItemPriorityId = priority, tags = new[] { "type" } }, t))["id"];
+        await Ok(P, "work-order/items/units", new { workOrderItemId = item, unitId = unit }, t);
         await Ok(P, "work-order/items/units", new { workOrderItemId = item, unitId = unit }, t);
         await Ok(P, "work-order/items/scheduled-users", new { workOrderItemId = item, userId = 1, estimatedQuantity = 1m, startDate = (string)null, stopDate = (string)null, serviceRateId = (long?)null }, t);
         await Ok(P, "work-order/items/labors", new { workOrderItemId = item, userId = 1, serviceStartDate = (string)null, serviceStopDate = (string)null, serviceRateId = (long?)null, serviceDetails = "d", serviceRateQuantity = 1m, noChargeQuantity = 0m, taxCodeSaleId = (long?)null }, t);
@@ -136,6 +138,8 @@ public class WorkOrderTests
         Assert.NotEqual("00:00:00", (string)wo["durationToCompleted"]);
         Assert.Equal("I1", (string)wo["invoiceNumber"]);
         Assert.Single(wo["items"][0]["partRequests"]);
+        // the same unit twice: each line names its model
+        Assert.Equal(new[] { "Model " + u, "Model " + u }, wo["items"][0]["units"].Select(x => (string)x["unitModelNameViz"]));
         // locked: existing lines, the header and the order can't be changed or deleted
         var labor = wo["items"][0]["labors"][0];
         labor["serviceRateQuantity"] = 5m;

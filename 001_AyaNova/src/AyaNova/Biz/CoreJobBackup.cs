@@ -58,10 +58,12 @@ internal static class CoreJobBackup
 
 			DateTime dtStartBackup = DateTime.Now;
 			log.LogDebug("Backup starting");
-			//pg_dump --dbname=postgresql://{username}:{password}@{host}:{port}/{database-name} -Fc > outputfile
+			//pg_dump --dbname=postgresql://{username}@{host}:{port}/{database-name} -Fc > outputfile
 			var csBuilder = new NpgsqlConnectionStringBuilder(ServerBootConfig.AYANOVA_DB_CONNECTION);
-			// The credentials travel on the pg_dump command line as a postgresql URI.
-			var connectionString = $"--dbname=postgresql://{Uri.EscapeDataString(csBuilder.Username ?? string.Empty)}:{Uri.EscapeDataString(csBuilder.Password ?? string.Empty)}@{csBuilder.Host}:{csBuilder.Port}/{csBuilder.Database}";
+			// The user travels on the pg_dump command line as a postgresql URI; the password goes in
+			// PGPASSWORD, which pg_dump inherits, so it is not shown in the process list.
+			Environment.SetEnvironmentVariable("PGPASSWORD", csBuilder.Password);
+			var connectionString = $"--dbname=postgresql://{Uri.EscapeDataString(csBuilder.Username ?? string.Empty)}@{csBuilder.Host}:{csBuilder.Port}/{csBuilder.Database}";
 			var fileName = "db-" + FileUtil.GetSafeDateFileName() + ".backup";
 			fileName = FileUtil.GetFullPathForBackupFile(fileName);
 

@@ -167,9 +167,8 @@ namespace AyaNova.Biz
                     return false;
                 }
 
-                // This check fails while any user or customer still points at this head office, so
-                // it runs before the child user deletes below, and any linked user blocks the
-                // delete.
+                // This check fails while any customer, or any user other than the head office's own
+                // contacts (deleted with it below), still points at this head office.
                 await ValidateCanDeleteAsync(dbObject);
                 if (HasErrors)
                     return false;
@@ -354,7 +353,7 @@ namespace AyaNova.Biz
         {
             //REFERENTIAL INTEGRITY
 
-            if (await ct.User.AnyAsync(m => m.HeadOfficeId == inObj.Id))
+            if (await ct.User.AnyAsync(m => m.HeadOfficeId == inObj.Id && m.UserType != UserType.HeadOffice))
             {
                 var tmpName = await Translate("User");
                 AddError(ApiErrorCode.VALIDATION_REFERENTIAL_INTEGRITY, "generalerror", $"{tmpName}");

@@ -588,12 +588,12 @@ internal partial class PMBiz : BizObject, IJobObject, ISearchAbleObject, IReport
                         }
                     }
                 }
-                // The contract-wide rate is used only when no part-specific override applied. A
+                // The contract-wide parts rate is used only when no part-specific override applied. A
                 // zero rate leaves the list price unchanged.
-                if (!partSpecificOverrideApplied && contract.ServiceRatesOverridePct != 0)
+                if (!partSpecificOverrideApplied && contract.PartsOverridePct != 0)
                 {
-                    overridePCT = contract.ServiceRatesOverridePct / 100;
-                    overrideType = contract.ServiceRatesOverrideType;
+                    overridePCT = contract.PartsOverridePct / 100;
+                    overrideType = contract.PartsOverrideType;
                 }
                 if (overridePCT != 0)
                 {

@@ -683,13 +683,13 @@ namespace AyaNova.Biz
                             }
                         }
                     }
-                    //Only if part filter match wasn't triggered can we consider the overall service part override rate
+                    //Only if part filter match wasn't triggered can we consider the overall part override rate
                     if (!wasFilterMatch)
                     {
-                        if (quoteContract.ServiceRatesOverridePct != 0)
+                        if (quoteContract.PartsOverridePct != 0)
                         {
-                            OverridePct = quoteContract.ServiceRatesOverridePct / 100;
-                            overrideType = quoteContract.ServiceRatesOverrideType;
+                            OverridePct = quoteContract.PartsOverridePct / 100;
+                            overrideType = quoteContract.PartsOverrideType;
 
                         }
                     }

@@ -16,9 +16,9 @@ namespace AyaNova.Biz
         {
             bool hasUnitModel = false;
 
-            // The serial key marks the whole unit group, so a cached unit skips every unit, model
-            // and vendor lookup below.
-            if (!vc.Has("unitserial", o.UnitId))
+            // The description key marks the whole unit group (an outside service caches only the
+            // serial), so a cached unit skips every unit, model and vendor lookup below.
+            if (!vc.Has("unitdesc", o.UnitId))
             {
 
                 var unitInfo = await ct.Unit.AsNoTracking()
@@ -43,8 +43,8 @@ namespace AyaNova.Biz
                 //Reusable unitmodel and vendor caching
                 if (unitInfo.UnitModelId != null)
                 {
-                    // Set only when the unit is loaded in this call, so for a cached unit the
-                    // model and vendor fields are left unchanged.
+                    // Set when the unit is loaded in this call; a cached unit with a model is
+                    // known below by its cached model name.
                     hasUnitModel = true;
 
                     // Model data is cached under two keys: by model id so units sharing a model
@@ -105,7 +105,7 @@ namespace AyaNova.Biz
             }
 
             // A unit with no model keeps whatever model and vendor fields it already has.
-            if (hasUnitModel)
+            if (hasUnitModel || vc.Has("unitsmodelname", o.UnitId))
             {
                 o.UnitModelNameViz = vc.Get("unitsmodelname", o.UnitId);
                 o.UnitModelVendorViz = vc.Get("unitsmodelvendorname", o.UnitId);

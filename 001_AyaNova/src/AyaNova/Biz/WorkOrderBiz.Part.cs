@@ -570,15 +570,15 @@ namespace AyaNova.Biz
                             }
                         }
                     }
-                    // The contract-wide service rate override is the fallback only when no part
+                    // The contract-wide parts override is the fallback only when no part
                     // rule matched.
                     if (!overriden)
                     {
-                        if (woContract.ServiceRatesOverridePct != 0)
+                        if (woContract.PartsOverridePct != 0)
                         {
                             //apply 
-                            overridepct = woContract.ServiceRatesOverridePct / 100;
-                            overrideType = woContract.ServiceRatesOverrideType;
+                            overridepct = woContract.PartsOverridePct / 100;
+                            overrideType = woContract.PartsOverrideType;
                         }
                     }
                     // A zero percentage means no override, so PriceViz keeps the list price set

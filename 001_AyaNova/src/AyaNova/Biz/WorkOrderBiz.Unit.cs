@@ -157,7 +157,7 @@ namespace AyaNova.Biz
         {
             bool hasUnitModel = false;
 
-            if (!vc.Has("unitserial", o.UnitId))
+            if (!vc.Has("unitdesc", o.UnitId))
             {
 
                 var unitInfo = await ct.Unit.AsNoTracking()
@@ -226,7 +226,7 @@ namespace AyaNova.Biz
 
             }
 
-            if (hasUnitModel)
+            if (hasUnitModel || vc.Has("unitsmodelname", o.UnitId))
             {
                 o.UnitModelNameViz = vc.Get("unitsmodelname", o.UnitId);
                 o.UnitModelVendorViz = vc.Get("unitsmodelvendorname", o.UnitId);

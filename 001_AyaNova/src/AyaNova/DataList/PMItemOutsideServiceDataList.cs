@@ -65,7 +65,7 @@ namespace AyaNova.DataList
                 TKey = "Unit",
                 FieldKey = "WorkOrderItemOutsideServiceUnit",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = AyaType.Unit,
+                AType = AyaType.PMItemOutsideService,
                 SqlIdColumnName = "apmitemoutsideservice.id",
                 SqlValueColumnName = "aunit.serial",
                 IsRowId = true

@@ -96,7 +96,7 @@ left join aworkorderitempriority on (aquoteitem.workorderitempriorityid = aworko
                 UiFieldDataType = UiFieldDataType.Tags,
                 SqlValueColumnName = "aquoteitem.tags"
             });
-            // Quote items use the work order item status table, so AType is WorkOrderStatus and
+            // Quote items use the work order item status table, so AType is WorkOrderItemStatus and
             // the colour comes from aworkorderitemstatus. The id column is on aquoteitem, so
             // filtering by id works even when the status join finds no row.
             FieldDefinitions.Add(new DataListFieldDefinition
@@ -104,7 +104,7 @@ left join aworkorderitempriority on (aquoteitem.workorderitempriorityid = aworko
                 TKey = "WorkOrderItemWorkOrderStatusID",
                 FieldKey = "WorkOrderItemWorkOrderStatusID",
                 UiFieldDataType = UiFieldDataType.Text,
-                AType = AyaType.WorkOrderStatus,
+                AType = AyaType.WorkOrderItemStatus,
                 SqlIdColumnName = "aquoteitem.workorderitemstatusid",
                 SqlColorColumnName = "aworkorderitemstatus.color",
                 SqlValueColumnName = "aworkorderitemstatus.name"

@@ -36,10 +36,9 @@ namespace AyaNova.DataList
 			FieldDefinitions = new List<DataListFieldDefinition>();
 			// The row id is the outside-service id, not the unit id. One work order item can have
 			// outside-service rows, and one work order can have many items, so only the
-			// outside-service id identifies a single row of this list. Because the id column is
-			// the outside-service record while AType is Unit, opening this cell passes an
-			// outside-service id.
-			FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Unit", FieldKey = "WorkOrderItemOutsideServiceUnit", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Unit, SqlIdColumnName = "aworkorderitemoutsideservice.id", SqlValueColumnName = "aunit.serial", IsRowId = true });
+			// outside-service id identifies a single row of this list, and opening this cell opens
+			// that outside-service record.
+			FieldDefinitions.Add(new DataListFieldDefinition { TKey = "Unit", FieldKey = "WorkOrderItemOutsideServiceUnit", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.WorkOrderItemOutsideService, SqlIdColumnName = "aworkorderitemoutsideservice.id", SqlValueColumnName = "aunit.serial", IsRowId = true });
 			// This reads the name through the vendto alias. The id column is the raw foreign key
 			// on the outside-service row, so it can be null when no vendor is set.
 			FieldDefinitions.Add(new DataListFieldDefinition { TKey = "WorkOrderItemOutsideServiceVendorSentToID", FieldKey = "WorkOrderItemOutsideServiceVendorSentToID", UiFieldDataType = UiFieldDataType.Text, AType = AyaType.Vendor, SqlIdColumnName = "aworkorderitemoutsideservice.vendorsenttoid", SqlValueColumnName = "vendto.name" });

@@ -127,9 +127,10 @@ namespace AyaNova.PickList
                         var contract = ct.Contract.AsNoTracking().Include(z => z.ServiceRateItems).Where(z => z.Id == lContractId).FirstOrDefault();
                         if (contract == null) return sBaseCriteria;
                         // With ContractServiceRatesOnly set, only the contract's own rates are
-                        // offered. Contract 7 with rates 3 and 9 gives "aservicerate.id in (3,9)".
+                        // offered. Contract 7 with rates 3 and 9 gives "aservicerate.id in (3,9)";
+                        // with no rates listed none is offered.
                         if (contract.ContractServiceRatesOnly == true)
-                            return $"aservicerate.id in ({string.Join(",", contract.ServiceRateItems.Select(z => z.ServiceRateId).ToArray())})";
+                            return contract.ServiceRateItems.Count == 0 ? "false" : $"aservicerate.id in ({string.Join(",", contract.ServiceRateItems.Select(z => z.ServiceRateId).ToArray())})";
                         // An empty rate list gives the base criteria here. Without this the next
                         // line would render "in ()".
                         if (contract.ServiceRateItems.Count == 0) return sBaseCriteria;

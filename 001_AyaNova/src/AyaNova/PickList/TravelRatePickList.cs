@@ -103,9 +103,9 @@ namespace AyaNova.PickList
                     //If service rates only then return them only regardless if they are empty
                     if (c.ContractServiceRatesOnly)
                     {
-                        // Yields "atravelrate.id in ()" when the contract lists no rates, e.g. ids
+                        // Yields "false" (no rate) when the contract lists no rates, e.g. ids
                         // 11,15 give "atravelrate.id in (11,15)".
-                        return $"atravelrate.id in ({String.Join(",", c.TravelRateItems.Select(z => z.TravelRateId).ToArray())})";
+                        return c.TravelRateItems.Count == 0 ? "false" : $"atravelrate.id in ({String.Join(",", c.TravelRateItems.Select(z => z.TravelRateId).ToArray())})";
                     }
                     else
                     {  //if not service rates only then return the non contract rates plus the contract's ones, unless there are none specified

@@ -236,6 +236,9 @@ namespace AyaNova.Api.Controllers
             }
             if (!ModelState.IsValid)
                 return BadRequest(new ApiErrorResponse(ModelState));
+            // Mailing a record, or looking up its address, takes the right to change it, as the batch send does.
+            if (notifyDirectSMTP.AType != AyaType.NoType && !Authorized.HasModifyRole(HttpContext.Items, notifyDirectSMTP.AType))
+                return StatusCode(403, new ApiNotAuthorizedResponse());
             if (!ServerGlobalOpsSettingsCache.Notify.SmtpDeliveryActive)
             {
                 return BadRequest(new ApiErrorResponse(ApiErrorCode.VALIDATION_MISSING_PROPERTY, null, "Email notifications are set to OFF at server, unable to send 'on request' type SMTP notification"));

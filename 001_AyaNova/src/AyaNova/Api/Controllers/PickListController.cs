@@ -123,6 +123,8 @@ namespace AyaNova.Api.Controllers
 	        if (!serverState.IsOpen)
 	            return StatusCode(503, new ApiErrorResponse(serverState.ApiErrorCode, null, serverState.Reason));
 	        PickListBiz biz = PickListBiz.GetBiz(ct, HttpContext);
+	        if (!Authorized.HasReadFullRole(HttpContext.Items, biz.BizType))
+	            return StatusCode(403, new ApiNotAuthorizedResponse());
 	        // The translation id comes from the user's context, so the names in the list are in
 	        // that user's language.
 	        long translationId = UserTranslationIdFromContext.Id(HttpContext.Items);
