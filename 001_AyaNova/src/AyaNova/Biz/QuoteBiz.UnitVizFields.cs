@@ -14,8 +14,6 @@ namespace AyaNova.Biz
         /// </summary>
         private async Task PopulateQuoteItemUnitHelperProperties(QuoteItemUnit o, bool populateForReporting = false)
         {
-            bool hasUnitModel = false;
-
             // The description key marks the whole unit group (an outside service caches only the
             // serial), so a cached unit skips every unit, model and vendor lookup below.
             if (!vc.Has("unitdesc", o.UnitId))
@@ -43,10 +41,6 @@ namespace AyaNova.Biz
                 //Reusable unitmodel and vendor caching
                 if (unitInfo.UnitModelId != null)
                 {
-                    // Set when the unit is loaded in this call; a cached unit with a model is
-                    // known below by its cached model name.
-                    hasUnitModel = true;
-
                     // Model data is cached under two keys: by model id so units sharing a model
                     // reuse it, and by unit id for the reads below.
                     if (!vc.Has("unitsmodelname", o.UnitId) && !vc.Has("unitmodelname", unitInfo.UnitModelId))
@@ -104,8 +98,9 @@ namespace AyaNova.Biz
 
             }
 
-            // A unit with no model keeps whatever model and vendor fields it already has.
-            if (hasUnitModel || vc.Has("unitsmodelname", o.UnitId))
+            // Every unit with a model, loaded now or before, has its model name cached by unit id;
+            // a unit with no model keeps whatever model and vendor fields it already has.
+            if (vc.Has("unitsmodelname", o.UnitId))
             {
                 o.UnitModelNameViz = vc.Get("unitsmodelname", o.UnitId);
                 o.UnitModelVendorViz = vc.Get("unitsmodelvendorname", o.UnitId);

@@ -155,8 +155,6 @@ namespace AyaNova.Biz
 
         private async Task UnitPopulateVizFields(WorkOrderItemUnit o, bool populateForReporting)
         {
-            bool hasUnitModel = false;
-
             if (!vc.Has("unitdesc", o.UnitId))
             {
 
@@ -177,8 +175,6 @@ namespace AyaNova.Biz
 
                 if (unitInfo.UnitModelId != null)
                 {
-                    hasUnitModel = true;
-
                     if (!vc.Has("unitsmodelname", o.UnitId) && !vc.Has("unitmodelname", unitInfo.UnitModelId))
                     {
 
@@ -226,7 +222,7 @@ namespace AyaNova.Biz
 
             }
 
-            if (hasUnitModel || vc.Has("unitsmodelname", o.UnitId))
+            if (vc.Has("unitsmodelname", o.UnitId))
             {
                 o.UnitModelNameViz = vc.Get("unitsmodelname", o.UnitId);
                 o.UnitModelVendorViz = vc.Get("unitsmodelvendorname", o.UnitId);
